@@ -493,7 +493,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                     {
                         // Document lookup failures of any exception type are logged and treated as
                         // a missing document, and the loop moves to the next definition.
-                        modelDocument = definition.Document;
+                        modelDocument = (Document)definition.Document;
                     }
                     catch (Exception ex)
                     {

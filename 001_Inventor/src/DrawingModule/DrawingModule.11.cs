@@ -694,7 +694,7 @@ namespace DrawingModule
             if (isoView != null) limitViews.Add(isoView);
 
             // Extent dimensions are computed over all views of the group, widths included.
-            ApplyExtentDimensions(limitViews, applyWidth: true);
+            ApplyExtentDimensions(limitViews, allowIsoDimensions: true);
 
             return true;
         }
@@ -929,7 +929,7 @@ namespace DrawingModule
 
             // Width dimensions are added only when iso extents are requested, the same switch that
             // adds the iso view to the list.
-            ApplyExtentDimensions(limitViews, applyWidth: applyIsoExtentDimensions);
+            ApplyExtentDimensions(limitViews, allowIsoDimensions: applyIsoExtentDimensions);
 
             return true;
         }

@@ -621,6 +621,14 @@ namespace DrawingModule
         }
 
         /// <summary>
+        /// Reduces a prompt name to its letters and digits, so "Drawn by:" and "DRAWN_BY" match.
+        /// </summary>
+        private static string NormalizePromptName(string name)
+        {
+            return new string((name ?? string.Empty).Where(char.IsLetterOrDigit).ToArray());
+        }
+
+        /// <summary>
         /// Refreshes every out-of-date style in the drawing from the global library. Each failing
         /// style is logged and skipped, so one bad style does not stop the rest.
         /// </summary>
@@ -689,7 +697,7 @@ namespace DrawingModule
                 Inventor.Transaction transaction = m_host.InventorApp.TransactionManager.StartTransaction(drawingDocument, ExtentDimensionButtonLabel);
                 try
                 {
-                    ApplyExtentDimensions(selectedViews, showCompletionWindow: true);
+                    ApplyExtentDimensions(selectedViews, quiet: false);
                     transaction.End();
                 }
                 catch
@@ -742,7 +750,7 @@ namespace DrawingModule
 
             // Config is loaded from m_configPath on every call, so edits to the file are picked up
             // without a restart.
-            DrawingConfig drawingConfig = DrawingConfigStore.Load(m_configPath);
+            DrawingModuleConfiguration drawingConfig = DrawingConfigStore.Load(m_configPath);
             // Presets with a blank name are dropped and the rest are cloned. A missing preset list
             // gives an empty list instead of a null.
             List<UpdateDrawingResourcePreset> presets = drawingConfig.UpdateDrawingResourcePresets?
@@ -1107,23 +1115,17 @@ namespace DrawingModule
         private string m_configPath = string.Empty;
 
         /// <summary>
+        /// The add-in that loaded the module, set by Initialize.
+        /// </summary>
+        private IModuleHost? m_host;
+
+        /// <summary>
         /// Shows a step on the application status bar. Null is shown as empty text, and failures
         /// are ignored so that status updates never interrupt the work.
         /// </summary>
         private void SetStatusBarText(string step)
         {
             try { m_host.InventorApp.StatusBarText = step ?? string.Empty; } catch { }
-        }
-
-        /// <summary>
-        /// Returns the two circular point intents in order of preference: left first when minSide
-        /// is true, right first otherwise.
-        /// </summary>
-        internal static Inventor.PointIntentEnum[] GetCircularPointIntents(bool minSide)
-        {
-            return minSide
-                ? [Inventor.PointIntentEnum.kCircularLeftPointIntent, Inventor.PointIntentEnum.kCircularRightPointIntent]
-                : [Inventor.PointIntentEnum.kCircularRightPointIntent, Inventor.PointIntentEnum.kCircularLeftPointIntent];
         }
     }
 }

@@ -1,27 +1,22 @@
 /*
- * Holds part of the drawing module's state and helpers. An immutable options record carries the
+ * Holds part of the drawing module's state and helpers. An options record carries the
  * layout, presentation, profile, sheet-metal, other-part and assembly view settings. A helper
  * orders circular point intents. A status bar writer never lets host failures escape, and a small
  * wrapper exposes a raw window handle to Windows Forms.
  */
 using Microsoft.Win32;
 using Inventor;
-using PropertyTools.DataContracts;
 using PropertyTools.Modules;
-using PropertyTools.Services;
-using PropertyTools.Utils;
-using PropertyTools.Utils.Inventor;
-using static DrawingModule.UI;
+using DrawingModule.UI;
 using System.Windows.Forms;
 using System;
-using Flow;
 using System.Runtime.CompilerServices;
 
 namespace DrawingModule
 {
  public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
  {
-  private readonly partial record struct MakeDrawingOptions(
+  private partial record struct MakeDrawingOptions(
    bool BaseViewShaded,
    bool CreateBaseView,
    bool CreateSideView,

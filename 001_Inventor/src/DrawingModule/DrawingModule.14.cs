@@ -7,24 +7,16 @@
  */
 using System;
 using System.Xml.Serialization;
-using Controls.View;
 using DrawingModule;
 using DrawingModule.UI;
-using InventorBinding;
-using InventorBinding.Extensions;
 using PropertyTools.Modules;
 using PropertyTools.Utilities;
-using PropertyTools.Utilities.Extensions;
 using Inventor;
 
 namespace DrawingModule
 {
     public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     {
-        private readonly partial record struct MakeDrawingOptions : IEquatable<MakeDrawingOptions>
-        {
-        }
-
         private readonly partial record struct ProfilePlacementOptions : IEquatable<ProfilePlacementOptions>
         {
             /// <summary>

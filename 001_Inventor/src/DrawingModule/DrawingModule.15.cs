@@ -8,46 +8,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using Flow;
 using Inventor;
 using DrawingModule.UI;
-using File = Inventor.File;
 
 namespace DrawingModule
 {
     public sealed partial class DrawingModule : PropertyTools.Modules.IPropertyToolsModule, IDisposable
     {
-        /// <summary>
-        ///     Packages the profile drawing placement options.
-        /// </summary>
-        private readonly record struct ProfilePlacementOptions
-        (
-            bool UseShadedIsoView,
-            bool UseHiddenLinesRemoved,
-            bool UseShadedBaseView,
-            bool OverridePrecision,
-            int PrecisionDigits,
-            DrawingScaleModeOption ScaleMode,
-            int BreakSymbolCount,
-            double BreakGapMm,
-            int BreakDisplayLevel,
-            bool BreakStructural,
-            bool MakeScaleBigger,
-            double BreakThresholdRatio,
-            bool BreakViewEnabled,
-            bool BreakIsoView,
-            bool PlaceProfileIsoView,
-            bool AutoDimension,
-            bool ModelDimensions,
-            bool ApplyIsoExtentDimensions,
-            string SheetSizeLabel,
-            string OrientationLabel,
-            bool ViewLabelVisibility,
-            bool SuppressPositionLabels,
-            bool CreateSideView,
-            bool PlacePartsList
-        );
-
         /// <summary>
         /// Rectangle given by its four edges, with the y axis growing upward, so Top lies above
         /// Bottom.

@@ -3,7 +3,6 @@
  * centre, a reflection-based converter from a picture object to an Image, and records for prompted
  * text boxes, isometric edges, projected corners and template sheet labels.
  */
-using PropertyTools.DataAnnotations;
 using PropertyTools.Modules;
 using System;
 using System.Drawing;
@@ -11,20 +10,15 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Inventor;
-using Flow;
 using DrawingModule.UI;
 using Microsoft.Win32;
 using Application = Inventor.Application;
 using Point = Inventor.Point;
-using PanelResources = DrawingModule.Properties.Resources;
 
 namespace DrawingModule
 {
     public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     {
-        private readonly partial record struct ProfileViewPairMetrics
-        {
-        }
         private readonly record struct ProfileGridCell(double Left, double Right, double Top, double Bottom)
         {
             /// <summary>

@@ -463,8 +463,8 @@ namespace DrawingModule
                     actions.Add(new global::DrawingModule.UI.DrawingProposedAction
                     {
                         Kind = referencedDocument == null
-                            ? global::DrawingModule.UI.DrawingProposedActionKind.DeleteOrplaceholder
-                            : global::DrawingModule.UI.DrawingProposedActionKind.Create,
+                            ? global::DrawingModule.UI.DrawingProposedActionKind.SetUnknownViewLabel
+                            : global::DrawingModule.UI.DrawingProposedActionKind.UpdateViewLabel,
                         Summary = summary,
                         Details = details,
                         Apply = () => SetViewPositionText(drawingView, targetLabel),
@@ -587,7 +587,7 @@ namespace DrawingModule
                 // Returns null when the view has no descriptor or the COM call fails; callers
                 // treat null as unresolved.
                 global::Inventor.DocumentDescriptor? documentDescriptor = drawingView.ReferencedDocumentDescriptor;
-                return documentDescriptor?.ReferencedDocument;
+                return (global::Inventor.Document?)documentDescriptor?.ReferencedDocument;
             }
             catch (global::System.Runtime.InteropServices.COMException)
             {
@@ -816,7 +816,7 @@ namespace DrawingModule
                     // checking.
                     if (string.IsNullOrWhiteSpace(templatePath) || !System.IO.File.Exists(templatePath))
                     {
-                        progressDialog.UpdateItem(i, "Skipped", reason: "Template not found or missing.");
+                        progressDialog.UpdateItem(i, "Skipped", errorMessage: "Template not found or missing.");
                         skipped++;
                         continue;
                     }
@@ -828,7 +828,7 @@ namespace DrawingModule
                     global::Inventor._Document? sourceDocument = FindOrOpenDocument(item.FullPath, out openedHere);
                     if (sourceDocument == null)
                     {
-                        progressDialog.UpdateItem(i, "Skipped", reason: "Could not open source document.");
+                        progressDialog.UpdateItem(i, "Skipped", errorMessage: "Could not open source document.");
                         skipped++;
                         continue;
                     }
@@ -890,7 +890,7 @@ namespace DrawingModule
                                 if (!System.IO.Path.IsPathRooted(targetPath))
                                 {
                                     progressDialog.UpdateItem(i, "Skipped",
-                                        reason: "The model file has no folder to save the drawing next to.");
+                                        errorMessage: "The model file has no folder to save the drawing next to.");
                                     m_host.Log($"Batch drawing '{item.FileName}': no output directory — skipped saving.");
                                     skipSavePhase = true;
                                 }
@@ -973,7 +973,7 @@ namespace DrawingModule
                     // the item name, shown on the row and counted as failed, and the batch moves
                     // on to the next item.
                     m_host.Log($"Batch drawing failed for {item.FileName}.", ex);
-                    progressDialog.UpdateItem(i, "Failed", reason: ex.Message);
+                    progressDialog.UpdateItem(i, "Failed", errorMessage: ex.Message);
                     failed++;
                 }
 

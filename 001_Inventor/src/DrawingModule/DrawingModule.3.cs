@@ -12,9 +12,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Inventor;
-using PropertyTools.Host;
 using PropertyTools.Modules;
-using PropertyTools.Services.Document;
 #pragma warning disable IDISP007 // Don't dispose injected — host-owned services; double-disposing corrupts other modules' service references.
 
 namespace DrawingModule;

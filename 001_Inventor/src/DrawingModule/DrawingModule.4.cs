@@ -16,7 +16,6 @@ using System.Runtime.InteropServices;
 
 using Inventor;
 
-using Utils;
 
 using PropertyTools.Modules;
 
@@ -63,7 +62,7 @@ namespace DrawingModule
             // Here a null segment is a caller error and throws.
             if (segment == null) throw new ArgumentNullException(nameof(segment));
 
-            Curve2dEvaluator evaluator = segment.Geometry.Evaluator;
+            Curve2dEvaluator evaluator = ((dynamic)segment.Geometry).Evaluator;
             double startParam, endParam;
             double length;
             // The evaluator's parameter and point calls work on arrays: one parameter in gives one
@@ -447,7 +446,7 @@ namespace DrawingModule
             double minX = double.PositiveInfinity, maxX = double.NegativeInfinity;
             double minY = double.PositiveInfinity, maxY = double.NegativeInfinity;
 
-            foreach (DrawingCurve curve in drawingView.Curves)
+            foreach (DrawingCurve curve in drawingView.get_DrawingCurves(Type.Missing))
             {
                 // Tangent edges are excluded here and again in pass 2, so they never add bounds or
                 // intents.
@@ -494,7 +493,7 @@ namespace DrawingModule
             // ── Pass 2: classify each non‑tangent curve ──────────────────────────────
             var intents = new List<GeometryIntent>();
 
-            foreach (DrawingCurve curve in drawingView.Curves)
+            foreach (DrawingCurve curve in drawingView.get_DrawingCurves(Type.Missing))
             {
                 if (curve.EdgeType == DrawingEdgeTypeEnum.kTangentEdge) continue;
 

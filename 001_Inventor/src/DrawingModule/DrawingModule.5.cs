@@ -741,7 +741,7 @@ namespace DrawingModule
 
             DrawingCurve? fallbackCurve = null;
 
-            foreach (DrawingCurve drawingCurve in drawingView.DrawingCurves())
+            foreach (DrawingCurve drawingCurve in drawingView.get_DrawingCurves(Type.Missing))
             {
                 if (drawingCurve.EdgeType == DrawingEdgeTypeEnum.kTangentEdge)
                 {

@@ -14,7 +14,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using PropertyTools.Modules;
-using DrawingModule.Models;
 using DrawingModule.UI;
 using System.Linq;
 using System.Runtime.InteropServices;

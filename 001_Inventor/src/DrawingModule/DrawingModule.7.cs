@@ -413,21 +413,20 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                     options.ProfilesBreakDisplayLevel,
                     options.ProfilesBreakStructural,
                     options.MakeScaleBigger,
-                    breakMarginFactor: options.DrawingMode == DrawingMode.OneDrawingPerModelFile ? 8.0d : 6.0d,
-                    breakView: options.ProfilesBreakView,
-                    breakIsoView: options.ProfilesBreakIsoView,
-                    showIsoView: !isAssemblyDocument && sourcePartKind == PartDocumentKind.Profile
+                    BreakThresholdRatio: options.DrawingMode == DrawingMode.OneDrawingPerModelFile ? 8.0d : 6.0d,
+                    BreakViewEnabled: options.ProfilesBreakView,
+                    BreakIsoView: options.ProfilesBreakIsoView,
+                    PlaceProfileIsoView: !isAssemblyDocument && sourcePartKind == PartDocumentKind.Profile
                         && options.CreateIsoView,
-                    enableAutoDimension: options.AutoDimension,
-                    modelDimensions: options.ModelDimensions,
-                    showIsoExtentDimensions: options.ApplyIsoExtentDimensions,
-                    sheetSizeLabel: sheetSizeLabel,
-                    orientationLabel: orientationLabel,
-                    showViewLabels: options.ViewLabelVisibility,
-                    vertical: options.DrawingMode == DrawingMode.OneDrawingPerModelFile,
-                    showSecondView: options.CreateSideView,
-                    placePartsList: options.PlacePartsList),
-                progressCallback: null);
+                    AutoDimension: options.AutoDimension,
+                    ModelDimensions: options.ModelDimensions,
+                    ApplyIsoExtentDimensions: options.ApplyIsoExtentDimensions,
+                    SheetSizeLabel: sheetSizeLabel,
+                    OrientationLabel: orientationLabel,
+                    ViewLabelVisibility: options.ViewLabelVisibility,
+                    SuppressPositionLabels: options.DrawingMode == DrawingMode.OneDrawingPerModelFile,
+                    CreateSideView: options.CreateSideView,
+                    PlacePartsList: options.PlacePartsList));
         }
 
         if (isProfileOnlyDrawing)

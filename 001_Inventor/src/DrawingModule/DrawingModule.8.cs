@@ -122,7 +122,7 @@ namespace DrawingModule
                 {
                     // The isometric view's label is hidden once per sheet, after the grid has been
                     // placed.
-                    ApplyViewLabelVisibility(isoView, showViewLabel: false);
+                    ApplyViewLabelVisibility(isoView, showLabels: false);
                 }
 
                 m_host.Log($"Other parts sheet '{partsSheet.Name}' created successfully.");
@@ -648,7 +648,7 @@ namespace DrawingModule
 
                 if (isoView != null)
                 {
-                    ApplyViewLabelVisibility(isoView, showViewLabel: false);
+                    ApplyViewLabelVisibility(isoView, showLabels: false);
                 }
 
                 m_host.Log($"Assembly views sheet '{assemblySheet.Name}' created successfully.");
@@ -803,7 +803,7 @@ namespace DrawingModule
 
                 if (isoView != null)
                 {
-                    ApplyViewLabelVisibility(isoView, showViewLabel: false);
+                    ApplyViewLabelVisibility(isoView, showLabels: false);
                 }
 
                 // Forcefully fix BOM view text colours on alternate sheet switch
@@ -850,14 +850,14 @@ namespace DrawingModule
         {
             ArgumentNullException.ThrowIfNull(drawingDocument);
 
-            if (scaleMode == DrawingScaleModeOption.AutoFit || scale <= 0d)
+            if (scaleMode == DrawingScaleModeOption.BestFit || scale <= 0d)
             {
                 return string.Empty;
             }
 
             // NsEnIso mode matches against the NS-EN-ISO scale list; any other mode matches
             // against the drawing's own preset scales.
-            double[] allowedScales = scaleMode == DrawingScaleModeOption.NsEnIso
+            IReadOnlyList<double> allowedScales = scaleMode == DrawingScaleModeOption.NsEnIso
                 ? GetNsEnIsoScales()
                 : GetDrawingPresetScales(drawingDocument);
 

@@ -542,7 +542,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
             new LayoutBounds(layoutBounds.Left, layoutBounds.Bottom + layoutBounds.Height / 2.0, layoutBounds.Right, layoutBounds.Bottom),
             metrics,
             margin,
-            halfSheet: false);
+            reserveBottomHalf: false);
 
         // The scale is capped so the view fits the budget: with a budget of 9, a view 30 wide at
         // scale 1.0 is held to 0.3 or less.

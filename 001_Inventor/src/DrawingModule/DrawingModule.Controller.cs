@@ -12,9 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Flow;
 using Inventor;
-using PropertyTools.Library;
 using PropertyTools.Modules;
 using DrawingDocument = Inventor.DrawingDocument;
 
@@ -368,7 +366,7 @@ public sealed partial class DrawingModule
             ApplyViewLabelVisibility(flatPatternView, showViewLabel);
             // The scale text uses the view's scale read after any shrinking above.
             ApplyScaleString(flatPatternView, flatPatternView.Scale);
-            ApplyExtentDimensions(new TransientRef<DrawingView>(flatPatternView), null, true, true);
+            ApplyExtentDimensions([flatPatternView], null, true, true);
             m_host.Log($"Flat pattern view placed on layout sheet at scale {flatPatternView.Scale:F4}, center=({centerX:F2},{centerY:F2}).");
         }
         catch (InvalidOperationException exception)

@@ -18,10 +18,8 @@ using System.IO;
 using System.Windows.Forms;
 using DrawingModule.UI;
 using DrawingModule;
-using DrawingModule.Services;
 using Inventor;
 using PropertyTools.Modules;
-using PropertyTools.Services;
 
 namespace DrawingModule;
 
@@ -139,9 +137,9 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         // is not passed on to the action builder.
         var presentationTemplatePath = GetMatchingPresentationDocumentPath(assemblyDocument);
         var optionsResult = ShowMakeDrawingOptionsDialog(
-            HasMatchingPresentationDocument: !String.IsNullOrWhiteSpace(presentationTemplatePath),
-            drawingTemplatePaths: drawingTemplatePaths,
-            defaults: defaults);
+            hasPresentationDocument: !String.IsNullOrWhiteSpace(presentationTemplatePath),
+            templatePaths: drawingTemplatePaths,
+            defaults: defaults, isAssemblyDocument: true, forExistingDrawing: true);
         // A null options result means the user cancelled the dialog.
         if (optionsResult == null)
         {
@@ -637,7 +635,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
             .Where(part => !existingLabels.Contains(part.Label))
             .Select(part => new DrawingMissingViewCandidate(
                 GroupDisplayName: ProfilesSheetBaseName,
-                BaseSheetName: ProfilesSheetBaseName,
+                GroupBaseName: ProfilesSheetBaseName,
                 TypeLabel: "profile",
                 PositionLabel: part.Label,
                 PartNumber: GetPartNumber(part.PartDocument.PropertySets),
@@ -650,26 +648,26 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                         options.ProfilesHiddenLinesRemoved,
                         options.BaseViewShaded,
                         OverridePrecision: options.ProfilesOverridePrecision,
-                        OverridenPrecision: options.ProfilesPrecision,
+                        PrecisionDigits: options.ProfilesPrecision,
                         ScaleMode: options.LayoutScaleMode,
                         BreakSymbolCount: options.ProfilesBreakSymbolCount,
                         BreakGapMm: options.ProfilesBreakGapMm,
                         BreakDisplayLevel: options.ProfilesBreakDisplayLevel,
                         BreakStructural: options.ProfilesBreakStructural,
                         MakeScaleBigger: options.MakeScaleBigger,
-                        ViewSpacingOverridePercent: 6,
-                        BreakBaseView: options.ProfilesBreakView,
+                        BreakThresholdRatio: 6,
+                        BreakViewEnabled: options.ProfilesBreakView,
                         BreakIsoView: options.ProfilesBreakIsoView,
-                        PlacePrintView: true,
-                        AutoCreateDimensions: options.AutoDimension,
-                        RetrieveModelDimensions: options.ModelDimensions,
-                        AddIsoExtentDimensions: options.ApplyIsoExtentDimensions,
+                        PlaceProfileIsoView: true,
+                        AutoDimension: options.AutoDimension,
+                        ModelDimensions: options.ModelDimensions,
+                        ApplyIsoExtentDimensions: options.ApplyIsoExtentDimensions,
                         SheetSizeLabel: options.SheetSizeLabel,
                         OrientationLabel: options.OrientationLabel,
                         ViewLabelVisibility: options.ViewLabelVisibility,
-                        SingleViewPerSheet: options.DrawingMode == DrawingMode.OneDrawingPerModelFile,
-                        true,
-                        false),
+                        SuppressPositionLabels: options.DrawingMode == DrawingMode.OneDrawingPerModelFile,
+                        CreateSideView: true,
+                        PlacePartsList: false),
                     new[] { part })))
             .ToList();
     }
@@ -700,7 +698,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
             .Where(part => !existingLabels.Contains(part.Label))
             .Select(part => new DrawingMissingViewCandidate(
                 GroupDisplayName: SheetMetalSheetBaseName,
-                BaseSheetName: SheetMetalSheetBaseName,
+                GroupBaseName: SheetMetalSheetBaseName,
                 TypeLabel: "sheet metal",
                 PositionLabel: part.Label,
                 PartNumber: GetPartNumber(part.PartDocument.PropertySets),
@@ -709,11 +707,11 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                     drawingDocument,
                     assemblyDocument,
                     scaleMode: options.LayoutScaleMode,
-                    includeFrontSideView: options.ShowFrontSideView,
-                    includeFlatView: options.ShowFlatPatternView,
+                    showFrontSideView: options.ShowFrontSideView,
+                    showFlatPatternView: options.ShowFlatPatternView,
                     hiddenLinesRemoved: options.SheetMetalHiddenLinesRemoved,
                     makeScaleBigger: options.MakeScaleBigger,
-                    part)))
+                    new[] { part })))
             .ToList();
     }
 
@@ -743,7 +741,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
             .Where(part => !existingLabels.Contains(part.Label))
             .Select(part => new DrawingMissingViewCandidate(
                 GroupDisplayName: "Other parts",
-                BaseSheetName: "Other parts",
+                GroupBaseName: "Other parts",
                 TypeLabel: "part",
                 PositionLabel: part.Label,
                 PartNumber: GetPartNumber(part.PartDocument.PropertySets),
@@ -752,13 +750,13 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                     drawingDocument,
                     assemblyDocument,
                     scaleMode: options.LayoutScaleMode,
-                    includeFrontSideView: options.OtherPartsShowFrontSideView,
+                    showFrontSideView: options.OtherPartsShowFrontSideView,
                     hiddenLinesRemoved: options.OtherPartsHiddenLinesRemoved,
-                    includeIsoView: options.OtherPartsShowIsoView,
+                    showIsoView: options.OtherPartsShowIsoView,
                     isoShaded: options.OtherPartsIsoShaded,
                     makeScaleBigger: options.MakeOtherPartScaleBigger,
-                    addIsoExtentDimensions: options.OtherPartsApplyIsoExtentDimensions,
-                    part)))
+                    applyIsoExtentDimensions: options.OtherPartsApplyIsoExtentDimensions,
+                    new[] { part })))
             .ToList();
     }
 }

@@ -21,6 +21,7 @@ using PropertyTools.Utilities;
 using DrawingModule.UI;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
+using TextBox = System.Windows.Forms.TextBox;
 
 namespace DrawingModule.UI
 {

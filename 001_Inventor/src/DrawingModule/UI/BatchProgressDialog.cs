@@ -276,7 +276,7 @@ namespace DrawingModule.UI
         }
 
         /// <summary>Marks a row as success or failure after drawing creation.</summary>
-        internal void UpdateItem(int index, string statusText, string outputPath, string? errorMessage, bool isSuccess)
+        internal void UpdateItem(int index, string statusText, string? outputPath = null, string? errorMessage = null, bool isSuccess = false)
         {
             // An index outside the list is ignored.
             if (index < 0 || index >= m_listView.Items.Count) return;
@@ -287,10 +287,11 @@ namespace DrawingModule.UI
             item.StatusText   = statusText;
             item.OutputPath   = outputPath;
             item.ErrorMessage = errorMessage;
-            // Success wins. Otherwise a non-blank error makes the row Failed, and with no error
-            // the row stays InProgress; for example isSuccess false with errorMessage "Template
-            // missing" gives Failed.
+            // Success wins, then a "Skipped" status text. Otherwise a non-blank error makes the
+            // row Failed, and with no error the row stays InProgress; for example isSuccess false
+            // with errorMessage "Template missing" gives Failed.
             item.Status       = isSuccess ? ProgressItemStatus.Success
+                                         : statusText == "Skipped" ? ProgressItemStatus.Skipped
                                          : (!string.IsNullOrWhiteSpace(errorMessage) ? ProgressItemStatus.Failed : ProgressItemStatus.InProgress);
 
             lvi.SubItems[1].Text = statusText;
@@ -328,9 +329,8 @@ namespace DrawingModule.UI
         /// <summary>Marks all rows from <paramref name="fromIndex"/> as Skipped.</summary>
         internal void SkipRemaining(int fromIndex)
         {
-            // For example, fromIndex 4 with 7 rows updates rows 4, 5 and 6. Because a non-empty
-            // "Cancelled." error is passed with isSuccess false, UpdateItem gives these rows
-            // Failed status while their Status cell reads "Skipped".
+            // For example, fromIndex 4 with 7 rows updates rows 4, 5 and 6, each with Skipped
+            // status and the "Cancelled." reason.
             for (int i = fromIndex; i < m_items.Count; i++)
                 UpdateItem(i, "Skipped", null, "Cancelled.", false);
         }

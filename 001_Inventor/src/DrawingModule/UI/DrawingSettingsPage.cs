@@ -19,6 +19,8 @@ using System.Windows.Forms;
 using Inventor;
 using PropertyTools.Configuration;
 using PropertyTools.Modules;
+using TextBox = System.Windows.Forms.TextBox;
+using Point = System.Drawing.Point;
 
 namespace DrawingModule.UI
 {
@@ -1320,6 +1322,7 @@ namespace DrawingModule.UI
                 && left.PlaceSheetMetalViews == right.PlaceSheetMetalViews
                 && left.ShowFrontSideView == right.ShowFrontSideView
                 && left.ShowFlatPatternView == right.ShowFlatPatternView
+                && left.SheetMetalHiddenLinesRemoved == right.SheetMetalHiddenLinesRemoved
                 && left.MakeScaleBigger == right.MakeScaleBigger
                 && left.PlaceOtherPartViews == right.PlaceOtherPartViews
                 && left.OtherPartsShowFrontSideView == right.OtherPartsShowFrontSideView
