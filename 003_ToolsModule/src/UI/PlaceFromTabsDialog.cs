@@ -950,7 +950,7 @@ namespace ToolsModule.UI
 
             // Documents without a readable thumbnail leave the preview empty instead of raising an
             // error.
-            try { _preview.Image = ThumbnailReader.Read(item.Doc); }
+            try { _preview.Image = PropertyTools.Utilities.DocumentThumbnailHelper.ReadThumbnail(item.Doc); }
             catch { _preview.Image = null; }
         }
 

@@ -2,20 +2,21 @@
  * Turns an Inventor document's thumbnail into a Bitmap for display, returning null whenever the
  * document or thumbnail is missing or the conversion fails. The COM picture is converted through a
  * private AxHost subclass, then redrawn into a 32-bit ARGB bitmap unless it already is a Bitmap.
+ * The drawing and tools modules share it.
  */
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 
-namespace ToolsModule.UI
+namespace PropertyTools.Utilities
 {
     /// <summary>
     /// Reads the thumbnail of an Inventor document and converts it to a System.Drawing.Bitmap.
     /// </summary>
-    internal static class ThumbnailReader
+    public static class DocumentThumbnailHelper
     {
-        internal static Bitmap Read(Inventor.Document document)
+        public static Bitmap ReadThumbnail(Inventor.Document document)
         {
             if (document == null) return null;
 
