@@ -41,4 +41,34 @@ internal static class NetFrameworkPolyfills
         // net48's folder dialog has no separate title; the description is shown either way.
         public bool UseDescriptionForTitle { get => false; set { } }
     }
+
+    // Used by the drawing module.
+    extension(string text)
+    {
+        public string[] Split(char separator, System.StringSplitOptions options) =>
+            text.Split(new[] { separator }, options);
+
+        public bool Contains(string value, System.StringComparison comparisonType) =>
+            text.IndexOf(value, comparisonType) >= 0;
+    }
+
+    extension<TKey, TValue>(System.Collections.Generic.KeyValuePair<TKey, TValue> pair)
+    {
+        public void Deconstruct(out TKey key, out TValue value)
+        {
+            key = pair.Key;
+            value = pair.Value;
+        }
+    }
+
+    extension(System.IO.Path)
+    {
+        public static string GetRelativePath(string relativeTo, string path)
+        {
+            string from = System.IO.Path.GetFullPath(relativeTo).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            var relative = new System.Uri(from).MakeRelativeUri(new System.Uri(System.IO.Path.GetFullPath(path)));
+            string result = System.Uri.UnescapeDataString(relative.ToString()).Replace('/', System.IO.Path.DirectorySeparatorChar);
+            return result.Length == 0 ? "." : result;
+        }
+    }
 }

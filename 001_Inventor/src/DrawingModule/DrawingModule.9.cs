@@ -81,7 +81,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     {
         ReadOnlySpan<char> span = label.AsSpan();
         int lastSpace = span.LastIndexOf(' ');
-        if (lastSpace >= 0 && int.TryParse(span[(lastSpace + 1)..], out int number))
+        if (lastSpace >= 0 && int.TryParse(span[(lastSpace + 1)..].ToString(), out int number))
         {
             return number;
         }

@@ -22,6 +22,7 @@ using DrawingModule.UI;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
 using TextBox = System.Windows.Forms.TextBox;
+using Timer = System.Windows.Forms.Timer;
 
 namespace DrawingModule.UI
 {
