@@ -5,6 +5,8 @@
  */
 using System.Xml.Serialization;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PropertyTools.Tests")]
+
 namespace DrawingModule
 {
     public class DrawingModuleConfiguration

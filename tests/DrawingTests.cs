@@ -1,0 +1,97 @@
+using System.Windows.Forms;
+using DrawingModule;
+using PropertyTools.Modules;
+using Xunit;
+
+namespace PropertyTools.Tests
+{
+    public class DrawingTests
+    {
+        /// <summary>The add-in's side of the module contract, as much as the drawing module uses.</summary>
+        private sealed class TestModuleHost : IModuleHost
+        {
+            public TestModuleHost(string configDirectory, Inventor.Application app = null)
+            {
+                ConfigDirectory = configDirectory;
+                InventorApp = app;
+            }
+
+            public string ConfigDirectory { get; }
+            public Inventor.Application InventorApp { get; }
+            public List<string> Messages { get; } = new List<string>();
+            public string GetConfigDirectory() => ConfigDirectory;
+            public string GetModuleDirectory(string moduleId) => Path.Combine(ConfigDirectory, "Modules", moduleId);
+            public void Log(string message, Exception exception = null) => Messages.Add(message + (exception == null ? "" : " " + exception.Message));
+            public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
+            public IDisposable SuppressDocumentChangeEvents() => new MemoryStream();
+        }
+
+        private static T Find<T>(Control root, string text) where T : Control =>
+            root.Controls.Cast<Control>().Select(c => c is T t && t.Text == text ? t : Find<T>(c, text)).FirstOrDefault(c => c != null);
+
+        [Fact]
+        public void Module_GivesItsRibbonButtons_AsSplitGroups()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            {
+                IPropertyToolsModule contract = module;
+                contract.Initialize(new TestModuleHost(home.Path));
+
+                var buttons = contract.GetRibbonButtons();
+
+                Assert.Equal("Drawing", contract.ModuleId);
+                var labels = buttons.SelectMany(b => b.SplitSubButtons.Count > 0 ? b.SplitSubButtons : new[] { b }).Select(b => b.Label).ToList();
+                Assert.Equal(new[] { "Extent Dimension", "Model Dimensions", "Make one drawing", "Make drawings", "Update views", "Update drawing resources" }.OrderBy(l => l), labels.OrderBy(l => l));
+                Assert.All(buttons, b => Assert.NotNull(b.SplitSubButtons.Count > 0 ? b.SplitSubButtons[0].Execute : b.Execute));
+            }
+        }
+
+        [Fact]
+        public void SettingsPage_Save_WritesDrawingConfig_AndANewPageReadsItBack()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            {
+                module.Initialize(new TestModuleHost(home.Path));
+                string configPath = Path.Combine(home.Path, "Drawing_config.xml");
+
+                using (var page = module.CreateSettingsPage())
+                {
+                    Find<CheckBox>(page, "Keep drawings open").Checked = true;
+                    Find<CheckBox>(page, "Update copied model properties on drawing document save").Checked = true;
+                    ((IModuleSettingsPage)page).Save();
+                }
+
+                Assert.True(File.Exists(configPath));
+                using (var page = module.CreateSettingsPage())
+                {
+                    Assert.True(Find<CheckBox>(page, "Keep drawings open").Checked);
+                    Assert.True(Find<CheckBox>(page, "Update copied model properties on drawing document save").Checked);
+                }
+            }
+        }
+
+        [Fact]
+        public void ConfigStore_RoundTripsMappingsAndPresets_AndAMissingFileGivesDefaults()
+        {
+            using (var home = new TestHome())
+            {
+                string path = Path.Combine(home.Path, "sub", "Drawing_config.xml");
+                Assert.Empty(DrawingConfigStore.Load(path).CategoryTemplateMappings);
+
+                var config = new DrawingModuleConfiguration { CheckViewLabelPosOnSave = true };
+                config.CategoryTemplateMappings.Add(new CategoryTemplateMapping { CategoryName = "Profiles", LayoutScaleMode = "BestFit", SheetMetalHiddenLinesRemoved = false, SheetSizeLabel = "A3" });
+                config.UpdateDrawingResourcePresets.Add(new UpdateDrawingResourcePreset { Name = "A3 frame", ApplyBorder = true, BorderDefinitionName = "Default Border" });
+                DrawingConfigStore.Save(config, path);
+
+                var loaded = DrawingConfigStore.Load(path);
+                Assert.True(loaded.CheckViewLabelPosOnSave);
+                var mapping = Assert.Single(loaded.CategoryTemplateMappings);
+                Assert.Equal(("Profiles", "BestFit", false, "A3"), (mapping.CategoryName, mapping.LayoutScaleMode, mapping.SheetMetalHiddenLinesRemoved, mapping.SheetSizeLabel));
+                Assert.Null(mapping.OrientationLabel);
+                Assert.Equal("Default Border", Assert.Single(loaded.UpdateDrawingResourcePresets).BorderDefinitionName);
+            }
+        }
+    }
+}
