@@ -14,7 +14,6 @@ namespace Inventor
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("EEE9F58F-FD0B-4862-AE21-BAE203DFE23E")]
-	[TypeIdentifier]
 	public interface DrawingCurveSegment
 	{
 		/// <summary>
@@ -25,7 +24,6 @@ namespace Inventor
 		void _VtblGap1_2();
 
 		[DispId(2130706434)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		DrawingCurve Parent { get; }
 
@@ -33,22 +31,18 @@ namespace Inventor
 		void _VtblGap2_5();
 
 		[DispId(117478146)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		Point2d StartPoint { get; }
 
 		[DispId(117478147)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		Point2d EndPoint { get; }
 
 		[DispId(117478148)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
 		object Geometry { get; }
 
 		[DispId(117478149)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		Curve2dTypeEnum GeometryType { get; }
 	}
 }

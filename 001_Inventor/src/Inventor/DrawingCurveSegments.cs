@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -13,7 +14,6 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("D05367DD-3A18-47DC-A618-7550582CEEDA")]
 	[DefaultMember("Item")]
-	[TypeIdentifier]
 	public interface DrawingCurveSegments : IEnumerable
 	{
 		[SpecialName]

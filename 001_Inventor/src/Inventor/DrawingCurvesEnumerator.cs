@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -13,7 +14,6 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("E49C9290-6D71-4C14-8B15-3595306A49D6")]
 	[DefaultMember("Item")]
-	[TypeIdentifier]
 	public interface DrawingCurvesEnumerator : IEnumerable
 	{
 		[SpecialName]

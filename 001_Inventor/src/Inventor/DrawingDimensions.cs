@@ -5,6 +5,7 @@
 using Inventor;
 using System;
 using System.Collections;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -14,14 +15,12 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("FD30DCC9-A6E8-44B1-85B0-D7D8AE1580E5")]
 	[DefaultMember("Item")]
-	[TypeIdentifier]
 	public interface DrawingDimensions : IEnumerable
 	{
 		[SpecialName]
 		void _VtblGap1_5();
 
 		[DispId(117454593)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		GeneralDimensions GeneralDimensions { get; }
 

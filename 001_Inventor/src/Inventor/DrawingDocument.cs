@@ -8,6 +8,7 @@
  */
 using Inventor;
 using System;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -17,14 +18,13 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("29F0D467-C114-11D2-B77F-0060B0F159EF")]
 	[DefaultMember("Type")]
-	[TypeIdentifier]
-	public interface DrawingDocument
+	public interface DrawingDocument : _DrawingDocument
 	{
 		/// <summary>
 		/// DispId 0 makes Type the default value member, matching the DefaultMember attribute, so a
 		/// late-bound read of the document itself yields its ObjectTypeEnum.
 		/// </summary>
-		[DispId(0)][MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] ObjectTypeEnum Type { get; }
+		[DispId(0)] new ObjectTypeEnum Type { get; }
 
 		[SpecialName]
 		void _VtblGap1_2();
@@ -33,9 +33,8 @@ namespace Inventor
 		/// Readable and writable; the name crosses as a BSTR in both directions.
 		/// </summary>
 		[DispId(50332161)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.BStr)]
-		string DisplayName { get; [param: In][param: MarshalAs(UnmanagedType.BStr)] set; }
+		new string DisplayName { get; [param: In][param: MarshalAs(UnmanagedType.BStr)] set; }
 
 		[SpecialName]
 		void _VtblGap2_14();
@@ -45,7 +44,7 @@ namespace Inventor
 		/// </summary>
 		[DispId(50332167)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-		void Close([In] bool SkipSave = false);
+		new void Close([In] bool SkipSave = false);
 
 		[SpecialName]
 		void _VtblGap3_1();
@@ -55,14 +54,12 @@ namespace Inventor
 		/// code.
 		/// </summary>
 		[DispId(50332168)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		bool Dirty { get; [param: In] set; }
 
 		[SpecialName]
 		void _VtblGap4_36();
 
 		[DispId(50332203)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		UnitsOfMeasure UnitsOfMeasure { get; }
 
@@ -85,7 +82,6 @@ namespace Inventor
 		void _VtblGap6_6();
 
 		[DispId(50332215)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		BrowserPanes BrowserPanes { get; }
 
@@ -93,7 +89,6 @@ namespace Inventor
 		void _VtblGap7_1();
 
 		[DispId(50332218)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		SelectSet SelectSet { get; }
 
@@ -105,12 +100,10 @@ namespace Inventor
 		void _VtblGap8_49();
 
 		[DispId(117440770)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		Sheet ActiveSheet { get; }
 
 		[DispId(117440771)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		Sheets Sheets { get; }
 
@@ -118,12 +111,10 @@ namespace Inventor
 		void _VtblGap9_1();
 
 		[DispId(117440774)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		BorderDefinitions BorderDefinitions { get; }
 
 		[DispId(117440775)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		TitleBlockDefinitions TitleBlockDefinitions { get; }
 
@@ -131,7 +122,6 @@ namespace Inventor
 		void _VtblGap10_3();
 
 		[DispId(117440781)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		DrawingStylesManager StylesManager { get; }
 

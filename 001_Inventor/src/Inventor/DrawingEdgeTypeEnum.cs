@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 namespace Inventor
 {
 	[Guid("418EC924-7798-484C-A479-7FB136DF88F1")]
-	[TypeIdentifier("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.DrawingEdgeTypeEnum")]
 	public enum DrawingEdgeTypeEnum
 	{
 		kThreadEdge = 82689,

@@ -4,6 +4,7 @@
  */
 using Inventor;
 using System;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -13,11 +14,9 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("1644E1D5-9BD5-11D5-8DF7-0010B541CAA8")]
 	[DefaultMember("Type")]
-	[TypeIdentifier]
 	public interface DrawingSketch
 	{
 		[DispId(0)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		ObjectTypeEnum Type { get; }
 
 		/// <summary>
@@ -27,7 +26,6 @@ namespace Inventor
 		void _VtblGap1_18();
 
 		[DispId(83890716)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		TextBoxes TextBoxes { get; }
 	}

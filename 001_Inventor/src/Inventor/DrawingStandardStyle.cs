@@ -11,7 +11,6 @@ namespace Inventor
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("55DBDB4E-BC61-4D53-84F6-86CF24267DD8")]
-	[TypeIdentifier]
 	public interface DrawingStandardStyle
 	{
 		[SpecialName]
@@ -22,7 +21,6 @@ namespace Inventor
 		/// accept whatever value the caller boxes into one.
 		/// </summary>
 		[DispId(117454108)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Struct)]
 		object PresetScales { get; [param: In][param: MarshalAs(UnmanagedType.Struct)] set; }
 	}

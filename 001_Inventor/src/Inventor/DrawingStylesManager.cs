@@ -12,7 +12,6 @@ namespace Inventor
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("1A58DFEF-0B8C-44DF-97AF-4DAC85734B04")]
-	[TypeIdentifier]
 	public interface DrawingStylesManager
 	{
 		[SpecialName]
@@ -23,7 +22,6 @@ namespace Inventor
 		/// replaced as well as read; the value crosses as an interface in both directions.
 		/// </summary>
 		[DispId(117453572)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		DrawingStandardStyle ActiveStandardStyle { get; [param: In][param: MarshalAs(UnmanagedType.Interface)] set; }
 
@@ -31,7 +29,6 @@ namespace Inventor
 		void _VtblGap2_2();
 
 		[DispId(117453575)]
-		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		Styles Styles { get; }
 	}

@@ -14,13 +14,10 @@ using System.Runtime.InteropServices;
 namespace Inventor
 {
     /// <summary>
-    /// The Guid names the host's dispatch interface, and TypeIdentifier lets the runtime treat this
-    /// declaration as equivalent to any other with the same GUID, so objects the host returns can
-    /// be cast to it.
+    /// The Guid names the host's dispatch interface; objects the host returns are cast to it.
     /// </summary>
     [ComImport, Guid("294E366C-86B9-4CF7-9CF9-10D83787D2A6")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     public interface GeneralDimensionsEnumerator : System.Collections.IEnumerable
     {
         [DispId(2130706438)]
@@ -33,7 +30,7 @@ namespace Inventor
         GeneralDimension this[[In] int Index] { [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
-    [ComImport, Guid("56B990B9-D25A-436F-A652-1D21EC739C57"), TypeIdentifier]
+    [ComImport, Guid("56B990B9-D25A-436F-A652-1D21EC739C57")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface GeometryIntent
     {
@@ -47,7 +44,7 @@ namespace Inventor
         Point2d PointOnSheet { [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(117474052)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 
-    [ComImport, TypeIdentifier, Guid("B0E8CB6F-9451-4AFC-B8D3-A157ACDCBB0F")]
+    [ComImport, Guid("B0E8CB6F-9451-4AFC-B8D3-A157ACDCBB0F")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface LinearGeneralDimension
     {
@@ -93,7 +90,7 @@ namespace Inventor
     /// Inheriting IEnumerable lets callers run foreach over the map, with the runtime fetching the
     /// host's enumerator.
     /// </summary>
-    [ComImport, TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("6BA435DD-BBD6-11D4-8DE6-0010B541CAA8")]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("6BA435DD-BBD6-11D4-8DE6-0010B541CAA8")]
     public interface NameValueMap : System.Collections.IEnumerable
     {
         /// <summary>
@@ -108,7 +105,7 @@ namespace Inventor
     /// Unlike the name map, this collection holds bare objects, and Count uses the same DispId as
     /// the dimension enumerator's Count.
     /// </summary>
-    [ComImport, DefaultMember("Item"), TypeIdentifier, Guid("6939FFDD-BA10-11D2-B779-0060B0F159EF"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, DefaultMember("Item"), Guid("6939FFDD-BA10-11D2-B779-0060B0F159EF"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ObjectCollection : System.Collections.IEnumerable
     {
         [DispId(2130706438)]

@@ -2,8 +2,7 @@
  * Declares managed interfaces that the runtime binds to COM objects of the running Inventor
  * application, so the add-on can call them as ordinary C# members. Each interface is tied to its
  * COM counterpart by its GUID and each member by its DispId, so neither can change without
- * breaking the binding; the TypeIdentifier marker lets the runtime treat these as the same types
- * as any other declaration carrying the same GUID. Control flows from a collection or manager
+ * breaking the binding. Control flows from a collection or manager
  * object to the item it returns: Documents opens or adds a document, DesignProjectManager yields
  * the active DesignProject, and a DrawingCurve hands out a Curve2dEvaluator for parameter and
  * length queries. Nothing is stored on the managed side, and every property read or method call
@@ -19,7 +18,7 @@ namespace Inventor
 	/// DrawingCurve.Evaluator2D. Array arguments cross as COM SAFEARRAYs, and because they are ref
 	/// with In and Out, the callee can hand back a different array than the one passed.
 	/// </summary>
-	[ComImport, Guid("5DF860B1-6B16-11d3-B794-0060B0F159EF"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier]
+	[ComImport, Guid("5DF860B1-6B16-11d3-B794-0060B0F159EF"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface Curve2dEvaluator
 	{
 		/// <summary>
@@ -61,7 +60,7 @@ namespace Inventor
 	/// Project settings, reached through DesignProjectManager.ActiveDesignProject. DefaultMember
 	/// names Type, so late-bound code that uses the object as a value reads its Type.
 	/// </summary>
-	[ComImport, Guid("9A14B139-7101-40B1-BD92-B3F9870DC7F0"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier, DefaultMember("Type")]
+	[ComImport, Guid("9A14B139-7101-40B1-BD92-B3F9870DC7F0"), InterfaceType(ComInterfaceType.InterfaceIsDual), DefaultMember("Type")]
 	public interface DesignProject
 	{
 		/// <summary>
@@ -98,7 +97,7 @@ namespace Inventor
 	/// Entry point for project settings. Read ActiveDesignProject to get from here to
 	/// TemplatesPath.
 	/// </summary>
-	[ComImport, Guid("4A60CB5E-1EE8-4180-A801-194704F3021E"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier, DefaultMember("Type")]
+	[ComImport, Guid("4A60CB5E-1EE8-4180-A801-194704F3021E"), InterfaceType(ComInterfaceType.InterfaceIsDual), DefaultMember("Type")]
 	public interface DesignProjectManager
 	{
 		[DispId(0)]
@@ -125,7 +124,7 @@ namespace Inventor
 	/// <summary>
 	/// Dimension style with a read/write flag for showing the break symbol.
 	/// </summary>
-	[ComImport, Guid("3697D2E9-C4C2-4FF5-A60D-F5EC68EACD27"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier]
+	[ComImport, Guid("3697D2E9-C4C2-4FF5-A60D-F5EC68EACD27"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface DimensionStyle
 	{
 		/// <summary>
@@ -147,7 +146,7 @@ namespace Inventor
 	/// <summary>
 	/// Read access to a dimension's displayed text.
 	/// </summary>
-	[ComImport, Guid("AEFA0FB8-139F-469C-8765-26AEA8C0A175"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier]
+	[ComImport, Guid("AEFA0FB8-139F-469C-8765-26AEA8C0A175"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface DimensionText
 	{
 		/// <summary>
@@ -169,8 +168,8 @@ namespace Inventor
 	/// Document interface shared by all kinds, used to activate, save and close a document and to
 	/// read its metadata. DocumentType tells which kind it is.
 	/// </summary>
-	[ComImport, Guid("70109AA1-63C1-11d2-B78B-0060B0EC020B"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier, DefaultMember("Type")]
-	public interface Document
+	[ComImport, Guid("70109AA1-63C1-11d2-B78B-0060B0EC020B"), InterfaceType(ComInterfaceType.InterfaceIsDual), DefaultMember("Type")]
+	public interface Document : _Document
 	{
 		[DispId(0)]
 		global::Inventor.ObjectTypeEnum Type
@@ -183,7 +182,7 @@ namespace Inventor
 		/// treating it as a drawing.
 		/// </summary>
 		[DispId(50332172)]
-		global::Inventor.DocumentTypeEnum DocumentType
+		new global::Inventor.DocumentTypeEnum DocumentType
 		{
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332172), PreserveSig]
 			get;
@@ -192,7 +191,7 @@ namespace Inventor
 		/// Read/write BSTR property; the get and put share one DispId.
 		/// </summary>
 		[DispId(50332161)]
-		string DisplayName
+		new string DisplayName
 		{
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332161), PreserveSig]
 			[return: MarshalAs(UnmanagedType.BStr)]
@@ -205,7 +204,7 @@ namespace Inventor
 		/// Full path of the document file, declared read/write like DisplayName.
 		/// </summary>
 		[DispId(50332162)]
-		string FullFileName
+		new string FullFileName
 		{
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332162), PreserveSig]
 			[return: MarshalAs(UnmanagedType.BStr)]
@@ -218,24 +217,24 @@ namespace Inventor
 		/// Makes this document the application's active document.
 		/// </summary>
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332166), PreserveSig]
-		void Activate();
+		new void Activate();
 		/// <summary>
 		/// SkipSave defaults to false, so a plain Close() call does not skip saving; pass true to
 		/// close without saving.
 		/// </summary>
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332167), PreserveSig]
-		void Close([In] bool SkipSave = false);
+		new void Close([In] bool SkipSave = false);
 		/// <summary>
 		/// Both arguments are required. SaveCopyAs chooses between writing a copy to FileName and
 		/// saving the document itself under that name.
 		/// </summary>
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332170), PreserveSig]
-		void SaveAs([In, MarshalAs(UnmanagedType.BStr)] string FileName, [In] bool SaveCopyAs);
+		new void SaveAs([In, MarshalAs(UnmanagedType.BStr)] string FileName, [In] bool SaveCopyAs);
 		/// <summary>
 		/// Returns the document's property sets collection as a COM interface.
 		/// </summary>
 		[DispId(50332191)]
-		global::Inventor.PropertySets PropertySets
+		new global::Inventor.PropertySets PropertySets
 		{
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332191), PreserveSig]
 			[return: MarshalAs(UnmanagedType.Interface)]
@@ -246,7 +245,7 @@ namespace Inventor
 		/// Windows Forms code has to convert it before showing it.
 		/// </summary>
 		[DispId(50332229)]
-		stdole.IPictureDisp Thumbnail
+		object Thumbnail
 		{
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332229), PreserveSig]
 			[return: MarshalAs(UnmanagedType.Interface)]
@@ -260,7 +259,7 @@ namespace Inventor
 	/// Describes a reference from one document to another: the referenced file's name, the loaded
 	/// object, and whether the reference is missing or suppressed.
 	/// </summary>
-	[ComImport, Guid("D755CFCA-9E02-4A08-AFE8-7178E818C763"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier]
+	[ComImport, Guid("D755CFCA-9E02-4A08-AFE8-7178E818C763"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface DocumentDescriptor
 	{
 		[DispId(50407938)]
@@ -309,7 +308,7 @@ namespace Inventor
 	/// Collection of open documents that can be walked with foreach, and the way to open or create
 	/// documents.
 	/// </summary>
-	[ComImport, Guid("70109AA2-63C1-11d2-B78B-0060B0EC020B"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier, DefaultMember("Item")]
+	[ComImport, Guid("70109AA2-63C1-11d2-B78B-0060B0EC020B"), InterfaceType(ComInterfaceType.InterfaceIsDual), DefaultMember("Item")]
 	public interface Documents : global::System.Collections.IEnumerable
 	{
 		/// <summary>
@@ -342,7 +341,7 @@ namespace Inventor
 	/// <summary>
 	/// Parts-list row on a drawing, linked to its underlying BOMRow.
 	/// </summary>
-	[ComImport, Guid("3538A9B3-0A9F-4B3E-9FC9-3272AB0D7C2B"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier, DefaultMember("Item")]
+	[ComImport, Guid("3538A9B3-0A9F-4B3E-9FC9-3272AB0D7C2B"), InterfaceType(ComInterfaceType.InterfaceIsDual), DefaultMember("Item")]
 	public interface DrawingBOMRow : global::System.Collections.IEnumerable
 	{
 		/// <summary>
@@ -363,7 +362,7 @@ namespace Inventor
 	/// A curve in a drawing view. It leads to its view, its source model geometry, a 2D evaluator,
 	/// its segments and its classification.
 	/// </summary>
-	[ComImport, Guid("1C98EA42-27FC-4BFA-84E4-D29C7A11F889"), InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier]
+	[ComImport, Guid("1C98EA42-27FC-4BFA-84E4-D29C7A11F889"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface DrawingCurve
 	{
 		/// <summary>

@@ -12,7 +12,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("A94DCF5E-90E9-4F60-BB55-F65B4618ECD5")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   public interface ObjectsEnumerator : IEnumerable
   {

@@ -9,7 +9,6 @@ namespace Inventor
   /// <remarks>
   /// <para>The <b>PageOrientationTypeEnum</b> enumerator specifies the page orientation.</para>
   ///      </remarks>
-  [TypeIdentifier("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.PageOrientationTypeEnum")]
   [GeneratedCode("tlbimp", "17.8.37221.0")]
   [CompilerGenerated]
   [Guid("D88801EB-263B-11D4-B7A8-0060B0F159EF")]

@@ -12,7 +12,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("DA33F1A3-7C3F-11D3-B794-0060B0F159EF")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   public interface PartComponentDefinition
   {

@@ -24,16 +24,15 @@ namespace Inventor
   [DefaultMember("Type")]
   [Guid("29F0D463-C114-11D2-B77F-0060B0F159EF")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
-  public interface PartDocument
+  public interface PartDocument : Document
   {
     /// <summary>
     /// Type sits at DispId 0 and is named as the default member, so a late-bound read of the
     /// document's default value returns this enum value rather than a name or path.
     /// </summary>
     [DispId(0)]
-    ObjectTypeEnum Type { [DispId(0), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; }
+    new ObjectTypeEnum Type { [DispId(0), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; }
 
     /// <summary>
     /// Placeholder that reserves thirteen slots of the COM interface layout before FullFileName. It
@@ -47,7 +46,7 @@ namespace Inventor
     /// <para>The <b>FullFileName</b> property returns the full file name (including path) for the document. Using <b>FullFileName</b> to set a document's file name is functionally equivalent to calling <b>SaveAs</b>.<b>  </b>Using <b>FullFileName</b> to set a document's file name will fail if a file exists at the specified location.</para>
     /// </remarks>
     [DispId(50332162)]
-    string FullFileName {
+    new string FullFileName {
       // The value arrives as a BStr converted to a managed string. It includes the folder path, so
       // code that needs only the file name or the extension must split it off.
       [DispId(50332162), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)] get;
@@ -68,7 +67,7 @@ namespace Inventor
     /// <para>This gives you access to the custom properties you can add to parts, drawings, and assembly files.</para>
     /// </remarks>
     [DispId(50332191)]
-    PropertySets PropertySets { [DispId(50332191), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    new PropertySets PropertySets { [DispId(50332191), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
 
     /// <summary>
     /// Placeholder that reserves five slots of the COM interface layout before SubType. It is not a

@@ -16,7 +16,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("A907AE91-A78F-11D5-8DF8-0010B541CAA8")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   [DefaultMember("Value")]
   public interface PartsListCell

@@ -15,7 +15,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("A907AE8B-A78F-11D5-8DF8-0010B541CAA8")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   public interface PartsListColumn
   {

@@ -12,7 +12,6 @@ namespace Inventor
   [GeneratedCode("tlbimp", "17.8.37221.0")]
   [CompilerGenerated]
   [Guid("AC28C669-4A1F-46E9-88C9-99E2ED080D9B")]
-  [TypeIdentifier("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.PartsListLevelEnum")]
   public enum PartsListLevelEnum
   {
     /// <summary>Reports on the first level components of the assembly document, including any subassemblies.</summary>

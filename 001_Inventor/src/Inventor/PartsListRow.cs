@@ -17,7 +17,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("A907AE8F-A78F-11D5-8DF8-0010B541CAA8")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   public interface PartsListRow
     : IEnumerable

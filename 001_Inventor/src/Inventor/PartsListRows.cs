@@ -16,7 +16,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("A907AE8D-A78F-11D5-8DF8-0010B541CAA8")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   [DefaultMember("Item")]
   public interface PartsListRows : IEnumerable
@@ -36,6 +35,6 @@ namespace Inventor
     [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
     [DispId(-4)]
     [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
-    IEnumerator GetEnumerator();
+    new IEnumerator GetEnumerator();
   }
 }

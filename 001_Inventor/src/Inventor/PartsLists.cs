@@ -18,7 +18,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("A907AE85-A78F-11D5-8DF8-0010B541CAA8")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   public interface PartsLists : IEnumerable
   {
@@ -46,7 +45,7 @@ namespace Inventor
     [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
     [DispId(-4)]
     [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
-    IEnumerator GetEnumerator();
+    new IEnumerator GetEnumerator();
 
     /// <summary>Adds a Parts List to a drawing.</summary>
     /// <remarks>

@@ -13,7 +13,6 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("CB69F172-558E-11D3-B793-0060B0F159EF")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   [DefaultMember("GetPointData")]
   public interface Point

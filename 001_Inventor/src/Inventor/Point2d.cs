@@ -18,7 +18,6 @@ namespace Inventor
   [DefaultMember("GetPointData")]
   [Guid("CB69F173-558E-11D3-B793-0060B0F159EF")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
   public interface Point2d
   {

@@ -12,7 +12,6 @@ namespace Inventor
     /// </summary>
     [InterfaceType((short)2)]
     [Guid("0562B816-F05F-4293-AF39-D2F640E42740")]
-    [TypeIdentifier]
     [ComImport]
     public interface SheetMetalComponentDefinition {
         /// <summary>

@@ -12,7 +12,6 @@ namespace Inventor
     /// </summary>
     [InterfaceType((short)2)]
     [Guid("206B59AF-22A6-11D4-B7A8-0060B0F159EF")]
-    [TypeIdentifier]
     [ComImport]
     public interface Sheets : System.Collections.IEnumerable {
         /// <summary>
@@ -49,6 +48,6 @@ namespace Inventor
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         [DispId(-4)]
         [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
-        System.Collections.IEnumerator GetEnumerator();
+        new System.Collections.IEnumerator GetEnumerator();
     }
 }

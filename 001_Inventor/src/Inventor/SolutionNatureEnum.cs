@@ -10,7 +10,6 @@ namespace Inventor
     /// Specifies the nature of the solution number for a solver problem.
     /// </summary>
     [Guid("5DF86046-6B16-11D3-B794-0060B0F159EF")]
-    [TypeIdentifier("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.SolutionNatureEnum")]
     public enum SolutionNatureEnum {
         kUnknownSolutionNature = 0,
         kUniqueSolution = 1,

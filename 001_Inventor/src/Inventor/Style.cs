@@ -12,7 +12,6 @@ namespace Inventor
     /// </summary>
     [InterfaceType((short)2)]
     [Guid("A5AFB9DC-4066-4800-A459-E4A7E4E433B6")]
-    [TypeIdentifier]
     [ComImport]
     public interface Style {
         /// <summary>

@@ -14,7 +14,6 @@ namespace Inventor
     [InterfaceType((short)2)]
     [DefaultMember("Item")]
     [Guid("3CF51EB9-B426-482F-98B0-8CE17BDCDEED")]
-    [TypeIdentifier]
     [ComImport]
     public interface Styles : System.Collections.IEnumerable {
         /// <summary>
@@ -29,6 +28,6 @@ namespace Inventor
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         [DispId(-4)]
         [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
-        System.Collections.IEnumerator GetEnumerator();
+        new System.Collections.IEnumerator GetEnumerator();
     }
 }

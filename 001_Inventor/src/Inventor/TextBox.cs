@@ -12,7 +12,6 @@ namespace Inventor
     /// </summary>
     [InterfaceType((short)2)]
     [Guid("A907AE99-A78F-11D5-8DF8-0010B541CAA8")]
-    [TypeIdentifier]
     [ComImport]
     public interface TextBox {
         /// <summary>

@@ -14,7 +14,6 @@ namespace Inventor
     [InterfaceType((short)2)]
     [DefaultMember("Item")]
     [Guid("A907AE97-A78F-11D5-8DF8-0010B541CAA8")]
-    [TypeIdentifier]
     [ComImport]
     public interface TextBoxes : System.Collections.IEnumerable {
         /// <summary>
@@ -29,6 +28,6 @@ namespace Inventor
         [DispId(-4)]
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
-        System.Collections.IEnumerator GetEnumerator();
+        new System.Collections.IEnumerator GetEnumerator();
     }
 }

@@ -15,7 +15,6 @@ namespace Inventor
     /// </summary>
     [InterfaceType((short)2)]
     [Guid("A907AEB9-A78F-11D5-8DF8-0010B541CAA8")]
-    [TypeIdentifier]
     [ComImport]
     public interface TitleBlock {
         /// <summary>

@@ -4,8 +4,6 @@
  * arrives through IDispatch and is matched by its DispId value and parameter list, not by the
  * method name. Every member hands a handling code back through an out parameter, and all but a few
  * also get a host object and a timing value. Context always arrives as a NameValueMap.
- * Type-equivalence attributes on the interface and the delegates let the runtime treat them as the
- * same types as any other declaration with the same identity.
  */
 namespace Inventor
 {
@@ -16,14 +14,11 @@ namespace Inventor
     /// ComImport marks the interface as defined by COM rather than implemented in managed code.
     /// InterfaceIsIDispatch makes every call go through IDispatch::Invoke, so the DispIdAttribute
     /// on each member is what selects it. Members therefore need not be declared in DispId order,
-    /// and the values below are not sorted. TypeIdentifierAttribute with no arguments takes its
-    /// equivalence identity from the GuidAttribute, so changing that GUID cuts the link to the
-    /// host's interface.
+    /// and the values below are not sorted. Changing the GUID cuts the link to the host's interface.
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.GuidAttribute("CD4C47ED-C403-4F42-B3BF-0A90F3E89D81")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface ApplicationEventsSink
     {
         
@@ -331,26 +326,20 @@ namespace Inventor
     }
     
     /// <summary>
-    /// For a delegate, TypeIdentifierAttribute takes an explicit scope GUID and a full type name,
-    /// and equivalence is decided by those two strings. Renaming the delegate without updating the
-    /// identifier string, or the reverse, breaks the match. The parameter list copies
+    /// The parameter list copies
     /// OnActivateDocument, including the out HandlingCode, which every handler must assign.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.ApplicationEventsSink_OnActivateDocumentEventHandler")]
     public delegate void ApplicationEventsSink_OnActivateDocumentEventHandler([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] _Document DocumentObject, [System.Runtime.InteropServices.InAttribute()] EventTimingEnum BeforeOrAfter, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] NameValueMap Context, out HandlingCodeEnum HandlingCode);
     
     /// <summary>
-    /// Same scope GUID as the other delegates, with its own identifier string. The signature copies
+    /// The signature copies
     /// OnApplicationOptionChange: timing, context and the out handling code, with no host object.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.ApplicationEventsSink_OnApplicationOptionChangeEventHandler")]
     public delegate void ApplicationEventsSink_OnApplicationOptionChangeEventHandler([System.Runtime.InteropServices.InAttribute()] EventTimingEnum BeforeOrAfter, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] NameValueMap Context, out HandlingCodeEnum HandlingCode);
     
     /// <summary>
-    /// Matches OnNewDocument parameter for parameter, and shares the scope GUID that the other
-    /// three delegates carry.
+    /// Matches OnNewDocument parameter for parameter.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.ApplicationEventsSink_OnNewDocumentEventHandler")]
     public delegate void ApplicationEventsSink_OnNewDocumentEventHandler([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] _Document DocumentObject, [System.Runtime.InteropServices.InAttribute()] EventTimingEnum BeforeOrAfter, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] NameValueMap Context, out HandlingCodeEnum HandlingCode);
     
     /// <summary>
@@ -358,6 +347,5 @@ namespace Inventor
     /// same order, with FullDocumentName marshaled as a BSTR, so a method bound to it receives the
     /// same values the interface member gets.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("D98A091D-3A0F-4C3E-B36E-61F62068D488", "Inventor.ApplicationEventsSink_OnOpenDocumentEventHandler")]
     public delegate void ApplicationEventsSink_OnOpenDocumentEventHandler([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] _Document DocumentObject, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string FullDocumentName, [System.Runtime.InteropServices.InAttribute()] EventTimingEnum BeforeOrAfter, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] NameValueMap Context, out HandlingCodeEnum HandlingCode);
 }

@@ -1,0 +1,118 @@
+// Declares the host's API (namespace Inventor), which the project does not own: the application,
+// the documents and their property sets, with only the members the project calls.
+using System.Runtime.InteropServices;
+
+namespace Inventor
+{
+    public interface Application
+    {
+        bool SilentOperation { get; set; }
+        Document ActiveDocument { get; }
+        CommandManager CommandManager { get; }
+        DesignProjectManager DesignProjectManager { get; }
+        Documents Documents { get; }
+        FileOptions FileOptions { get; }
+        TransactionManager TransactionManager { get; }
+        TransientGeometry TransientGeometry { get; }
+        TransientObjects TransientObjects { get; }
+        string StatusBarText { get; set; }
+        IntPtr MainFrameHWND { get; }
+    }
+
+    public interface _Document
+    {
+        DocumentTypeEnum DocumentType { get; }
+        PropertySets PropertySets { get; }
+        string DisplayName { get; set; }
+        string FullFileName { get; set; }
+        void Activate();
+        void Close(bool SkipSave = false);
+        void SaveAs(string FileName, bool SaveCopyAs);
+    }
+
+    public interface _DrawingDocument : Document
+    {
+        Application Parent { get; }
+    }
+
+    public interface PropertySets : System.Collections.IEnumerable
+    {
+        PropertySet this[object Index] { get; }
+    }
+
+    public interface PropertySet : System.Collections.IEnumerable
+    {
+        string Name { get; }
+        Property this[object Index] { get; }
+    }
+
+    public interface Property
+    {
+        string Name { get; }
+        object Value { get; set; }
+    }
+
+    public interface FileOptions
+    {
+        string TemplatesPath { get; }
+    }
+
+    public interface TransactionManager
+    {
+        Transaction StartTransaction(_Document Document, string DisplayName);
+    }
+
+    public interface Transaction
+    {
+        void End();
+        void Abort();
+    }
+
+    public interface TransientGeometry
+    {
+        Point CreatePoint(double XCoord = 0, double YCoord = 0, double ZCoord = 0);
+        Point2d CreatePoint2d(double XCoord = 0, double YCoord = 0);
+    }
+
+    public interface TransientObjects
+    {
+        NameValueMap CreateNameValueMap();
+        ObjectCollection CreateObjectCollection([Optional] object ObjectCollection);
+    }
+
+    public interface CommandManager
+    {
+        ControlDefinitions ControlDefinitions { get; }
+        object Pick(SelectionFilterEnum Filter, string Prompt);
+        void StopActiveCommand();
+    }
+
+    public interface ControlDefinitions
+    {
+        ControlDefinition this[object Index] { get; }
+    }
+
+    public interface ControlDefinition
+    {
+        bool Enabled { get; set; }
+        void Execute2(bool Synchronous);
+    }
+
+    public enum DocumentTypeEnum
+    {
+        kPartDocumentObject,
+        kAssemblyDocumentObject,
+        kDrawingDocumentObject,
+        kPresentationDocumentObject,
+    }
+
+    public enum ObjectTypeEnum
+    {
+        kSheetMetalComponentDefinitionObject,
+    }
+
+    public enum SelectionFilterEnum
+    {
+        kDrawingViewFilter,
+    }
+}
