@@ -41,4 +41,24 @@ internal static class NetFrameworkPolyfills
         // net48's folder dialog has no separate title; the description is shown either way.
         public bool UseDescriptionForTitle { get => false; set { } }
     }
+
+    extension(string text)
+    {
+        public string Replace(string oldValue, string newValue, System.StringComparison comparisonType)
+        {
+            if (oldValue is null) throw new System.ArgumentNullException(nameof(oldValue));
+            if (oldValue.Length == 0) throw new System.ArgumentException("The value cannot be empty.", nameof(oldValue));
+            var result = new System.Text.StringBuilder();
+            int start = 0, index;
+            while ((index = text.IndexOf(oldValue, start, comparisonType)) >= 0)
+            {
+                result.Append(text, start, index - start).Append(newValue);
+                start = index + oldValue.Length;
+            }
+            return result.Append(text, start, text.Length - start).ToString();
+        }
+
+        public string[] Split(char separator, int count, System.StringSplitOptions options) =>
+            text.Split(new[] { separator }, count, options);
+    }
 }

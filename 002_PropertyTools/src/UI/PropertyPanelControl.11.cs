@@ -11,7 +11,6 @@
 using System;
 using System.Linq;
 using PropertyTools.Utilities;
-using PropertyTools.Utilities.CodeGen;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -274,7 +273,7 @@ namespace PropertyTools.UI
                         row.EditorHost.Padding = new Padding(1, 1, 1, 2);
                         // Re-evaluates the type conflict marker with no pending typed value, so it
                         // reflects only the stored value under the new colours.
-                        UpdateTypeConflictIndicator(row, lastTypedValue: null);
+                        UpdateTypeConflictIndicator(row, overrideTextValue: null);
                     }
                     else if (row.TreeDropDown != null)
                     {
@@ -411,7 +410,7 @@ namespace PropertyTools.UI
             button.Padding = Padding.Empty;
             button.Left = 0;
             button.Top = expanded ? 5 : 2;
-            RefreshGroupButtonImage(button, expanded, forceUpdate: false);
+            RefreshGroupButtonImage(button, expanded, hovered: false);
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PropertyTools.Configuration;
 
 namespace PropertyTools.UI;
 

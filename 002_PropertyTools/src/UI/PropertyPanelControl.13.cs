@@ -9,8 +9,9 @@
  * controls and layout values of each configured property and group, and ApplyShortcutTextBox turns
  * Enter and Escape into events before the base TextBox sees them.
  */
+using System.Drawing;
+using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 namespace PropertyTools.UI;
 internal sealed partial class PropertyPanelControl : UserControl
@@ -477,7 +478,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             {
                 // Forward to TreeView for built-in expand/collapse
                 m_treeView.Focus();
-                var msg = Message.Create(m_treeView.Handle, 0x100 /* WM_KEYDOWN */, e.KeyValue, IntPtr.Zero);
+                var msg = Message.Create(m_treeView.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)e.KeyValue, IntPtr.Zero);
                 m_treeView.PreProcessMessage(ref msg);
                 e.Handled = true;
                 e.SuppressKeyPress = true;

@@ -12,94 +12,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using PropertyTools.Configuration;
-using PropertyTools.PartProperties;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI
 {
     internal sealed partial class PropertyPanelControl : UserControl
     {
-        /// <summary>
-        /// Preview size used when ShowPreview is set to true; false stores 0, and any positive size
-        /// reads back as ShowPreview being true.
-        /// </summary>
-        private const int PreviewSizeLarge = 200;
-
-        /// <summary>
-        /// FilterComboItems returns at once while this is set, so a call that arrives during its
-        /// own item and text rewrite does nothing.
-        /// </summary>
-        private bool m_isFiltering;
-
-        /// <summary>
-        /// While loading, FilterComboItems also skips filtering, so filling editors with stored
-        /// values does not narrow their lists.
-        /// </summary>
-        private bool m_isLoading;
-        /// <summary>
-        /// Set only when the user commits a non-category item in a configured combo.
-        /// </summary>
-        private bool m_hasUserEditedValues;
-
-        private bool m_applyPropertiesAutomatically;
-        private bool m_allowScrollWheelInLists;
-        private MandatoryRelaxMode m_relaxMandatoryOnSingleComponent;
-
-        /// <summary>
-        /// Time of the last type-to-find key; HandleComboKeyPress clears the buffer when more than
-        /// 1.5 seconds have passed since then.
-        /// </summary>
-        private DateTime m_testListFilterUpdatedUtc;
-
-        private ToolStripMenuItem m_showDocumentCategoryMenuItem;
-        private ToolStripMenuItem m_hideScrollbarMenuItem;
-        private ToolStripMenuItem m_applyPropertiesAutomaticallyMenuItem;
-        private ToolStripMenuItem m_allowScrollWheelInListsMenuItem;
-        private ToolStripMenuItem m_useScopePillMenuItem;
-        private ToolStripMenuItem m_useCategoryColorsForScopePillMenuItem;
-        private Panel m_contentPanel;
-
-        private bool m_showDocumentCategory;
-
-        /// <summary>
-        /// Null means the user never set a label column width, which PersistedLabelColumnWidth
-        /// reports as 0.
-        /// </summary>
-        private int? m_userLabelColumnWidth;
-
-        /// <summary>
-        /// Tri-state cache: null makes IsAutoSizeActiveForCurrentDocument call AutoSizeProbe each
-        /// time, while a value is returned directly for the current pass.
-        /// </summary>
-        private bool? m_autoSizeProbeForPass;
-        /// <summary>
-        /// Keyed by combo instance; each entry keeps the inputs and result of the last width
-        /// computation so UpdateComboDropDownWidth can skip measuring text.
-        /// </summary>
-        private readonly Dictionary<ComboBox, ComboDropDownWidthCache> m_comboDropDownWidthCache =
-            new Dictionary<ComboBox, ComboDropDownWidthCache>();
-
-        private bool m_allowEditingReadOnlyFiles;
-        private bool m_useScopePill;
-        private bool m_useCategoryColorsForScopePill;
-        private MandatoryRelaxMode m_relaxMandatoryOnMultiSelect;
-        private bool m_hideScrollbar;
-        /// <summary>
-        /// One type-to-find buffer shared by every configured combo, so keys typed into a second
-        /// combo within 1.5 seconds extend the same text.
-        /// </summary>
-        private string m_testListFilter;
-        private PanelColors m_currentColors;
-        /// <summary>
-        /// Searched by reference to find the row that owns a given combo.
-        /// </summary>
-        private List<ConfiguredPropertyRow> m_configuredPropertyRows = new List<ConfiguredPropertyRow>();
-        /// <summary>
-        /// Zero means the preview is hidden.
-        /// </summary>
-        private int m_previewSize;
-
         public event EventHandler ApplyRequested;
         public event EventHandler LabelColumnWidthChanged;
         public event EventHandler ScopeChanged;
@@ -993,17 +911,6 @@ namespace PropertyTools.UI
         {
             return GetAttentionForegroundColor();
         }
-
-        /// <summary>
-        /// Combos currently painted with not-in-list colors; RemoveNotInListStylingCombo restores
-        /// only the combos in this set.
-        /// </summary>
-        private readonly HashSet<ComboBox> m_notInListCombos = new HashSet<ComboBox>();
-        private static readonly Color s_notInListForeColor = Color.FromArgb(184, 24, 36);
-        private static readonly Color s_notInListBackColor = Color.FromArgb(255, 248, 218);
-        private static readonly Font s_notInListFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
-        private static readonly Color s_attentionBackColorDark = Color.FromArgb(70, 58, 28);
-        private static readonly Color s_attentionForeColorDark = Color.FromArgb(255, 196, 120);
 
         /// <summary>
         /// True when a list-only property holds a value outside its allowed list. Expression edit

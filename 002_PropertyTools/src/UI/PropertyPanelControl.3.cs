@@ -13,7 +13,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PropertyTools.Utilities;
-using PropertyTools.Configuration;
 
 namespace PropertyTools.UI;
 
@@ -43,14 +42,6 @@ internal sealed partial class PropertyPanelControl : UserControl
     /// </summary>
     [DllImport("user32.dll", EntryPoint = "RedrawWindow")]
     private static extern bool RedrawWindow(IntPtr hWnd, IntPtr lprcUpdate, IntPtr hrgnUpdate, uint flags);
-
-    /// <summary>
-    /// Items that SetValues reloads into the test list combo box through ResetComboItems on every
-    /// call, before clearing its text.
-    /// </summary>
-    private static readonly string[] s_testListOptions;
-
-    private static readonly string[] s_testComboOptions;
 
     /// <summary>
     /// Holds one entry per combo box, so drop-down widths are kept separately for each editor.
@@ -272,7 +263,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             ClearMandatoryAccents();
             // The scope changes without notification, so loading does not behave like a user
             // choosing a scope.
-            SetSelectedScope(values.Scope, notifyChanged: false);
+            SetSelectedScope(values.Scope, raiseEvent: false);
             if (string.IsNullOrWhiteSpace(values.TargetFileName))
             {
                 m_targetFileBaseName = "(Not available)";
@@ -281,8 +272,8 @@ internal sealed partial class PropertyPanelControl : UserControl
             }
             else if (values.ModelState.Scope != ModelStateScopeType.SameAsStored)
             {
-                m_targetFileMsSuffix = values.Scope == PropertyEditScope.SelectedComponent ? " (All MS)" : " (MS)";
-                m_targetFileMsSuffixLong = values.Scope == PropertyEditScope.SelectedComponent ? " (All Model States)" : " (Model State)";
+                m_targetFileMsSuffix = values.Scope == PropertyEditScope.SelectedComponentOccurrence ? " (All MS)" : " (MS)";
+                m_targetFileMsSuffixLong = values.Scope == PropertyEditScope.SelectedComponentOccurrence ? " (All Model States)" : " (Model State)";
                 m_targetFileBaseName = values.TargetFileName.EndsWith(m_targetFileMsSuffix, StringComparison.Ordinal)
                     ? values.TargetFileName[..^m_targetFileMsSuffix.Length]
                     : values.TargetFileName;
@@ -317,8 +308,8 @@ internal sealed partial class PropertyPanelControl : UserControl
             {
                 m_descriptionTextBox.Text = description;
             }
-            SetComboText(m_testListComboBox, string.Empty, preserveState: true);
-            SetComboText(m_testComboComboBox, string.Empty, preserveState: true);
+            SetComboText(m_testListComboBox, string.Empty);
+            SetComboText(m_testComboComboBox, string.Empty);
             if (m_testBoolCheckBox.Checked)
             {
                 m_testBoolCheckBox.Checked = false;

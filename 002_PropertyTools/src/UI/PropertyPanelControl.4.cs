@@ -34,7 +34,7 @@ namespace PropertyTools.UI
 
             // A Windows Forms Timer starts out disabled, so no Tick fires until something calls
             // Start or sets Enabled; once running it ticks every 180 ms on the UI thread.
-            m_layoutRefreshTimer = new Timer
+            m_layoutRefreshTimer = new System.Windows.Forms.Timer
             {
                 Interval = 180
             };

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI

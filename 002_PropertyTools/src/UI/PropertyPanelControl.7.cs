@@ -7,16 +7,13 @@
  * painting. Right-clicking an editable label puts that row alone into expression edit mode and
  * opens one modeless picker whose callback splices "<Name>" tokens into the row's editor.
  */
+using System.Drawing;
+using System.Windows.Forms;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Text.Json;
-using Inventor;
-using PropertyTools.Configuration;
-using PropertyTools.Persistence;
-using PropertyTools.Styling;
 using PropertyTools.Utilities;
 using IOPath = System.IO.Path;
 using IOFile = System.IO.File;
@@ -595,7 +592,7 @@ namespace PropertyTools.UI
             if (sender is Label lbl)
             {
                 m_hoveredPropertyLabels.Add(lbl);
-                ApplyLabelTheme(lbl, m_currentColors, m_propertyLabelReadOnlyStates.TryGetValue(lbl, out bool isReadOnly) && isReadOnly, isHovered: true);
+                ApplyLabelTheme(lbl, m_currentColors, m_propertyLabelReadOnlyStates.TryGetValue(lbl, out bool isReadOnly) && isReadOnly, hovered: true);
                 lbl.Refresh();
             }
         }
@@ -683,7 +680,7 @@ namespace PropertyTools.UI
             if (sender is Label lbl)
             {
                 m_hoveredPropertyLabels.Remove(lbl);
-                ApplyLabelTheme(lbl, m_currentColors, m_propertyLabelReadOnlyStates.TryGetValue(lbl, out bool isReadOnly) && isReadOnly, isHovered: false);
+                ApplyLabelTheme(lbl, m_currentColors, m_propertyLabelReadOnlyStates.TryGetValue(lbl, out bool isReadOnly) && isReadOnly, hovered: false);
                 lbl.Refresh();
             }
         }
@@ -764,6 +761,17 @@ namespace PropertyTools.UI
             contextMenu.Items.Add(menuItem);
             contextMenu.Closed += (_, __) => EndApplyShortcutSuspension();
             contextMenu.Show(label, location);
+        }
+
+        /// <summary>
+        /// Nesting count of apply-shortcut suspensions; ending one never takes it below zero.
+        /// </summary>
+        private int m_applyShortcutSuspendCount;
+
+        private void EndApplyShortcutSuspension()
+        {
+            if (m_applyShortcutSuspendCount > 0)
+                m_applyShortcutSuspendCount--;
         }
 
         /// <summary>
@@ -1137,7 +1145,7 @@ namespace PropertyTools.UI
             if (TryGetConfiguredPropertyRow(sender as Control, out ConfiguredPropertyRow? row))
             {
                 row.ExpressionIndicatorHovered = true;
-                ApplyExpressionIndicatorTheme(row.ExpressionIndicator, row.Property!.IsReadOnly, isHovered: true);
+                ApplyExpressionIndicatorTheme(row.ExpressionIndicator, row.Property!.IsReadOnly, hovered: true);
             }
         }
 
@@ -1149,7 +1157,7 @@ namespace PropertyTools.UI
             if (TryGetConfiguredPropertyRow(sender as Control, out ConfiguredPropertyRow? row))
             {
                 row.ExpressionIndicatorHovered = false;
-                ApplyExpressionIndicatorTheme(row.ExpressionIndicator, row.Property!.IsReadOnly, isHovered: false);
+                ApplyExpressionIndicatorTheme(row.ExpressionIndicator, row.Property!.IsReadOnly, hovered: false);
             }
         }
     }

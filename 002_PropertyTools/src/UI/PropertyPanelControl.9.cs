@@ -15,7 +15,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Inventor;
-using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI

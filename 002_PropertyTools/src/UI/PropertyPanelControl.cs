@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI
@@ -55,71 +54,45 @@ namespace PropertyTools.UI
         private const char TooltipBoldLineMarker = '\u0002';
 
         private bool m_isFiltering;
-        /// <summary>
-        /// While set, MaterialLibraryComboBox_SelectedIndexChanged returns at once, so selection
-        /// changes made during loading neither repopulate material lists nor report edits.
-        /// </summary>
-        private bool m_isLoading;
-        private bool m_hasUserEditedValues;
         private bool m_isResizingLabelColumn;
         private bool m_isUpdateButtonHovered;
         private bool m_isMenuButtonHovered;
-        private bool m_canApply;
         private bool m_applyPropertiesAutomatically;
         private bool m_allowScrollWheelInLists;
-        private PropertyEditScope m_selectedScope;
         private bool m_syncingScopeControls;
         private MandatoryRelaxMode m_relaxMandatoryOnSingleComponent;
         private bool m_isRefreshingLinkedLists;
         private bool m_layoutRefreshPending;
         private bool m_mandatoryAccentActive;
-        private int m_panelUpdateSuspendCount;
         private int m_labelResizeStartScreenX;
         private int m_labelResizeStartWidth;
-        private EnterKeyboardHook m_enterKeyboardHook;
-        private Timer m_layoutRefreshTimer;
         private DateTime m_testListFilterUpdatedUtc;
         private Panel m_headerPanel;
         private Label m_headerLabel;
         private Panel m_headerAccentPanel;
         private Panel m_toolPanel;
-        private Bitmap m_updateButtonSourceImage;
-        private Bitmap m_menuButtonSourceImage;
         private Button m_updateButton;
         private Button m_menuButton;
         private ThemedSegmentedToggle m_scopeToggle;
         private RadioButton m_activeDocumentRadioButton;
         private RadioButton m_selectedComponentRadioButton;
-        private Label m_targetFileLabel;
         private Label m_authorLabel;
-        private ApplyShortcutTextBox m_authorTextBox;
         private Panel m_authorEditorPanel;
         private Label m_descriptionLabel;
-        private ApplyShortcutTextBox m_descriptionTextBox;
         private Panel m_descriptionEditorPanel;
         private Label[] m_propertyLabels;
-        private TableLayoutPanel m_propertyTable;
-        private Panel m_propertyTableHost;
         private Label m_testBoolLabel;
-        private ThemedCheckBox m_testBoolCheckBox;
         private Label m_testComboLabel;
-        private ApplyShortcutComboBox m_testComboComboBox;
         private Panel m_testComboEditorPanel;
         private Label m_testListLabel;
-        private ApplyShortcutComboBox m_testListComboBox;
         private Panel m_testListEditorPanel;
-        private Panel m_massEditorPanel;
-        private Label m_massValueLabel;
-        private Button m_updateMassButton;
         private Label m_thumbnailLabel;
         private Label m_documentCategoryLabel;
-        private Panel m_actionPanel;
         private Button m_group1ToggleButton;
         private Button m_group2ToggleButton;
         private Label m_group1HeaderLabel;
         private Label m_group2HeaderLabel;
         private ContextMenuStrip m_menuContextMenu;
-        private ContextMenuStrip m_thumbnailContextMenu;
         private ToolStripMenuItem m_previewLargeMenuItem;
         private ToolStripMenuItem m_previewMediumMenuItem;
         private ToolStripMenuItem m_previewSmallMenuItem;
@@ -138,30 +111,15 @@ namespace PropertyTools.UI
         private ToolStripMenuItem m_propertiesPasteMenuItem;
         private ToolStripMenuItem m_openIPropertiesMenuItem;
         private ContextMenuStrip m_targetFileContextMenu;
-        private ToolTip m_toolTip;
-        private Bitmap m_groupExpandedSourceImage;
-        private Bitmap m_groupCollapsedSourceImage;
         private Panel m_separator;
         private Panel m_labelResizeHandle;
         private Panel m_bottomPanel;
-        private Panel m_contentPanel;
-        private Panel m_noDocumentPanel;
         private Label m_noDocumentLabel;
-        private Label m_massLabel;
         private Button m_applyButton;
         private Panel m_previewContainer;
-        private PictureBox m_previewPictureBox;
         private Panel m_previewSpacer;
         private bool m_showDocumentCategory;
-        private IReadOnlyList<string> m_multiSelectFileNames;
-        private string m_multiSelectMassTooltip;
-        private bool m_isMultiSelectLabel;
-        private Font m_targetFileSuffixFont;
-        private Font m_targetFileSuffixRegularFont;
-        private int? m_userLabelColumnWidth;
         private Font m_applyButtonPendingFont;
-        private Bitmap m_applyButtonSourceImage;
-        private Bitmap m_expressionIndicatorSourceImage;
         private Bitmap m_notInListSourceImage;
         private Bitmap m_typeConflictSourceImage;
         private Bitmap m_mandatorySourceImage;
@@ -172,25 +130,11 @@ namespace PropertyTools.UI
         /// Win32 constants: WM_SETREDRAW turns painting of a window off or on, and the RDW_ flags
         /// tell RedrawWindow to invalidate, erase, include child windows and repaint at once.
         /// </summary>
-        private const int WM_SETREDRAW = 0x000B;
-        private const int WS_EX_COMPOSITED = 0x02000000;
         private const uint RDW_INVALIDATE = 0x0001;
         private const uint RDW_ERASE = 0x0004;
         private const uint RDW_ALLCHILDREN = 0x0080;
         private const uint RDW_UPDATENOW = 0x0100;
 
-        /// <summary>
-        /// The wParam is declared bool, which fits WM_SETREDRAW, where true enables and false
-        /// disables redrawing.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern int SendMessage(nint hWnd, int wMsg, bool wParam, int lParam);
-
-        /// <summary>
-        /// Zero rectangle and region handles make RedrawWindow cover the whole window.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "RedrawWindow")]
-        private static extern bool RedrawWindow(nint hWnd, nint lprcUpdate, nint hrgnUpdate, uint flags);
 
         /// <summary>
         /// Rebuilds the material list of the row that owns the changed library combo, restores the
