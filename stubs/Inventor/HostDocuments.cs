@@ -17,6 +17,7 @@ namespace Inventor
         TransientObjects TransientObjects { get; }
         string StatusBarText { get; set; }
         IntPtr MainFrameHWND { get; }
+        AssetLibraries AssetLibraries { get; }
     }
 
     public interface _Document

@@ -14,7 +14,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Inventor;
+using AssetLibraries = Inventor.AssetLibraries;
+using AssetLibrary = Inventor.AssetLibrary;
+using AssetsEnumerator = Inventor.AssetsEnumerator;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI

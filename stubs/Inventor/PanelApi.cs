@@ -1,0 +1,27 @@
+// Declares the host's API (namespace Inventor), which the project does not own: what the property
+// panel uses: the material asset libraries.
+namespace Inventor
+{
+    public interface AssetLibraries
+    {
+        int Count { get; }
+        AssetLibrary this[object Index] { get; }
+    }
+
+    public interface AssetLibrary
+    {
+        string DisplayName { get; }
+        AssetsEnumerator MaterialAssets { get; }
+    }
+
+    public interface AssetsEnumerator
+    {
+        int Count { get; }
+        Asset this[object Index] { get; }
+    }
+
+    public interface Asset
+    {
+        string DisplayName { get; }
+    }
+}
