@@ -17,6 +17,47 @@ namespace Inventor
         TransientObjects TransientObjects { get; }
         string StatusBarText { get; set; }
         IntPtr MainFrameHWND { get; }
+        ApplicationEvents ApplicationEvents { get; }
+        UserInterfaceManager UserInterfaceManager { get; }
+        ThemeManager ThemeManager { get; }
+        AssetLibraries AssetLibraries { get; }
+        /// <summary>Read late-bound for its UserName.</summary>
+        object GeneralOptions { get; }
+        SoftwareVersion SoftwareVersion { get; }
+    }
+
+    public interface SoftwareVersion
+    {
+        int Major { get; }
+        string DisplayVersion { get; }
+    }
+
+    public interface UserInterfaceManager
+    {
+        UserInterfaceEvents UserInterfaceEvents { get; }
+    }
+
+    public interface AssetLibraries : System.Collections.IEnumerable
+    {
+        int Count { get; }
+        AssetLibrary this[object Index] { get; }
+    }
+
+    public interface AssetLibrary
+    {
+        string DisplayName { get; }
+        AssetsEnumerator MaterialAssets { get; }
+    }
+
+    public interface AssetsEnumerator : System.Collections.IEnumerable
+    {
+        int Count { get; }
+        Asset this[object Index] { get; }
+    }
+
+    public interface Asset
+    {
+        string DisplayName { get; }
     }
 
     public interface _Document
@@ -28,11 +69,20 @@ namespace Inventor
         void Activate();
         void Close(bool SkipSave = false);
         void SaveAs(string FileName, bool SaveCopyAs);
+        bool Dirty { get; set; }
+        SelectSet SelectSet { get; }
+        void Update();
     }
 
     public interface _DrawingDocument : Document
     {
         Application Parent { get; }
+    }
+
+    public interface DocumentsEnumerator : System.Collections.IEnumerable
+    {
+        int Count { get; }
+        Document this[int Index] { get; }
     }
 
     public interface PropertySets : System.Collections.IEnumerable
@@ -72,6 +122,8 @@ namespace Inventor
     {
         Point CreatePoint(double XCoord = 0, double YCoord = 0, double ZCoord = 0);
         Point2d CreatePoint2d(double XCoord = 0, double YCoord = 0);
+        Matrix CreateMatrix();
+        Vector CreateVector(double XCoord = 0, double YCoord = 0, double ZCoord = 0);
     }
 
     public interface TransientObjects
@@ -83,8 +135,10 @@ namespace Inventor
     public interface CommandManager
     {
         ControlDefinitions ControlDefinitions { get; }
+        UserInputEvents UserInputEvents { get; }
         object Pick(SelectionFilterEnum Filter, string Prompt);
         void StopActiveCommand();
+        void PostPrivateEvent(PrivateEventTypeEnum EventType, object Data);
     }
 
     public interface ControlDefinitions
@@ -95,7 +149,12 @@ namespace Inventor
     public interface ControlDefinition
     {
         bool Enabled { get; set; }
+        void Execute();
         void Execute2(bool Synchronous);
+    }
+
+    public interface ButtonDefinition : ControlDefinition
+    {
     }
 
     public enum DocumentTypeEnum

@@ -148,11 +148,11 @@ namespace Inventor
     public interface BrowserPane
     {
         BrowserNode GetBrowserNodeFromObject(object Object);
+        void Reorder(BrowserNode TargetNode, bool Before, object Nodes);
     }
 
-    public interface BrowserPaneObject
+    public interface BrowserPaneObject : BrowserPane
     {
-        void Reorder(BrowserNode TargetNode, bool Before, object Nodes);
     }
 
     public interface BrowserNode
@@ -192,11 +192,6 @@ namespace Inventor
     {
         int Count { get; }
         ComponentDefinition this[int Index] { get; }
-    }
-
-    public interface ComponentDefinition
-    {
-        object Document { get; }
     }
 
     public interface BOM

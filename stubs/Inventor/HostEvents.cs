@@ -80,6 +80,7 @@ namespace Inventor
 
     public interface UserInputEvents
     {
+        event UserInputEventsSink_OnTerminateCommandEventHandler OnTerminateCommand;
     }
 
     public delegate void ApplicationEventsSink_OnSaveDocumentEventHandler(_Document DocumentObject, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);

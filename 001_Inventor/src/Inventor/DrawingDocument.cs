@@ -54,7 +54,7 @@ namespace Inventor
 		/// code.
 		/// </summary>
 		[DispId(50332168)]
-		bool Dirty { get; [param: In] set; }
+		new bool Dirty { get; [param: In] set; }
 
 		[SpecialName]
 		void _VtblGap4_36();
@@ -68,7 +68,7 @@ namespace Inventor
 
 		[DispId(50332206)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-		void Update();
+		new void Update();
 
 		/// <summary>
 		/// Unlike Update, which takes nothing and returns nothing, Update2 returns a bool and
@@ -90,7 +90,7 @@ namespace Inventor
 
 		[DispId(50332218)]
 		[return: MarshalAs(UnmanagedType.Interface)]
-		SelectSet SelectSet { get; }
+		new SelectSet SelectSet { get; }
 
 		/// <summary>
 		/// Reserves 49 slots, the largest run here, so ActiveSheet and the drawing members after it

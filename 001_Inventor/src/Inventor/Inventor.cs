@@ -334,6 +334,7 @@ namespace Inventor
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = global::System.Runtime.CompilerServices.MethodCodeType.Runtime), DispId(50332418), PreserveSig]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		global::Inventor._Document Open([In, MarshalAs(UnmanagedType.BStr)] string FullDocumentName, [Optional, DefaultParameterValue(true), In] bool OpenVisible);
+		global::Inventor.DocumentsEnumerator VisibleDocuments { get; }
 	}
 }
 namespace Inventor

@@ -13,7 +13,7 @@ namespace Inventor
   [Guid("DA33F1A3-7C3F-11D3-B794-0060B0F159EF")]
   [ComImport]
   [InterfaceType((short) 2)]
-  public interface PartComponentDefinition
+  public interface PartComponentDefinition : ComponentDefinition
   {
     [DispId(2130706435)]
     ObjectTypeEnum Type { [DispId(2130706435), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; }
