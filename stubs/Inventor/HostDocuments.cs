@@ -37,29 +37,6 @@ namespace Inventor
         UserInterfaceEvents UserInterfaceEvents { get; }
     }
 
-    public interface AssetLibraries : System.Collections.IEnumerable
-    {
-        int Count { get; }
-        AssetLibrary this[object Index] { get; }
-    }
-
-    public interface AssetLibrary
-    {
-        string DisplayName { get; }
-        AssetsEnumerator MaterialAssets { get; }
-    }
-
-    public interface AssetsEnumerator : System.Collections.IEnumerable
-    {
-        int Count { get; }
-        Asset this[object Index] { get; }
-    }
-
-    public interface Asset
-    {
-        string DisplayName { get; }
-    }
-
     public interface _Document
     {
         DocumentTypeEnum DocumentType { get; }
