@@ -41,9 +41,11 @@ namespace PropertyTools.Tests
                 var buttons = contract.GetRibbonButtons();
 
                 Assert.Equal("Drawing", contract.ModuleId);
-                var labels = buttons.SelectMany(b => b.SplitSubButtons.Count > 0 ? b.SplitSubButtons : new[] { b }).Select(b => b.Label).ToList();
-                Assert.Equal(new[] { "Extent Dimension", "Model Dimensions", "Make one drawing", "Make drawings", "Update views", "Update drawing resources" }.OrderBy(l => l), labels.OrderBy(l => l));
-                Assert.All(buttons, b => Assert.NotNull(b.SplitSubButtons.Count > 0 ? b.SplitSubButtons[0].Execute : b.Execute));
+                // A split button is its first child; its SplitSubButtons are the others.
+                var all = buttons.SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).ToList();
+                Assert.Equal(new[] { "Extent Dimension", "Make drawings", "Make one drawing", "Model Dimensions", "Update drawing resources", "Update views" }, all.Select(b => b.Label).OrderBy(l => l, StringComparer.Ordinal));
+                Assert.All(all, b => Assert.NotNull(b.Execute));
+                Assert.Equal("LastUsedMakeDrawingButton", buttons[1].PreferredSplitChildRegistryValueName);
             }
         }
 
