@@ -1,0 +1,20 @@
+/*
+ * The About button: shows the About dialog with the licence state.
+ */
+using PropertyTools.Utilities;
+
+namespace PropertyTools.UI
+{
+    internal sealed class AboutButton : AddInButton
+    {
+        public AboutButton(Inventor.Application application, string clientId)
+            : base(application, clientId, "About", "PropertyTools.About", "Shows version and licence information.", "About")
+        {
+        }
+
+        protected override void Execute()
+        {
+            PropertyToolsLog.Write("AboutButton", "About requested.");
+        }
+    }
+}
