@@ -1,15 +1,48 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the add-in's
-// start uses: the user-interface manager with its ribbons and dockable windows, button definitions
-// and their click event, and the host's version.
+// start uses: the add-in's entry interfaces, the ribbons and dockable windows of the user-interface
+// manager, and button definitions with their click event.
 using System.Runtime.InteropServices;
 
 namespace Inventor
 {
-    public interface UserInterfaceManager
+    public interface ApplicationAddInServer
+    {
+        void Activate(ApplicationAddInSite AddInSiteObject, bool FirstTime);
+        void Deactivate();
+        void ExecuteCommand(int commandID);
+        object Automation { get; }
+    }
+
+    public interface ApplicationAddInSite
+    {
+        Application Application { get; }
+    }
+
+    public partial interface UserInterfaceManager
     {
         Ribbons Ribbons { get; }
         DockableWindows DockableWindows { get; }
-        UserInterfaceEvents UserInterfaceEvents { get; }
+    }
+
+    public partial interface ControlDefinitions
+    {
+        ButtonDefinition AddButtonDefinition(string DisplayName, string InternalName, CommandTypesEnum Classification, object ClientId = null, string DescriptionText = "", string ToolTipText = "", object StandardIcon = null, object LargeIcon = null, ButtonDisplayEnum ButtonDisplay = ButtonDisplayEnum.kDisplayTextInLearningMode);
+    }
+
+    public partial interface ButtonDefinition
+    {
+        event ButtonDefinitionSink_OnExecuteEventHandler OnExecute;
+        string InternalName { get; }
+        object StandardIcon { get; set; }
+        object LargeIcon { get; set; }
+        bool Pressed { get; set; }
+        void Delete();
+    }
+
+    public partial interface CommandControls
+    {
+        CommandControl AddButton(ButtonDefinition ButtonDefinition, bool UseLargeIcon = false, bool ShowText = true, string TargetControlInternalName = "", bool InsertBeforeTargetControl = false);
+        CommandControl AddSplitButton(ButtonDefinition DisplayedButtonDefinition, ObjectCollection ButtonDefinitions, bool UseLargeIcon = false, bool ShowText = true, string TargetControlInternalName = "", bool InsertBeforeTargetControl = false);
     }
 
     public interface Ribbons
@@ -72,10 +105,5 @@ namespace Inventor
         string InternalName { get; }
         bool Visible { get; set; }
         void AddChild(IntPtr HWND);
-    }
-
-    public interface SoftwareVersion
-    {
-        string DisplayVersion { get; }
     }
 }
