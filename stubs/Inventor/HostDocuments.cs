@@ -26,6 +26,20 @@ namespace Inventor
         SoftwareVersion SoftwareVersion { get; }
     }
 
+    /// <summary>The add-in's entry object; the host creates it and calls Activate on load.</summary>
+    public interface ApplicationAddInServer
+    {
+        void Activate(ApplicationAddInSite AddInSiteObject, bool FirstTime);
+        void Deactivate();
+        void ExecuteCommand(int CommandID);
+        object Automation { get; }
+    }
+
+    public interface ApplicationAddInSite
+    {
+        Application Application { get; }
+    }
+
     public interface SoftwareVersion
     {
         int Major { get; }
