@@ -5,13 +5,13 @@ using System.Runtime.InteropServices;
 
 namespace Inventor
 {
-    public interface AssemblyDocument : Document
+    public partial interface AssemblyDocument : Document
     {
         AssemblyComponentDefinition ComponentDefinition { get; }
         BrowserPanes BrowserPanes { get; }
     }
 
-    public interface ComponentDefinition
+    public partial interface ComponentDefinition
     {
         object Document { get; }
         WorkPlanes WorkPlanes { get; }
@@ -19,7 +19,7 @@ namespace Inventor
         MassProperties MassProperties { get; }
     }
 
-    public interface AssemblyComponentDefinition : ComponentDefinition
+    public partial interface AssemblyComponentDefinition : ComponentDefinition
     {
         BOM BOM { get; }
         Box RangeBox { get; }
@@ -27,14 +27,14 @@ namespace Inventor
         AssemblyConstraints Constraints { get; }
     }
 
-    public interface ComponentOccurrences : System.Collections.IEnumerable
+    public partial interface ComponentOccurrences : System.Collections.IEnumerable
     {
         int Count { get; }
         ComponentOccurrence this[int Index] { get; }
         ComponentOccurrence Add(string FullDocumentName, Matrix Position);
     }
 
-    public interface ComponentOccurrence
+    public partial interface ComponentOccurrence
     {
         string Name { get; set; }
         Matrix Transformation { get; set; }
@@ -48,13 +48,13 @@ namespace Inventor
     }
 
     /// <summary>A geometry proxy: an entity of a component seen through one occurrence.</summary>
-    public interface GeometryProxy
+    public partial interface GeometryProxy
     {
         object NativeObject { get; }
         ComponentOccurrence ContainingOccurrence { get; }
     }
 
-    public interface AssemblyConstraints : System.Collections.IEnumerable
+    public partial interface AssemblyConstraints : System.Collections.IEnumerable
     {
         int Count { get; }
         AssemblyConstraint this[object Index] { get; }
@@ -64,14 +64,14 @@ namespace Inventor
         InsertConstraint AddInsertConstraint(object EntityOne, object EntityTwo, bool AxesOpposed, object Distance, [Optional] object BiasPointOne, [Optional] object BiasPointTwo);
     }
 
-    public interface AssemblyConstraintsEnumerator : System.Collections.IEnumerable
+    public partial interface AssemblyConstraintsEnumerator : System.Collections.IEnumerable
     {
         int Count { get; }
         AssemblyConstraint this[int Index] { get; }
     }
 
     /// <summary>A mate of two entities; Type tells its kind (mate, flush, angle, insert).</summary>
-    public interface AssemblyConstraint
+    public partial interface AssemblyConstraint
     {
         ObjectTypeEnum Type { get; }
         string Name { get; set; }
@@ -84,22 +84,22 @@ namespace Inventor
         void Delete();
     }
 
-    public interface MateConstraint : AssemblyConstraint
+    public partial interface MateConstraint : AssemblyConstraint
     {
         Parameter Offset { get; }
     }
 
-    public interface FlushConstraint : AssemblyConstraint
+    public partial interface FlushConstraint : AssemblyConstraint
     {
         Parameter Offset { get; }
     }
 
-    public interface AngleConstraint : AssemblyConstraint
+    public partial interface AngleConstraint : AssemblyConstraint
     {
         Parameter Angle { get; }
     }
 
-    public interface InsertConstraint : AssemblyConstraint
+    public partial interface InsertConstraint : AssemblyConstraint
     {
         Parameter Distance { get; }
         bool AxesOpposed { get; }
@@ -107,7 +107,7 @@ namespace Inventor
 
     /// <summary>A named value; Value is in the host's internal units (cm, rad), Expression as
     /// typed. Setting an invalid Expression throws a COMException.</summary>
-    public interface Parameter
+    public partial interface Parameter
     {
         string Name { get; set; }
         object Value { get; set; }
@@ -118,7 +118,7 @@ namespace Inventor
         void Delete();
     }
 
-    public interface CustomPropertyFormat
+    public partial interface CustomPropertyFormat
     {
         CustomPropertyTypeEnum PropertyType { get; set; }
         object Units { get; set; }
@@ -128,14 +128,14 @@ namespace Inventor
         bool ShowTrailingZeros { get; set; }
     }
 
-    public interface Parameters : System.Collections.IEnumerable
+    public partial interface Parameters : System.Collections.IEnumerable
     {
         int Count { get; }
         Parameter this[object Index] { get; }
         UserParameters UserParameters { get; }
     }
 
-    public interface UserParameters : System.Collections.IEnumerable
+    public partial interface UserParameters : System.Collections.IEnumerable
     {
         int Count { get; }
         Parameter this[object Index] { get; }
@@ -144,57 +144,57 @@ namespace Inventor
     }
 
     /// <summary>Mass in kg, volume in cm^3.</summary>
-    public interface MassProperties
+    public partial interface MassProperties
     {
         double Mass { get; }
         double Volume { get; }
     }
 
-    public interface WorkPlanes : System.Collections.IEnumerable
+    public partial interface WorkPlanes : System.Collections.IEnumerable
     {
         int Count { get; }
         WorkPlane this[object Index] { get; }
     }
 
-    public interface WorkPlane
+    public partial interface WorkPlane
     {
         string Name { get; }
         Plane Plane { get; }
     }
 
-    public interface Plane
+    public partial interface Plane
     {
         UnitVector Normal { get; }
         Point RootPoint { get; }
         double DistanceTo(Point Point);
     }
 
-    public interface UnitVector
+    public partial interface UnitVector
     {
         double X { get; }
         double Y { get; }
         double Z { get; }
     }
 
-    public interface Vector
+    public partial interface Vector
     {
         double X { get; set; }
         double Y { get; set; }
         double Z { get; set; }
     }
 
-    public interface Matrix
+    public partial interface Matrix
     {
         Vector Translation { get; }
         void SetTranslation(Vector Translation, bool ZeroOut = false);
     }
 
-    public interface ThemeManager
+    public partial interface ThemeManager
     {
         Theme ActiveTheme { get; }
     }
 
-    public interface Theme
+    public partial interface Theme
     {
         string Name { get; }
     }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Inventor
 {
-    public interface Application
+    public partial interface Application
     {
         bool SilentOperation { get; set; }
         Document ActiveDocument { get; }
@@ -27,7 +27,7 @@ namespace Inventor
     }
 
     /// <summary>The add-in's entry object; the host creates it and calls Activate on load.</summary>
-    public interface ApplicationAddInServer
+    public partial interface ApplicationAddInServer
     {
         void Activate(ApplicationAddInSite AddInSiteObject, bool FirstTime);
         void Deactivate();
@@ -35,23 +35,23 @@ namespace Inventor
         object Automation { get; }
     }
 
-    public interface ApplicationAddInSite
+    public partial interface ApplicationAddInSite
     {
         Application Application { get; }
     }
 
-    public interface SoftwareVersion
+    public partial interface SoftwareVersion
     {
         int Major { get; }
         string DisplayVersion { get; }
     }
 
-    public interface UserInterfaceManager
+    public partial interface UserInterfaceManager
     {
         UserInterfaceEvents UserInterfaceEvents { get; }
     }
 
-    public interface _Document
+    public partial interface _Document
     {
         DocumentTypeEnum DocumentType { get; }
         PropertySets PropertySets { get; }
@@ -65,51 +65,51 @@ namespace Inventor
         void Update();
     }
 
-    public interface _DrawingDocument : Document
+    public partial interface _DrawingDocument : Document
     {
         Application Parent { get; }
     }
 
-    public interface DocumentsEnumerator : System.Collections.IEnumerable
+    public partial interface DocumentsEnumerator : System.Collections.IEnumerable
     {
         int Count { get; }
         Document this[int Index] { get; }
     }
 
-    public interface PropertySets : System.Collections.IEnumerable
+    public partial interface PropertySets : System.Collections.IEnumerable
     {
         PropertySet this[object Index] { get; }
     }
 
-    public interface PropertySet : System.Collections.IEnumerable
+    public partial interface PropertySet : System.Collections.IEnumerable
     {
         string Name { get; }
         Property this[object Index] { get; }
     }
 
-    public interface Property
+    public partial interface Property
     {
         string Name { get; }
         object Value { get; set; }
     }
 
-    public interface FileOptions
+    public partial interface FileOptions
     {
         string TemplatesPath { get; }
     }
 
-    public interface TransactionManager
+    public partial interface TransactionManager
     {
         Transaction StartTransaction(_Document Document, string DisplayName);
     }
 
-    public interface Transaction
+    public partial interface Transaction
     {
         void End();
         void Abort();
     }
 
-    public interface TransientGeometry
+    public partial interface TransientGeometry
     {
         Point CreatePoint(double XCoord = 0, double YCoord = 0, double ZCoord = 0);
         Point2d CreatePoint2d(double XCoord = 0, double YCoord = 0);
@@ -117,13 +117,13 @@ namespace Inventor
         Vector CreateVector(double XCoord = 0, double YCoord = 0, double ZCoord = 0);
     }
 
-    public interface TransientObjects
+    public partial interface TransientObjects
     {
         NameValueMap CreateNameValueMap();
         ObjectCollection CreateObjectCollection([Optional] object ObjectCollection);
     }
 
-    public interface CommandManager
+    public partial interface CommandManager
     {
         ControlDefinitions ControlDefinitions { get; }
         UserInputEvents UserInputEvents { get; }
@@ -132,19 +132,19 @@ namespace Inventor
         void PostPrivateEvent(PrivateEventTypeEnum EventType, object Data);
     }
 
-    public interface ControlDefinitions
+    public partial interface ControlDefinitions
     {
         ControlDefinition this[object Index] { get; }
     }
 
-    public interface ControlDefinition
+    public partial interface ControlDefinition
     {
         bool Enabled { get; set; }
         void Execute();
         void Execute2(bool Synchronous);
     }
 
-    public interface ButtonDefinition : ControlDefinition
+    public partial interface ButtonDefinition : ControlDefinition
     {
     }
 

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace Inventor
 {
-    public interface Sheet
+    public partial interface Sheet
     {
         double Width { get; set; }
         double Height { get; set; }
@@ -27,7 +27,7 @@ namespace Inventor
         void Update();
     }
 
-    public interface DrawingViews : System.Collections.IEnumerable
+    public partial interface DrawingViews : System.Collections.IEnumerable
     {
         int Count { get; }
         DrawingView this[int Index] { get; }
@@ -35,7 +35,7 @@ namespace Inventor
         DrawingView AddProjectedView(DrawingView ParentView, Point2d Position, DrawingViewStyleEnum ViewStyle, [Optional] object Scale);
     }
 
-    public interface DrawingView
+    public partial interface DrawingView
     {
         string Name { get; set; }
         double Scale { get; set; }
@@ -63,32 +63,32 @@ namespace Inventor
         void Delete();
     }
 
-    public interface DrawingViewLabel
+    public partial interface DrawingViewLabel
     {
         string FormattedText { get; set; }
     }
 
-    public interface Camera
+    public partial interface Camera
     {
         ViewOrientationTypeEnum ViewOrientationType { get; }
     }
 
-    public interface BreakOperations
+    public partial interface BreakOperations
     {
         int Count { get; }
         BreakOperation Add(BreakOrientationEnum Orientation, Point2d StartPoint, Point2d EndPoint, [Optional, DefaultParameterValue(BreakStyleEnum.kStructuralBreakStyle)] BreakStyleEnum Style, [Optional, DefaultParameterValue(5)] int DisplayLevel, [Optional] object Gap, [Optional] object SymbolCount, [Optional] object ConsumeEdges);
     }
 
-    public interface BreakOperation
+    public partial interface BreakOperation
     {
     }
 
-    public interface FileDescriptor
+    public partial interface FileDescriptor
     {
         string FullFileName { get; }
     }
 
-    public interface GeneralDimensions
+    public partial interface GeneralDimensions
     {
         int Count { get; }
         GeneralDimension this[object Index] { get; }
@@ -97,104 +97,104 @@ namespace Inventor
         ObjectCollection GetRetrievableDimensions(DrawingView ViewOrSketch, [Optional] object Options);
     }
 
-    public interface GeneralDimension
+    public partial interface GeneralDimension
     {
     }
 
-    public interface Box
+    public partial interface Box
     {
         Point MinPoint { get; }
         Point MaxPoint { get; }
     }
 
-    public interface Box2d
+    public partial interface Box2d
     {
         Point2d MinPoint { get; }
         Point2d MaxPoint { get; }
     }
 
-    public interface Edge
+    public partial interface Edge
     {
         Vertex StartVertex { get; }
         Vertex StopVertex { get; }
     }
 
-    public interface EdgeProxy : Edge
+    public partial interface EdgeProxy : Edge
     {
     }
 
-    public interface Vertex
+    public partial interface Vertex
     {
         Point Point { get; }
     }
 
-    public interface UnitsOfMeasure
+    public partial interface UnitsOfMeasure
     {
         UnitsTypeEnum LengthUnits { get; }
     }
 
-    public interface SelectSet : System.Collections.IEnumerable
+    public partial interface SelectSet : System.Collections.IEnumerable
     {
         int Count { get; }
         object this[int Index] { get; }
         void Clear();
     }
 
-    public interface BrowserPanes
+    public partial interface BrowserPanes
     {
         BrowserPane this[object Index] { get; }
     }
 
-    public interface BrowserPane
+    public partial interface BrowserPane
     {
         BrowserNode GetBrowserNodeFromObject(object Object);
         void Reorder(BrowserNode TargetNode, bool Before, object Nodes);
     }
 
-    public interface BrowserPaneObject : BrowserPane
+    public partial interface BrowserPaneObject : BrowserPane
     {
     }
 
-    public interface BrowserNode
+    public partial interface BrowserNode
     {
     }
 
-    public interface TitleBlockDefinitions : System.Collections.IEnumerable
+    public partial interface TitleBlockDefinitions : System.Collections.IEnumerable
     {
         TitleBlockDefinition this[object Index] { get; }
     }
 
-    public interface BorderDefinitions : System.Collections.IEnumerable
+    public partial interface BorderDefinitions : System.Collections.IEnumerable
     {
         BorderDefinition this[object Index] { get; }
     }
 
-    public interface BorderDefinition
+    public partial interface BorderDefinition
     {
         string Name { get; }
         BorderDefinition CopyTo(object TargetDocument, bool ReplaceExisting = false);
     }
 
-    public interface Border
+    public partial interface Border
     {
         BorderDefinition Definition { get; }
         Box2d RangeBox { get; }
         void Delete();
     }
 
-    public interface BOMRow
+    public partial interface BOMRow
     {
         ComponentDefinitionsEnumerator ComponentDefinitions { get; }
         object ItemNumber { get; }
     }
 
-    public interface ComponentDefinitionsEnumerator : System.Collections.IEnumerable
+    public partial interface ComponentDefinitionsEnumerator : System.Collections.IEnumerable
     {
         int Count { get; }
         ComponentDefinition this[int Index] { get; }
     }
 
-    public interface BOM
+    public partial interface BOM
     {
         bool RequiresUpdate { get; }
         bool StructuredViewFirstLevelOnly { get; set; }
@@ -203,37 +203,37 @@ namespace Inventor
         BOMViews BOMViews { get; }
     }
 
-    public interface BOMViews : System.Collections.IEnumerable
+    public partial interface BOMViews : System.Collections.IEnumerable
     {
         int Count { get; }
         BOMView this[object Index] { get; }
     }
 
-    public interface BOMView
+    public partial interface BOMView
     {
         BOMViewTypeEnum ViewType { get; }
         BOMRowsEnumerator BOMRows { get; }
     }
 
-    public interface BOMRowsEnumerator : System.Collections.IEnumerable
+    public partial interface BOMRowsEnumerator : System.Collections.IEnumerable
     {
         int Count { get; }
         BOMRow this[int Index] { get; }
     }
 
-    public interface PresentationDocument : Document
+    public partial interface PresentationDocument : Document
     {
         PresentationExplodedView ActiveExplodedView { get; }
         PresentationExplodedViews PresentationExplodedViews { get; }
     }
 
-    public interface PresentationExplodedViews : System.Collections.IEnumerable
+    public partial interface PresentationExplodedViews : System.Collections.IEnumerable
     {
         int Count { get; }
         PresentationExplodedView this[object Index] { get; }
     }
 
-    public interface PresentationExplodedView
+    public partial interface PresentationExplodedView
     {
         string Name { get; }
     }

@@ -46,39 +46,39 @@ namespace Inventor
     {
     }
 
-    public interface View
+    public partial interface View
     {
     }
 
-    public interface WebView
+    public partial interface WebView
     {
     }
 
-    public interface Environment
+    public partial interface Environment
     {
     }
 
-    public interface CommandControls
+    public partial interface CommandControls
     {
     }
 
-    public interface CommandBar
+    public partial interface CommandBar
     {
     }
 
-    public interface RadialMarkingMenu
+    public partial interface RadialMarkingMenu
     {
     }
 
-    public interface ApplicationEvents
+    public partial interface ApplicationEvents
     {
     }
 
-    public interface UserInterfaceEvents
+    public partial interface UserInterfaceEvents
     {
     }
 
-    public interface UserInputEvents
+    public partial interface UserInputEvents
     {
         event UserInputEventsSink_OnTerminateCommandEventHandler OnTerminateCommand;
     }
@@ -90,7 +90,7 @@ namespace Inventor
     public delegate void ApplicationEventsSink_OnQuitEventHandler(EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
 
     [Guid("B1A74DE3-3909-4BD2-84D5-87E16689EC1A")]
-    public interface UserInterfaceEventsSink
+    public partial interface UserInterfaceEventsSink
     {
         void OnEnvironmentChange(Environment Environment, EnvironmentStateEnum EnvironmentState, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
         void OnResetRibbonInterface(NameValueMap Context);
@@ -106,7 +106,7 @@ namespace Inventor
     public delegate void UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler(NameValueMap Context);
 
     [Guid("931781D4-CEAE-4B1A-B86C-E0D012219C4E")]
-    public interface UserInputEventsSink
+    public partial interface UserInputEventsSink
     {
         void OnPreSelect(ref object PreSelectEntity, out bool DoHighlight, ref ObjectCollection MorePreSelectEntities, SelectionDeviceEnum SelectionDevice, Point ModelPosition, Point2d ViewPosition, View View);
         void OnSelect(ObjectsEnumerator JustSelectedEntities, ref ObjectCollection MoreSelectedEntities, SelectionDeviceEnum SelectionDevice, Point ModelPosition, Point2d ViewPosition, View View);
@@ -136,7 +136,7 @@ namespace Inventor
     public delegate void UserInputEventsSink_OnLinearMarkingMenuEventHandler(ObjectsEnumerator SelectedEntities, SelectionDeviceEnum SelectionDevice, CommandControls LinearMenu, NameValueMap AdditionalInfo);
 
     [Guid("14B21BB7-219C-4CCB-96F9-5CA1E606A55C")]
-    public interface InteractionEventsSink
+    public partial interface InteractionEventsSink
     {
         void OnTerminate();
         void OnActivate();
@@ -148,7 +148,7 @@ namespace Inventor
     public delegate void InteractionEventsSink_OnTerminateEventHandler();
 
     [Guid("07773D5D-3FDD-41CC-A58C-DC19C1192A48")]
-    public interface MouseEventsSink
+    public partial interface MouseEventsSink
     {
         void OnMouseClick(MouseButtonEnum Button, ShiftStateEnum ShiftKeys, Point ModelPosition, Point2d ViewPosition, View View);
         void OnMouseMove(MouseButtonEnum Button, ShiftStateEnum ShiftKeys, Point ModelPosition, Point2d ViewPosition, View View);
