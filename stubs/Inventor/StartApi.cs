@@ -1,23 +1,10 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the add-in's
-// start uses: the add-in's entry interfaces, the ribbons and dockable windows of the user-interface
-// manager, and button definitions with their click event.
+// start uses: the ribbons and dockable windows of the user-interface manager, and button definitions
+// with their click event.
 using System.Runtime.InteropServices;
 
 namespace Inventor
 {
-    public interface ApplicationAddInServer
-    {
-        void Activate(ApplicationAddInSite AddInSiteObject, bool FirstTime);
-        void Deactivate();
-        void ExecuteCommand(int commandID);
-        object Automation { get; }
-    }
-
-    public interface ApplicationAddInSite
-    {
-        Application Application { get; }
-    }
-
     public partial interface UserInterfaceManager
     {
         Ribbons Ribbons { get; }
