@@ -158,7 +158,13 @@ namespace Inventor
 
     public enum ObjectTypeEnum
     {
+        kPartComponentDefinitionObject,
         kSheetMetalComponentDefinitionObject,
+        kAssemblyComponentDefinitionObject,
+        kMateConstraintObject,
+        kFlushConstraintObject,
+        kAngleConstraintObject,
+        kInsertConstraintObject,
     }
 
     public enum SelectionFilterEnum

@@ -330,5 +330,7 @@ namespace Inventor
 
     public enum DrawingViewTypeEnum
     {
+        kStandardDrawingViewType,
+        kProjectedDrawingViewType,
     }
 }
