@@ -95,5 +95,61 @@ namespace PropertyTools.Tests
                 Assert.Equal("Default Border", Assert.Single(loaded.UpdateDrawingResourcePresets).BorderDefinitionName);
             }
         }
+
+        /// <summary>
+        /// Runs a command whose dialogs the test answers: the Make drawing options with OK, any
+        /// other window (a message box) is closed and its text kept.
+        /// </summary>
+        private static List<string> RunAnsweringDialogs(Action command)
+        {
+            var closed = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
+                            form.DialogResult = DialogResult.OK;
+                        else if (form.Modal)
+                        {
+                            closed.Add(form.Text + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)));
+                            form.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                command();
+            }
+
+            return closed;
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAPart_GivesADrawingWithItsViewsAndDimensions()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                string partPath = Path.Combine(home.Path, "Plate.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=20,8,1\n");
+                app.HostDocuments.OpenDocument(partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+                var makeOneDrawing = module.GetRibbonButtons().Single(b => b.Label == "Make one drawing");
+
+                var messages = RunAnsweringDialogs(makeOneDrawing.Execute);
+
+                Assert.Empty(messages);
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                var sheet = drawing.HostActiveSheet;
+                Assert.Equal(new[] { "Front", "ISO" }, sheet.HostViews.Cast<Host.DrawingView>().Select(v => v.Name));
+                var front = sheet.HostViews.Cast<Host.DrawingView>().First();
+                Assert.True(front.Scale > 0 && front.Left > 0 && front.Left + front.Width < sheet.Width);
+                Assert.Contains(sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => Math.Abs(d.ModelValue - 20) < 1e-6);
+                Assert.Contains(sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => Math.Abs(d.ModelValue - 8) < 1e-6);
+            }
+        }
     }
 }
