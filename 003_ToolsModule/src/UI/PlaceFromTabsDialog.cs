@@ -117,6 +117,55 @@ namespace ToolsModule.UI
         private int _occurrenceCountBefore;
         private readonly System.Windows.Forms.Timer _placementTrackerTimer;
 
+        internal PlaceFromTabsDialog(Inventor.Application invApp, Action<string> log)
+        {
+            _invApp = invApp;
+            _userInputEvents = invApp.CommandManager.UserInputEvents;
+            _log = log;
+
+            _list = new ListBox();
+            _preview = new PictureBox();
+            _propLabels = new Label[s_propRows.Length];
+            _btnClose = new Button();
+            _toolTip = new ToolTip();
+            _chkGround = new CheckBox();
+            _chkFlush = new CheckBox();
+            _chkRepositionTop = new CheckBox();
+
+            _autoInsertTimer = new System.Windows.Forms.Timer { Interval = AutoInsertDelayMs };
+            _autoInsertTimer.Tick += OnAutoInsertTick;
+            _placementTrackerTimer = new System.Windows.Forms.Timer();
+            _placementTrackerTimer.Tick += OnPlacementTrackerTick;
+
+            Text = "Place from tabs";
+            StartPosition = FormStartPosition.CenterScreen;
+            ShowInTaskbar = false;
+            // BuildUi lays the controls out against the client height, so the size comes first.
+            ClientSize = new Size(574, 500);
+            KeyPreview = true;
+            KeyDown += OnFormKeyDown;
+
+            ApplyTheme();
+            BuildUi();
+            RefreshItems();
+
+            _userInputEvents.OnTerminateCommand += OnTerminateCommand;
+            // A title-bar close or Alt+F4 does not pass through CloseEverything, so the form's own
+            // close ends the same way: no handler runs on, the timers are freed and the command
+            // event is released.
+            FormClosed += (_, _) =>
+            {
+                if (!_isClosing)
+                {
+                    _isClosing = true;
+                    try { _invApp.CommandManager.StopActiveCommand(); } catch { }
+                }
+                _autoInsertTimer.Dispose();
+                _placementTrackerTimer.Dispose();
+                try { _userInputEvents.OnTerminateCommand -= OnTerminateCommand; } catch { }
+            };
+        }
+
         private void ApplyTheme()
         {
             // The colors come from the running application's theme, so the form background and

@@ -85,8 +85,8 @@ public sealed class ToolsSettingsPage : UserControl, IModuleSettingsPage
 
     /// <summary>
     /// The Decimals value is the combo's SelectedIndex clamped to 0–4, so no selection (-1) is
-    /// saved as 0. A missing unit falls back to "kilogram", and the scheme name is whatever text
-    /// the combo shows, including its placeholder at index 0.
+    /// saved as 0. A missing unit falls back to "kilogram", and the scheme name is the text the
+    /// combo shows, or empty while its placeholder at index 0 is selected.
     /// </summary>
     public void Save()
     {
@@ -115,7 +115,10 @@ public sealed class ToolsSettingsPage : UserControl, IModuleSettingsPage
             {
                 AllowVaultNumbering = m_allowVaultNumberingCheckBox.Checked,
                 UseVaultNumberingByDefault = m_useVaultNumberingByDefaultCheckBox.Checked,
-                DefaultVaultSchemeName = m_defaultVaultSchemeComboBox.SelectedItem?.ToString() ?? string.Empty,
+                // Index 0 is the "(Vault default)" placeholder, stored as no scheme.
+                DefaultVaultSchemeName = m_defaultVaultSchemeComboBox.SelectedIndex > 0
+                    ? m_defaultVaultSchemeComboBox.SelectedItem?.ToString() ?? string.Empty
+                    : string.Empty,
                 KeepCopiedDrawingOpen = m_keepCopiedDrawingOpenCheckBox.Checked
             }
         };
@@ -123,9 +126,11 @@ public sealed class ToolsSettingsPage : UserControl, IModuleSettingsPage
         // The file is read again here, not taken from LoadValues, so the comparison is against the
         // current contents on disk.
         var existing = ToolsConfigStore.Load(m_configPath);
-        // AutoSize has no control on this page; copying it from the file keeps its stored value
-        // when the rest of the configuration is rewritten.
+        // AutoSize and Copy/Edit with mates have no control on this page; copying them from the
+        // file keeps their stored values when the rest of the configuration is rewritten.
         updated.AutoSize = existing.AutoSize;
+        updated.CopyWithMates = existing.CopyWithMates;
+        updated.EditWithMates = existing.EditWithMates;
 
         // Writing only on a difference means opening the page and pressing Save without edits
         // leaves the file untouched.
@@ -638,10 +643,13 @@ public sealed class ToolsSettingsPage : UserControl, IModuleSettingsPage
         m_allowVaultNumberingCheckBox.Checked = ciOptions.AllowVaultNumbering;
         m_useVaultNumberingByDefaultCheckBox.Checked = ciOptions.UseVaultNumberingByDefault;
         m_keepCopiedDrawingOpenCheckBox.Checked = ciOptions.KeepCopiedDrawingOpen;
-        // At this point the combo holds only the placeholder, so a saved scheme name is not found
-        // and Math.Max turns -1 into 0; LoadVaultSchemesAsync reselects the saved name once the
-        // list arrives.
+        // At this point the combo holds only the placeholder, so a saved scheme name is added as
+        // an item of its own to be selected; LoadVaultSchemesAsync skips it when the list arrives.
         string savedScheme = ciOptions.DefaultVaultSchemeName ?? string.Empty;
+        if (!string.IsNullOrWhiteSpace(savedScheme) && m_defaultVaultSchemeComboBox.FindStringExact(savedScheme) < 0)
+        {
+            m_defaultVaultSchemeComboBox.Items.Add(savedScheme);
+        }
         int schemeIndex = string.IsNullOrWhiteSpace(savedScheme)
             ? 0
             : Math.Max(0, m_defaultVaultSchemeComboBox.FindStringExact(savedScheme));
@@ -698,8 +706,8 @@ public sealed class ToolsSettingsPage : UserControl, IModuleSettingsPage
                     // scheme the user has already picked is not overwritten.
                     if (m_defaultVaultSchemeComboBox.SelectedIndex <= 0)
                     {
-                        // The saved name is read from the file again here, because LoadValues
-                        // could not select it before the list was filled.
+                        // The saved name is read from the file again here, in case the file
+                        // changed after LoadValues.
                         string savedName = ToolsConfigStore.Load(m_configPath).CreateIndependent?.DefaultVaultSchemeName ?? string.Empty;
                         int savedIdx = string.IsNullOrWhiteSpace(savedName)
                             ? -1
