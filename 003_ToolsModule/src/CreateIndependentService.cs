@@ -2,7 +2,10 @@
  * Create independent: the Vault numbering schemes offered for the new file name, and the copy of a
  * component (and its drawing) under a new name that the selected occurrence is pointed at.
  */
+using Inventor;
 using VaultStandIn;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace ToolsModule;
 
@@ -29,5 +32,46 @@ internal static partial class CreateIndependentService
         if (connection == null)
             return Array.Empty<VaultScheme>();
         return connection.GetNumberingSchemes().Select(name => new VaultScheme(name)).ToList();
+    }
+
+    /// <summary>
+    /// Saves a copy of the occurrence's file under the new name in the same folder, points the
+    /// occurrence at it, and copies the file's drawing (same name, .idw or .dwg) with its
+    /// reference moved to the copy; the copied drawing stays open when asked. Returns the copy.
+    /// </summary>
+    internal static string CreateIndependent(Inventor.Application invApp, ComponentOccurrence occurrence, string newName, bool keepCopiedDrawingOpen)
+    {
+        string sourcePath = occurrence.ReferencedDocumentDescriptor.FullDocumentName;
+        string folder = Path.GetDirectoryName(sourcePath);
+        string newPath = Path.Combine(folder, newName + Path.GetExtension(sourcePath));
+        if (File.Exists(newPath))
+            throw new InvalidOperationException("A file with that name already exists:\n" + newPath);
+
+        var source = (Document)occurrence.ReferencedDocumentDescriptor.ReferencedDocument;
+        source.SaveAs(newPath, true);
+        occurrence.Replace(newPath, false);
+
+        string drawingPath = new[] { ".idw", ".dwg" }.Select(ext => Path.ChangeExtension(sourcePath, ext)).FirstOrDefault(File.Exists);
+        if (drawingPath != null)
+        {
+            string newDrawingPath = Path.Combine(folder, newName + Path.GetExtension(drawingPath));
+            bool wasOpen = invApp.Documents.OfType<Document>().Any(d => string.Equals(d.FullFileName, drawingPath, StringComparison.OrdinalIgnoreCase));
+            var drawing = (Document)invApp.Documents.Open(drawingPath, false);
+            drawing.SaveAs(newDrawingPath, true);
+            if (!wasOpen)
+                drawing.Close(true);
+
+            var copy = (Document)invApp.Documents.Open(newDrawingPath, keepCopiedDrawingOpen);
+            foreach (FileDescriptor reference in copy.File.ReferencedFileDescriptors)
+            {
+                if (string.Equals(reference.FullFileName, sourcePath, StringComparison.OrdinalIgnoreCase))
+                    reference.ReplaceReference(newPath);
+            }
+            copy.Save();
+            if (!keepCopiedDrawingOpen)
+                copy.Close(true);
+        }
+
+        return newPath;
     }
 }

@@ -62,6 +62,30 @@ public sealed partial class ToolsModuleMain : IPropertyToolsModule
         buttons.Add(Button("ReplaceWithSelected", "Replace with selected",
             "Replaces every occurrence of the first selected component by the second selected one.",
             "ReplaceWithSelected.png", ReplaceWithSelected, IsAssembly));
+        buttons.Add(Button("CreateIndependent", "Create independent",
+            "Gives the selected component, and its drawing, a file of its own.",
+            "CreateIndependent.png", CreateIndependent, IsAssembly));
+
+        if (config.AutoSize?.Enabled ?? true)
+        {
+            buttons.Add(Button("AutoSize", "AutoSize",
+                "Writes the bounding box size into the AutoSize parameters and activates AutoSize on the document.",
+                "AutoSize.png", AutoSizeActiveDocument, IsPartOrAssembly));
+        }
+        if (config.CopyWithMates?.Enabled ?? true)
+        {
+            buttons.Add(Button("CopyWithMates", "Copy with mates",
+                "Copies the selected component together with its constraints.",
+                "CopyWithMates.png", CopyWithMates, IsAssembly));
+        }
+
+        if (config.EditWithMates?.Enabled ?? true)
+        {
+            buttons.Add(Button("EditWithMates", "Edit with mates",
+                "Edits the values of the selected component's constraints.",
+                "EditWithMates.png", EditWithMates, IsAssembly));
+        }
+
         return buttons;
     }
 
@@ -113,10 +137,6 @@ public sealed partial class ToolsModuleMain : IPropertyToolsModule
 
     private static bool IsPartOrAssembly(object documentHint) =>
         (documentHint as Document)?.DocumentType is DocumentTypeEnum.kPartDocumentObject or DocumentTypeEnum.kAssemblyDocumentObject;
-
-    private void OnDocumentSaving(object sender, DocumentSavingEventArgs e)
-    {
-    }
 
     /// <summary>
     /// Both settings pages on one control for the add-in's settings window: Save saves each page,
