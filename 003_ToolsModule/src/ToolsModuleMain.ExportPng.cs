@@ -42,7 +42,7 @@ public sealed partial class ToolsModuleMain
         try
         {
             Document document = app.ActiveDocument ?? throw new InvalidOperationException("No document is open.");
-            View view = app.ActiveView ?? throw new InvalidOperationException("The document has no view to export.");
+            Inventor.View view = app.ActiveView ?? throw new InvalidOperationException("The document has no view to export.");
             height = Math.Max(1, (int)Math.Round(width * (double)view.Height / Math.Max(1, view.Width)));
 
             if (hideWorkFeatures)
