@@ -41,13 +41,13 @@ internal static partial class CreateIndependentService
     /// </summary>
     internal static string CreateIndependent(Inventor.Application invApp, ComponentOccurrence occurrence, string newName, bool keepCopiedDrawingOpen)
     {
-        string sourcePath = occurrence.ReferencedDocumentDescriptor.FullDocumentName;
+        string sourcePath = ((Document)occurrence.Definition.Document).FullFileName;
         string folder = Path.GetDirectoryName(sourcePath);
         string newPath = Path.Combine(folder, newName + Path.GetExtension(sourcePath));
         if (File.Exists(newPath))
             throw new InvalidOperationException("A file with that name already exists:\n" + newPath);
 
-        var source = (Document)occurrence.ReferencedDocumentDescriptor.ReferencedDocument;
+        var source = (Document)occurrence.Definition.Document;
         source.SaveAs(newPath, true);
         occurrence.Replace(newPath, false);
 
@@ -61,11 +61,14 @@ internal static partial class CreateIndependentService
             if (!wasOpen)
                 drawing.Close(true);
 
-            var copy = (Document)invApp.Documents.Open(newDrawingPath, keepCopiedDrawingOpen);
-            foreach (FileDescriptor reference in copy.File.ReferencedFileDescriptors)
+            var copy = (DrawingDocument)invApp.Documents.Open(newDrawingPath, keepCopiedDrawingOpen);
+            foreach (Sheet sheet in copy.Sheets)
             {
-                if (string.Equals(reference.FullFileName, sourcePath, StringComparison.OrdinalIgnoreCase))
-                    reference.ReplaceReference(newPath);
+                foreach (DrawingView view in sheet.DrawingViews)
+                {
+                    if (string.Equals(view.ReferencedFile.FullFileName, sourcePath, StringComparison.OrdinalIgnoreCase))
+                        view.ReferencedFile.ReplaceReference(newPath);
+                }
             }
             copy.Save();
             if (!keepCopiedDrawingOpen)

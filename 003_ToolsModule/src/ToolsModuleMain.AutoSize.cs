@@ -52,7 +52,7 @@ public sealed partial class ToolsModuleMain : IAutoSizeCapable
 
         UserParameters parameters = (document as PartDocument)?.ComponentDefinition.Parameters.UserParameters
             ?? (document as AssemblyDocument)?.ComponentDefinition.Parameters.UserParameters;
-        foreach (UserParameter parameter in parameters?.OfType<UserParameter>().ToList() ?? [])
+        foreach (Parameter parameter in parameters?.OfType<Parameter>().ToList() ?? [])
         {
             if (parameter.Name == options.ParameterNameX || parameter.Name == options.ParameterNameY || parameter.Name == options.ParameterNameZ)
                 parameter.Delete();
@@ -93,7 +93,8 @@ public sealed partial class ToolsModuleMain : IAutoSizeCapable
             try
             {
                 OrientedBox box = part.ComponentDefinition.OrientedMinimumRangeBox;
-                return new[] { box.DirectionOne.Length, box.DirectionTwo.Length, box.DirectionThree.Length }
+                return new[] { box.DirectionOne, box.DirectionTwo, box.DirectionThree }
+                    .Select(v => Math.Sqrt(v.X * v.X + v.Y * v.Y + v.Z * v.Z))
                     .OrderByDescending(length => length).ToArray();
             }
             catch
@@ -114,7 +115,7 @@ public sealed partial class ToolsModuleMain : IAutoSizeCapable
 
     private static void SetSizeParameter(UserParameters parameters, string name, double centimeters, AutoSizeOptions options)
     {
-        UserParameter parameter = parameters.OfType<UserParameter>().FirstOrDefault(p => p.Name == name)
+        Parameter parameter = parameters.OfType<Parameter>().FirstOrDefault(p => p.Name == name)
             ?? parameters.AddByValue(name, centimeters, "mm");
         parameter.Value = centimeters;
         parameter.ExposedAsProperty = true;

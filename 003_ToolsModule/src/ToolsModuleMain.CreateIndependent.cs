@@ -29,7 +29,7 @@ public sealed partial class ToolsModuleMain
         IReadOnlyList<VaultScheme> schemes = options.AllowVaultNumbering
             ? CreateIndependentService.GetAvailableVaultSchemes(app, null)
             : Array.Empty<VaultScheme>();
-        string sourcePath = occurrence.ReferencedDocumentDescriptor.FullDocumentName;
+        string sourcePath = FileOf(occurrence);
         string newName;
         using (var dialog = new CreateIndependentDialog(System.IO.Path.GetFileNameWithoutExtension(sourcePath) + "_1", options, schemes, app))
         {

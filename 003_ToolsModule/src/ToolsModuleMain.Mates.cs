@@ -37,7 +37,7 @@ public sealed partial class ToolsModuleMain
             Matrix matrix = occurrence.Transformation;
             Vector translation = matrix.Translation;
             matrix.SetTranslation(app.TransientGeometry.CreateVector(translation.X + offset, translation.Y, translation.Z));
-            ComponentOccurrence copy = definition.Occurrences.Add(occurrence.ReferencedDocumentDescriptor.FullDocumentName, matrix);
+            ComponentOccurrence copy = definition.Occurrences.Add(FileOf(occurrence), matrix);
 
             foreach (AssemblyConstraint constraint in definition.Constraints.OfType<AssemblyConstraint>().ToList())
             {
@@ -76,8 +76,7 @@ public sealed partial class ToolsModuleMain
     /// <summary>The copy's counterpart of an entity of the original occurrence.</summary>
     private static object ProxyFor(ComponentOccurrence copy, object entity)
     {
-        object native = ((dynamic)entity).NativeObject;
-        copy.CreateGeometryProxy(native, out object proxy);
+        copy.CreateGeometryProxy(((GeometryProxy)entity).NativeObject, out object proxy);
         return proxy;
     }
 

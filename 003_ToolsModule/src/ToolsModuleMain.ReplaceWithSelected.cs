@@ -29,8 +29,8 @@ public sealed partial class ToolsModuleMain
             return;
         }
 
-        string targetFile = selected[0].ReferencedDocumentDescriptor.FullDocumentName;
-        string sourceFile = selected[1].ReferencedDocumentDescriptor.FullDocumentName;
+        string targetFile = FileOf(selected[0]);
+        string sourceFile = FileOf(selected[1]);
         if (string.Equals(targetFile, sourceFile, StringComparison.OrdinalIgnoreCase))
         {
             MessageBox.Show("Both selected components use the same file.", ReplaceCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -38,7 +38,7 @@ public sealed partial class ToolsModuleMain
         }
 
         int count = assembly.ComponentDefinition.Occurrences.OfType<ComponentOccurrence>()
-            .Count(o => string.Equals(o.ReferencedDocumentDescriptor.FullDocumentName, targetFile, StringComparison.OrdinalIgnoreCase));
+            .Count(o => string.Equals(FileOf(o), targetFile, StringComparison.OrdinalIgnoreCase));
         using (var dialog = new ReplaceConfirmationDialog(count, System.IO.Path.GetFileName(targetFile), System.IO.Path.GetFileName(sourceFile), app))
         {
             if (dialog.ShowDialog() != DialogResult.OK)

@@ -132,6 +132,9 @@ public sealed partial class ToolsModuleMain : IPropertyToolsModule
         return System.IO.File.Exists(path) ? path : null;
     }
 
+    /// <summary>The file of the component an occurrence places.</summary>
+    private static string FileOf(ComponentOccurrence occurrence) => ((Document)occurrence.Definition.Document).FullFileName;
+
     private static bool IsAssembly(object documentHint) =>
         (documentHint as Document)?.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject;
 

@@ -9,6 +9,7 @@ namespace Inventor
     {
         AssemblyComponentDefinition ComponentDefinition { get; }
         BrowserPanes BrowserPanes { get; }
+        ObjectVisibility ObjectVisibility { get; }
     }
 
     public interface ComponentDefinition

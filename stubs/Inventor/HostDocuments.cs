@@ -8,6 +8,7 @@ namespace Inventor
     {
         bool SilentOperation { get; set; }
         Document ActiveDocument { get; }
+        View ActiveView { get; }
         CommandManager CommandManager { get; }
         DesignProjectManager DesignProjectManager { get; }
         Documents Documents { get; }
@@ -49,6 +50,7 @@ namespace Inventor
         bool Dirty { get; set; }
         SelectSet SelectSet { get; }
         void Update();
+        void Save();
     }
 
     public interface _DrawingDocument : Document
@@ -71,12 +73,14 @@ namespace Inventor
     {
         string Name { get; }
         Property this[object Index] { get; }
+        Property Add(object PropValue, [Optional] object Name, [Optional] object PropId);
     }
 
     public interface Property
     {
         string Name { get; }
         object Value { get; set; }
+        void Delete();
     }
 
     public interface FileOptions

@@ -86,6 +86,7 @@ namespace Inventor
     public interface FileDescriptor
     {
         string FullFileName { get; }
+        void ReplaceReference(string FullFileName);
     }
 
     public interface GeneralDimensions

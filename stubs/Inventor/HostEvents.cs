@@ -48,6 +48,9 @@ namespace Inventor
 
     public interface View
     {
+        int Width { get; }
+        int Height { get; }
+        void SaveAsBitmapWithOptions(string FullFileName, int Width, int Height, NameValueMap Options);
     }
 
     public interface WebView

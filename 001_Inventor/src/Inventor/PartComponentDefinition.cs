@@ -31,5 +31,7 @@ namespace Inventor
     /// </remarks>
     [DispId(67113285)]
     Box RangeBox { [DispId(67113285), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+    OrientedBox OrientedMinimumRangeBox { get; }
   }
 }

@@ -103,5 +103,7 @@ namespace Inventor
     /// </remarks>
     [DispId(83886338)]
     PartComponentDefinition ComponentDefinition { [DispId(83886338), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+    ObjectVisibility ObjectVisibility { get; }
   }
 }
