@@ -21,6 +21,8 @@ using PropertyTools.Utilities;
 using DrawingModule.UI;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
+using TextBox = System.Windows.Forms.TextBox;
+using Timer = System.Windows.Forms.Timer;
 
 namespace DrawingModule.UI
 {
