@@ -9,7 +9,6 @@ namespace Inventor
     {
         AssemblyComponentDefinition ComponentDefinition { get; }
         BrowserPanes BrowserPanes { get; }
-        ObjectVisibility ObjectVisibility { get; }
     }
 
     public partial interface ComponentDefinition

@@ -8,7 +8,6 @@ namespace Inventor
     {
         bool SilentOperation { get; set; }
         Document ActiveDocument { get; }
-        View ActiveView { get; }
         CommandManager CommandManager { get; }
         DesignProjectManager DesignProjectManager { get; }
         Documents Documents { get; }
@@ -64,7 +63,6 @@ namespace Inventor
         bool Dirty { get; set; }
         SelectSet SelectSet { get; }
         void Update();
-        void Save();
     }
 
     public partial interface _DrawingDocument : Document
@@ -87,14 +85,12 @@ namespace Inventor
     {
         string Name { get; }
         Property this[object Index] { get; }
-        Property Add(object PropValue, [Optional] object Name, [Optional] object PropId);
     }
 
     public partial interface Property
     {
         string Name { get; }
         object Value { get; set; }
-        void Delete();
     }
 
     public partial interface FileOptions

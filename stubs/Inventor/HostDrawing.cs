@@ -86,7 +86,6 @@ namespace Inventor
     public partial interface FileDescriptor
     {
         string FullFileName { get; }
-        void ReplaceReference(string FullFileName);
     }
 
     public partial interface GeneralDimensions

@@ -49,9 +49,6 @@ namespace Inventor
 
     public partial interface View
     {
-        int Width { get; }
-        int Height { get; }
-        void SaveAsBitmapWithOptions(string FullFileName, int Width, int Height, NameValueMap Options);
     }
 
     public partial interface WebView
