@@ -88,7 +88,6 @@ namespace PropertyTools
                 ConnectInventorEvents();
                 LogStartupPhase("Events connected");
 
-                m_killSwitchEvaluationTask = RemoteSwitch.EvaluateAddonEnabledAsync(TryGetPostHogUserName());
                 m_killSwitchEvaluationTimer.Start();
 
                 LogStartupPhase("Activate completed");

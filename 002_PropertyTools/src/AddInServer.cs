@@ -18,7 +18,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using PropertyTools.Commands;
 using PropertyTools.Configuration;
 using PropertyTools.UI;
 using PropertyTools.Utilities;

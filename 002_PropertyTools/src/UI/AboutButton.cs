@@ -1,7 +1,7 @@
 /*
  * The About button: shows the About dialog with the licence state.
  */
-using PropertyTools.Utilities;
+using PropertyTools.Configuration;
 
 namespace PropertyTools.UI
 {
@@ -14,7 +14,10 @@ namespace PropertyTools.UI
 
         protected override void Execute()
         {
-            PropertyToolsLog.Write("AboutButton", "About requested.");
+            AboutDialog.ShowAbout(
+                null,
+                Path.GetDirectoryName(typeof(AboutButton).Assembly.Location),
+                PropertyToolsConfigurationStore.ConfigDirectory);
         }
     }
 }
