@@ -23,6 +23,9 @@ namespace PropertyTools.Configuration
 
         /// <summary>The panel's own options (the PropertyPanel element).</summary>
         public PropertyPanelOptions PanelOptions { get; set; } = new PropertyPanelOptions();
+
+        /// <summary>Address of the feature-flag service (RemoteSwitch element, Url attribute); empty = no evaluation.</summary>
+        public string RemoteSwitchUrl { get; set; } = string.Empty;
     }
 
     /// <summary>
@@ -133,6 +136,7 @@ namespace PropertyTools.Configuration
             var logging = root?.Element("Logging");
             if (logging != null && bool.TryParse((string)logging.Attribute("Enabled"), out var enabled))
                 config.LoggingEnabled = enabled;
+            config.RemoteSwitchUrl = (string)root?.Element("RemoteSwitch")?.Attribute("Url") ?? string.Empty;
 
             foreach (var category in root?.Element("DocCategory")?.Element("Categories")?.Elements("Category") ?? Enumerable.Empty<XElement>())
             {
