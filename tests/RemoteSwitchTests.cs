@@ -1,0 +1,44 @@
+using System.Net;
+using System.Net.Sockets;
+using FlagServer;
+using PropertyTools.Configuration;
+using PropertyTools.Utilities;
+using Xunit;
+
+namespace PropertyTools.Tests
+{
+    public class RemoteSwitchTests
+    {
+        [Fact]
+        public void Evaluation_AgainstTheFlagService_GivesItsFalseFlag()
+        {
+            using (var home = new TestHome())
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                string flags = Path.Combine(home.Path, "flags.txt");
+                File.WriteAllText(flags, "addon_enabled=false\n");
+                Directory.CreateDirectory(PropertyToolsConfigurationStore.ConfigDirectory);
+                File.WriteAllText(PropertyToolsConfigurationStore.ConfigFilePath,
+                    "<Config><RemoteSwitch Url=\"http://127.0.0.1:" + port + "/flags\"/></Config>");
+
+                using (new FlagService(port, flags))
+                    Assert.False(RemoteSwitch.EvaluateAddonEnabledAsync("designer").Result);
+            }
+        }
+
+        [Fact]
+        public void Evaluation_WithNoSetting_Faults()
+        {
+            using (new TestHome())
+            {
+                Task<bool> evaluation = RemoteSwitch.EvaluateAddonEnabledAsync("designer");
+
+                Assert.True(evaluation.IsFaulted);
+                Assert.IsType<InvalidOperationException>(evaluation.Exception.InnerException);
+            }
+        }
+    }
+}
