@@ -16,8 +16,8 @@ namespace Host
         {
             m_application = application;
             DocumentType = type;
-            PropertySets = new PropertySets(this);
-            SelectSet = new SelectSet(this);
+            HostPropertySets = new PropertySets(this);
+            HostSelectSet = new SelectSet(this);
         }
 
         public Application HostApplication => m_application;
@@ -34,11 +34,24 @@ namespace Host
 
         public bool Dirty { get; set; }
 
-        public PropertySets PropertySets { get; }
+        public PropertySets HostPropertySets { get; }
 
-        Inventor.PropertySets Inventor._Document.PropertySets => PropertySets;
+        public Inventor.PropertySets PropertySets => HostPropertySets;
 
-        public SelectSet SelectSet { get; }
+        public SelectSet HostSelectSet { get; }
+
+        public Inventor.SelectSet SelectSet => HostSelectSet;
+
+        /// <summary>The host's object type number for this kind of object.</summary>
+        public virtual ObjectTypeEnum Type => (ObjectTypeEnum)(50331648 + (int)DocumentType);
+
+        /// <summary>No thumbnail is kept.</summary>
+        public object Thumbnail => null;
+
+        /// <summary>Recomputes the document: nothing to compute in the stand-in.</summary>
+        public virtual void Update()
+        {
+        }
 
         public string FullFileName
         {
@@ -132,7 +145,7 @@ namespace Host
                 Save();
             }
 
-            SelectSet.Clear();
+            HostSelectSet.Clear();
             m_application.HostDocuments.Remove(this);
             m_application.HostApplicationEvents.RaiseCloseDocument(this, name, EventTimingEnum.kAfter);
             m_application.OnDocumentClosed(this);
@@ -151,14 +164,14 @@ namespace Host
 
             foreach (HostFileSection section in file.All("propertyset"))
             {
-                PropertySets.Load(section);
+                HostPropertySets.Load(section);
             }
         }
 
         internal virtual void Store(HostFile file, string folder)
         {
             file.Add("document").Set("type", DocumentType.ToString()).Set("subtype", SubType);
-            PropertySets.Store(file);
+            HostPropertySets.Store(file);
         }
 
         /// <summary>A referenced file's path as stored: relative to the document's folder when below it.</summary>

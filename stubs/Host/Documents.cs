@@ -22,6 +22,8 @@ namespace Host
 
         protected override string NameOf(Document item) => item.FullFileName;
 
+        public Inventor.DocumentsEnumerator VisibleDocuments => new DocumentsEnumerator(m_items.Where(d => d.Visible));
+
         public static DocumentTypeEnum TypeOfFile(string fileName)
         {
             switch (Path.GetExtension(fileName ?? "").ToLowerInvariant())
@@ -167,5 +169,15 @@ namespace Host
                 document.Close(SkipSave);
             }
         }
+    }
+
+    public partial class DocumentsEnumerator : HostCollection<Document>, Inventor.DocumentsEnumerator
+    {
+        public DocumentsEnumerator(IEnumerable<Document> documents)
+        {
+            m_items.AddRange(documents);
+        }
+
+        public Inventor.Document this[int Index] => ItemAt(Index);
     }
 }

@@ -64,6 +64,24 @@ namespace Host
         {
         }
 
+        public event UserInputEventsSink_OnTerminateCommandEventHandler OnTerminateCommand;
+
+        public void RaiseActivateCommand(string commandName) =>
+            Raise<UserInputEventsSink>(s => s.OnActivateCommand(commandName, new NameValueMap()));
+
+        public void RaiseTerminateCommand(string commandName)
+        {
+            Raise<UserInputEventsSink>(s => s.OnTerminateCommand(commandName, new NameValueMap()));
+            try
+            {
+                OnTerminateCommand?.Invoke(commandName, new NameValueMap());
+            }
+            catch (Exception ex)
+            {
+                HostLog.SinkFailure("OnTerminateCommand", ex);
+            }
+        }
+
         public void RaisePreSelect(object entity)
         {
             Raise<UserInputEventsSink>(s =>
