@@ -26,13 +26,27 @@ namespace Inventor
         SoftwareVersion SoftwareVersion { get; }
     }
 
+    /// <summary>The add-in's entry object; the host creates it and calls Activate on load.</summary>
+    public interface ApplicationAddInServer
+    {
+        void Activate(ApplicationAddInSite AddInSiteObject, bool FirstTime);
+        void Deactivate();
+        void ExecuteCommand(int CommandID);
+        object Automation { get; }
+    }
+
+    public interface ApplicationAddInSite
+    {
+        Application Application { get; }
+    }
+
     public interface SoftwareVersion
     {
         int Major { get; }
         string DisplayVersion { get; }
     }
 
-    public interface UserInterfaceManager
+    public partial interface UserInterfaceManager
     {
         UserInterfaceEvents UserInterfaceEvents { get; }
     }
@@ -118,7 +132,7 @@ namespace Inventor
         void PostPrivateEvent(PrivateEventTypeEnum EventType, object Data);
     }
 
-    public interface ControlDefinitions
+    public partial interface ControlDefinitions
     {
         ControlDefinition this[object Index] { get; }
     }
@@ -130,7 +144,7 @@ namespace Inventor
         void Execute2(bool Synchronous);
     }
 
-    public interface ButtonDefinition : ControlDefinition
+    public partial interface ButtonDefinition : ControlDefinition
     {
     }
 

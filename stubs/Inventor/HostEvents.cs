@@ -19,6 +19,7 @@ namespace Inventor
     [Flags]
     public enum CommandTypesEnum
     {
+        kQueryOnlyCmdType = 2,
     }
 
     public enum EnvironmentStateEnum
@@ -58,7 +59,7 @@ namespace Inventor
     {
     }
 
-    public interface CommandControls
+    public partial interface CommandControls
     {
     }
 

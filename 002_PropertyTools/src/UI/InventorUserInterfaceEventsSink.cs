@@ -12,7 +12,7 @@ namespace PropertyTools.UI
         internal UserInterfaceEventsSink_OnEnvironmentChangeEventHandler OnEnvironmentChangeHandler { get; set; }
         internal UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler OnResetRibbonInterfaceHandler { get; set; }
 
-        public void OnEnvironmentChange(Environment Environment, EnvironmentStateEnum EnvironmentState, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode)
+        public void OnEnvironmentChange(Inventor.Environment Environment, EnvironmentStateEnum EnvironmentState, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode)
         {
             // This is assigned first because the out parameter must be set even when no handler is
             // attached. An attached handler's own assignment replaces it, and that value is what
