@@ -97,6 +97,66 @@ namespace Host
             }
 
             ActiveDocumentChanged?.Invoke(this, EventArgs.Empty);
+            ChangeEnvironment(Environment.For(document));
+        }
+
+        private Environment m_environment = Environment.For(null);
+
+        /// <summary>The environment of the active document (the ribbon shown follows it).</summary>
+        public Environment ActiveEnvironment => m_environment;
+
+        private void ChangeEnvironment(Environment environment)
+        {
+            if (environment.InternalName == m_environment.InternalName)
+            {
+                return;
+            }
+
+            UserInterfaceEvents events = m_userInterfaceManager.HostUserInterfaceEvents;
+            events.RaiseEnvironmentChange(environment, EnvironmentStateEnum.kActivateEnvironmentState, EventTimingEnum.kBefore);
+            m_environment = environment;
+            events.RaiseEnvironmentChange(environment, EnvironmentStateEnum.kActivateEnvironmentState, EventTimingEnum.kAfter);
+        }
+
+        /// <summary>Sets what the user selected in the active document: OnUnSelect for what left the selection, OnSelect for what joined it.</summary>
+        public void Select(IEnumerable<object> selection)
+        {
+            Document document = m_activeDocument ?? throw HostErrors.Fail("No active document.");
+            List<object> wanted = selection?.Where(o => o != null).Distinct().ToList() ?? new List<object>();
+            List<object> removed = document.HostSelectSet.Items.Where(o => !wanted.Contains(o)).ToList();
+            List<object> added = wanted.Where(o => !document.HostSelectSet.Items.Contains(o)).ToList();
+            foreach (object item in removed)
+            {
+                document.HostSelectSet.Remove(item);
+            }
+
+            if (removed.Count > 0)
+            {
+                m_commandManager.HostUserInputEvents.RaiseUnSelect(removed);
+            }
+
+            foreach (object item in added)
+            {
+                document.HostSelectSet.Select(item);
+            }
+
+            if (added.Count > 0)
+            {
+                m_commandManager.HostUserInputEvents.RaiseSelect(added);
+            }
+        }
+
+        /// <summary>The user points at an item (null: at nothing): OnPreSelect or OnStopPreSelect.</summary>
+        public void PreSelect(object item)
+        {
+            if (item == null)
+            {
+                m_commandManager.HostUserInputEvents.RaiseStopPreSelect();
+            }
+            else
+            {
+                m_commandManager.HostUserInputEvents.RaisePreSelect(item);
+            }
         }
 
         internal void OnDocumentsChanged() => DocumentsChanged?.Invoke(this, EventArgs.Empty);
@@ -135,5 +195,43 @@ namespace Host
         }
 
         public Inventor.Application Application => m_application;
+    }
+
+    /// <summary>An environment of the host (ZeroDoc, Part, Assembly, Drawing, Presentation).</summary>
+    public partial class Environment : Inventor.Environment
+    {
+        private static readonly Dictionary<string, Environment> s_environments = new Dictionary<string, Environment>();
+
+        private Environment(string internalName, string displayName)
+        {
+            InternalName = internalName;
+            DisplayName = displayName;
+        }
+
+        public string InternalName { get; }
+
+        public string DisplayName { get; }
+
+        public static Environment For(Inventor._Document document)
+        {
+            (string name, string display) = document?.DocumentType switch
+            {
+                DocumentTypeEnum.kPartDocumentObject => ("PMxPartEnvironment", "Part"),
+                DocumentTypeEnum.kAssemblyDocumentObject => ("AMxAssemblyEnvironment", "Assembly"),
+                DocumentTypeEnum.kDrawingDocumentObject => ("DLxDrawingEnvironment", "Drawing"),
+                DocumentTypeEnum.kPresentationDocumentObject => ("PRxPresentationEnvironment", "Presentation"),
+                _ => ("ZRxZeroDocEnvironment", "ZeroDoc"),
+            };
+            lock (s_environments)
+            {
+                if (!s_environments.TryGetValue(name, out Environment environment))
+                {
+                    environment = new Environment(name, display);
+                    s_environments.Add(name, environment);
+                }
+
+                return environment;
+            }
+        }
     }
 }

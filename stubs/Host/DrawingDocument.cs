@@ -5,7 +5,7 @@ using Inventor;
 
 namespace Host
 {
-    public partial class DrawingDocument : Document, Inventor.DrawingDocument
+    public partial class DrawingDocument : Document
     {
         internal DrawingDocument(Application application) : base(application, DocumentTypeEnum.kDrawingDocumentObject)
         {

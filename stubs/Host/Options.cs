@@ -46,7 +46,7 @@ namespace Host
                 Directory.CreateDirectory(folder);
                 foreach (DocumentTypeEnum type in new[] { DocumentTypeEnum.kPartDocumentObject, DocumentTypeEnum.kAssemblyDocumentObject, DocumentTypeEnum.kDrawingDocumentObject, DocumentTypeEnum.kPresentationDocumentObject })
                 {
-                    string file = Path.Combine(folder, "Standard" + Documents.ExtensionOf(type));
+                    string file = Path.Combine(folder, "Standard" + Host.Documents.ExtensionOf(type));
                     if (!File.Exists(file))
                     {
                         HostFile template = new HostFile();

@@ -1,0 +1,103 @@
+// Stand-in for the CAD host (not rebuilt): the start program. It creates the application and the
+// main window, loads PropertyTools.dll from its own folder and activates the add-in, raises
+// OnReady once the window shows, opens the files named on its command line and runs the message
+// loop; closing the window raises OnQuit, closes the documents and deactivates the add-in.
+// Options for runs under Xvfb: --click <button internal name> (after the files opened; repeatable),
+// --quit-after <seconds>.
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace Host
+{
+    public static partial class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            List<string> files = new List<string>();
+            List<string> clicks = new List<string>();
+            double quitAfter = 0;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--click" && i + 1 < args.Length)
+                {
+                    clicks.Add(args[++i]);
+                }
+                else if (args[i] == "--quit-after" && i + 1 < args.Length)
+                {
+                    quitAfter = double.Parse(args[++i], CultureInfo.InvariantCulture);
+                }
+                else
+                {
+                    files.Add(args[i]);
+                }
+            }
+
+            System.Windows.Forms.Application.EnableVisualStyles();
+            System.Windows.Forms.Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            System.Windows.Forms.Application.ThreadException += (s, e) => Console.Error.WriteLine("host: unhandled " + e.Exception);
+
+            Application application = new Application();
+            using MainForm form = new MainForm(application);
+            application.MainWindow = form;
+            form.CreateControl();
+
+            AddInHost addIn = null;
+            try
+            {
+                addIn = AddInHost.Load(application);
+                Console.WriteLine("host: add-in activated");
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("host: loading the add-in failed: " + ex);
+            }
+
+            form.Shown += (s, e) =>
+            {
+                addIn?.Ready();
+                Console.WriteLine("host: ready");
+                foreach (string file in files)
+                {
+                    try
+                    {
+                        application.HostDocuments.OpenDocument(file);
+                        Console.WriteLine("host: opened " + file);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine("host: opening " + file + " failed: " + ex.Message);
+                    }
+                }
+
+                form.RebuildRibbon();
+                foreach (string click in clicks)
+                {
+                    ControlDefinition definition = application.HostCommandManager.HostControlDefinitions.Items.FirstOrDefault(d => d.InternalName == click);
+                    Console.WriteLine("host: click " + click + (definition == null ? " (no such button)" : ""));
+                    definition?.Execute();
+                }
+
+                if (quitAfter > 0)
+                {
+                    System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = (int)(quitAfter * 1000) };
+                    timer.Tick += (ts, te) =>
+                    {
+                        timer.Stop();
+                        form.Close();
+                    };
+                    timer.Start();
+                }
+            };
+
+            form.FormClosing += (s, e) =>
+            {
+                addIn?.Quit();
+                Console.WriteLine("host: quit");
+            };
+
+            System.Windows.Forms.Application.Run(form);
+            return 0;
+        }
+    }
+}
