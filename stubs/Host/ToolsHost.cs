@@ -82,3 +82,36 @@ namespace Host
         public Inventor.Vector DirectionThree => new Vector(0, 0, m_sides[2]);
     }
 }
+
+namespace Host
+{
+    /// <summary>
+    /// The host's place command: it places the file posted last as a file-name private event into
+    /// the active assembly (10 cm further along X for each occurrence there), and stays active, as
+    /// for the next click, until it is stopped.
+    /// </summary>
+    public partial class PlaceComponentCommand : ControlDefinition
+    {
+        internal PlaceComponentCommand(Application application)
+            : base(application, "AssemblyPlaceComponentCmd", "AssemblyPlaceComponentCmd")
+        {
+            StaysActive = true;
+        }
+
+        protected override void OnExecuted()
+        {
+            List<KeyValuePair<Inventor.PrivateEventTypeEnum, object>> posted = m_application.HostCommandManager.PostedEvents;
+            int index = posted.FindLastIndex(e => e.Key == Inventor.PrivateEventTypeEnum.kFileNameEvent);
+            if (index < 0 || m_application.ActiveHostDocument is not AssemblyDocument assembly)
+            {
+                return;
+            }
+
+            string file = posted[index].Value as string;
+            posted.RemoveAt(index);
+            var position = new Matrix();
+            position.SetTranslation(new Vector(10 * assembly.HostDefinition.HostOccurrences.Items.Count, 0, 0));
+            assembly.ComponentDefinition.Occurrences.Add(file, position);
+        }
+    }
+}
