@@ -1,6 +1,6 @@
 /*
  * Lists the constraints of one occurrence with their values, rows in alternating colours, and
- * applies a typed value when the cell is left. A value the host rejects brings up
+ * applies a value once it is entered in its cell. A value the host rejects brings up
  * IllegalValueDialog: Edit goes back to the typed value, Restore puts back the last valid one.
  */
 using System.Drawing;
@@ -14,6 +14,7 @@ namespace ToolsModule.UI
         private readonly DataGridView m_grid = new();
         private readonly List<Parameter> m_parameters = new();
         private readonly DialogTheme m_theme;
+        private bool m_restoring;
 
         internal EditWithMatesDialog(AssemblyDocument assembly, ComponentOccurrence occurrence, Inventor.Application invApp)
         {
@@ -59,19 +60,20 @@ namespace ToolsModule.UI
                 m_grid.Rows.Add(constraint.Name, kind, value.Expression);
             }
 
-            m_grid.CellValidating += OnCellValidating;
+            m_grid.CellValueChanged += OnCellValueChanged;
             Controls.Add(m_grid);
         }
 
         internal DataGridView Grid => m_grid;
 
-        private void OnCellValidating(object sender, DataGridViewCellValidatingEventArgs e)
+        private void OnCellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex != 2 || !m_grid.IsCurrentCellDirty)
+            if (m_restoring || e.RowIndex < 0 || e.ColumnIndex != 2)
                 return;
 
             Parameter parameter = m_parameters[e.RowIndex];
-            string typed = e.FormattedValue?.ToString() ?? string.Empty;
+            DataGridViewCell cell = m_grid[e.ColumnIndex, e.RowIndex];
+            string typed = cell.Value?.ToString() ?? string.Empty;
             string valid = parameter.Expression;
             try
             {
@@ -81,9 +83,20 @@ namespace ToolsModule.UI
             {
                 using var dialog = new IllegalValueDialog(typed, valid, m_theme);
                 if (dialog.ShowDialog(this) == IllegalValueDialog.RestoreResult)
-                    m_grid.CancelEdit();
+                {
+                    m_restoring = true;
+                    cell.Value = valid;
+                    m_restoring = false;
+                }
                 else
-                    e.Cancel = true;
+                {
+                    // Edit, or the title bar's close: back into the cell with the typed value.
+                    BeginInvoke(new Action(() =>
+                    {
+                        m_grid.CurrentCell = cell;
+                        m_grid.BeginEdit(false);
+                    }));
+                }
             }
         }
     }
