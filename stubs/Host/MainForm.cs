@@ -243,8 +243,8 @@ namespace Host
                 FlowLayoutPanel panels = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, AutoScroll = true };
                 foreach (RibbonPanel panel in tab.HostPanels.Items)
                 {
-                    GroupBox group = new GroupBox { Text = panel.DisplayName, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Height = 64 };
-                    FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, WrapContents = false };
+                    GroupBox group = new GroupBox { Text = panel.DisplayName, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(4, 2, 4, 2) };
+                    FlowLayoutPanel buttons = new FlowLayoutPanel { Location = new System.Drawing.Point(4, 16), AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false, Margin = Padding.Empty };
                     foreach (CommandControl control in panel.HostControls.Items)
                     {
                         buttons.Controls.Add(MakeButton(control.ControlDefinition, control.SplitButtons));

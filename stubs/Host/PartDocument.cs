@@ -56,6 +56,22 @@ namespace Host
             }
         }
 
+        public virtual void _VtblGap1_13()
+        {
+        }
+
+        public virtual void _VtblGap2_35()
+        {
+        }
+
+        public virtual void _VtblGap3_5()
+        {
+        }
+
+        public virtual void _VtblGap4_63()
+        {
+        }
+
         public override IEnumerable<KeyValuePair<string, object>> BrowserItems() =>
             HostParameters.Items.Select(p => new KeyValuePair<string, object>(p.Name + " = " + p.Expression, (object)p));
 
