@@ -117,7 +117,7 @@ namespace Host
 
         public object this[int Index] => m_items[Index - 1];
 
-        public void _VtblGap1_1()
+        public virtual void _VtblGap1_1()
         {
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host (not rebuilt): the collection of open documents. Open reads a
 // stand-in document file (HostFile), Add creates one (from a template file when given); both
 // raise the host's open/new events (kBefore with no document, kAfter with it) and activate a
-// visible document. Opening a file that is already open returns the same object.
+// visible document between the two. Opening a file that is already open returns the same object.
 using Inventor;
 
 namespace Host
@@ -99,8 +99,16 @@ namespace Host
                 document.Load(HostFile.Read(full));
                 document.Dirty = false;
                 m_items.Add(document);
-                m_application.HostApplicationEvents.RaiseOpenDocument(document, full, EventTimingEnum.kAfter);
                 m_application.OnDocumentsChanged();
+
+                // A visible document is active by the time the host reports it opened.
+                if (openVisible)
+                {
+                    m_application.Activate(document);
+                }
+
+                m_application.HostApplicationEvents.RaiseOpenDocument(document, full, EventTimingEnum.kAfter);
+                return document;
             }
 
             if (openVisible)
@@ -150,13 +158,13 @@ namespace Host
             document.Visible = createVisible;
             document.Dirty = true;
             m_items.Add(document);
-            m_application.HostApplicationEvents.RaiseNewDocument(document, EventTimingEnum.kAfter);
             m_application.OnDocumentsChanged();
             if (createVisible)
             {
                 m_application.Activate(document);
             }
 
+            m_application.HostApplicationEvents.RaiseNewDocument(document, EventTimingEnum.kAfter);
             return document;
         }
 

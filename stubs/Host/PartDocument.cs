@@ -17,6 +17,7 @@ namespace Host
         {
             SubType = PartSubType;
             HostParameters = new Parameters(this);
+            MaterialName = "Generic";
         }
 
         internal override string DefaultBaseName => "Part";
@@ -25,11 +26,28 @@ namespace Host
 
         public Parameters HostParameters { get; }
 
-        public string MaterialName { get; set; } = "Generic";
+        /// <summary>The material, kept in the Design Tracking "Material" property as the host shows it.</summary>
+        public string MaterialName
+        {
+            get => Tracking("Material").Value as string ?? "";
+            set => Tracking("Material").SetStoredValue(value ?? "");
+        }
 
-        public double Mass { get; set; }
+        /// <summary>Mass in kg, kept in the Design Tracking "Mass" property.</summary>
+        public double Mass
+        {
+            get => Convert.ToDouble(Tracking("Mass").Value, System.Globalization.CultureInfo.InvariantCulture);
+            set => Tracking("Mass").SetStoredValue(value);
+        }
 
-        public double Volume { get; set; }
+        /// <summary>Volume in cm^3, kept in the Design Tracking "Volume" property.</summary>
+        public double Volume
+        {
+            get => Convert.ToDouble(Tracking("Volume").Value, System.Globalization.CultureInfo.InvariantCulture);
+            set => Tracking("Volume").SetStoredValue(value);
+        }
+
+        private Property Tracking(string name) => HostPropertySets.Find(Host.PropertySets.DesignTrackingProperties).FindByName(name);
 
         /// <summary>The range box in cm (model space).</summary>
         public double[] RangeMin { get; set; } = { 0, 0, 0 };
@@ -82,8 +100,8 @@ namespace Host
             if (part != null)
             {
                 MaterialName = part.Text("material", MaterialName);
-                Mass = part.Number("mass");
-                Volume = part.Number("volume");
+                Mass = part.Number("mass", Mass);
+                Volume = part.Number("volume", Volume);
                 RangeMin = part.Numbers("rangemin", 3);
                 RangeMax = part.Numbers("rangemax", 3);
                 if (part.Flag("sheetmetal"))
