@@ -87,7 +87,12 @@ namespace PropertyTools.Modules
             Type[] types;
             try
             {
-                types = Assembly.LoadFrom(dllPath).GetTypes();
+                // A DLL whose assembly is already loaded (the add-in's own dependencies copied
+                // beside a module) is not loaded a second time.
+                string assemblyName = AssemblyName.GetAssemblyName(dllPath).Name;
+                Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
+                    ?? Assembly.LoadFrom(dllPath);
+                types = assembly.GetTypes();
             }
             catch (ReflectionTypeLoadException exception)
             {
