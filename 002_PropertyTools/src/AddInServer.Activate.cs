@@ -49,7 +49,7 @@ namespace PropertyTools
 
                 m_isFeatureAccessEnabled = true;
                 m_moduleLoader = new Modules.ModuleLoader(InventorApp, AddInCLSID, addInDirectory, SuppressDocumentChangeEvents);
-                m_propertyPanelManager = new PropertyPanelManager(InventorApp, AddInCLSID);
+                m_propertyPanelManager = new PropertyPanelManager(InventorApp, AddInCLSID, SuppressDocumentChangeEvents);
                 WireExpressionPickerProbes();
                 LogStartupPhase("Modules loaded");
 

@@ -9,7 +9,7 @@ using PropertyTools.Utilities;
 
 namespace PropertyTools.UI
 {
-    internal sealed class PropertyPanelManager : IDisposable
+    internal sealed partial class PropertyPanelManager : IDisposable
     {
         internal const string DockableWindowInternalName = "PropertyTools.PropertyPanel";
         internal const string ToggleButtonInternalName = "PropertyTools.TogglePropertyPanel";
@@ -29,10 +29,11 @@ namespace PropertyTools.UI
         private int m_pendingDocumentOpenCount;
         private bool m_disposed;
 
-        public PropertyPanelManager(Inventor.Application application, string clientId)
+        public PropertyPanelManager(Inventor.Application application, string clientId, Func<IDisposable> suppressDocumentChangeEvents = null)
         {
             m_application = application;
             m_clientId = clientId;
+            m_suppressDocumentChangeEvents = suppressDocumentChangeEvents;
             m_toggleButton = application.CommandManager.ControlDefinitions.AddButtonDefinition(
                 "Properties",
                 ToggleButtonInternalName,
@@ -57,8 +58,8 @@ namespace PropertyTools.UI
         /// <summary>True while a document is opening, between the open event's two halves.</summary>
         public bool IsRefreshSuspended => m_pendingDocumentOpenCount > 0;
 
-        /// <summary>The document the panel shows: the host's active document.</summary>
-        public Document CurrentTargetDocument => m_application?.ActiveDocument;
+        /// <summary>The document the panel shows (see ResolveTargetDocument).</summary>
+        public Document CurrentTargetDocument => ResolveTargetDocument();
 
         public void SetInventorMainWindowProbe(Func<IWin32Window> probe)
         {
@@ -93,6 +94,7 @@ namespace PropertyTools.UI
                     DockableWindowInternalName,
                     "Properties");
                 PropertyToolsLog.Write("PropertyPanelManager", "Dockable window created.");
+                AttachControl();
             }
             catch (Exception exception)
             {
@@ -117,10 +119,21 @@ namespace PropertyTools.UI
 
         public void RequestRefresh(bool applyTheme, bool resetSelection)
         {
+            if (resetSelection)
+            {
+                m_drawingSelectionTarget = null;
+            }
+
+            RefreshPanel(applyTheme);
         }
 
+        /// <summary>A change of the shown document shows it again.</summary>
         public void NotifyDocumentChanged(_Document document)
         {
+            if (document != null && ReferenceEquals(document, m_shownTarget))
+            {
+                RefreshPanel(applyTheme: false);
+            }
         }
 
         /// <summary>Counts the open in on kBefore and out on kAfter.</summary>
@@ -133,29 +146,38 @@ namespace PropertyTools.UI
             else if (m_pendingDocumentOpenCount > 0)
             {
                 m_pendingDocumentOpenCount--;
+                RefreshPanel(applyTheme: false);
             }
         }
 
         public void NotifyApplicationReady(EventTimingEnum beforeOrAfter)
         {
+            if (beforeOrAfter == EventTimingEnum.kAfter)
+            {
+                RefreshPanel(applyTheme: true);
+            }
         }
 
         public void NotifyUserSelection(object selectedEntity, object preselectedEntity)
         {
+            OnUserSelection(selectedEntity);
         }
 
         public void NotifyUserSelectionCleared()
         {
+            OnUserSelectionCleared();
         }
 
         /// <summary>The copy button's command: the panel copies the target's properties.</summary>
         internal void CopyProperties()
         {
+            CopyTargetProperties();
         }
 
         /// <summary>The paste button's command: the panel pastes the copied properties.</summary>
         internal void PasteProperties()
         {
+            PasteIntoTarget();
         }
 
         private void OnToggleButtonExecute(NameValueMap context)
@@ -191,6 +213,8 @@ namespace PropertyTools.UI
             }
 
             m_dockableWindow = null;
+            m_control?.Dispose();
+            m_control = null;
         }
     }
 }
