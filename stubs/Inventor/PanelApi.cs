@@ -1,5 +1,5 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the property
-// panel uses: the material asset libraries, adding a custom property, a property's expression.
+// panel uses: the material asset libraries, a property's expression.
 namespace Inventor
 {
     public interface AssetLibraries
@@ -23,11 +23,6 @@ namespace Inventor
     public interface Asset
     {
         string DisplayName { get; }
-    }
-
-    public partial interface PropertySet
-    {
-        Property Add(object PropValue, object Name = null, object PropId = null);
     }
 
     public partial interface Property

@@ -1,0 +1,720 @@
+/*
+ * The manager's work behind the panel: it builds the panel's values from the target document and
+ * the property definitions of the main configuration file, writes applied values into the target's
+ * property sets, answers the panel's events, keeps the panel's options in the configuration and
+ * holds the copy/paste cache. The target is the active document, the selected component of the
+ * active assembly when the panel's scope says so, or the model of a view selected in a drawing.
+ */
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+using Inventor;
+using PropertyTools.Configuration;
+using PropertyTools.Utilities;
+
+namespace PropertyTools.UI
+{
+    internal sealed partial class PropertyPanelManager
+    {
+        private const string UserDefinedPropertySetName = "Inventor User Defined Properties";
+        private const string PhysicalMassName = "¤ Physical Mass";
+        private const string MaterialSelectorName = "¤ Material Selector";
+
+        private readonly Func<IDisposable> m_suppressDocumentChangeEvents;
+        private PropertyPanelControl m_control;
+        private PropertyToolsConfiguration m_configuration;
+        private DateTime m_configurationWriteTimeUtc;
+        /// <summary>The model of the view selected in the active drawing, or null.</summary>
+        private Document m_drawingSelectionTarget;
+        private Document m_shownTarget;
+        /// <summary>Property name → value text ("True"/"False" for yes/no), or null before a copy.</summary>
+        private Dictionary<string, string> m_propertiesCache;
+
+        /// <summary>The panel, once the dockable window holds it.</summary>
+        internal PropertyPanelControl Control => m_control;
+
+        /// <summary>
+        /// The panel's target: the drawing selection's model, the selected component of the active
+        /// assembly in the component scope, else the active document.
+        /// </summary>
+        private Document ResolveTargetDocument()
+        {
+            Document active = m_application?.ActiveDocument;
+            if (active == null)
+            {
+                return null;
+            }
+
+            if (m_drawingSelectionTarget != null && active.DocumentType == DocumentTypeEnum.kDrawingDocumentObject)
+            {
+                return m_drawingSelectionTarget;
+            }
+
+            if (m_control?.SelectedScope == PropertyEditScope.SelectedComponentOccurrence
+                && active.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
+            {
+                foreach (object selected in active.SelectSet)
+                {
+                    if (selected is ComponentOccurrence occurrence && occurrence.Definition?.Document is Document component)
+                    {
+                        return component;
+                    }
+                }
+
+                return null;
+            }
+
+            return active;
+        }
+
+        /// <summary>Creates the panel and hands its window to the dockable window.</summary>
+        private void AttachControl()
+        {
+            if (m_control != null || m_dockableWindow == null)
+            {
+                return;
+            }
+
+            m_control = new PropertyPanelControl();
+            WireControl(m_control);
+            ApplyOptions(m_control, LoadConfiguration().PanelOptions);
+            m_control.ApplyTheme(GetThemeColors());
+            m_dockableWindow.AddChild(m_control.Handle);
+            RefreshPanel(applyTheme: false);
+        }
+
+        private void WireControl(PropertyPanelControl control)
+        {
+            control.InventorMainWindowProbe = m_mainWindowProbe;
+            control.AutoSizeProbe = m_autoSizeProbe;
+            control.RunAutoSizeCallback = m_runAutoSize;
+            control.DeactivateAutoSizeCallback = m_deactivateAutoSize;
+            control.ExpressionPickerSource = GetExpressionPickerEntries;
+            control.CanCopyPropertiesProbe = () => CurrentTargetDocument != null;
+            control.HasPropertiesCacheProbe = () => m_propertiesCache != null;
+
+            control.ApplyRequested += (_, __) => ApplyPanelValues();
+            control.UpdateRequested += (_, __) => RefreshPanel(applyTheme: false);
+            control.UpdateMassRequested += (_, __) => UpdateMass();
+            control.ScopeChanged += (_, __) => RefreshPanel(applyTheme: false);
+            control.ConfigurePropertiesRequested += (_, __) => ConfigurePropertiesRequested?.Invoke(this, EventArgs.Empty);
+            control.PropertiesCopyRequested += (_, __) => CopyTargetProperties();
+            control.PropertiesPasteRequested += (_, __) => PasteIntoTarget();
+            control.OpenIPropertiesRequested += (_, __) => OpenIProperties();
+            control.LabelColumnWidthChanged += (_, __) => SaveOptions(o => o.LabelColumnWidth = control.PersistedLabelColumnWidth);
+            control.ShowPreviewChanged += (_, __) => SaveOptions(o => o.PreviewSize = control.PreviewSize ?? 0);
+            control.ShowDocumentCategoryChanged += (_, __) => SaveOptions(o => o.ShowDocumentCategory = control.ShowDocumentCategory);
+            control.HideScrollbarChanged += (_, __) => SaveOptions(o => o.HideScrollbar = control.HideScrollbar);
+            control.ApplyPropertiesAutomaticallyChanged += (_, __) => SaveOptions(o => o.ApplyPropertiesAutomatically = control.ApplyPropertiesAutomatically);
+            control.AllowScrollWheelInListsChanged += (_, __) => SaveOptions(o => o.AllowScrollWheelInLists = control.AllowScrollWheelInLists);
+            control.UseScopePillChanged += (_, __) => SaveOptions(o => o.UseScopePill = control.UseScopePill);
+            control.UseCategoryColorsForScopePillChanged += (_, __) => SaveOptions(o => o.UseCategoryColorsForScopePill = control.UseCategoryColorsForScopePill);
+        }
+
+        private static void ApplyOptions(PropertyPanelControl control, PropertyPanelOptions options)
+        {
+            control.PreviewSize = options.PreviewSize;
+            control.ShowDocumentCategory = options.ShowDocumentCategory;
+            control.HideScrollbar = options.HideScrollbar;
+            control.ApplyPropertiesAutomatically = options.ApplyPropertiesAutomatically;
+            control.AllowScrollWheelInLists = options.AllowScrollWheelInLists;
+            control.UseScopePill = options.UseScopePill;
+            control.UseCategoryColorsForScopePill = options.UseCategoryColorsForScopePill;
+            control.AllowEditingReadOnlyFiles = options.AllowEditingReadOnlyFiles;
+            if (Enum.TryParse(options.RelaxMandatoryOnMultiSelect, out MandatoryRelaxMode multiSelect))
+            {
+                control.RelaxMandatoryOnMultiSelect = multiSelect;
+            }
+
+            if (Enum.TryParse(options.RelaxMandatoryOnSingleComponent, out MandatoryRelaxMode singleComponent))
+            {
+                control.RelaxMandatoryOnSingleComponent = singleComponent;
+            }
+
+            control.RestoreLabelColumnWidth(options.LabelColumnWidth);
+        }
+
+        /// <summary>Reloads the file first, so definitions saved meanwhile by the settings stay.</summary>
+        private void SaveOptions(Action<PropertyPanelOptions> change)
+        {
+            try
+            {
+                PropertyToolsConfiguration configuration = PropertyToolsConfigurationStore.Load();
+                change(configuration.PanelOptions);
+                PropertyToolsConfigurationStore.Save(configuration);
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "Saving the panel options failed.", exception);
+            }
+        }
+
+        /// <summary>The main configuration, read again when its file changed.</summary>
+        private PropertyToolsConfiguration LoadConfiguration()
+        {
+            DateTime writeTime = System.IO.File.Exists(PropertyToolsConfigurationStore.ConfigFilePath)
+                ? System.IO.File.GetLastWriteTimeUtc(PropertyToolsConfigurationStore.ConfigFilePath)
+                : DateTime.MinValue;
+            if (m_configuration == null || writeTime != m_configurationWriteTimeUtc)
+            {
+                try
+                {
+                    m_configuration = PropertyToolsConfigurationStore.Load();
+                }
+                catch (Exception exception)
+                {
+                    PropertyToolsLog.Write("PropertyPanelManager", "Reading the configuration failed.", exception);
+                    m_configuration ??= new PropertyToolsConfiguration();
+                }
+
+                m_configurationWriteTimeUtc = writeTime;
+                if (m_control != null)
+                {
+                    m_control.ForceRebuildConfiguredRows = true;
+                }
+            }
+
+            return m_configuration;
+        }
+
+        private PanelColors GetThemeColors()
+        {
+            try
+            {
+                string theme = m_application?.ThemeManager?.ActiveTheme?.Name ?? string.Empty;
+                return theme.IndexOf("Dark", StringComparison.OrdinalIgnoreCase) >= 0 ? PanelColors.Dark : PanelColors.Light;
+            }
+            catch
+            {
+                return PanelColors.Light;
+            }
+        }
+
+        /// <summary>Shows the current target; edits pending on the previous target are applied first when the panel applies automatically.</summary>
+        private void RefreshPanel(bool applyTheme)
+        {
+            if (m_control == null || m_control.IsDisposed || IsRefreshSuspended)
+            {
+                return;
+            }
+
+            try
+            {
+                Document target = ResolveTargetDocument();
+                if (m_shownTarget != null && !ReferenceEquals(target, m_shownTarget)
+                    && m_control.ApplyPropertiesAutomatically && m_control.HasUserEditedValues && m_control.CanApplyPendingChanges)
+                {
+                    WriteValues(m_shownTarget, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds());
+                }
+
+                if (applyTheme)
+                {
+                    m_control.ApplyTheme(GetThemeColors());
+                }
+
+                m_shownTarget = target;
+                m_control.SetValues(BuildValues(target, m_control.SelectedScope));
+                m_control.SetMultiSelectTooltip(null);
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "Refreshing the panel failed.", exception);
+            }
+        }
+
+        /// <summary>The panel's values for one document; null gives the "no document" values.</summary>
+        internal PropertyPanelValues BuildValues(Document document, PropertyEditScope scope)
+        {
+            PropertyToolsConfiguration configuration = LoadConfiguration();
+            if (document == null)
+            {
+                return new PropertyPanelValues(scope, scope == PropertyEditScope.ActiveDocument ? "(No document)" : "(No component selected)",
+                    string.Empty, string.Empty, false, false, false, string.Empty, string.Empty, string.Empty, false, true,
+                    ModelStateInfo.None, null, Array.Empty<PropertyPanelPropertyValue>(), null, string.Empty);
+            }
+
+            string path = document.FullFileName ?? string.Empty;
+            bool isReadOnly = path.Length > 0 && System.IO.File.Exists(path)
+                && (System.IO.File.GetAttributes(path) & System.IO.FileAttributes.ReadOnly) != 0;
+            MassProperties massProperties = GetMassProperties(document);
+            string massDisplay = massProperties != null ? massProperties.Mass.ToString("0.###", CultureInfo.CurrentCulture) + " kg" : string.Empty;
+
+            var values = new List<PropertyPanelPropertyValue>();
+            var groups = new List<PropertyGroupRenderInfo>();
+            foreach (IGrouping<string, PropertyDefinition> group in OrderByGroup(configuration))
+            {
+                groups.Add(new PropertyGroupRenderInfo
+                {
+                    Name = group.Key,
+                    PropertyCount = group.Count(),
+                    CollapsedByDefault = configuration.PropertyGroups.Any(g => g.Name == group.Key && g.CollapsedByDefault)
+                });
+                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null)));
+            }
+
+            return new PropertyPanelValues(
+                scope,
+                string.IsNullOrEmpty(path) ? document.DisplayName : System.IO.Path.GetFileName(path),
+                path,
+                MatchDocumentCategory(document, configuration),
+                true,
+                true,
+                isReadOnly,
+                GetPropertyText(FindProperty(document, "Description")),
+                GetPropertyText(FindProperty(document, "Author")),
+                massDisplay,
+                document.DocumentType == DocumentTypeEnum.kPartDocumentObject || document.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject,
+                true,
+                ModelStateInfo.None,
+                document.Thumbnail as Image,
+                values,
+                groups.Count >= 2 ? groups : null,
+                string.Empty);
+        }
+
+        /// <summary>Properties of one group stand together, groups in the order the configuration lists them.</summary>
+        private static IEnumerable<IGrouping<string, PropertyDefinition>> OrderByGroup(PropertyToolsConfiguration configuration)
+        {
+            List<string> groupOrder = configuration.PropertyGroups.Select(g => g.Name).ToList();
+            return configuration.Properties
+                .GroupBy(p => p.Group ?? string.Empty)
+                .OrderBy(g => groupOrder.IndexOf(g.Key) < 0 ? int.MaxValue : groupOrder.IndexOf(g.Key));
+        }
+
+        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass)
+        {
+            Enum.TryParse(definition.Type, true, out PropertyPanelPropertyType type);
+            Inventor.Property property = FindProperty(document, definition.Name);
+            string text = GetPropertyText(property);
+            bool exists = property != null;
+            if (string.Equals(definition.Name, PhysicalMassName, StringComparison.OrdinalIgnoreCase))
+            {
+                text = massDisplay;
+                exists = hasMass;
+            }
+            else if (string.Equals(definition.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
+            {
+                property = FindProperty(document, "Material");
+                text = "|" + GetPropertyText(property);
+                exists = property != null;
+            }
+
+            string expression = null;
+            try
+            {
+                expression = property?.Expression as string;
+            }
+            catch
+            {
+            }
+
+            PropertyDefinition source = string.IsNullOrWhiteSpace(definition.LinkedListPropertyName)
+                ? null
+                : configuration.Properties.FirstOrDefault(p => string.Equals(p.Name, definition.LinkedListPropertyName, StringComparison.OrdinalIgnoreCase));
+            return new PropertyPanelPropertyValue
+            {
+                Id = definition.Id,
+                Name = definition.Name,
+                DisplayName = string.IsNullOrWhiteSpace(definition.DisplayName) ? definition.Name : definition.DisplayName,
+                Type = type,
+                HasList = definition.ListItems.Count > 0,
+                HasLinkedList = definition.LinkedLists.Count > 0,
+                AllowBlank = definition.AllowBlank,
+                IsReadOnly = definition.ReadOnly,
+                IsMandatory = definition.Mandatory,
+                Exists = exists,
+                Tooltip = definition.Tooltip,
+                TextValue = text,
+                BoolValue = property?.Value is bool flag ? flag : bool.TryParse(text, out bool parsed) && parsed,
+                ExpressionText = expression != null && expression.StartsWith("=", StringComparison.Ordinal) ? expression : null,
+                ListValues = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
+                ListItems = definition.ListItems.Select(ToListItem).ToList(),
+                ListOnly = definition.ListOnly,
+                LinkedListMappings = definition.LinkedListMappings.Select(m => new PropertyPanelLinkedListMapping { Value = m.Value, ListId = m.ListId }).ToList(),
+                LinkedListItemsById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<PropertyPanelListItemDefinition>)l.Items.Select(ToListItem).ToList()),
+                LinkedListValuesById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<string>)l.Items.Where(i => !i.IsCategory).Select(i => i.Value).ToList()),
+                LinkedListOnlyById = definition.LinkedLists.ToDictionary(l => l.Id, l => l.ListOnly),
+                LinkedListPropertyId = source?.Id,
+                LinkedListPropertyName = definition.LinkedListPropertyName
+            };
+        }
+
+        private static PropertyPanelListItemDefinition ToListItem(PropertyListItem item) => new PropertyPanelListItemDefinition
+        {
+            Id = item.Id,
+            Value = item.Value,
+            IsCategory = item.IsCategory,
+            ParentCategoryId = item.ParentId
+        };
+
+        /// <summary>The first property of that name in any of the document's property sets.</summary>
+        private static Inventor.Property FindProperty(Document document, string name)
+        {
+            foreach (PropertySet set in document.PropertySets)
+            {
+                foreach (Inventor.Property property in set)
+                {
+                    if (string.Equals(property.Name, name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return property;
+                    }
+                }
+            }
+
+            return null;
+        }
+
+        private static string GetPropertyText(Inventor.Property property)
+        {
+            object value = property?.Value;
+            return value switch
+            {
+                null => string.Empty,
+                DateTime date => date.ToShortDateString(),
+                IFormattable formattable => formattable.ToString(null, CultureInfo.CurrentCulture),
+                _ => value.ToString()
+            };
+        }
+
+        private static MassProperties GetMassProperties(Document document)
+        {
+            try
+            {
+                return document switch
+                {
+                    PartDocument part => part.ComponentDefinition?.MassProperties,
+                    AssemblyDocument assembly => assembly.ComponentDefinition?.MassProperties,
+                    _ => null
+                };
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The first category (by SortOrder) whose rules all match: "File extension", "File name",
+        /// "Document type", or a property rule (Is, Is not, Exists, Do not exist).
+        /// </summary>
+        private static string MatchDocumentCategory(Document document, PropertyToolsConfiguration configuration)
+        {
+            foreach (DocumentCategoryDefinition category in configuration.Categories.OrderBy(c => c.SortOrder ?? int.MaxValue))
+            {
+                if (!string.IsNullOrWhiteSpace(category.Name) && category.Rules.All(rule => MatchesRule(document, rule)))
+                {
+                    return category.Name;
+                }
+            }
+
+            return string.Empty;
+        }
+
+        private static bool MatchesRule(Document document, DocumentCategoryRule rule)
+        {
+            bool negated = string.Equals(rule.Operator, "Is not", StringComparison.OrdinalIgnoreCase);
+            string fileName = System.IO.Path.GetFileName(document.FullFileName ?? string.Empty);
+            bool match;
+            switch (rule.SourceType)
+            {
+                case "File extension":
+                    match = string.Equals(System.IO.Path.GetExtension(fileName).TrimStart('.'), rule.Value.TrimStart('.'), StringComparison.OrdinalIgnoreCase);
+                    break;
+                case "File name":
+                    match = fileName.IndexOf(rule.Value, StringComparison.OrdinalIgnoreCase) >= 0;
+                    break;
+                case "Document type":
+                    match = string.Equals(document.DocumentType.ToString(), rule.Value, StringComparison.OrdinalIgnoreCase);
+                    break;
+                default:
+                    Inventor.Property property = FindProperty(document, string.IsNullOrWhiteSpace(rule.PropertyName) ? rule.SourceType : rule.PropertyName);
+                    if (string.Equals(rule.Operator, "Exists", StringComparison.OrdinalIgnoreCase))
+                        return property != null;
+                    if (string.Equals(rule.Operator, "Do not exist", StringComparison.OrdinalIgnoreCase))
+                        return property == null;
+                    match = property != null && string.Equals(GetPropertyText(property).Trim(), rule.Value, StringComparison.OrdinalIgnoreCase);
+                    break;
+            }
+
+            return negated ? !match : match;
+        }
+
+        private HashSet<int> GetTouchedIds()
+        {
+            var touched = new HashSet<int>(m_control.GetTouchedConfiguredPropertyIds());
+            touched.UnionWith(m_control.GetTouchedDefinedYesNoPropertyIds());
+            return touched;
+        }
+
+        /// <summary>The panel's Apply: writes the edited values into the target, then shows it again.</summary>
+        private void ApplyPanelValues()
+        {
+            Document target = ResolveTargetDocument();
+            if (target == null)
+            {
+                return;
+            }
+
+            WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds());
+            RefreshPanel(applyTheme: false);
+        }
+
+        /// <summary>
+        /// Writes the description and each touched property whose value or expression differs from
+        /// the loaded one, in one transaction and with AddInServer's change events held back.
+        /// </summary>
+        internal void WriteValues(Document target, PropertyPanelValues loaded, PropertyPanelValues current, ISet<int> touchedIds)
+        {
+            var changes = new List<(string Name, PropertyPanelPropertyType Type, string Text, bool Bool, string Expression)>();
+            if (current.Description != null && current.Description != loaded.Description)
+            {
+                changes.Add(("Description", PropertyPanelPropertyType.Text, current.Description, false, null));
+            }
+
+            foreach (PropertyPanelPropertyValue value in current.DefinedProperties ?? Array.Empty<PropertyPanelPropertyValue>())
+            {
+                PropertyPanelPropertyValue before = loaded.DefinedProperties?.FirstOrDefault(p => p.Id == value.Id);
+                if (!touchedIds.Contains(value.Id) || value.IsReadOnly || before == null
+                    || string.Equals(value.Name, PhysicalMassName, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
+                string expression = string.IsNullOrEmpty(value.ExpressionText) ? null : value.ExpressionText;
+                bool changed = value.Type == PropertyPanelPropertyType.YesNo
+                    ? value.BoolValue != before.BoolValue
+                    : value.TextValue != before.TextValue || expression != (string.IsNullOrEmpty(before.ExpressionText) ? null : before.ExpressionText);
+                if (!changed)
+                {
+                    continue;
+                }
+
+                if (string.Equals(value.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
+                {
+                    string text = value.TextValue ?? string.Empty;
+                    changes.Add(("Material", PropertyPanelPropertyType.Text, text.Substring(text.IndexOf('|') + 1), false, null));
+                }
+                else
+                {
+                    changes.Add((value.Name, value.Type, value.TextValue ?? string.Empty, value.BoolValue, expression));
+                }
+            }
+
+            if (changes.Count == 0)
+            {
+                return;
+            }
+
+            using (m_suppressDocumentChangeEvents?.Invoke())
+            {
+                Transaction transaction = null;
+                try
+                {
+                    transaction = m_application?.TransactionManager?.StartTransaction(target, "Apply properties");
+                }
+                catch (Exception exception)
+                {
+                    PropertyToolsLog.Write("PropertyPanelManager", "Starting the apply transaction failed.", exception);
+                }
+
+                try
+                {
+                    foreach (var change in changes)
+                    {
+                        WriteProperty(target, change.Name, change.Type, change.Text, change.Bool, change.Expression);
+                    }
+
+                    transaction?.End();
+                }
+                catch (Exception exception)
+                {
+                    transaction?.Abort();
+                    PropertyToolsLog.Write("PropertyPanelManager", "Applying the properties failed.", exception);
+                    MessageBox.Show(m_control, "The properties could not be applied:\n" + exception.Message, "Properties", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+            }
+        }
+
+        /// <summary>
+        /// An expression goes in as the host takes it (Expression); a plain value keeps the type
+        /// the property holds. A property that does not exist yet becomes a custom property.
+        /// </summary>
+        private static void WriteProperty(Document target, string name, PropertyPanelPropertyType type, string text, bool flag, string expression)
+        {
+            Inventor.Property property = FindProperty(target, name);
+            if (expression != null && property != null)
+            {
+                property.Expression = expression;
+                return;
+            }
+
+            object value = expression ?? ConvertValue(property?.Value, type, text, flag);
+            if (property != null)
+            {
+                property.Value = value;
+            }
+            else
+            {
+                target.PropertySets[UserDefinedPropertySetName].Add(value, name);
+            }
+        }
+
+        private static object ConvertValue(object existing, PropertyPanelPropertyType type, string text, bool flag)
+        {
+            if (type == PropertyPanelPropertyType.YesNo || existing is bool)
+            {
+                return type == PropertyPanelPropertyType.YesNo ? flag : bool.TryParse(text, out bool parsed) && parsed;
+            }
+
+            if ((existing is double || existing is int || (existing == null && type == PropertyPanelPropertyType.Number))
+                && double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out double number))
+            {
+                return existing is int ? (object)(int)Math.Round(number) : number;
+            }
+
+            if ((existing is DateTime || (existing == null && type == PropertyPanelPropertyType.Date))
+                && DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime date))
+            {
+                return date;
+            }
+
+            return text ?? string.Empty;
+        }
+
+        private void UpdateMass()
+        {
+            try
+            {
+                ResolveTargetDocument()?.Update();
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "Updating the mass failed.", exception);
+            }
+
+            RefreshPanel(applyTheme: false);
+        }
+
+        /// <summary>Keeps the target's configured property values for a later paste.</summary>
+        private void CopyTargetProperties()
+        {
+            Document target = CurrentTargetDocument;
+            if (target == null)
+            {
+                return;
+            }
+
+            m_propertiesCache = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (PropertyPanelPropertyValue value in BuildValues(target, PropertyEditScope.ActiveDocument).DefinedProperties)
+            {
+                if (value.Exists && !string.Equals(value.Name, PhysicalMassName, StringComparison.OrdinalIgnoreCase))
+                {
+                    m_propertiesCache[value.Name] = value.Type == PropertyPanelPropertyType.YesNo
+                        ? value.BoolValue.ToString()
+                        : value.ExpressionText ?? value.TextValue;
+                }
+            }
+
+            PropertyToolsLog.Write("PropertyPanelManager", $"Copied {m_propertiesCache.Count} properties.");
+        }
+
+        /// <summary>Writes the copied values into the target, except read-only ones.</summary>
+        private void PasteIntoTarget()
+        {
+            Document target = CurrentTargetDocument;
+            if (target == null || m_propertiesCache == null)
+            {
+                return;
+            }
+
+            PropertyPanelValues loaded = BuildValues(target, PropertyEditScope.ActiveDocument);
+            List<PropertyPanelPropertyValue> pasted = loaded.DefinedProperties
+                .Select(value => !value.IsReadOnly && m_propertiesCache.TryGetValue(value.Name, out string text)
+                    ? value with
+                    {
+                        TextValue = text.StartsWith("=", StringComparison.Ordinal) ? value.TextValue : text,
+                        ExpressionText = text.StartsWith("=", StringComparison.Ordinal) ? text : null,
+                        BoolValue = bool.TryParse(text, out bool flag) ? flag : value.BoolValue
+                    }
+                    : value)
+                .ToList();
+            var current = new PropertyPanelValues(loaded.Scope, loaded.TargetFileName, loaded.TargetFilePath, loaded.DocumentCategory,
+                loaded.HasDocument, loaded.CanEdit, loaded.IsReadOnly, loaded.Description, loaded.Author, loaded.MassDisplay,
+                loaded.IsPartOrAssembly, loaded.PhysicalPropertiesUpToDate, loaded.ModelState, loaded.Thumbnail, pasted,
+                loaded.DefinedPropertyGroups, loaded.MassConversions);
+            WriteValues(target, loaded, current, new HashSet<int>(pasted.Select(p => p.Id)));
+            RefreshPanel(applyTheme: false);
+        }
+
+        private void OpenIProperties()
+        {
+            try
+            {
+                m_application.CommandManager.ControlDefinitions["AppiPropertiesWrapperCmd"].Execute2(true);
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "Opening the iProperties dialog failed.", exception);
+            }
+        }
+
+        /// <summary>
+        /// The picker's lists: first the target's custom properties, then those of the host's
+        /// standard property sets.
+        /// </summary>
+        private void GetExpressionPickerEntries(
+            out IReadOnlyList<ExpressionPickerDialog.PropertyEntry> documentEntries,
+            out IReadOnlyList<ExpressionPickerDialog.PropertyEntry> inventorEntries)
+        {
+            var custom = new List<ExpressionPickerDialog.PropertyEntry>();
+            var standard = new List<ExpressionPickerDialog.PropertyEntry>();
+            Document target = CurrentTargetDocument;
+            if (target != null)
+            {
+                foreach (PropertySet set in target.PropertySets)
+                {
+                    List<ExpressionPickerDialog.PropertyEntry> entries = set.Name == UserDefinedPropertySetName ? custom : standard;
+                    foreach (Inventor.Property property in set)
+                    {
+                        entries.Add(new ExpressionPickerDialog.PropertyEntry(property.Name, GetPropertyText(property)));
+                    }
+                }
+            }
+
+            documentEntries = custom;
+            inventorEntries = standard;
+        }
+
+        /// <summary>A drawing view selected in the active drawing shows its model.</summary>
+        private void OnUserSelection(object selectedEntity)
+        {
+            Document model = null;
+            try
+            {
+                if (selectedEntity is DrawingView view)
+                {
+                    model = view.ReferencedDocumentDescriptor?.ReferencedDocument as Document;
+                }
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "Reading the selected view's model failed.", exception);
+            }
+
+            if (model != null && !ReferenceEquals(model, m_drawingSelectionTarget))
+            {
+                m_drawingSelectionTarget = model;
+                RefreshPanel(applyTheme: false);
+            }
+        }
+
+        private void OnUserSelectionCleared()
+        {
+            if (m_drawingSelectionTarget != null)
+            {
+                m_drawingSelectionTarget = null;
+                RefreshPanel(applyTheme: false);
+            }
+        }
+    }
+}
