@@ -1,5 +1,5 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the property
-// panel uses: the material asset libraries.
+// panel uses: the material asset libraries, a property's expression.
 namespace Inventor
 {
     public interface AssetLibraries
@@ -23,5 +23,11 @@ namespace Inventor
     public interface Asset
     {
         string DisplayName { get; }
+    }
+
+    public partial interface Property
+    {
+        /// <summary>The value as typed: "=..." for an expression.</summary>
+        object Expression { get; set; }
     }
 }
