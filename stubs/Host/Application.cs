@@ -159,7 +159,12 @@ namespace Host
             }
         }
 
+        /// <summary>Raised after a document changed (its items, values or dirty flag).</summary>
+        public event EventHandler<DocumentEventArgs> DocumentChanged;
+
         internal void OnDocumentsChanged() => DocumentsChanged?.Invoke(this, EventArgs.Empty);
+
+        internal void OnDocumentChanged(Document document) => DocumentChanged?.Invoke(this, new DocumentEventArgs(document));
 
         internal void OnDocumentClosed(Document document)
         {
@@ -233,5 +238,15 @@ namespace Host
                 return environment;
             }
         }
+    }
+
+    public sealed partial class DocumentEventArgs : EventArgs
+    {
+        public DocumentEventArgs(Document document)
+        {
+            Document = document;
+        }
+
+        public Document Document { get; }
     }
 }

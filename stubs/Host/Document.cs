@@ -80,6 +80,7 @@ namespace Host
             change?.Invoke();
             Dirty = true;
             m_application.HostApplicationEvents.RaiseDocumentChange(this, EventTimingEnum.kAfter, reasons);
+            m_application.OnDocumentChanged(this);
         }
 
         public void Save()

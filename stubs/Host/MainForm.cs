@@ -12,7 +12,7 @@ namespace Host
     public partial class MainForm : Form
     {
         private readonly Application m_application;
-        private readonly TabControl m_ribbon = new TabControl { Dock = DockStyle.Top, Height = 96 };
+        private readonly TabControl m_ribbon = new TabControl { Dock = DockStyle.Top, Height = 112 };
         private readonly TabControl m_documentTabs = new TabControl { Dock = DockStyle.Top, Height = 24 };
         private readonly ListBox m_items = new ListBox { Dock = DockStyle.Fill, SelectionMode = SelectionMode.MultiExtended, IntegralHeight = false };
         private readonly Panel m_dock = new Panel { Dock = DockStyle.Right, Width = 380, Visible = false };
@@ -75,7 +75,63 @@ namespace Host
             m_application.ActiveDocumentChanged += (s, e) => RefreshDocuments();
             m_application.DocumentsChanged += (s, e) => RefreshDocuments();
             m_application.HostUserInterfaceManager.Changed += (s, e) => ScheduleRibbon();
+            m_application.DocumentChanged += (s, e) => ScheduleDocuments();
+            m_application.HostCommandManager.PickHandler ??= Pick;
             RefreshDocuments();
+        }
+
+        private bool m_documentsPending;
+
+        private void ScheduleDocuments()
+        {
+            if (m_documentsPending || !IsHandleCreated)
+            {
+                return;
+            }
+
+            m_documentsPending = true;
+            BeginInvoke(new Action(() =>
+            {
+                m_documentsPending = false;
+                RefreshDocuments();
+            }));
+        }
+
+        /// <summary>Pick: the user chooses one of the active document's items that passes the filter (Escape: none).</summary>
+        private object Pick(SelectionFilterEnum filter, string prompt)
+        {
+            Document document = m_application.ActiveHostDocument;
+            List<KeyValuePair<string, object>> items = document?.BrowserItems()
+                .Where(i => filter != SelectionFilterEnum.kDrawingViewFilter || i.Value is Inventor.DrawingView).ToList()
+                ?? new List<KeyValuePair<string, object>>();
+            using Form dialog = new Form { Text = prompt ?? "Pick", Size = new Size(360, 420), StartPosition = FormStartPosition.CenterParent, KeyPreview = true };
+            ListBox list = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
+            foreach (KeyValuePair<string, object> item in items)
+            {
+                list.Items.Add(new ListItem(item.Key.Trim(), item.Value));
+            }
+
+            object picked = null;
+            list.DoubleClick += (s, e) =>
+            {
+                picked = (list.SelectedItem as ListItem)?.Value;
+                dialog.Close();
+            };
+            dialog.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode == Keys.Escape)
+                {
+                    dialog.Close();
+                }
+                else if (e.KeyCode == Keys.Enter)
+                {
+                    picked = (list.SelectedItem as ListItem)?.Value;
+                    dialog.Close();
+                }
+            };
+            dialog.Controls.Add(list);
+            dialog.ShowDialog(this);
+            return picked;
         }
 
         /// <summary>Runs a user action; a host error shows as the host shows it, in a message box.</summary>
