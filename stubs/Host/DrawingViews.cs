@@ -181,7 +181,7 @@ namespace Host
             HostBreakOperations = new BreakOperations(this);
         }
 
-        public Document Model { get; }
+        public Document Model { get; internal set; }
 
         public int Orientation { get; }
 
@@ -269,7 +269,7 @@ namespace Host
 
         public Inventor.DocumentDescriptor ReferencedDocumentDescriptor => new DocumentDescriptor(Model);
 
-        public Inventor.FileDescriptor ReferencedFile => new FileDescriptor(Model.FullFileName);
+        public Inventor.FileDescriptor ReferencedFile => new FileDescriptor(this);
 
         public DrawingViewTypeEnum ViewType => HostParentView == null ? DrawingViewTypeEnum.kStandardDrawingViewType : DrawingViewTypeEnum.kProjectedDrawingViewType;
 
@@ -420,11 +420,24 @@ namespace Host
         public bool ReferenceSuppressed => false;
     }
 
+    /// <summary>The file a view shows; replacing it makes the view show another model file.</summary>
     public partial class FileDescriptor : Inventor.FileDescriptor
     {
-        internal FileDescriptor(string fullFileName) => FullFileName = fullFileName;
+        private readonly DrawingView m_view;
 
-        public string FullFileName { get; }
+        internal FileDescriptor(DrawingView view) => m_view = view;
+
+        public string FullFileName => m_view.Model.FullFileName;
+
+        public void ReplaceReference(string FullFileName)
+        {
+            if (string.IsNullOrWhiteSpace(FullFileName) || !File.Exists(FullFileName))
+            {
+                throw HostErrors.InvalidArgument("File not found: " + FullFileName);
+            }
+
+            m_view.Model = ((DrawingDocument)m_view.Parent.Parent).OpenModel(Path.GetFullPath(FullFileName));
+        }
     }
 
     public partial class DrawingCurvesEnumerator : Inventor.DrawingCurvesEnumerator
