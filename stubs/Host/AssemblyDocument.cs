@@ -16,6 +16,9 @@ namespace Host
             HostParameters = new Parameters(this);
             HostDefinition = new AssemblyComponentDefinition(this);
             HostBrowserPanes = new BrowserPanes(this, HostDefinition.HostOccurrences.Items);
+            PropertySet tracking = HostPropertySets.Find(Host.PropertySets.DesignTrackingProperties);
+            tracking.FindByName("Mass").Provider = () => HostDefinition.MassKg;
+            tracking.FindByName("Volume").Provider = () => HostDefinition.VolumeCm3;
         }
 
         internal override string DefaultBaseName => "Assembly";

@@ -223,9 +223,12 @@ namespace Host
 
         public PropertySet Parent => m_parent;
 
+        /// <summary>Computes the value instead of keeping it (an assembly's mass).</summary>
+        internal Func<object> Provider { get; set; }
+
         public object Value
         {
-            get => m_value;
+            get => Provider != null ? Provider() : m_value;
             set
             {
                 if (value == null)
