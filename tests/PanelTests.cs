@@ -1,0 +1,131 @@
+using System.Windows.Forms;
+using PropertyTools.Configuration;
+using PropertyTools.UI;
+using Xunit;
+
+namespace PropertyTools.Tests
+{
+    public class PanelTests
+    {
+        private const string Config =
+            "<Config><Properties>" +
+            "<Property Id=\"1\" Name=\"Part Number\" Mandatory=\"true\" AllowBlank=\"false\"/>" +
+            "<Property Id=\"2\" Name=\"Finish\" ListOnly=\"true\"><Item Id=\"1\" Value=\"Painted\"/><Item Id=\"2\" Value=\"Raw\"/></Property>" +
+            "</Properties></Config>";
+
+        /// <summary>The panel of a manager as the add-in creates it, in a shown window, with two parts on disk.</summary>
+        private sealed class PanelFixture : IDisposable
+        {
+            private readonly TestHome m_home = new TestHome();
+            private readonly Form m_form = new Form();
+
+            public PanelFixture()
+            {
+                Directory.CreateDirectory(PropertyToolsConfigurationStore.ConfigDirectory);
+                File.WriteAllText(PropertyToolsConfigurationStore.ConfigFilePath, Config);
+                Bracket = WritePart("Bracket.ipt", "Part Number=BR-100\n[propertyset Inventor User Defined Properties]\nFinish=Painted");
+                Plate = WritePart("Plate.ipt", "Part Number=PL-200");
+                Manager = new PropertyPanelManager(App, "{TEST}");
+                App.HostDocuments.OpenDocument(Bracket);
+                Manager.EnsureDockableWindowCreated();
+                m_form.Controls.Add(Manager.Control);
+                m_form.Show();
+            }
+
+            public Host.Application App { get; } = new Host.Application();
+            public PropertyPanelManager Manager { get; }
+            public PropertyPanelControl Panel => Manager.Control;
+            public string Bracket { get; }
+            public string Plate { get; }
+
+            private string WritePart(string name, string designTracking)
+            {
+                string path = Path.Combine(m_home.Path, name);
+                File.WriteAllText(path, "[document]\ntype=kPartDocumentObject\n[propertyset Design Tracking Properties]\n" + designTracking + "\n");
+                return path;
+            }
+
+            public string Value(string file, string property) =>
+                Convert.ToString(FindProperty(App.HostDocuments.OpenDocument(file, false), property)?.Value);
+
+            public T Find<T>(Func<T, bool> match, Control root = null) where T : Control =>
+                (root ?? Panel).Controls.Cast<Control>().Select(c => c is T t && match(t) ? t : Find(match, c)).FirstOrDefault(c => c != null);
+
+            public void ClickApply() => Find<Button>(b => b.AccessibleName == "Apply property changes").PerformClick();
+
+            public void Dispose()
+            {
+                m_form.Dispose();
+                Manager.Dispose();
+                m_home.Dispose();
+            }
+        }
+
+        private static Inventor.Property FindProperty(Inventor._Document document, string name)
+        {
+            foreach (Inventor.PropertySet set in document.PropertySets)
+                foreach (Inventor.Property property in set)
+                    if (property.Name == name) return property;
+            return null;
+        }
+
+        [Fact]
+        public void Panel_ShowsTheConfiguredPropertiesOfTheActiveDocument_AndFollowsTheActiveDocument()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+                Assert.Equal("BR-100", fixture.Panel.LoadedValues.DefinedProperties[0].TextValue);
+                Assert.NotNull(fixture.Find<TextBox>(t => t.Text == "BR-100"));
+
+                fixture.App.HostDocuments.OpenDocument(fixture.Plate);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+
+                Assert.Equal("Plate.ipt", fixture.Panel.LoadedValues.TargetFileName);
+                Assert.Equal("PL-200", fixture.Panel.LoadedValues.DefinedProperties[0].TextValue);
+                Assert.False(fixture.Panel.LoadedValues.DefinedProperties[1].Exists);
+            }
+        }
+
+        [Fact]
+        public void Apply_WritesTheEditedValueIntoTheDocumentAndItsFile()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                fixture.Find<TextBox>(t => t.Text == "BR-100").Text = "BR-101";
+                fixture.ClickApply();
+
+                Assert.Equal("BR-101", fixture.Value(fixture.Bracket, "Part Number"));
+                fixture.App.HostDocuments.OpenDocument(fixture.Bracket, false).Save();
+                Assert.Contains("Part Number=BR-101", File.ReadAllText(fixture.Bracket));
+            }
+        }
+
+        [Fact]
+        public void Apply_IsBlockedWhileAMandatoryValueIsEmpty()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                fixture.Find<TextBox>(t => t.Text == "BR-100").Text = string.Empty;
+                fixture.ClickApply();
+
+                Assert.Equal("BR-100", fixture.Value(fixture.Bracket, "Part Number"));
+            }
+        }
+
+        [Fact]
+        public void CopyAndPaste_CopiesTheValuesIntoAnotherDocument()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                fixture.Manager.CopyProperties();
+                fixture.App.HostDocuments.OpenDocument(fixture.Plate);
+                fixture.Manager.PasteProperties();
+
+                Assert.Equal("BR-100", fixture.Value(fixture.Plate, "Part Number"));
+                Assert.Equal("Painted", fixture.Value(fixture.Plate, "Finish"));
+                Assert.Equal("Painted", fixture.Panel.LoadedValues.DefinedProperties[1].TextValue);
+            }
+        }
+    }
+}
