@@ -31,6 +31,25 @@ namespace PropertyTools.Tests
             }
         }
 
+        [Fact]
+        public void Ok_SavesAPropertyAddedOnThePropertiesPage()
+        {
+            using (var home = new TestHome())
+            {
+                using (var dialog = new SettingsDialog(Array.Empty<IPropertyToolsModule>(), SettingsDialog.PropertiesPageName))
+                {
+                    dialog.Show();
+                    var name = dialog.Controls.Find("NewPropertyName", true).Single();
+                    name.Text = "Material";
+                    name.Parent.Controls.OfType<Button>().Single(b => b.Text == "Add").PerformClick();
+                    ((Button)dialog.AcceptButton).PerformClick();
+                }
+
+                var property = Assert.Single(PropertyToolsConfigurationStore.Load().Properties);
+                Assert.Equal("Material", property.Name);
+            }
+        }
+
         private sealed class SavingPage : UserControl, IModuleSettingsPage
         {
             public IReadOnlyList<DocumentCategoryDefinition> Categories { get; private set; }
