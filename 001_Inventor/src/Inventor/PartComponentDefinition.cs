@@ -12,9 +12,8 @@ namespace Inventor
   [CompilerGenerated]
   [Guid("DA33F1A3-7C3F-11D3-B794-0060B0F159EF")]
   [ComImport]
-  [TypeIdentifier]
   [InterfaceType((short) 2)]
-  public interface PartComponentDefinition
+  public interface PartComponentDefinition : ComponentDefinition
   {
     [DispId(2130706435)]
     ObjectTypeEnum Type { [DispId(2130706435), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; }
@@ -32,5 +31,7 @@ namespace Inventor
     /// </remarks>
     [DispId(67113285)]
     Box RangeBox { [DispId(67113285), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+    OrientedBox OrientedMinimumRangeBox { get; }
   }
 }

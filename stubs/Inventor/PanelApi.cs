@@ -1,0 +1,33 @@
+// Declares the host's API (namespace Inventor), which the project does not own: what the property
+// panel uses: the material asset libraries, a property's expression.
+namespace Inventor
+{
+    public interface AssetLibraries
+    {
+        int Count { get; }
+        AssetLibrary this[object Index] { get; }
+    }
+
+    public interface AssetLibrary
+    {
+        string DisplayName { get; }
+        AssetsEnumerator MaterialAssets { get; }
+    }
+
+    public interface AssetsEnumerator
+    {
+        int Count { get; }
+        Asset this[object Index] { get; }
+    }
+
+    public interface Asset
+    {
+        string DisplayName { get; }
+    }
+
+    public partial interface Property
+    {
+        /// <summary>The value as typed: "=..." for an expression.</summary>
+        object Expression { get; set; }
+    }
+}
