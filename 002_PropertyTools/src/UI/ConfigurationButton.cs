@@ -1,6 +1,6 @@
 /*
- * The Configuration button: opens the add-in's settings dialog, on a given page when asked through
- * ExecuteInternal.
+ * The Configuration button: opens the add-in's settings dialog with the loaded modules' pages, on a
+ * given page when asked through ExecuteInternal, and refreshes the panel after OK.
  */
 using PropertyTools.Utilities;
 
@@ -8,9 +8,14 @@ namespace PropertyTools.UI
 {
     internal sealed class ConfigurationButton : AddInButton
     {
-        public ConfigurationButton(Inventor.Application application, string clientId)
+        private readonly Modules.ModuleLoader m_moduleLoader;
+        private readonly PropertyPanelManager m_propertyPanelManager;
+
+        public ConfigurationButton(Inventor.Application application, string clientId, Modules.ModuleLoader moduleLoader, PropertyPanelManager propertyPanelManager)
             : base(application, clientId, "Configuration", "PropertyTools.Configuration", "Opens the property tools settings.", "Configuration")
         {
+            m_moduleLoader = moduleLoader;
+            m_propertyPanelManager = propertyPanelManager;
         }
 
         protected override void Execute()
@@ -22,6 +27,11 @@ namespace PropertyTools.UI
         internal void ExecuteInternal(string pageName)
         {
             PropertyToolsLog.Write("ConfigurationButton", $"Settings requested; page={pageName ?? "(first)"}");
+            // The panel reads the saved configuration again on its refresh.
+            if (SettingsDialog.ShowSettings(null, m_moduleLoader.Modules, pageName))
+            {
+                m_propertyPanelManager?.RequestRefresh(applyTheme: false, resetSelection: false);
+            }
         }
     }
 }
