@@ -88,6 +88,7 @@ namespace PropertyTools
                 ConnectInventorEvents();
                 LogStartupPhase("Events connected");
 
+                m_killSwitchEvaluationTask = RemoteSwitch.EvaluateAddonEnabledAsync(TryGetPostHogUserName());
                 m_killSwitchEvaluationTimer.Start();
 
                 LogStartupPhase("Activate completed");

@@ -1,0 +1,57 @@
+using Inventor;
+using PropertyTools.UI;
+using PropertyTools.Utilities;
+using Xunit;
+
+namespace PropertyTools.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void Activate_BuildsTheRibbon_FoldsABurstIntoOneRefresh_AndQuitTearsDownOnce()
+        {
+            using (new TestHome())
+            {
+                // The drawing module in Modules/Drawing beside the add-in, as the build lays it out.
+                string addInDirectory = Path.GetDirectoryName(typeof(AddInServer).Assembly.Location);
+                string moduleDirectory = Directory.CreateDirectory(Path.Combine(addInDirectory, "Modules", "Drawing")).FullName;
+                File.Copy(typeof(DrawingModule.DrawingModule).Assembly.Location, Path.Combine(moduleDirectory, "DrawingModule.dll"), true);
+
+                var application = new Host.Application();
+                Host.AddInHost addIn = Host.AddInHost.Load(application, addInDirectory);
+                addIn.Ready();
+
+                var tab = (Host.RibbonTab)application.UserInterfaceManager.Ribbons["Drawing"].RibbonTabs[RibbonSetup.TabInternalName];
+                var controls = tab.HostPanels.Cast<Host.RibbonPanel>()
+                    .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
+                    .Select(control => control.InternalName)
+                    .ToList();
+                Assert.Contains("PropertyTools.Configuration", controls);
+                Assert.Contains(PropertyPanelManager.ToggleButtonInternalName, controls);
+                Assert.Contains("PropertyTools.PropertyCopy", controls);
+                Assert.Contains(controls, name => name.StartsWith("Drawing", StringComparison.Ordinal));
+
+                for (int i = 0; i < 3; i++)
+                {
+                    application.HostApplicationEvents.RaiseDocumentChange(null, EventTimingEnum.kAfter, default(CommandTypesEnum));
+                }
+
+                application.HostApplicationEvents.RaiseSaveDocument(null, EventTimingEnum.kAfter);
+                DateTime until = DateTime.UtcNow.AddSeconds(3.5);
+                while (DateTime.UtcNow < until)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+
+                addIn.Quit();
+
+                string log = File.ReadAllText(PropertyToolsLog.LogFilePath);
+                Assert.Contains("Module loaded: ", log);
+                Assert.Contains("deferredDocumentActivityRefreshes=1; suppressedSaveRefreshRequests=1; suppressedDocumentChangeRefreshRequests=3", log);
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(log, "Shutdown teardown started").Cast<object>());
+                Assert.Contains("Shutdown teardown completed.", log);
+            }
+        }
+    }
+}
