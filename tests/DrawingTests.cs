@@ -100,7 +100,7 @@ namespace PropertyTools.Tests
         /// Runs a command whose dialogs the test answers: the Make drawing options with OK, any
         /// other window (a message box) is closed and its text kept.
         /// </summary>
-        private static List<string> RunAnsweringDialogs(Action command)
+        private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
         {
             var closed = new List<string>();
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
@@ -110,7 +110,10 @@ namespace PropertyTools.Tests
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
                         if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
+                        {
+                            prepareOptions?.Invoke(form);
                             form.DialogResult = DialogResult.OK;
+                        }
                         else if (form.Modal)
                         {
                             closed.Add(form.Text + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)));
@@ -149,6 +152,35 @@ namespace PropertyTools.Tests
                 Assert.True(front.Scale > 0 && front.Left > 0 && front.Left + front.Width < sheet.Width);
                 Assert.Contains(sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => Math.Abs(d.ModelValue - 20) < 1e-6);
                 Assert.Contains(sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => Math.Abs(d.ModelValue - 8) < 1e-6);
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnAssembly_AddsAPartsListRowPerComponent_AndTheOtherPartsSheet()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=30,2,20\n");
+                File.WriteAllText(Path.Combine(home.Path, "Pin.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=1,6,1\n");
+                string identity = "1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1";
+                File.WriteAllText(Path.Combine(home.Path, "Frame.iam"), "[document]\ntype=kAssemblyDocumentObject\n" +
+                    "[occurrence Base:1]\nfile=Base.ipt\ntransform=" + identity + "\ngrounded=true\n" +
+                    "[occurrence Pin:1]\nfile=Pin.ipt\ntransform=" + identity + "\n[occurrence Pin:2]\nfile=Pin.ipt\ntransform=" + identity + "\n");
+                app.HostDocuments.OpenDocument(Path.Combine(home.Path, "Frame.iam"));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Place other part views").Checked = true);
+
+                Assert.Empty(messages);
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                var partsList = drawing.HostSheets.Cast<Host.Sheet>().SelectMany(s => s.HostPartsLists.Cast<Host.PartsList>()).Single();
+                Assert.Equal(new[] { "1|1", "2|2" }, partsList.HostRows.Cast<Host.PartsListRow>().Select(r => r.Cells[0].Value + "|" + r.Cells[1].Value));
+                var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
+                Assert.Contains(otherParts.HostViews.Cast<Host.DrawingView>(), v => v.Model.DisplayName == "Pin.ipt");
             }
         }
     }

@@ -293,15 +293,16 @@ namespace Host
                 return (x, z);
             }
 
-            const double cos30 = 0.8660254037844387;
+            // Isometric: the three axes equally foreshortened (by the square root of 2/3).
+            double r2 = Math.Sqrt(0.5), r6 = Math.Sqrt(1.0 / 6), r23 = Math.Sqrt(2.0 / 3);
             switch (Orientation)
             {
                 case RightOrientation: return (-z, y);
                 case LeftOrientation: return (z, y);
                 case TopOrientation: return (x, -z);
                 case BottomOrientation: return (x, z);
-                case (int)ViewOrientationTypeEnum.kIsoTopLeftViewOrientation: return ((x + z) * cos30, y + (z - x) * 0.5);
-                case (int)ViewOrientationTypeEnum.kIsoTopRightViewOrientation: return ((x - z) * cos30, y + (x + z) * 0.5);
+                case (int)ViewOrientationTypeEnum.kIsoTopLeftViewOrientation: return ((x + z) * r2, y * r23 + (z - x) * r6);
+                case (int)ViewOrientationTypeEnum.kIsoTopRightViewOrientation: return ((x - z) * r2, y * r23 + (x + z) * r6);
                 default: return (x, y);
             }
         }

@@ -58,21 +58,21 @@ namespace DrawingModule
         public bool BreakView { get; set; } = true;
         public bool BreakIsoView { get; set; } = true;
         public bool PlaceSheetMetalViews { get; set; }
-        public bool ShowFrontSideView { get; set; }
+        public bool ShowFrontSideView { get; set; } = true;
         public bool ShowFlatPatternView { get; set; } = true;
         public bool SheetMetalHiddenLinesRemoved { get; set; } = true;
         public bool MakeScaleBigger { get; set; }
         public bool PlaceOtherPartViews { get; set; }
-        public bool OtherPartsShowFrontSideView { get; set; }
+        public bool OtherPartsShowFrontSideView { get; set; } = true;
         public bool OtherPartsHiddenLinesRemoved { get; set; }
-        public bool OtherPartsShowIsoView { get; set; }
+        public bool OtherPartsShowIsoView { get; set; } = true;
         public bool OtherPartsIsoShaded { get; set; }
         public bool OtherPartsApplyIsoExtentDimensions { get; set; }
         public bool MakeOtherPartScaleBigger { get; set; }
         public bool PlaceAssemblyViews { get; set; }
-        public bool AssemblyShowFrontSideView { get; set; }
+        public bool AssemblyShowFrontSideView { get; set; } = true;
         public bool AssemblyHiddenLinesRemoved { get; set; }
-        public bool AssemblyShowIsoView { get; set; }
+        public bool AssemblyShowIsoView { get; set; } = true;
         public bool AssemblyIsoShaded { get; set; }
         public bool AssemblyApplyIsoExtentDimensions { get; set; }
         public bool MakeAssemblyScaleBigger { get; set; }
