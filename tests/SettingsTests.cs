@@ -32,21 +32,43 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
-        public void Ok_SavesAPropertyAddedOnThePropertiesPage()
+        public void ConfigurationButton_OpensThePropertiesPage_AndThePanelShowsAnAddedPropertyAfterOk()
         {
             using (var home = new TestHome())
+            using (var form = new Form())
             {
-                using (var dialog = new SettingsDialog(Array.Empty<IPropertyToolsModule>(), SettingsDialog.PropertiesPageName))
+                var application = new Host.Application();
+                application.HostDocuments.AddDocument(Inventor.DocumentTypeEnum.kPartDocumentObject);
+                var manager = new PropertyPanelManager(application, "{TEST}");
+                manager.EnsureDockableWindowCreated();
+                form.Controls.Add(manager.Control);
+                form.Show();
+                var loader = new ModuleLoader(application, "{TEST}", home.Path, null);
+                var button = new ConfigurationButton(application, "{TEST}", loader, manager);
+
+                // The dialog is modal: the timer fills and accepts it once it shows.
+                string openedPage = null;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (_, _) =>
                 {
-                    dialog.Show();
+                    var dialog = Application.OpenForms.OfType<SettingsDialog>().SingleOrDefault();
+                    if (dialog == null) return;
+                    timer.Stop();
+                    openedPage = dialog.Controls.OfType<TabControl>().Single().SelectedTab.Text;
                     var name = dialog.Controls.Find("NewPropertyName", true).Single();
-                    name.Text = "Material";
+                    name.Text = "Vendor";
                     name.Parent.Controls.OfType<Button>().Single(b => b.Text == "Add").PerformClick();
                     ((Button)dialog.AcceptButton).PerformClick();
-                }
+                };
+                timer.Start();
+                button.ExecuteInternal(SettingsDialog.PropertiesPageName);
 
-                var property = Assert.Single(PropertyToolsConfigurationStore.Load().Properties);
-                Assert.Equal("Material", property.Name);
+                Assert.Equal(SettingsDialog.PropertiesPageName, openedPage);
+
+                Assert.Equal("Vendor", Assert.Single(PropertyToolsConfigurationStore.Load().Properties).Name);
+                Assert.Equal("Vendor", Assert.Single(manager.Control.LoadedValues.DefinedProperties).Name);
+                manager.Dispose();
+                loader.Dispose();
             }
         }
 
