@@ -74,6 +74,17 @@ namespace Host
                 return;
             }
 
+            if (document != null && !m_documents.HostItems.Contains(document))
+            {
+                throw HostErrors.Fail("The document is closed.");
+            }
+
+            if (document != null && !document.Visible)
+            {
+                document.Visible = true;
+                OnDocumentsChanged();
+            }
+
             Document previous = m_activeDocument;
             if (previous != null)
             {
@@ -166,20 +177,7 @@ namespace Host
 
         internal void OnDocumentChanged(Document document) => DocumentChanged?.Invoke(this, new DocumentEventArgs(document));
 
-        internal void OnDocumentClosed(Document document)
-        {
-            if (ReferenceEquals(document, m_activeDocument))
-            {
-                Activate(m_documents.HostItems.LastOrDefault(d => d.Visible));
-                if (ReferenceEquals(document, m_activeDocument))
-                {
-                    m_activeDocument = null;
-                    ActiveDocumentChanged?.Invoke(this, EventArgs.Empty);
-                }
-            }
-
-            OnDocumentsChanged();
-        }
+        internal void OnDocumentClosed(Document document) => OnDocumentsChanged();
 
         /// <summary>Tells the add-in that an application option changed (kBefore, kAfter).</summary>
         public void ChangeOptions(Action change = null)

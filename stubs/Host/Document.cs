@@ -139,6 +139,12 @@ namespace Host
                 throw HostErrors.Fail("The document is closed.");
             }
 
+            // The active document hands over to the last other visible one before it closes.
+            if (ReferenceEquals(m_application.ActiveHostDocument, this))
+            {
+                m_application.Activate(m_application.HostDocuments.HostItems.LastOrDefault(d => d != this && d.Visible));
+            }
+
             string name = m_fullFileName;
             m_application.HostApplicationEvents.RaiseCloseDocument(this, name, EventTimingEnum.kBefore);
             if (!SkipSave && Dirty && name.Length > 0)
