@@ -1,7 +1,11 @@
+using System.Diagnostics;
 using System.Windows.Forms;
+using Inventor;
 using PropertyTools.Modules;
 using ToolsModule;
+using ToolsModule.UI;
 using Xunit;
+using Form = System.Windows.Forms.Form;
 
 namespace PropertyTools.Tests
 {
@@ -91,6 +95,247 @@ namespace PropertyTools.Tests
             ((IModuleSettingsPage)page).Save();
 
             Assert.False(File.Exists(module.ConfigPath));
+        }
+    
+        private static string SavePart(Host.Application app, string folder, string name, double x, double y, double z, double mass = 0)
+        {
+            var part = (Host.PartDocument)app.HostDocuments.AddDocument(DocumentTypeEnum.kPartDocumentObject);
+            part.RangeMin = new double[3];
+            part.RangeMax = new[] { x, y, z };
+            part.Mass = mass;
+            string path = System.IO.Path.Combine(folder, name + ".ipt");
+            part.SaveAs(path, false);
+            return path;
+        }
+
+        private static Host.AssemblyDocument NewAssembly(Host.Application app, string folder, params string[] parts)
+        {
+            var assembly = (Host.AssemblyDocument)app.HostDocuments.AddDocument(DocumentTypeEnum.kAssemblyDocumentObject);
+            foreach (string part in parts)
+                assembly.ComponentDefinition.Occurrences.Add(part, app.TransientGeometry.CreateMatrix());
+            assembly.SaveAs(System.IO.Path.Combine(folder, "Top.iam"), false);
+            return assembly;
+        }
+
+        private static List<Host.ComponentOccurrence> Occurrences(Host.AssemblyDocument assembly) =>
+            assembly.HostDefinition.HostOccurrences.Cast<Host.ComponentOccurrence>().ToList();
+
+        private static void PumpUntil(Func<bool> done, int milliseconds = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < milliseconds)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>Answers the next modal dialog of type T (after an optional step on it) with the result.</summary>
+        private static System.Windows.Forms.Timer Answer<T>(DialogResult result, Action<T> step = null) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (_, _) =>
+            {
+                T form = System.Windows.Forms.Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Stop();
+                step?.Invoke(form);
+                form.DialogResult = result;
+            };
+            timer.Start();
+            return timer;
+        }
+
+        private static ModuleButtonDescriptor ButtonOf(ToolsModuleMain module, string label) => module.GetRibbonButtons().Single(b => b.Label == label);
+
+        [Fact]
+        public void PlaceFromTabs_PlacesTheChosenDocumentGroundedAtTheOrigin()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            string bracket = SavePart(app, home.Path, "Bracket", 2, 1, 1);
+            Host.AssemblyDocument assembly = NewAssembly(app, home.Path, SavePart(app, home.Path, "Plate", 5, 5, 1));
+            using var module = LoadModule(home.Path, app: app);
+
+            ButtonOf(module, "Place from tabs").Execute();
+            PlaceFromTabsDialog dialog = System.Windows.Forms.Application.OpenForms.OfType<PlaceFromTabsDialog>().Single();
+            Find<CheckBox>(dialog, "Ground placed component at origin").Checked = true;
+            PumpUntil(() => Occurrences(assembly).Count == 2 && Occurrences(assembly)[1].Grounded);
+            PumpUntil(() => false, 900);
+            app.HostCommandManager.StopActiveCommand();
+            PumpUntil(() => dialog.IsDisposed);
+            var occurrences = Occurrences(assembly);
+
+            Assert.True(dialog.IsDisposed);
+            Assert.Equal(bracket, occurrences[1].ReferencedDocument.FullFileName);
+            Assert.True(occurrences[1].Grounded);
+            Assert.Equal(0, occurrences[1].Transformation.Translation.X);
+        }
+
+        [Fact]
+        public void ExportPng_SavesTheActiveViewAtTheChosenWidth()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            NewAssembly(app, home.Path, SavePart(app, home.Path, "Plate", 5, 5, 1));
+            var config = new ToolsModuleConfiguration();
+            config.ExportPng.TargetFolder = System.IO.Path.Combine(home.Path, "png");
+            config.ExportPng.WidthPixels = 600;
+            using var module = LoadModule(home.Path, config, app);
+            ExportPngReportDialog.SetSuppressedPublic(true);
+
+            using (Answer<ExportPngOptionsDialog>(DialogResult.OK))
+                ButtonOf(module, "Export PNG").Execute();
+
+            using var image = System.Drawing.Image.FromFile(System.IO.Path.Combine(home.Path, "png", "Top.png"));
+            Assert.Equal(600, image.Width);
+            Assert.Equal(400, image.Height);
+        }
+
+        [Fact]
+        public void ReplaceWithSelected_ReplacesEveryOccurrenceOfTheFirstSelection()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            string plate = SavePart(app, home.Path, "Plate", 5, 5, 1);
+            string bracket = SavePart(app, home.Path, "Bracket", 2, 1, 1);
+            Host.AssemblyDocument assembly = NewAssembly(app, home.Path, plate, plate, bracket);
+            var occurrences = Occurrences(assembly);
+            assembly.HostSelectSet.Select(occurrences[0]);
+            assembly.HostSelectSet.Select(occurrences[2]);
+            using var module = LoadModule(home.Path, app: app);
+
+            using (Answer<ReplaceConfirmationDialog>(DialogResult.OK))
+                ButtonOf(module, "Replace with selected").Execute();
+            assembly.Save();
+
+            Assert.All(occurrences, o => Assert.Equal(bracket, o.ReferencedDocument.FullFileName));
+            Assert.DoesNotContain("Plate.ipt", System.IO.File.ReadAllText(assembly.FullFileName));
+        }
+
+        [Fact]
+        public void AutoSize_WritesTheBoxIntoParametersAndDeactivateRemovesThem()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            SavePart(app, home.Path, "Plate", 5, 3, 1);
+            var part = (Host.PartDocument)app.ActiveDocument;
+            using var module = LoadModule(home.Path, app: app);
+
+            ButtonOf(module, "AutoSize").Execute();
+            UserParameters parameters = part.ComponentDefinition.Parameters.UserParameters;
+            Assert.Equal(new[] { 5.0, 3.0, 1.0 }, new[] { "AutoSizeX", "AutoSizeY", "AutoSizeZ" }.Select(n => Convert.ToDouble(parameters[n].Value)));
+            Assert.True(parameters["AutoSizeX"].ExposedAsProperty);
+            Assert.Equal((true, true), module.GetAutoSizeInfo(part));
+
+            module.DeactivateAutoSize(part);
+
+            Assert.Equal(0, parameters.Count);
+            Assert.Equal((true, false), module.GetAutoSizeInfo(part));
+        }
+
+        [Fact]
+        public void MassToCustomProperty_WritesTheFormattedMassOnSave()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            SavePart(app, home.Path, "Plate", 5, 3, 1, mass: 1.5);
+            var part = (Host.PartDocument)app.ActiveDocument;
+            var config = new ToolsModuleConfiguration();
+            config.MassToCustomProperty = new MassToCustomPropertyOptions { Enabled = true, Unit = "gram", Decimals = 0 };
+            var host = new TestModuleHost(home.Path, app);
+            using var module = LoadModule(home.Path, config, app, host);
+
+            host.RaiseSaving(part);
+
+            Assert.Equal(1500.ToString("F0") + " g", part.PropertySets["Inventor User Defined Properties"]["Mass"].Value);
+        }
+
+        [Fact]
+        public void CreateIndependent_CopiesTheComponentUnderTheNextVaultNumber()
+        {
+            using var home = new TestHome();
+            string schemes = System.IO.Path.Combine(home.Path, ".config", "VaultStandIn", "NumberingSchemes.txt");
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(schemes));
+            System.IO.File.WriteAllText(schemes, "Parts;P-;4;7\n");
+            var app = new Host.Application();
+            Host.AssemblyDocument assembly = NewAssembly(app, home.Path, SavePart(app, home.Path, "Plate", 5, 3, 1));
+            assembly.HostSelectSet.Select(Occurrences(assembly)[0]);
+            var config = new ToolsModuleConfiguration();
+            config.CreateIndependent.UseVaultNumberingByDefault = true;
+            config.CreateIndependent.DefaultVaultSchemeName = "Parts";
+            using var module = LoadModule(home.Path, config, app);
+
+            Assert.Equal("Parts", Assert.Single(CreateIndependentService.GetAvailableVaultSchemes(app, null)).Name);
+            using (Answer<CreateIndependentDialog>(DialogResult.OK))
+                ButtonOf(module, "Create independent").Execute();
+
+            string copy = System.IO.Path.Combine(home.Path, "P-0007.ipt");
+            Assert.True(System.IO.File.Exists(copy));
+            Assert.Equal(copy, Occurrences(assembly)[0].ReferencedDocument.FullFileName);
+            Assert.Contains("Parts;P-;4;8", System.IO.File.ReadAllText(schemes));
+        }
+
+        private static Host.AssemblyDocument MatedAssembly(Host.Application app, string folder)
+        {
+            Host.AssemblyDocument assembly = NewAssembly(app, folder, SavePart(app, folder, "Plate", 5, 5, 1), SavePart(app, folder, "Bracket", 2, 1, 1));
+            var occurrences = Occurrences(assembly);
+            object Plane(Host.ComponentOccurrence o)
+            {
+                o.CreateGeometryProxy(o.Definition.WorkPlanes[3], out object proxy);
+                return proxy;
+            }
+            assembly.ComponentDefinition.Constraints.AddMateConstraint(Plane(occurrences[1]), Plane(occurrences[0]), "1 mm");
+            assembly.HostSelectSet.Select(occurrences[1]);
+            return assembly;
+        }
+
+        [Fact]
+        public void CopyWithMates_CopiesTheOccurrenceWithItsConstraints()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            Host.AssemblyDocument assembly = MatedAssembly(app, home.Path);
+            using var module = LoadModule(home.Path, app: app);
+
+            ButtonOf(module, "Copy with mates").Execute();
+            assembly.Save();
+
+            var occurrences = Occurrences(assembly);
+            Assert.Equal(3, occurrences.Count);
+            Assert.Equal(occurrences[1].ReferencedDocument, occurrences[2].ReferencedDocument);
+            var copied = Assert.Single(assembly.ComponentDefinition.Constraints.OfType<MateConstraint>(), c => c.OccurrenceOne == occurrences[2]);
+            Assert.Equal("1 mm", copied.Offset.Expression);
+            Assert.Contains(occurrences[2].Name, System.IO.File.ReadAllText(assembly.FullFileName));
+        }
+
+        [Fact]
+        public void EditWithMates_AppliesAValueAndOffersEditOrRestoreForAnIllegalOne()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            Host.AssemblyDocument assembly = MatedAssembly(app, home.Path);
+            Parameter offset = assembly.ComponentDefinition.Constraints.OfType<MateConstraint>().Single().Offset;
+            using var dialog = new EditWithMatesDialog(assembly, Occurrences(assembly)[1], app);
+            dialog.Show();
+            DataGridViewCell cell = dialog.Grid[2, 0];
+
+            cell.Value = "3 mm";
+            Assert.Equal("3 mm", offset.Expression);
+
+            using (Answer<IllegalValueDialog>(IllegalValueDialog.EditResult))
+                cell.Value = "abc";
+            PumpUntil(() => dialog.Grid.IsCurrentCellInEditMode);
+            Assert.True(dialog.Grid.IsCurrentCellInEditMode);
+            Assert.Equal("abc", cell.Value);
+            dialog.Grid.CancelEdit();
+
+            using (Answer<IllegalValueDialog>(IllegalValueDialog.RestoreResult))
+                cell.Value = "xyz";
+            PumpUntil(() => Equals(cell.Value, "3 mm"));
+            Assert.Equal("3 mm", cell.Value);
+            Assert.Equal("3 mm", offset.Expression);
         }
     }
 }

@@ -70,7 +70,9 @@ namespace Host
             m_application = application;
             foreach (string name in s_hostCommands)
             {
-                m_items.Add(new ControlDefinition(application, name, name) { StaysActive = name == "AssemblyPlaceComponentCmd" });
+                m_items.Add(name == "AssemblyPlaceComponentCmd"
+                    ? new PlaceComponentCommand(application)
+                    : new ControlDefinition(application, name, name));
             }
         }
 

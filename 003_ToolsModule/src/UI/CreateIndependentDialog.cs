@@ -12,10 +12,11 @@ namespace ToolsModule.UI
         private readonly TextBox m_nameTextBox = new();
         private readonly CheckBox m_useVaultCheckBox = new();
         private readonly ComboBox m_schemeComboBox = new();
+        private readonly bool m_allowVaultNumbering;
 
         internal string NewName => m_nameTextBox.Text.Trim();
 
-        internal bool UseVaultNumbering => m_useVaultCheckBox.Visible && m_useVaultCheckBox.Checked;
+        internal bool UseVaultNumbering => m_allowVaultNumbering && m_useVaultCheckBox.Checked;
 
         /// <summary>Blank for the "(Vault default)" entry.</summary>
         internal string SchemeName => m_schemeComboBox.SelectedIndex > 0 ? m_schemeComboBox.SelectedItem.ToString() : string.Empty;
@@ -23,6 +24,7 @@ namespace ToolsModule.UI
         internal CreateIndependentDialog(string suggestedName, CreateIndependentOptions options, IReadOnlyList<VaultScheme> schemes, Inventor.Application invApp)
         {
             Text = "Create independent";
+            m_allowVaultNumbering = options.AllowVaultNumbering;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MinimizeBox = false;
             MaximizeBox = false;

@@ -82,11 +82,15 @@ namespace ToolsModule.UI
             catch (Exception)
             {
                 using var dialog = new IllegalValueDialog(typed, valid, m_theme);
+                // The cell is changed again once this change has finished.
                 if (dialog.ShowDialog(this) == IllegalValueDialog.RestoreResult)
                 {
-                    m_restoring = true;
-                    cell.Value = valid;
-                    m_restoring = false;
+                    BeginInvoke(new Action(() =>
+                    {
+                        m_restoring = true;
+                        cell.Value = valid;
+                        m_restoring = false;
+                    }));
                 }
                 else
                 {
