@@ -31,12 +31,13 @@ namespace PropertyTools.Tests
                 Assert.Contains("PropertyTools.PropertyCopy", controls);
                 Assert.Contains(controls, name => name.StartsWith("Drawing", StringComparison.Ordinal));
 
+                Host.Document part = application.HostDocuments.AddDocument(DocumentTypeEnum.kPartDocumentObject);
                 for (int i = 0; i < 3; i++)
                 {
-                    application.HostApplicationEvents.RaiseDocumentChange(null, EventTimingEnum.kAfter, default(CommandTypesEnum));
+                    application.HostApplicationEvents.RaiseDocumentChange(part, EventTimingEnum.kAfter, default(CommandTypesEnum));
                 }
 
-                application.HostApplicationEvents.RaiseSaveDocument(null, EventTimingEnum.kAfter);
+                application.HostApplicationEvents.RaiseSaveDocument(part, EventTimingEnum.kAfter);
                 DateTime until = DateTime.UtcNow.AddSeconds(3.5);
                 while (DateTime.UtcNow < until)
                 {
@@ -48,6 +49,7 @@ namespace PropertyTools.Tests
 
                 string log = File.ReadAllText(PropertyToolsLog.LogFilePath);
                 Assert.Contains("Module loaded: ", log);
+                Assert.Contains("OnActivateDocument kAfter; document=" + part.DisplayName, log);
                 Assert.Contains("deferredDocumentActivityRefreshes=1; suppressedSaveRefreshRequests=1; suppressedDocumentChangeRefreshRequests=3", log);
                 Assert.Single(System.Text.RegularExpressions.Regex.Matches(log, "Shutdown teardown started").Cast<object>());
                 Assert.Contains("Shutdown teardown completed.", log);
