@@ -127,5 +127,25 @@ namespace PropertyTools.Tests
                 Assert.Equal("Painted", fixture.Panel.LoadedValues.DefinedProperties[1].TextValue);
             }
         }
+
+        [Fact]
+        public void ComponentScope_ShowsTheComponentSelectedInTheAssembly()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                string assembly = Path.Combine(Path.GetDirectoryName(fixture.Bracket), "Frame.iam");
+                File.WriteAllText(assembly, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Bracket:1]\nfile=Bracket.ipt\n");
+                var frame = (Host.AssemblyDocument)fixture.App.HostDocuments.OpenDocument(assembly);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                fixture.Find<ThemedSegmentedToggle>(t => true).SelectedIndex = 1;
+
+                Assert.False(fixture.Panel.LoadedValues.HasDocument);
+
+                fixture.App.Select(new object[] { frame.ComponentDefinition.Occurrences[1] });
+
+                Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+                Assert.Equal(PropertyEditScope.SelectedComponentOccurrence, fixture.Panel.LoadedValues.Scope);
+            }
+        }
     }
 }

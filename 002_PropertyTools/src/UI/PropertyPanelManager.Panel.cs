@@ -29,6 +29,8 @@ namespace PropertyTools.UI
         private Document m_shownTarget;
         /// <summary>Property name → value text ("True"/"False" for yes/no), or null before a copy.</summary>
         private Dictionary<string, string> m_propertiesCache;
+        /// <summary>The host's selection events, for the component scope.</summary>
+        private InventorUserInputEventsConnection m_selectionEvents;
 
         /// <summary>The panel, once the dockable window holds it.</summary>
         internal PropertyPanelControl Control => m_control;
@@ -80,7 +82,34 @@ namespace PropertyTools.UI
             ApplyOptions(m_control, LoadConfiguration().PanelOptions);
             m_control.ApplyTheme(GetThemeColors());
             m_dockableWindow.AddChild(m_control.Handle);
+            ConnectSelectionEvents();
             RefreshPanel(applyTheme: false);
+        }
+
+        /// <summary>In the component scope, a selection in the active assembly changes the target.</summary>
+        private void ConnectSelectionEvents()
+        {
+            try
+            {
+                m_selectionEvents = new InventorUserInputEventsConnection(
+                    m_application.CommandManager.UserInputEvents,
+                    onSelect: (_, ref _, _, _, _, _) => OnAssemblySelectionChanged(),
+                    onUnSelect: (_, _, _, _, _) => OnAssemblySelectionChanged());
+                m_selectionEvents.Connect();
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "The selection events are not available.", exception);
+            }
+        }
+
+        private void OnAssemblySelectionChanged()
+        {
+            if (m_control?.SelectedScope == PropertyEditScope.SelectedComponentOccurrence
+                && m_application.ActiveDocument?.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
+            {
+                RefreshPanel(applyTheme: false);
+            }
         }
 
         private void WireControl(PropertyPanelControl control)

@@ -213,6 +213,7 @@ namespace PropertyTools.UI
             }
 
             m_dockableWindow = null;
+            m_selectionEvents?.Dispose();
             m_control?.Dispose();
             m_control = null;
         }
