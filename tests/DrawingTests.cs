@@ -97,8 +97,8 @@ namespace PropertyTools.Tests
         }
 
         /// <summary>
-        /// Runs a command whose dialogs the test answers: the Make drawing options with OK, any
-        /// other window (a message box) is closed and its text kept.
+        /// Runs a command whose dialogs the test answers: the Make drawing options and the review
+        /// of proposed changes with OK, any other window (a message box) is closed and its text kept.
         /// </summary>
         private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
         {
@@ -109,7 +109,9 @@ namespace PropertyTools.Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
+                        if (form is DrawingModule.UI.DrawingActionReviewDialog)
+                            form.DialogResult = DialogResult.OK;
+                        else if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
                         {
                             prepareOptions?.Invoke(form);
                             form.DialogResult = DialogResult.OK;
@@ -181,6 +183,55 @@ namespace PropertyTools.Tests
                 Assert.Equal(new[] { "1|1", "2|2" }, partsList.HostRows.Cast<Host.PartsListRow>().Select(r => r.Cells[0].Value + "|" + r.Cells[1].Value));
                 var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
                 Assert.Contains(otherParts.HostViews.Cast<Host.DrawingView>(), v => v.Model.DisplayName == "Pin.ipt");
+            }
+        }
+
+        /// <summary>A part, and a drawing of it whose only view has the given name and no dimensions.</summary>
+        private static Host.Application OpenDrawingOfPlate(string folder, Form mainWindow, string viewName, string extra = "")
+        {
+            var app = new Host.Application { MainWindow = mainWindow };
+            File.WriteAllText(Path.Combine(folder, "Plate.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=20,8,1\n");
+            File.WriteAllText(Path.Combine(folder, "Plate.idw"), "[document]\ntype=kDrawingDocumentObject\n[sheet Sheet:1]\nsize=kA3DrawingSheetSize\n" + extra +
+                "[view " + viewName + "]\nmodel=Plate.ipt\norientation=10764\ncenter=20,15\nscale=1\n");
+            app.HostDocuments.OpenDocument(Path.Combine(folder, "Plate.idw"));
+            return app;
+        }
+
+        [Fact]
+        public void ExtentDimension_OnTheSelectedView_AddsItsWidthAndHeight()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1");
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Extent Dimension").Execute);
+
+                Assert.Empty(messages);
+                Assert.Equal(new[] { 8.0, 20.0 }, sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
+            }
+        }
+
+        [Fact]
+        public void UpdateViews_RenamesABaseViewToItsPartsListPosition()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n");
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "Pos 7", "[partslist]\nposition=41,6.6\nrow1=1|1|||Base.ipt\nrow2=2|1|||Plate.ipt\n");
+                var view = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single();
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update views").Execute);
+
+                Assert.Empty(messages);
+                Assert.Equal("Pos 2", view.Name);
             }
         }
     }
