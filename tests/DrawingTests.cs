@@ -97,8 +97,8 @@ namespace PropertyTools.Tests
         }
 
         /// <summary>
-        /// Runs a command whose dialogs the test answers: the Make drawing options and the review
-        /// of proposed changes with OK, any other window (a message box) is closed and its text kept.
+        /// Runs a command whose dialogs the test answers: the Make drawing options, the review of
+        /// proposed changes and the choice of a resource preset with OK, any other window (a message box) is closed and its text kept.
         /// </summary>
         private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
         {
@@ -109,7 +109,7 @@ namespace PropertyTools.Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (form is DrawingModule.UI.DrawingActionReviewDialog)
+                        if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
                             form.DialogResult = DialogResult.OK;
                         else if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
                         {
@@ -118,7 +118,8 @@ namespace PropertyTools.Tests
                         }
                         else if (form.Modal)
                         {
-                            closed.Add(form.Text + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)));
+                            // Mono's message box draws its text itself and keeps it in a field.
+                            closed.Add(form.Text + ": " + form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form));
                             form.Close();
                         }
                     }
@@ -232,6 +233,38 @@ namespace PropertyTools.Tests
 
                 Assert.Empty(messages);
                 Assert.Equal("Pos 2", view.Name);
+            }
+        }
+
+        [Fact]
+        public void UpdateDrawingResources_AppliesThePresetsTitleBlockBorderAndSheetSize_KeepingPromptValues()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1",
+                    "titleblock=Old\nprompts=Ann\n[titleblockdefinition Old]\nprompts=Drawn by\n");
+                File.WriteAllText(Path.Combine(home.Path, "A2.idw"), "[document]\ntype=kDrawingDocumentObject\n" +
+                    "[titleblockdefinition New]\nwidth=20\nheight=6\nprompts=Title|Drawn by\n[borderdefinition Wide]\nmargin=2\n" +
+                    "[sheet Sheet:1]\nsize=kA2DrawingSheetSize\norientation=kLandscapePageOrientation\nwidth=59.4\nheight=42\n");
+                var config = new DrawingModuleConfiguration();
+                config.UpdateDrawingResourcePresets.Add(new UpdateDrawingResourcePreset
+                {
+                    Name = "A2", TemplatePath = "A2.idw", TitleBlockDefinitionName = "New", BorderDefinitionName = "Wide",
+                    ApplyTitleBlock = true, ApplyBorder = true, ApplySheetSize = true, UpdateStyles = true,
+                });
+                DrawingConfigStore.Save(config, Path.Combine(home.Path, "Drawing_config.xml"));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update drawing resources").Execute);
+
+                Assert.Equal("Drawing: Preset 'A2' applied.", Assert.Single(messages));
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                Assert.Equal((Inventor.DrawingSheetSizeEnum.kA2DrawingSheetSize, 59.4), (sheet.Size, sheet.Width));
+                Assert.Equal(("New", "Wide"), (sheet.TitleBlock.Definition.Name, sheet.Border.Definition.Name));
+                var promptBoxes = ((Host.TitleBlockDefinition)sheet.TitleBlock.Definition).HostSketch.HostTextBoxes.Cast<Host.TextBox>().ToList();
+                Assert.Equal(new[] { "", "Ann" }, promptBoxes.Select(box => sheet.TitleBlock.GetResultText(box)));
             }
         }
     }
