@@ -260,7 +260,10 @@ namespace PropertyTools.Tests
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(schemes));
             System.IO.File.WriteAllText(schemes, "Parts;P-;4;7\n");
             var app = new Host.Application();
-            Host.AssemblyDocument assembly = NewAssembly(app, home.Path, SavePart(app, home.Path, "Plate", 5, 3, 1));
+            string plate = SavePart(app, home.Path, "Plate", 5, 3, 1);
+            System.IO.File.WriteAllText(System.IO.Path.ChangeExtension(plate, ".idw"),
+                "[document]\ntype=kDrawingDocumentObject\n[sheet Sheet:1]\n[view VIEW1]\nmodel=" + plate + "\n");
+            Host.AssemblyDocument assembly = NewAssembly(app, home.Path, plate);
             assembly.HostSelectSet.Select(Occurrences(assembly)[0]);
             var config = new ToolsModuleConfiguration();
             config.CreateIndependent.UseVaultNumberingByDefault = true;
@@ -275,6 +278,8 @@ namespace PropertyTools.Tests
             Assert.True(System.IO.File.Exists(copy));
             Assert.Equal(copy, Occurrences(assembly)[0].ReferencedDocument.FullFileName);
             Assert.Contains("Parts;P-;4;8", System.IO.File.ReadAllText(schemes));
+            Assert.Contains("P-0007.ipt", System.IO.File.ReadAllText(System.IO.Path.ChangeExtension(copy, ".idw")));
+            Assert.Contains(app.HostDocuments.HostItems, d => d.FullFileName == System.IO.Path.ChangeExtension(copy, ".idw"));
         }
 
         private static Host.AssemblyDocument MatedAssembly(Host.Application app, string folder)
