@@ -76,6 +76,7 @@ namespace Host
             m_application.DocumentsChanged += (s, e) => RefreshDocuments();
             m_application.HostUserInterfaceManager.Changed += (s, e) => ScheduleRibbon();
             m_application.DocumentChanged += (s, e) => ScheduleDocuments();
+            m_application.HostCommandManager.HostUserInputEvents.OnTerminateCommand += (name, context) => ScheduleDocuments();
             m_application.HostCommandManager.PickHandler ??= Pick;
             RefreshDocuments();
         }

@@ -3,7 +3,8 @@
 // OnReady once the window shows, opens the files named on its command line and runs the message
 // loop; closing the window raises OnQuit, closes the documents and deactivates the add-in.
 // Options for runs under Xvfb: --click <button internal name> (after the files opened; repeatable),
-// --quit-after <seconds>.
+// --press <text> (clicks the button of that text in an open window once it shows; repeatable, in
+// order), --quit-after <seconds>.
 using System.Globalization;
 using System.Windows.Forms;
 
@@ -16,12 +17,17 @@ namespace Host
         {
             List<string> files = new List<string>();
             List<string> clicks = new List<string>();
+            Queue<string> presses = new Queue<string>();
             double quitAfter = 0;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--click" && i + 1 < args.Length)
                 {
                     clicks.Add(args[++i]);
+                }
+                else if (args[i] == "--press" && i + 1 < args.Length)
+                {
+                    presses.Enqueue(args[++i]);
                 }
                 else if (args[i] == "--quit-after" && i + 1 < args.Length)
                 {
@@ -71,23 +77,54 @@ namespace Host
                 }
 
                 form.RebuildRibbon();
-                foreach (string click in clicks)
-                {
-                    ControlDefinition definition = application.HostCommandManager.HostControlDefinitions.Items.FirstOrDefault(d => d.InternalName == click);
-                    Console.WriteLine("host: click " + click + (definition == null ? " (no such button)" : ""));
-                    definition?.Execute();
-                }
-
                 if (quitAfter > 0)
                 {
+                    // Closes what is open (a dialog a click opened, then the main window).
                     System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = (int)(quitAfter * 1000) };
                     timer.Tick += (ts, te) =>
                     {
                         timer.Stop();
-                        form.Close();
+                        foreach (Form open in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != form).Reverse().ToList())
+                        {
+                            open.Close();
+                        }
+
+                        form.BeginInvoke(new Action(form.Close));
                     };
                     timer.Start();
                 }
+
+                if (presses.Count > 0)
+                {
+                    System.Windows.Forms.Timer presser = new System.Windows.Forms.Timer { Interval = 500 };
+                    presser.Tick += (ts, te) =>
+                    {
+                        Button button = System.Windows.Forms.Application.OpenForms.Cast<Form>().Reverse()
+                            .SelectMany(f => Descendants(f)).OfType<Button>()
+                            .FirstOrDefault(b => b.Visible && b.Enabled && b.Text.Replace("&", "") == presses.Peek());
+                        if (button != null)
+                        {
+                            Console.WriteLine("host: press " + presses.Dequeue());
+                            if (presses.Count == 0)
+                            {
+                                presser.Stop();
+                            }
+
+                            button.PerformClick();
+                        }
+                    };
+                    presser.Start();
+                }
+
+                form.BeginInvoke(new Action(() =>
+                {
+                    foreach (string click in clicks)
+                    {
+                        ControlDefinition definition = application.HostCommandManager.HostControlDefinitions.Items.FirstOrDefault(d => d.InternalName == click);
+                        Console.WriteLine("host: click " + click + (definition == null ? " (no such button)" : ""));
+                        definition?.Execute();
+                    }
+                }));
             };
 
             form.FormClosing += (s, e) =>
@@ -98,6 +135,18 @@ namespace Host
 
             System.Windows.Forms.Application.Run(form);
             return 0;
+        }
+
+        private static IEnumerable<Control> Descendants(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child;
+                foreach (Control descendant in Descendants(child))
+                {
+                    yield return descendant;
+                }
+            }
         }
     }
 }
