@@ -114,6 +114,20 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void Apply_IsBlockedWhileAListOnlyValueIsOutsideItsList()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                FindProperty(fixture.App.ActiveDocument, "Finish").Value = "Anodized";
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: false);
+                fixture.Find<TextBox>(t => t.Text == "BR-100").Text = "BR-101";
+                fixture.ClickApply();
+
+                Assert.Equal("BR-100", fixture.Value(fixture.Bracket, "Part Number"));
+            }
+        }
+
+        [Fact]
         public void CopyAndPaste_CopiesTheValuesIntoAnotherDocument()
         {
             using (var fixture = new PanelFixture())
