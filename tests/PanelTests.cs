@@ -161,5 +161,26 @@ namespace PropertyTools.Tests
                 Assert.Equal(PropertyEditScope.SelectedComponentOccurrence, fixture.Panel.LoadedValues.Scope);
             }
         }
+
+        [Fact]
+        public void DrawingSelection_ShowsTheSelectedViewsModel()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Inventor._Document bracket = fixture.App.ActiveDocument;
+                var drawing = (Inventor.DrawingDocument)fixture.App.Documents.Add(Inventor.DocumentTypeEnum.kDrawingDocumentObject,
+                    Path.Combine(fixture.App.FileOptions.TemplatesPath, "Standard.idw"));
+                Inventor.DrawingView view = drawing.ActiveSheet.DrawingViews.AddBaseView(bracket, fixture.App.TransientGeometry.CreatePoint2d(10, 10), 1,
+                    Inventor.ViewOrientationTypeEnum.kFrontViewOrientation, Inventor.DrawingViewStyleEnum.kHiddenLineDrawingViewStyle);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+
+                fixture.Manager.NotifyUserSelection(view, null);
+                Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+
+                fixture.Manager.NotifyUserSelectionCleared();
+                Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+            }
+        }
     }
 }
