@@ -174,6 +174,24 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void PlaceFromTabs_FlushesThePlacedComponentToTheOriginPlanes()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            SavePart(app, home.Path, "Bracket", 2, 1, 1);
+            Host.AssemblyDocument assembly = NewAssembly(app, home.Path, SavePart(app, home.Path, "Plate", 5, 5, 1));
+            using var module = LoadModule(home.Path, app: app);
+
+            ButtonOf(module, "Place from tabs").Execute();
+            using PlaceFromTabsDialog dialog = System.Windows.Forms.Application.OpenForms.OfType<PlaceFromTabsDialog>().Single();
+            Find<CheckBox>(dialog, "Create origin flush constraints on placed component").Checked = true;
+            PumpUntil(() => assembly.ComponentDefinition.Constraints.Count == 3);
+
+            Assert.Equal(3, assembly.ComponentDefinition.Constraints.OfType<FlushConstraint>().Count(c => c.OccurrenceOne == Occurrences(assembly)[1]));
+            Assert.False(Occurrences(assembly)[1].Grounded);
+        }
+
+        [Fact]
         public void ExportPng_SavesTheActiveViewAtTheChosenWidth()
         {
             using var home = new TestHome();
