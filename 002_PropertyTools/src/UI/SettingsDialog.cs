@@ -109,8 +109,8 @@ namespace PropertyTools.UI
         }
 
         /// <summary>
-        /// Saves every page, the module pages first (a control may hold several pages), then the
-        /// main configuration; closes with OK only when all saved.
+        /// Saves every page in tab order (a control that is no page itself may hold several), the
+        /// Properties page with it the main configuration; closes with OK only when all saved.
         /// </summary>
         private void SaveAndClose()
         {
@@ -138,7 +138,12 @@ namespace PropertyTools.UI
         {
             foreach (Control child in parent.Controls)
             {
-                if (child is IModuleSettingsPage page) yield return page;
+                if (child is IModuleSettingsPage page)
+                {
+                    yield return page;
+                    continue;
+                }
+
                 foreach (var nested in SettingsPagesIn(child)) yield return nested;
             }
         }
