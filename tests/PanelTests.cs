@@ -114,6 +114,20 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void Apply_IsBlockedWhileAListOnlyValueIsOutsideItsList()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                FindProperty(fixture.App.ActiveDocument, "Finish").Value = "Anodized";
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: false);
+                fixture.Find<TextBox>(t => t.Text == "BR-100").Text = "BR-101";
+                fixture.ClickApply();
+
+                Assert.Equal("BR-100", fixture.Value(fixture.Bracket, "Part Number"));
+            }
+        }
+
+        [Fact]
         public void CopyAndPaste_CopiesTheValuesIntoAnotherDocument()
         {
             using (var fixture = new PanelFixture())
@@ -145,6 +159,27 @@ namespace PropertyTools.Tests
 
                 Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
                 Assert.Equal(PropertyEditScope.SelectedComponentOccurrence, fixture.Panel.LoadedValues.Scope);
+            }
+        }
+
+        [Fact]
+        public void DrawingSelection_ShowsTheSelectedViewsModel()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Inventor._Document bracket = fixture.App.ActiveDocument;
+                var drawing = (Inventor.DrawingDocument)fixture.App.Documents.Add(Inventor.DocumentTypeEnum.kDrawingDocumentObject,
+                    Path.Combine(fixture.App.FileOptions.TemplatesPath, "Standard.idw"));
+                Inventor.DrawingView view = drawing.ActiveSheet.DrawingViews.AddBaseView(bracket, fixture.App.TransientGeometry.CreatePoint2d(10, 10), 1,
+                    Inventor.ViewOrientationTypeEnum.kFrontViewOrientation, Inventor.DrawingViewStyleEnum.kHiddenLineDrawingViewStyle);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+
+                fixture.Manager.NotifyUserSelection(view, null);
+                Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+
+                fixture.Manager.NotifyUserSelectionCleared();
+                Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
             }
         }
     }
