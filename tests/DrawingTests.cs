@@ -24,6 +24,7 @@ namespace PropertyTools.Tests
             public void Log(string message, Exception exception = null) => Messages.Add(message + (exception == null ? "" : " " + exception.Message));
             public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
             public IDisposable SuppressDocumentChangeEvents() => new MemoryStream();
+            public void RaiseDocumentSaving(Inventor.Document document) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
         }
 
         private static T Find<T>(Control root, string text) where T : Control =>
@@ -98,7 +99,8 @@ namespace PropertyTools.Tests
 
         /// <summary>
         /// Runs a command whose dialogs the test answers: the Make drawing options, the review of
-        /// proposed changes and the choice of a resource preset with OK, any other window (a message box) is closed and its text kept.
+        /// proposed changes and the choice of a resource preset with OK, the question whether to
+        /// update view labels before a save with Yes, any other window (a message box) is closed and its text kept.
         /// </summary>
         private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
         {
@@ -111,6 +113,8 @@ namespace PropertyTools.Tests
                     {
                         if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
                             form.DialogResult = DialogResult.OK;
+                        else if (form.Text == "View label updates pending")
+                            form.DialogResult = DialogResult.Yes;
                         else if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
                         {
                             prepareOptions?.Invoke(form);
@@ -265,6 +269,43 @@ namespace PropertyTools.Tests
                 Assert.Equal(("New", "Wide"), (sheet.TitleBlock.Definition.Name, sheet.Border.Definition.Name));
                 var promptBoxes = ((Host.TitleBlockDefinition)sheet.TitleBlock.Definition).HostSketch.HostTextBoxes.Cast<Host.TextBox>().ToList();
                 Assert.Equal(new[] { "", "Ann" }, promptBoxes.Select(box => sheet.TitleBlock.GetResultText(box)));
+            }
+        }
+
+        [Fact]
+        public void SavingADrawing_OffersTheViewLabelUpdates_AsTheSettingsSay()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n");
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "Pos 7", "[partslist]\nposition=41,6.6\nrow1=1|1|||Base.ipt\nrow2=2|1|||Plate.ipt\n");
+                DrawingConfigStore.Save(new DrawingModuleConfiguration { CheckViewLabelPosOnSave = true }, Path.Combine(home.Path, "Drawing_config.xml"));
+                var host = new TestModuleHost(home.Path, app);
+                module.Initialize(host);
+
+                var messages = RunAnsweringDialogs(() => host.RaiseDocumentSaving(app.ActiveDocument));
+
+                Assert.Empty(messages);
+                Assert.Equal("Pos 2", ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single().Name);
+            }
+        }
+
+        [Fact]
+        public void BatchProgress_CountsSkippedRowsAsSkipped_NotFailed()
+        {
+            using (var dialog = new DrawingModule.UI.BatchProgressDialog(new Host.Application()))
+            {
+                foreach (string name in new[] { "A.ipt", "B.ipt", "C.ipt" })
+                    dialog.AddItem(new DrawingModule.UI.BatchDocumentInfo("/m/" + name, name, "1", default, "", "Generic part"), "");
+
+                dialog.UpdateItem(0, "Complete", "/m/A.idw", null, true);
+                dialog.UpdateItem(1, "Skipped", errorMessage: "Template not found or missing.");
+                dialog.UpdateItem(2, "Failed", errorMessage: "Could not open source document.");
+                dialog.MarkComplete();
+
+                Assert.Equal("1/3 complete, 1 failed, 1 skipped", Find<Label>(dialog, "1/3 complete, 1 failed, 1 skipped")?.Text);
             }
         }
     }
