@@ -254,6 +254,28 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void AutoSize_RecomputesOnSaveOnlyWhenTheDocumentChanged()
+        {
+            using var home = new TestHome();
+            var app = new Host.Application();
+            SavePart(app, home.Path, "Plate", 5, 3, 1);
+            var part = (Host.PartDocument)app.ActiveDocument;
+            var host = new TestModuleHost(home.Path, app);
+            using var module = LoadModule(home.Path, app: app, host: host);
+            module.RunAutoSize(part);
+            Parameter x = part.ComponentDefinition.Parameters.UserParameters["AutoSizeX"];
+            part.RangeMax = new[] { 8.0, 3, 1 };
+
+            part.Dirty = false;
+            host.RaiseSaving(part);
+            Assert.Equal(5.0, Convert.ToDouble(x.Value));
+
+            part.Dirty = true;
+            host.RaiseSaving(part);
+            Assert.Equal(8.0, Convert.ToDouble(x.Value));
+        }
+
+        [Fact]
         public void MassToCustomProperty_WritesTheFormattedMassOnSave()
         {
             using var home = new TestHome();
@@ -298,6 +320,25 @@ namespace PropertyTools.Tests
             Assert.Contains("Parts;P-;4;8", System.IO.File.ReadAllText(schemes));
             Assert.Contains("P-0007.ipt", System.IO.File.ReadAllText(System.IO.Path.ChangeExtension(copy, ".idw")));
             Assert.Contains(app.HostDocuments.HostItems, d => d.FullFileName == System.IO.Path.ChangeExtension(copy, ".idw"));
+        }
+
+        [Fact]
+        public void SettingsPage_ListsTheVaultSchemesWhenTheListOpens()
+        {
+            using var home = new TestHome();
+            string schemes = System.IO.Path.Combine(home.Path, ".config", "VaultStandIn", "NumberingSchemes.txt");
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(schemes));
+            System.IO.File.WriteAllText(schemes, "Parts;P-;4;7\nAssemblies;A-;4;1\n");
+            using var module = LoadModule(home.Path, app: new Host.Application());
+            using Control page = module.CreateSettingsPage();
+            page.CreateControl();
+            ComboBox combo = Find<ComboBox>(page, "Default Vault numbering scheme");
+
+            typeof(ComboBox).GetMethod("OnDropDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(combo, new object[] { EventArgs.Empty });
+            PumpUntil(() => combo.Items.Count == 3);
+
+            Assert.Equal(new[] { "(Vault default)", "Parts", "Assemblies" }, combo.Items.Cast<string>());
         }
 
         private static Host.AssemblyDocument MatedAssembly(Host.Application app, string folder)
