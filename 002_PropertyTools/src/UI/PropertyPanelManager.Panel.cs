@@ -278,7 +278,7 @@ namespace PropertyTools.UI
                     PropertyCount = group.Count(),
                     CollapsedByDefault = configuration.PropertyGroups.Any(g => g.Name == group.Key && g.CollapsedByDefault)
                 });
-                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null)));
+                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null, m_application)));
             }
 
             return new PropertyPanelValues(
@@ -310,7 +310,7 @@ namespace PropertyTools.UI
                 .OrderBy(g => groupOrder.IndexOf(g.Key) < 0 ? int.MaxValue : groupOrder.IndexOf(g.Key));
         }
 
-        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass)
+        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass, Inventor.Application application)
         {
             Enum.TryParse(definition.Type, true, out PropertyPanelPropertyType type);
             Inventor.Property property = FindProperty(document, definition.Name);
@@ -323,8 +323,12 @@ namespace PropertyTools.UI
             }
             else if (string.Equals(definition.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
             {
+                // "Library|Material": the configured library (list item) that holds the material.
                 property = FindProperty(document, "Material");
-                text = "|" + GetPropertyText(property);
+                string material = GetPropertyText(property);
+                List<string> libraries = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList();
+                text = (libraries.FirstOrDefault(library => LibraryHoldsMaterial(application, library, material)) ?? libraries.FirstOrDefault() ?? string.Empty)
+                    + "|" + material;
                 exists = property != null;
             }
 
@@ -366,6 +370,31 @@ namespace PropertyTools.UI
                 LinkedListPropertyId = source?.Id,
                 LinkedListPropertyName = definition.LinkedListPropertyName
             };
+        }
+
+        private static bool LibraryHoldsMaterial(Inventor.Application application, string libraryName, string material)
+        {
+            try
+            {
+                AssetLibraries libraries = application?.AssetLibraries;
+                for (int i = 1; i <= (libraries?.Count ?? 0); i++)
+                {
+                    AssetLibrary library = libraries[i];
+                    if (string.Equals(library.DisplayName, libraryName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        for (int j = 1; j <= library.MaterialAssets.Count; j++)
+                        {
+                            if (string.Equals(library.MaterialAssets[j].DisplayName, material, StringComparison.OrdinalIgnoreCase))
+                                return true;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+
+            return false;
         }
 
         private static PropertyPanelListItemDefinition ToListItem(PropertyListItem item) => new PropertyPanelListItemDefinition
