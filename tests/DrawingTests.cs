@@ -27,6 +27,9 @@ namespace PropertyTools.Tests
             public void RaiseDocumentSaving(Inventor.Document document) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
         }
 
+        private static IEnumerable<T> All<T>(Control root) where T : Control =>
+            root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : Enumerable.Empty<T>()).Concat(All<T>(c)));
+
         private static T Find<T>(Control root, string text) where T : Control =>
             root.Controls.Cast<Control>().Select(c => c is T t && t.Text == text ? t : Find<T>(c, text)).FirstOrDefault(c => c != null);
 
@@ -98,7 +101,8 @@ namespace PropertyTools.Tests
         }
 
         /// <summary>
-        /// Runs a command whose dialogs the test answers: the Make drawing options, the review of
+        /// Runs a command whose dialogs the test answers: every model file checked in the Make
+        /// drawings selection and Start, the Make drawing options, the review of
         /// proposed changes and the choice of a resource preset with OK, the question whether to
         /// update view labels before a save with Yes, any other window (a message box) is closed and its text kept.
         /// </summary>
@@ -111,7 +115,13 @@ namespace PropertyTools.Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
+                        if (form is DrawingModule.UI.BatchDrawingSelectionDialog)
+                        {
+                            foreach (TreeNode node in All<TreeView>(form).Single().Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())))
+                                node.Checked = true;
+                            All<Button>(form).Single(b => b.Text == "Start").PerformClick();
+                        }
+                        else if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
                             form.DialogResult = DialogResult.OK;
                         else if (form.Text == "View label updates pending")
                             form.DialogResult = DialogResult.Yes;
@@ -306,6 +316,31 @@ namespace PropertyTools.Tests
                 dialog.MarkComplete();
 
                 Assert.Equal("1/3 complete, 1 failed, 1 skipped", Find<Label>(dialog, "1/3 complete, 1 failed, 1 skipped")?.Text);
+            }
+        }
+
+        [Fact]
+        public void MakeDrawings_OnAnAssembly_SavesADrawingBesideEachModel()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=30,2,20\n");
+                File.WriteAllText(Path.Combine(home.Path, "Pin.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=1,6,1\n");
+                string identity = "1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1";
+                File.WriteAllText(Path.Combine(home.Path, "Frame.iam"), "[document]\ntype=kAssemblyDocumentObject\n" +
+                    "[occurrence Base:1]\nfile=Base.ipt\ntransform=" + identity + "\n[occurrence Pin:1]\nfile=Pin.ipt\ntransform=" + identity + "\n");
+                app.HostDocuments.OpenDocument(Path.Combine(home.Path, "Frame.iam"));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                Assert.True(File.Exists(Path.Combine(home.Path, "Base.idw")));
+                Assert.True(File.Exists(Path.Combine(home.Path, "Pin.idw")));
+                Assert.DoesNotContain(app.HostDocuments.HostItems, d => d.FullFileName.EndsWith(".idw", StringComparison.Ordinal));
             }
         }
     }
