@@ -180,13 +180,7 @@ namespace PropertyTools.Tests
             using (var mainWindow = new Form())
             {
                 var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=30,2,20\n");
-                File.WriteAllText(Path.Combine(home.Path, "Pin.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=1,6,1\n");
-                string identity = "1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1";
-                File.WriteAllText(Path.Combine(home.Path, "Frame.iam"), "[document]\ntype=kAssemblyDocumentObject\n" +
-                    "[occurrence Base:1]\nfile=Base.ipt\ntransform=" + identity + "\ngrounded=true\n" +
-                    "[occurrence Pin:1]\nfile=Pin.ipt\ntransform=" + identity + "\n[occurrence Pin:2]\nfile=Pin.ipt\ntransform=" + identity + "\n");
-                app.HostDocuments.OpenDocument(Path.Combine(home.Path, "Frame.iam"));
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 2));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
                 var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
@@ -199,6 +193,18 @@ namespace PropertyTools.Tests
                 var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
                 Assert.Contains(otherParts.HostViews.Cast<Host.DrawingView>(), v => v.Model.DisplayName == "Pin.ipt");
             }
+        }
+
+        /// <summary>An assembly Frame.iam of a base plate and the given number of pins; returns its path.</summary>
+        private static string WriteFrameAssembly(string folder, int pins)
+        {
+            File.WriteAllText(Path.Combine(folder, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=30,2,20\n");
+            File.WriteAllText(Path.Combine(folder, "Pin.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=1,6,1\n");
+            string identity = "\ntransform=1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1\n";
+            string path = Path.Combine(folder, "Frame.iam");
+            File.WriteAllText(path, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Base:1]\nfile=Base.ipt" + identity + "grounded=true\n" +
+                string.Concat(Enumerable.Range(1, pins).Select(i => "[occurrence Pin:" + i + "]\nfile=Pin.ipt" + identity)));
+            return path;
         }
 
         /// <summary>A part, and a drawing of it whose only view has the given name and no dimensions.</summary>
@@ -327,12 +333,7 @@ namespace PropertyTools.Tests
             using (var mainWindow = new Form())
             {
                 var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=30,2,20\n");
-                File.WriteAllText(Path.Combine(home.Path, "Pin.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=1,6,1\n");
-                string identity = "1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1";
-                File.WriteAllText(Path.Combine(home.Path, "Frame.iam"), "[document]\ntype=kAssemblyDocumentObject\n" +
-                    "[occurrence Base:1]\nfile=Base.ipt\ntransform=" + identity + "\n[occurrence Pin:1]\nfile=Pin.ipt\ntransform=" + identity + "\n");
-                app.HostDocuments.OpenDocument(Path.Combine(home.Path, "Frame.iam"));
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
                 var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
@@ -341,6 +342,30 @@ namespace PropertyTools.Tests
                 Assert.True(File.Exists(Path.Combine(home.Path, "Base.idw")));
                 Assert.True(File.Exists(Path.Combine(home.Path, "Pin.idw")));
                 Assert.DoesNotContain(app.HostDocuments.HostItems, d => d.FullFileName.EndsWith(".idw", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnOpenAssemblyDrawing_AddsTheProposedSheets()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                module.Initialize(new TestModuleHost(home.Path, app));
+                var makeOneDrawing = module.GetRibbonButtons().Single(b => b.Label == "Make one drawing");
+                RunAnsweringDialogs(makeOneDrawing.Execute);
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                Assert.DoesNotContain(drawing.HostSheets.Cast<Host.Sheet>(), s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
+
+                var messages = RunAnsweringDialogs(makeOneDrawing.Execute, options => Find<CheckBox>(options, "Place other part views").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                Assert.Same(drawing, app.ActiveDocument);
+                var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Where(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal)).ToList();
+                Assert.Equal(new[] { "Base.ipt", "Pin.ipt" }, otherParts.SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).Where(v => v.Model is Host.PartDocument).Select(v => v.Model.DisplayName).Distinct().OrderBy(n => n));
             }
         }
     }
