@@ -11,6 +11,7 @@ namespace PropertyTools.Tests
             "<Config><Properties>" +
             "<Property Id=\"1\" Name=\"Part Number\" Mandatory=\"true\" AllowBlank=\"false\"/>" +
             "<Property Id=\"2\" Name=\"Finish\" ListOnly=\"true\"><Item Id=\"1\" Value=\"Painted\"/><Item Id=\"2\" Value=\"Raw\"/></Property>" +
+            "<Property Id=\"3\" Name=\"¤ BOM Structure\"/>" +
             "</Properties></Config>";
 
         /// <summary>The panel of a manager as the add-in creates it, in a shown window, with two parts on disk.</summary>
@@ -98,6 +99,22 @@ namespace PropertyTools.Tests
                 Assert.Equal("BR-101", fixture.Value(fixture.Bracket, "Part Number"));
                 fixture.App.HostDocuments.OpenDocument(fixture.Bracket, false).Save();
                 Assert.Contains("Part Number=BR-101", File.ReadAllText(fixture.Bracket));
+            }
+        }
+
+        [Fact]
+        public void Apply_SetsTheBomStructureChosenInItsList()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                var definition = ((Host.PartDocument)fixture.App.ActiveDocument).ComponentDefinition;
+                Assert.Equal("Normal", fixture.Panel.LoadedValues.DefinedProperties[2].TextValue);
+
+                ComboBox bom = fixture.Find<ComboBox>(c => c.Items.Cast<object>().Any(i => i.ToString() == "Purchased"));
+                bom.SelectedIndex = bom.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Purchased");
+                fixture.ClickApply();
+
+                Assert.Equal(Inventor.BOMStructureEnum.kPurchasedBOMStructure, definition.BOMStructure);
             }
         }
 

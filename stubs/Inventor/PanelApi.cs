@@ -1,5 +1,5 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the property
-// panel uses: the material asset libraries, a property's expression.
+// panel uses: the material asset libraries, a property's expression, a component's BOM structure.
 namespace Inventor
 {
     public interface AssetLibraries
@@ -29,5 +29,21 @@ namespace Inventor
     {
         /// <summary>The value as typed: "=..." for an expression.</summary>
         object Expression { get; set; }
+    }
+
+    public partial interface ComponentDefinition
+    {
+        BOMStructureEnum BOMStructure { get; set; }
+    }
+
+    public enum BOMStructureEnum
+    {
+        kDefaultBOMStructure = 51969,
+        kNormalBOMStructure = 51970,
+        kPhantomBOMStructure = 51971,
+        kReferenceBOMStructure = 51972,
+        kPurchasedBOMStructure = 51973,
+        kInseparableBOMStructure = 51974,
+        kVariesBOMStructure = 51975,
     }
 }

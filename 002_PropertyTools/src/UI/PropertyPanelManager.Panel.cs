@@ -19,6 +19,7 @@ namespace PropertyTools.UI
         private const string UserDefinedPropertySetName = "Inventor User Defined Properties";
         private const string PhysicalMassName = "¤ Physical Mass";
         private const string MaterialSelectorName = "¤ Material Selector";
+        private const string BomStructureName = "¤ BOM Structure";
 
         private readonly Func<IDisposable> m_suppressDocumentChangeEvents;
         private PropertyPanelControl m_control;
@@ -321,6 +322,13 @@ namespace PropertyTools.UI
                 text = massDisplay;
                 exists = hasMass;
             }
+            else if (string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase))
+            {
+                // kNormalBOMStructure shows as "Normal", one of SpecialPropertyCatalog.BomStructureValues.
+                Inventor.ComponentDefinition componentDefinition = GetComponentDefinition(document);
+                text = componentDefinition == null ? string.Empty : componentDefinition.BOMStructure.ToString().Substring(1).Replace("BOMStructure", string.Empty);
+                exists = componentDefinition != null;
+            }
             else if (string.Equals(definition.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
             {
                 // "Library|Material": the configured library (list item) that holds the material.
@@ -341,6 +349,10 @@ namespace PropertyTools.UI
             {
             }
 
+            // The BOM structure's list is the catalogue's, so the panel's refill of a row keeps it.
+            List<PropertyListItem> listItems = string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase)
+                ? SpecialPropertyCatalog.BomStructureValues.Select((v, i) => new PropertyListItem { Id = i + 1, Value = v }).ToList()
+                : definition.ListItems;
             PropertyDefinition source = string.IsNullOrWhiteSpace(definition.LinkedListPropertyName)
                 ? null
                 : configuration.Properties.FirstOrDefault(p => string.Equals(p.Name, definition.LinkedListPropertyName, StringComparison.OrdinalIgnoreCase));
@@ -350,7 +362,7 @@ namespace PropertyTools.UI
                 Name = definition.Name,
                 DisplayName = string.IsNullOrWhiteSpace(definition.DisplayName) ? definition.Name : definition.DisplayName,
                 Type = type,
-                HasList = definition.ListItems.Count > 0,
+                HasList = listItems.Count > 0,
                 HasLinkedList = definition.LinkedLists.Count > 0,
                 AllowBlank = definition.AllowBlank,
                 IsReadOnly = definition.ReadOnly,
@@ -360,9 +372,9 @@ namespace PropertyTools.UI
                 TextValue = text,
                 BoolValue = property?.Value is bool flag ? flag : bool.TryParse(text, out bool parsed) && parsed,
                 ExpressionText = expression != null && expression.StartsWith("=", StringComparison.Ordinal) ? expression : null,
-                ListValues = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
-                ListItems = definition.ListItems.Select(ToListItem).ToList(),
-                ListOnly = definition.ListOnly,
+                ListValues = listItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
+                ListItems = listItems.Select(ToListItem).ToList(),
+                ListOnly = definition.ListOnly || listItems != definition.ListItems,
                 LinkedListMappings = definition.LinkedListMappings.Select(m => new PropertyPanelLinkedListMapping { Value = m.Value, ListId = m.ListId }).ToList(),
                 LinkedListItemsById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<PropertyPanelListItemDefinition>)l.Items.Select(ToListItem).ToList()),
                 LinkedListValuesById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<string>)l.Items.Where(i => !i.IsCategory).Select(i => i.Value).ToList()),
@@ -434,16 +446,18 @@ namespace PropertyTools.UI
             };
         }
 
+        private static Inventor.ComponentDefinition GetComponentDefinition(Document document) => document switch
+        {
+            PartDocument part => part.ComponentDefinition,
+            AssemblyDocument assembly => assembly.ComponentDefinition,
+            _ => null
+        };
+
         private static MassProperties GetMassProperties(Document document)
         {
             try
             {
-                return document switch
-                {
-                    PartDocument part => part.ComponentDefinition?.MassProperties,
-                    AssemblyDocument assembly => assembly.ComponentDefinition?.MassProperties,
-                    _ => null
-                };
+                return GetComponentDefinition(document)?.MassProperties;
             }
             catch
             {
@@ -547,7 +561,11 @@ namespace PropertyTools.UI
                     continue;
                 }
 
-                if (string.Equals(value.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(value.Name, BomStructureName, StringComparison.OrdinalIgnoreCase))
+                {
+                    changes.Add((BomStructureName, PropertyPanelPropertyType.Text, value.TextValue ?? string.Empty, false, null));
+                }
+                else if (string.Equals(value.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
                 {
                     string text = value.TextValue ?? string.Empty;
                     changes.Add(("Material", PropertyPanelPropertyType.Text, text.Substring(text.IndexOf('|') + 1), false, null));
@@ -599,6 +617,12 @@ namespace PropertyTools.UI
         /// </summary>
         private static void WriteProperty(Document target, string name, PropertyPanelPropertyType type, string text, bool flag, string expression)
         {
+            if (name == BomStructureName)
+            {
+                GetComponentDefinition(target).BOMStructure = (BOMStructureEnum)Enum.Parse(typeof(BOMStructureEnum), "k" + text + "BOMStructure");
+                return;
+            }
+
             Inventor.Property property = FindProperty(target, name);
             if (expression != null && property != null)
             {
