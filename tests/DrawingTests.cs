@@ -24,6 +24,7 @@ namespace PropertyTools.Tests
             public void Log(string message, Exception exception = null) => Messages.Add(message + (exception == null ? "" : " " + exception.Message));
             public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
             public IDisposable SuppressDocumentChangeEvents() => new MemoryStream();
+            public void RaiseDocumentSaving(Inventor.Document document) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
         }
 
         private static T Find<T>(Control root, string text) where T : Control =>
@@ -97,8 +98,9 @@ namespace PropertyTools.Tests
         }
 
         /// <summary>
-        /// Runs a command whose dialogs the test answers: the Make drawing options with OK, any
-        /// other window (a message box) is closed and its text kept.
+        /// Runs a command whose dialogs the test answers: the Make drawing options, the review of
+        /// proposed changes and the choice of a resource preset with OK, the question whether to
+        /// update view labels before a save with Yes, any other window (a message box) is closed and its text kept.
         /// </summary>
         private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
         {
@@ -109,14 +111,19 @@ namespace PropertyTools.Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
+                        if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
+                            form.DialogResult = DialogResult.OK;
+                        else if (form.Text == "View label updates pending")
+                            form.DialogResult = DialogResult.Yes;
+                        else if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
                         {
                             prepareOptions?.Invoke(form);
                             form.DialogResult = DialogResult.OK;
                         }
                         else if (form.Modal)
                         {
-                            closed.Add(form.Text + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)));
+                            // Mono's message box draws its text itself and keeps it in a field.
+                            closed.Add(form.Text + ": " + form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form));
                             form.Close();
                         }
                     }
@@ -181,6 +188,124 @@ namespace PropertyTools.Tests
                 Assert.Equal(new[] { "1|1", "2|2" }, partsList.HostRows.Cast<Host.PartsListRow>().Select(r => r.Cells[0].Value + "|" + r.Cells[1].Value));
                 var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
                 Assert.Contains(otherParts.HostViews.Cast<Host.DrawingView>(), v => v.Model.DisplayName == "Pin.ipt");
+            }
+        }
+
+        /// <summary>A part, and a drawing of it whose only view has the given name and no dimensions.</summary>
+        private static Host.Application OpenDrawingOfPlate(string folder, Form mainWindow, string viewName, string extra = "")
+        {
+            var app = new Host.Application { MainWindow = mainWindow };
+            File.WriteAllText(Path.Combine(folder, "Plate.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=20,8,1\n");
+            File.WriteAllText(Path.Combine(folder, "Plate.idw"), "[document]\ntype=kDrawingDocumentObject\n[sheet Sheet:1]\nsize=kA3DrawingSheetSize\n" + extra +
+                "[view " + viewName + "]\nmodel=Plate.ipt\norientation=10764\ncenter=20,15\nscale=1\n");
+            app.HostDocuments.OpenDocument(Path.Combine(folder, "Plate.idw"));
+            return app;
+        }
+
+        [Fact]
+        public void ExtentDimension_OnTheSelectedView_AddsItsWidthAndHeight()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1");
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Extent Dimension").Execute);
+
+                Assert.Empty(messages);
+                Assert.Equal(new[] { 8.0, 20.0 }, sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
+            }
+        }
+
+        [Fact]
+        public void UpdateViews_RenamesABaseViewToItsPartsListPosition()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n");
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "Pos 7", "[partslist]\nposition=41,6.6\nrow1=1|1|||Base.ipt\nrow2=2|1|||Plate.ipt\n");
+                var view = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single();
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update views").Execute);
+
+                Assert.Empty(messages);
+                Assert.Equal("Pos 2", view.Name);
+            }
+        }
+
+        [Fact]
+        public void UpdateDrawingResources_AppliesThePresetsTitleBlockBorderAndSheetSize_KeepingPromptValues()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1",
+                    "titleblock=Old\nprompts=Ann\n[titleblockdefinition Old]\nprompts=Drawn by\n");
+                File.WriteAllText(Path.Combine(home.Path, "A2.idw"), "[document]\ntype=kDrawingDocumentObject\n" +
+                    "[titleblockdefinition New]\nwidth=20\nheight=6\nprompts=Title|Drawn by\n[borderdefinition Wide]\nmargin=2\n" +
+                    "[sheet Sheet:1]\nsize=kA2DrawingSheetSize\norientation=kLandscapePageOrientation\nwidth=59.4\nheight=42\n");
+                var config = new DrawingModuleConfiguration();
+                config.UpdateDrawingResourcePresets.Add(new UpdateDrawingResourcePreset
+                {
+                    Name = "A2", TemplatePath = "A2.idw", TitleBlockDefinitionName = "New", BorderDefinitionName = "Wide",
+                    ApplyTitleBlock = true, ApplyBorder = true, ApplySheetSize = true, UpdateStyles = true,
+                });
+                DrawingConfigStore.Save(config, Path.Combine(home.Path, "Drawing_config.xml"));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update drawing resources").Execute);
+
+                Assert.Equal("Drawing: Preset 'A2' applied.", Assert.Single(messages));
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                Assert.Equal((Inventor.DrawingSheetSizeEnum.kA2DrawingSheetSize, 59.4), (sheet.Size, sheet.Width));
+                Assert.Equal(("New", "Wide"), (sheet.TitleBlock.Definition.Name, sheet.Border.Definition.Name));
+                var promptBoxes = ((Host.TitleBlockDefinition)sheet.TitleBlock.Definition).HostSketch.HostTextBoxes.Cast<Host.TextBox>().ToList();
+                Assert.Equal(new[] { "", "Ann" }, promptBoxes.Select(box => sheet.TitleBlock.GetResultText(box)));
+            }
+        }
+
+        [Fact]
+        public void SavingADrawing_OffersTheViewLabelUpdates_AsTheSettingsSay()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n");
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "Pos 7", "[partslist]\nposition=41,6.6\nrow1=1|1|||Base.ipt\nrow2=2|1|||Plate.ipt\n");
+                DrawingConfigStore.Save(new DrawingModuleConfiguration { CheckViewLabelPosOnSave = true }, Path.Combine(home.Path, "Drawing_config.xml"));
+                var host = new TestModuleHost(home.Path, app);
+                module.Initialize(host);
+
+                var messages = RunAnsweringDialogs(() => host.RaiseDocumentSaving(app.ActiveDocument));
+
+                Assert.Empty(messages);
+                Assert.Equal("Pos 2", ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single().Name);
+            }
+        }
+
+        [Fact]
+        public void BatchProgress_CountsSkippedRowsAsSkipped_NotFailed()
+        {
+            using (var dialog = new DrawingModule.UI.BatchProgressDialog(new Host.Application()))
+            {
+                foreach (string name in new[] { "A.ipt", "B.ipt", "C.ipt" })
+                    dialog.AddItem(new DrawingModule.UI.BatchDocumentInfo("/m/" + name, name, "1", default, "", "Generic part"), "");
+
+                dialog.UpdateItem(0, "Complete", "/m/A.idw", null, true);
+                dialog.UpdateItem(1, "Skipped", errorMessage: "Template not found or missing.");
+                dialog.UpdateItem(2, "Failed", errorMessage: "Could not open source document.");
+                dialog.MarkComplete();
+
+                Assert.Equal("1/3 complete, 1 failed, 1 skipped", Find<Label>(dialog, "1/3 complete, 1 failed, 1 skipped")?.Text);
             }
         }
     }
