@@ -368,5 +368,26 @@ namespace PropertyTools.Tests
                 Assert.Equal(new[] { "Base.ipt", "Pin.ipt" }, otherParts.SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).Where(v => v.Model is Host.PartDocument).Select(v => v.Model.DisplayName).Distinct().OrderBy(n => n));
             }
         }
+
+        [Fact]
+        public void ModelDimensions_RetrievesTheSelectedViewsModelDimensions()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1");
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Model Dimensions").Execute);
+
+                Assert.Empty(messages);
+                var dimensions = sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().ToList();
+                Assert.All(dimensions, d => Assert.True(d.IsModelDimension));
+                Assert.Equal(new[] { 8.0, 20.0 }, dimensions.Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
+            }
+        }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the CAD host (not rebuilt): what is annotated on a sheet. A geometry intent is a
 // point of a view's curve (start, end, or the point given); a linear dimension measures between
 // its two intents across, along or aligned with the sheet, in model units (the sheet distance over
-// the view's scale). A model has no dimensions of its own to retrieve here. A parts list of an
+// the view's scale). A view's retrievable model dimensions are its model's extents across and
+// along it, placed on its outline when retrieved. A parts list of an
 // assembly view lists the assembly's structured bill of materials: one row per component with
 // ITEM, QTY, PART NUMBER and DESCRIPTION, its top right corner at the placement point.
 using System.Collections;
@@ -70,10 +71,36 @@ namespace Host
             _ => Math.Sqrt(Math.Pow(a.X - b.X, 2) + Math.Pow(a.Y - b.Y, 2)),
         };
 
-        public Inventor.GeneralDimensionsEnumerator Retrieve(Inventor.DrawingView ViewOrSketch, object DimensionsToRetrieve = null) =>
-            new GeneralDimensionsEnumerator(Enumerable.Empty<LinearGeneralDimension>());
+        /// <summary>Places the given (or all) retrievable model dimensions of the view, above and left of it.</summary>
+        public Inventor.GeneralDimensionsEnumerator Retrieve(Inventor.DrawingView ViewOrSketch, object DimensionsToRetrieve = null)
+        {
+            DrawingView view = ViewOrSketch as DrawingView ?? throw HostErrors.InvalidArgument("No view.");
+            IEnumerable<ModelDimension> wanted = DimensionsToRetrieve is IEnumerable given && !(DimensionsToRetrieve is string)
+                ? given.OfType<ModelDimension>()
+                : ((ObjectCollection)GetRetrievableDimensions(view)).Cast<ModelDimension>();
+            List<DrawingCurve> outline = view.get_DrawingCurves().Cast<DrawingCurve>().ToList();
+            List<LinearGeneralDimension> placed = new List<LinearGeneralDimension>();
+            foreach (ModelDimension model in wanted.Where(d => d.View == view))
+            {
+                DrawingCurve edge = model.Horizontal ? outline[0] : outline[1];
+                var dimension = (LinearGeneralDimension)AddLinear(
+                    new Point2d(model.Horizontal ? view.Center.X : view.Left - 1, model.Horizontal ? view.Top + 1 : view.Center.Y),
+                    new GeometryIntent(m_sheet, edge, PointIntentEnum.kStartPointIntent), new GeometryIntent(m_sheet, edge, PointIntentEnum.kEndPointIntent),
+                    model.Horizontal ? DimensionTypeEnum.kHorizontalDimensionType : DimensionTypeEnum.kVerticalDimensionType);
+                dimension.IsModelDimension = true;
+                placed.Add(dimension);
+            }
 
-        public Inventor.ObjectCollection GetRetrievableDimensions(Inventor.DrawingView ViewOrSketch, object Options = null) => new ObjectCollection();
+            return new GeneralDimensionsEnumerator(placed);
+        }
+
+        /// <summary>A view's model dimensions are its model's extents across and along the view, until retrieved.</summary>
+        public Inventor.ObjectCollection GetRetrievableDimensions(Inventor.DrawingView ViewOrSketch, object Options = null)
+        {
+            DrawingView view = ViewOrSketch as DrawingView ?? throw HostErrors.InvalidArgument("No view.");
+            bool retrieved = m_items.Any(d => d.IsModelDimension && d.ViewName == view.Name);
+            return new ObjectCollection(retrieved ? null : new object[] { new ModelDimension(view, true), new ModelDimension(view, false) });
+        }
 
         internal void Remove(LinearGeneralDimension dimension) => m_items.Remove(dimension);
 
@@ -84,6 +111,7 @@ namespace Host
             m_items.Add(new LinearGeneralDimension(this, section.Text("view"), type, text[0], text[1], section.Number("value"))
             {
                 Precision = (int)section.Number("precision", 2),
+                IsModelDimension = section.Flag("model"),
             });
         }
 
@@ -92,10 +120,24 @@ namespace Host
             foreach (LinearGeneralDimension dimension in m_items)
             {
                 file.Add("dimension").Set("view", dimension.ViewName).Set("type", dimension.DimensionType.ToString())
-                    .Set("value", dimension.ModelValue).Set("precision", dimension.Precision)
+                    .Set("value", dimension.ModelValue).Set("precision", dimension.Precision).Set("model", dimension.IsModelDimension)
                     .Set("text", new[] { dimension.TextX, dimension.TextY });
             }
         }
+    }
+
+    /// <summary>A dimension of the model that a view can show.</summary>
+    public partial class ModelDimension
+    {
+        internal ModelDimension(DrawingView view, bool horizontal)
+        {
+            View = view;
+            Horizontal = horizontal;
+        }
+
+        public DrawingView View { get; }
+
+        public bool Horizontal { get; }
     }
 
     public partial class GeneralDimensionsEnumerator : Inventor.GeneralDimensionsEnumerator
@@ -126,6 +168,9 @@ namespace Host
         }
 
         public string ViewName { get; }
+
+        /// <summary>Retrieved from the model rather than added on the sheet.</summary>
+        public bool IsModelDimension { get; set; }
 
         public DimensionTypeEnum DimensionType { get; }
 
