@@ -199,5 +199,19 @@ namespace PropertyTools.Tests
                 Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
             }
         }
+
+        [Fact]
+        public void Panel_TakesTheDarkPaletteWithTheHostsDarkTheme()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Assert.Equal(PropertyTools.Utilities.PanelColors.Light.Background, fixture.Panel.BackColor);
+
+                fixture.App.SetTheme("DarkTheme");
+                fixture.Manager.RequestRefresh(applyTheme: true, resetSelection: false);
+
+                Assert.Equal(PropertyTools.Utilities.PanelColors.Dark.Background, fixture.Panel.BackColor);
+            }
+        }
     }
 }
