@@ -389,5 +389,26 @@ namespace PropertyTools.Tests
                 Assert.Equal(new[] { 8.0, 20.0 }, dimensions.Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
             }
         }
+
+        [Fact]
+        public void MakeOneDrawing_OnASheetMetalPart_AddsItsFlatPattern()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                string partPath = Path.Combine(home.Path, "Bracket.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=12,5,0.2\nsheetmetal=true\nflatpattern=true\n");
+                app.HostDocuments.OpenDocument(partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute);
+
+                Assert.Empty(messages);
+                var views = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).ToList();
+                Assert.Contains(views, v => v.IsFlatPatternView);
+            }
+        }
     }
 }

@@ -2,8 +2,8 @@
 // point of a view's curve (start, end, or the point given); a linear dimension measures between
 // its two intents across, along or aligned with the sheet, in model units (the sheet distance over
 // the view's scale). A view's retrievable model dimensions are its model's extents across and
-// along it, placed on its outline when retrieved. A parts list of an
-// assembly view lists the assembly's structured bill of materials: one row per component with
+// along it, placed on its outline when retrieved. A parts list of a part view has the part's row;
+// of an assembly view, the assembly's structured bill of materials: one row per component with
 // ITEM, QTY, PART NUMBER and DESCRIPTION, its top right corner at the placement point.
 using System.Collections;
 using System.Globalization;
@@ -302,18 +302,24 @@ namespace Host
             int NumberOfSections = 1, bool WrapLeft = false)
         {
             Document model = ViewOrModel is DrawingView view ? view.Model : ViewOrModel as Document;
-            if (!(model is AssemblyDocument assembly))
-            {
-                throw HostErrors.InvalidArgument("A parts list needs an assembly view.");
-            }
-
             PartsList list = new PartsList(this, PlacementPoint.X, PlacementPoint.Y);
-            int item = 0;
-            foreach (Document component in assembly.HostDefinition.HostBOM.Components(BOMViewTypeEnum.kStructuredBOMViewType))
+            if (model is PartDocument part)
             {
-                item++;
-                list.AddRow(component, item.ToString(CultureInfo.InvariantCulture), assembly.HostDefinition.HostBOM.QuantityOf(component, BOMViewTypeEnum.kStructuredBOMViewType).ToString(CultureInfo.InvariantCulture),
-                    PropertyText(component, "Part Number"), PropertyText(component, "Description"));
+                list.AddRow(part, "1", "1", PropertyText(part, "Part Number"), PropertyText(part, "Description"));
+            }
+            else if (model is AssemblyDocument assembly)
+            {
+                int item = 0;
+                foreach (Document component in assembly.HostDefinition.HostBOM.Components(BOMViewTypeEnum.kStructuredBOMViewType))
+                {
+                    item++;
+                    list.AddRow(component, item.ToString(CultureInfo.InvariantCulture), assembly.HostDefinition.HostBOM.QuantityOf(component, BOMViewTypeEnum.kStructuredBOMViewType).ToString(CultureInfo.InvariantCulture),
+                        PropertyText(component, "Part Number"), PropertyText(component, "Description"));
+                }
+            }
+            else
+            {
+                throw HostErrors.InvalidArgument("A parts list needs a part or assembly view.");
             }
 
             m_items.Add(list);
