@@ -79,8 +79,9 @@ namespace PropertyTools.UI
             }
 
             m_control = new PropertyPanelControl();
-            WireControl(m_control);
+            // Options first, so that setting them saves nothing back.
             ApplyOptions(m_control, LoadConfiguration().PanelOptions);
+            WireControl(m_control);
             m_control.ApplyTheme(GetThemeColors());
             m_dockableWindow.AddChild(m_control.Handle);
             ConnectSelectionEvents();
