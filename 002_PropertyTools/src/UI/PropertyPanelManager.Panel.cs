@@ -114,12 +114,23 @@ namespace PropertyTools.UI
             }
         }
 
+        /// <summary>Hands the panel the probes AddInServer set, whenever both exist.</summary>
+        private void PassProbesToControl()
+        {
+            if (m_control == null)
+            {
+                return;
+            }
+
+            m_control.InventorMainWindowProbe = m_mainWindowProbe;
+            m_control.AutoSizeProbe = m_autoSizeProbe;
+            m_control.RunAutoSizeCallback = m_runAutoSize;
+            m_control.DeactivateAutoSizeCallback = m_deactivateAutoSize;
+        }
+
         private void WireControl(PropertyPanelControl control)
         {
-            control.InventorMainWindowProbe = m_mainWindowProbe;
-            control.AutoSizeProbe = m_autoSizeProbe;
-            control.RunAutoSizeCallback = m_runAutoSize;
-            control.DeactivateAutoSizeCallback = m_deactivateAutoSize;
+            PassProbesToControl();
             control.ExpressionPickerSource = GetExpressionPickerEntries;
             control.CanCopyPropertiesProbe = () => CurrentTargetDocument != null;
             control.HasPropertiesCacheProbe = () => m_propertiesCache != null;

@@ -64,6 +64,7 @@ namespace PropertyTools.UI
         public void SetInventorMainWindowProbe(Func<IWin32Window> probe)
         {
             m_mainWindowProbe = probe;
+            PassProbesToControl();
         }
 
         /// <summary>All four may be null when no loaded module offers auto-size.</summary>
@@ -77,6 +78,7 @@ namespace PropertyTools.UI
             m_runAutoSize = runAutoSize;
             m_deactivateAutoSize = deactivateAutoSize;
             m_autoSizeIsActive = isActive;
+            PassProbesToControl();
         }
 
         /// <summary>Creates the dockable window once; later calls do nothing.</summary>
