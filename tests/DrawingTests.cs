@@ -102,9 +102,10 @@ namespace PropertyTools.Tests
 
         /// <summary>
         /// Runs a command whose dialogs the test answers: every model file checked in the Make
-        /// drawings selection and Start, the Make drawing options, the review of
-        /// proposed changes and the choice of a resource preset with OK, the question whether to
-        /// update view labels before a save with Yes, any other window (a message box) is closed and its text kept.
+        /// drawings selection and Start, Rename all for existing drawings, the Make drawing
+        /// options, the review of proposed changes and the choice of a resource preset with OK,
+        /// the question whether to update view labels before a save with Yes; any other window (a
+        /// message box) is closed and its text kept.
         /// </summary>
         private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
         {
@@ -121,6 +122,8 @@ namespace PropertyTools.Tests
                                 node.Checked = true;
                             All<Button>(form).Single(b => b.Text == "Start").PerformClick();
                         }
+                        else if (form is DrawingModule.UI.FileCollisionDialog)
+                            All<Button>(form).Single(b => b.Text == "Rename all").PerformClick();
                         else if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
                             form.DialogResult = DialogResult.OK;
                         else if (form.Text == "View label updates pending")
@@ -342,6 +345,26 @@ namespace PropertyTools.Tests
                 Assert.True(File.Exists(Path.Combine(home.Path, "Base.idw")));
                 Assert.True(File.Exists(Path.Combine(home.Path, "Pin.idw")));
                 Assert.DoesNotContain(app.HostDocuments.HostItems, d => d.FullFileName.EndsWith(".idw", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void MakeDrawings_WithADrawingAlreadyBesideAModel_RenamesTheNewOne()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                File.WriteAllText(Path.Combine(home.Path, "Base.idw"), "[document]\ntype=kDrawingDocumentObject\n");
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                Assert.Equal("[document]\ntype=kDrawingDocumentObject\n", File.ReadAllText(Path.Combine(home.Path, "Base.idw")));
+                Assert.True(File.Exists(Path.Combine(home.Path, "Base_2.idw")));
             }
         }
 
