@@ -344,6 +344,8 @@ namespace PropertyTools.Tests
                 Assert.Equal("", string.Join(" / ", messages));
                 Assert.True(File.Exists(Path.Combine(home.Path, "Base.idw")));
                 Assert.True(File.Exists(Path.Combine(home.Path, "Pin.idw")));
+                // The split button now starts on the child last used.
+                Assert.Equal("Drawing:Drawing:MakeDrawings", module.GetRibbonButtons()[1].PreferredSplitChildInternalName);
                 Assert.DoesNotContain(app.HostDocuments.HostItems, d => d.FullFileName.EndsWith(".idw", StringComparison.Ordinal));
             }
         }
