@@ -435,5 +435,27 @@ namespace PropertyTools.Tests
                 Assert.Contains(views, v => v.IsFlatPatternView);
             }
         }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnAssemblyWithAPresentation_AddsThePresentationSheet()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                File.WriteAllText(Path.Combine(home.Path, "Frame.ipn"), "[document]\ntype=kPresentationDocumentObject\n[explodedview Explosion1]\n");
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Create presentation sheet").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                var presentation = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Presentation", StringComparison.Ordinal));
+                Assert.Contains(presentation.HostViews.Cast<Host.DrawingView>(), v => v.Model is Host.PresentationDocument);
+            }
+        }
     }
 }
