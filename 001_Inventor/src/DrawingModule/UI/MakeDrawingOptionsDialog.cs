@@ -59,7 +59,7 @@ namespace DrawingModule.UI
             StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
             MinimizeBox = false;
-            ClientSize = new System.Drawing.Size(760, 560);
+            ClientSize = new System.Drawing.Size(1180, 620);
             Padding = new Padding(8);
             BackColor = theme.FormBackground;
             ForeColor = theme.ContentForeground;
