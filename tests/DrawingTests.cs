@@ -457,5 +457,31 @@ namespace PropertyTools.Tests
                 Assert.Contains(presentation.HostViews.Cast<Host.DrawingView>(), v => v.Model is Host.PresentationDocument);
             }
         }
+
+        [Fact]
+        public void MakeOneDrawing_OnAProfilePart_PutsItsBrokenViewsOnAProfilesSheet()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                string partPath = Path.Combine(home.Path, "Beam.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=2000\n[part]\nrangemin=0,0,0\nrangemax=8,4,200\n");
+                app.HostDocuments.OpenDocument(partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                // The profile is extruded along Z: its front view is the section, its side view the length.
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Create side view").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                var sheets = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().ToList();
+                var profiles = Assert.Single(sheets);
+                Assert.StartsWith("Profiles", profiles.Name);
+                var broken = Assert.Single(profiles.HostViews.Cast<Host.DrawingView>(), v => v.HostBreakOperations.Count > 0);
+                Assert.Contains(profiles.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => d.ViewName == broken.Name && Math.Abs(d.ModelValue - 200) < 1e-6);
+            }
+        }
     }
 }

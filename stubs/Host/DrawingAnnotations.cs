@@ -1,7 +1,7 @@
 // Stand-in for the CAD host (not rebuilt): what is annotated on a sheet. A geometry intent is a
 // point of a view's curve (start, end, or the point given); a linear dimension measures between
 // its two intents across, along or aligned with the sheet, in model units (the sheet distance over
-// the view's scale). A view's retrievable model dimensions are its model's extents across and
+// the view's scale, a broken view's length put back). A view's retrievable model dimensions are its model's extents across and
 // along it, placed on its outline when retrieved. A parts list of a part view has the part's row;
 // of an assembly view, the assembly's structured bill of materials: one row per component with
 // ITEM, QTY, PART NUMBER and DESCRIPTION, its top right corner at the placement point.
@@ -50,7 +50,7 @@ namespace Host
             }
 
             LinearGeneralDimension dimension = new LinearGeneralDimension(this, one.View.Name, DimensionType, TextOrigin.X, TextOrigin.Y,
-                Measure(one.HostPointOnSheet, two.HostPointOnSheet, DimensionType) / one.View.Scale)
+                Measure(one.HostPointOnSheet, two.HostPointOnSheet, DimensionType, one.View.LengthFactor) / one.View.Scale)
             {
                 IntentOne = one,
                 IntentTwo = two,
@@ -64,11 +64,12 @@ namespace Host
             return dimension;
         }
 
-        private static double Measure(Inventor.Point2d a, Inventor.Point2d b, DimensionTypeEnum type) => type switch
+        /// <summary>The sheet distance, with what a broken view takes out of its length put back.</summary>
+        private static double Measure(Inventor.Point2d a, Inventor.Point2d b, DimensionTypeEnum type, double lengthFactor) => type switch
         {
-            DimensionTypeEnum.kHorizontalDimensionType => Math.Abs(a.X - b.X),
+            DimensionTypeEnum.kHorizontalDimensionType => Math.Abs(a.X - b.X) / lengthFactor,
             DimensionTypeEnum.kVerticalDimensionType => Math.Abs(a.Y - b.Y),
-            _ => Math.Sqrt(Math.Pow(a.X - b.X, 2) + Math.Pow(a.Y - b.Y, 2)),
+            _ => Math.Sqrt(Math.Pow((a.X - b.X) / lengthFactor, 2) + Math.Pow(a.Y - b.Y, 2)),
         };
 
         /// <summary>Places the given (or all) retrievable model dimensions of the view, above and left of it.</summary>

@@ -3,7 +3,8 @@
 // flat pattern: X by Z, an iso view: the box's isometric outline), and its curves are the edges of
 // that projection's rectangle at the view's scale, centred on the view's position. A projected
 // view follows its parent's scale; its orientation comes from where it is placed: beside the
-// parent a side view, above or below a top view, diagonally an iso view.
+// parent a side view, above or below a top view, diagonally an iso view. A horizontal break takes
+// the span between its points out of the view's length.
 using System.Collections;
 using Inventor;
 
@@ -324,28 +325,47 @@ namespace Host
                 yield return new Point(x, y, z);
         }
 
-        private (double MinU, double MaxU, double MinV, double MaxV) Extent()
+        private (double MinU, double MaxU, double MinV, double MaxV) Extent(bool broken = true)
         {
             var projected = Corners().Select(p => Project(p.X, p.Y, p.Z)).ToList();
-            return (projected.Min(p => p.U), projected.Max(p => p.U), projected.Min(p => p.V), projected.Max(p => p.V));
+            double minU = projected.Min(p => p.U), maxU = projected.Max(p => p.U);
+            // A broken view is shorter by what its breaks take out, keeping at least a tenth.
+            double removed = broken ? Math.Min(HostBreakOperations.Items.Sum(b => b.RemovedLength), (maxU - minU) * 0.9) : 0;
+            return (minU, maxU - removed, projected.Min(p => p.V), projected.Max(p => p.V));
         }
 
+        /// <summary>A model point on the sheet; along a broken view's length the model is evenly shortened.</summary>
         public Inventor.Point2d ModelToSheetSpace(Inventor.Point ModelCoordinates)
         {
-            var extent = Extent();
             var (u, v) = Project(ModelCoordinates.X, ModelCoordinates.Y, ModelCoordinates.Z);
-            return new Point2d(Center.X + (u - (extent.MinU + extent.MaxU) / 2) * Scale, Center.Y + (v - (extent.MinV + extent.MaxV) / 2) * Scale);
+            return SheetPoint(u, v);
+        }
+
+        /// <summary>How much the view's breaks shorten its length (1 for an unbroken view).</summary>
+        internal double LengthFactor
+        {
+            get
+            {
+                var full = Extent(false);
+                return full.MaxU > full.MinU ? (Extent().MaxU - Extent().MinU) / (full.MaxU - full.MinU) : 1;
+            }
+        }
+
+        private Point2d SheetPoint(double u, double v)
+        {
+            var full = Extent(false);
+            var extent = Extent();
+            return new Point2d(Center.X + ((u - full.MinU) * LengthFactor - (extent.MaxU - extent.MinU) / 2) * Scale, Center.Y + (v - (extent.MinV + extent.MaxV) / 2) * Scale);
         }
 
         /// <summary>The outline's four edges (bottom, right, top, left), each with the model edge it shows.</summary>
         public Inventor.DrawingCurvesEnumerator get_DrawingCurves(object ModelObject = null)
         {
-            var extent = Extent();
+            var extent = Extent(false);
             List<Point> corners = Corners().ToList();
             Point ModelPointAt(double u, double v) =>
                 corners.OrderBy(p => { var q = Project(p.X, p.Y, p.Z); return Math.Abs(q.U - u) + Math.Abs(q.V - v); }).First();
-            Point2d Sheet(double u, double v) =>
-                new Point2d(Center.X + (u - (extent.MinU + extent.MaxU) / 2) * Scale, Center.Y + (v - (extent.MinV + extent.MaxV) / 2) * Scale);
+            Point2d Sheet(double u, double v) => SheetPoint(u, v);
 
             var outline = new[]
             {
@@ -392,7 +412,9 @@ namespace Host
                 throw HostErrors.InvalidArgument("A break needs two different points.");
             }
 
-            BreakOperation operation = new BreakOperation(FormattableString.Invariant($"{Orientation},{Style},{StartPoint.X},{EndPoint.X},{DisplayLevel}"));
+            // The span between the two points is taken out of the view, in model length.
+            double removed = Math.Abs(EndPoint.X - StartPoint.X) / m_view.Scale;
+            BreakOperation operation = new BreakOperation(FormattableString.Invariant($"{Orientation},{Style},{StartPoint.X},{EndPoint.X},{DisplayLevel},{removed}"));
             m_items.Add(operation);
             return operation;
         }
@@ -402,8 +424,10 @@ namespace Host
     {
         internal BreakOperation(string text) => Text = text;
 
-        /// <summary>Orientation, style, start and end X and display level, as stored.</summary>
+        /// <summary>Orientation, style, start and end X, display level and the model length taken out, as stored.</summary>
         public string Text { get; }
+
+        public double RemovedLength => double.TryParse(Text.Split(',').Last(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) ? value : 0;
     }
 
     public partial class DocumentDescriptor : Inventor.DocumentDescriptor
