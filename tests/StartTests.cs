@@ -20,32 +20,42 @@ namespace PropertyTools.Tests
                 var application = new Host.Application();
                 Host.AddInHost addIn = Host.AddInHost.Load(application, addInDirectory);
                 addIn.Ready();
-
-                var tab = (Host.RibbonTab)application.UserInterfaceManager.Ribbons["Drawing"].RibbonTabs[RibbonSetup.TabInternalName];
-                var controls = tab.HostPanels.Cast<Host.RibbonPanel>()
-                    .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
-                    .Select(control => control.InternalName)
-                    .ToList();
-                Assert.Contains("PropertyTools.Configuration", controls);
-                Assert.Contains(PropertyPanelManager.ToggleButtonInternalName, controls);
-                Assert.Contains("PropertyTools.PropertyCopy", controls);
-                Assert.Contains(controls, name => name.StartsWith("Drawing", StringComparison.Ordinal));
-
-                Host.Document part = application.HostDocuments.AddDocument(DocumentTypeEnum.kPartDocumentObject);
-                for (int i = 0; i < 3; i++)
+                Host.Document part = null;
+                try
                 {
-                    application.HostApplicationEvents.RaiseDocumentChange(part, EventTimingEnum.kAfter, default(CommandTypesEnum));
-                }
+                    Func<List<string>> addInControls = () => application.HostUserInterfaceManager.HostRibbons.Find("Drawing").HostTabs
+                        .Cast<Host.RibbonTab>()
+                        .Where(tab => tab.InternalName == RibbonSetup.TabInternalName)
+                        .SelectMany(tab => tab.HostPanels.Cast<Host.RibbonPanel>())
+                        .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
+                        .Select(control => control.InternalName)
+                        .ToList();
+                    List<string> controls = addInControls();
+                    Assert.Contains("PropertyTools.Configuration", controls);
+                    Assert.Contains(PropertyPanelManager.ToggleButtonInternalName, controls);
+                    Assert.Contains("PropertyTools.PropertyCopy", controls);
+                    Assert.Contains(controls, name => name.StartsWith("Drawing", StringComparison.Ordinal));
+                    application.HostUserInterfaceManager.ResetRibbon();
+                    Assert.Equal(controls, addInControls());
 
-                application.HostApplicationEvents.RaiseSaveDocument(part, EventTimingEnum.kAfter);
-                DateTime until = DateTime.UtcNow.AddSeconds(3.5);
-                while (DateTime.UtcNow < until)
+                    part = application.HostDocuments.AddDocument(DocumentTypeEnum.kPartDocumentObject);
+                    for (int i = 0; i < 3; i++)
+                    {
+                        application.HostApplicationEvents.RaiseDocumentChange(part, EventTimingEnum.kAfter, default(CommandTypesEnum));
+                    }
+
+                    application.HostApplicationEvents.RaiseSaveDocument(part, EventTimingEnum.kAfter);
+                    DateTime until = DateTime.UtcNow.AddSeconds(3.5);
+                    while (DateTime.UtcNow < until)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                }
+                finally
                 {
-                    System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(20);
+                    addIn.Quit();
                 }
-
-                addIn.Quit();
 
                 string log = File.ReadAllText(PropertyToolsLog.LogFilePath);
                 Assert.Contains("Module loaded: ", log);
