@@ -24,7 +24,11 @@ namespace PropertyTools.Tests
             public void Log(string message, Exception exception = null) => Messages.Add(message + (exception == null ? "" : " " + exception.Message));
             public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
             public IDisposable SuppressDocumentChangeEvents() => new MemoryStream();
+            public void RaiseDocumentSaving(Inventor.Document document) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
         }
+
+        private static IEnumerable<T> All<T>(Control root) where T : Control =>
+            root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : Enumerable.Empty<T>()).Concat(All<T>(c)));
 
         private static T Find<T>(Control root, string text) where T : Control =>
             root.Controls.Cast<Control>().Select(c => c is T t && t.Text == text ? t : Find<T>(c, text)).FirstOrDefault(c => c != null);
@@ -93,6 +97,364 @@ namespace PropertyTools.Tests
                 Assert.Equal(("Profiles", "BestFit", false, "A3"), (mapping.CategoryName, mapping.LayoutScaleMode, mapping.SheetMetalHiddenLinesRemoved, mapping.SheetSizeLabel));
                 Assert.Null(mapping.OrientationLabel);
                 Assert.Equal("Default Border", Assert.Single(loaded.UpdateDrawingResourcePresets).BorderDefinitionName);
+            }
+        }
+
+        /// <summary>
+        /// Runs a command whose dialogs the test answers: every model file checked in the Make
+        /// drawings selection and Start, Rename all for existing drawings, the Make drawing
+        /// options, the review of proposed changes and the choice of a resource preset with OK,
+        /// the question whether to update view labels before a save with Yes; any other window (a
+        /// message box) is closed and its text kept.
+        /// </summary>
+        private static List<string> RunAnsweringDialogs(Action command, Action<Form> prepareOptions = null)
+        {
+            var closed = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (form is DrawingModule.UI.BatchDrawingSelectionDialog)
+                        {
+                            foreach (TreeNode node in All<TreeView>(form).Single().Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())))
+                                node.Checked = true;
+                            All<Button>(form).Single(b => b.Text == "Start").PerformClick();
+                        }
+                        else if (form is DrawingModule.UI.FileCollisionDialog)
+                            All<Button>(form).Single(b => b.Text == "Rename all").PerformClick();
+                        else if (form is DrawingModule.UI.DrawingActionReviewDialog || form.Text == "Update drawing resources")
+                            form.DialogResult = DialogResult.OK;
+                        else if (form.Text == "View label updates pending")
+                            form.DialogResult = DialogResult.Yes;
+                        else if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
+                        {
+                            prepareOptions?.Invoke(form);
+                            form.DialogResult = DialogResult.OK;
+                        }
+                        else if (form.Modal)
+                        {
+                            // Mono's message box draws its text itself and keeps it in a field.
+                            closed.Add(form.Text + ": " + form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form));
+                            form.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                command();
+            }
+
+            return closed;
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAPart_GivesADrawingWithItsViewsAndDimensions()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                string partPath = Path.Combine(home.Path, "Plate.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=20,8,1\n");
+                app.HostDocuments.OpenDocument(partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+                var makeOneDrawing = module.GetRibbonButtons().Single(b => b.Label == "Make one drawing");
+
+                var messages = RunAnsweringDialogs(makeOneDrawing.Execute);
+
+                Assert.Empty(messages);
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                var sheet = drawing.HostActiveSheet;
+                Assert.Equal(new[] { "Front", "ISO" }, sheet.HostViews.Cast<Host.DrawingView>().Select(v => v.Name));
+                var front = sheet.HostViews.Cast<Host.DrawingView>().First();
+                Assert.True(front.Scale > 0 && front.Left > 0 && front.Left + front.Width < sheet.Width);
+                Assert.Contains(sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => Math.Abs(d.ModelValue - 20) < 1e-6);
+                Assert.Contains(sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>(), d => Math.Abs(d.ModelValue - 8) < 1e-6);
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnAssembly_AddsAPartsListRowPerComponent_AndTheOtherPartsSheet()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 2));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Place other part views").Checked = true);
+
+                Assert.Empty(messages);
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                var partsList = drawing.HostSheets.Cast<Host.Sheet>().SelectMany(s => s.HostPartsLists.Cast<Host.PartsList>()).Single();
+                Assert.Equal(new[] { "1|1", "2|2" }, partsList.HostRows.Cast<Host.PartsListRow>().Select(r => r.Cells[0].Value + "|" + r.Cells[1].Value));
+                var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
+                Assert.Contains(otherParts.HostViews.Cast<Host.DrawingView>(), v => v.Model.DisplayName == "Pin.ipt");
+            }
+        }
+
+        /// <summary>An assembly Frame.iam of a base plate and the given number of pins; returns its path.</summary>
+        private static string WriteFrameAssembly(string folder, int pins)
+        {
+            File.WriteAllText(Path.Combine(folder, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=30,2,20\n");
+            File.WriteAllText(Path.Combine(folder, "Pin.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=1,6,1\n");
+            string identity = "\ntransform=1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1\n";
+            string path = Path.Combine(folder, "Frame.iam");
+            File.WriteAllText(path, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Base:1]\nfile=Base.ipt" + identity + "grounded=true\n" +
+                string.Concat(Enumerable.Range(1, pins).Select(i => "[occurrence Pin:" + i + "]\nfile=Pin.ipt" + identity)));
+            return path;
+        }
+
+        /// <summary>A part, and a drawing of it whose only view has the given name and no dimensions.</summary>
+        private static Host.Application OpenDrawingOfPlate(string folder, Form mainWindow, string viewName, string extra = "")
+        {
+            var app = new Host.Application { MainWindow = mainWindow };
+            File.WriteAllText(Path.Combine(folder, "Plate.ipt"), "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=20,8,1\n");
+            File.WriteAllText(Path.Combine(folder, "Plate.idw"), "[document]\ntype=kDrawingDocumentObject\n[sheet Sheet:1]\nsize=kA3DrawingSheetSize\n" + extra +
+                "[view " + viewName + "]\nmodel=Plate.ipt\norientation=10764\ncenter=20,15\nscale=1\n");
+            app.HostDocuments.OpenDocument(Path.Combine(folder, "Plate.idw"));
+            return app;
+        }
+
+        [Fact]
+        public void ExtentDimension_OnTheSelectedView_AddsItsWidthAndHeight()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1");
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Extent Dimension").Execute);
+
+                Assert.Empty(messages);
+                Assert.Equal(new[] { 8.0, 20.0 }, sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
+            }
+        }
+
+        [Fact]
+        public void UpdateViews_RenamesABaseViewToItsPartsListPosition()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n");
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "Pos 7", "[partslist]\nposition=41,6.6\nrow1=1|1|||Base.ipt\nrow2=2|1|||Plate.ipt\n");
+                var view = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single();
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update views").Execute);
+
+                Assert.Empty(messages);
+                Assert.Equal("Pos 2", view.Name);
+            }
+        }
+
+        [Fact]
+        public void UpdateDrawingResources_AppliesThePresetsTitleBlockBorderAndSheetSize_KeepingPromptValues()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1",
+                    "titleblock=Old\nprompts=Ann\n[titleblockdefinition Old]\nprompts=Drawn by\n");
+                File.WriteAllText(Path.Combine(home.Path, "A2.idw"), "[document]\ntype=kDrawingDocumentObject\n" +
+                    "[titleblockdefinition New]\nwidth=20\nheight=6\nprompts=Title|Drawn by\n[borderdefinition Wide]\nmargin=2\n" +
+                    "[sheet Sheet:1]\nsize=kA2DrawingSheetSize\norientation=kLandscapePageOrientation\nwidth=59.4\nheight=42\n");
+                var config = new DrawingModuleConfiguration();
+                config.UpdateDrawingResourcePresets.Add(new UpdateDrawingResourcePreset
+                {
+                    Name = "A2", TemplatePath = "A2.idw", TitleBlockDefinitionName = "New", BorderDefinitionName = "Wide",
+                    ApplyTitleBlock = true, ApplyBorder = true, ApplySheetSize = true, UpdateStyles = true,
+                });
+                DrawingConfigStore.Save(config, Path.Combine(home.Path, "Drawing_config.xml"));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update drawing resources").Execute);
+
+                Assert.Equal("Drawing: Preset 'A2' applied.", Assert.Single(messages));
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                Assert.Equal((Inventor.DrawingSheetSizeEnum.kA2DrawingSheetSize, 59.4), (sheet.Size, sheet.Width));
+                Assert.Equal(("New", "Wide"), (sheet.TitleBlock.Definition.Name, sheet.Border.Definition.Name));
+                var promptBoxes = ((Host.TitleBlockDefinition)sheet.TitleBlock.Definition).HostSketch.HostTextBoxes.Cast<Host.TextBox>().ToList();
+                Assert.Equal(new[] { "", "Ann" }, promptBoxes.Select(box => sheet.TitleBlock.GetResultText(box)));
+            }
+        }
+
+        [Fact]
+        public void SavingADrawing_OffersTheViewLabelUpdates_AsTheSettingsSay()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                File.WriteAllText(Path.Combine(home.Path, "Base.ipt"), "[document]\ntype=kPartDocumentObject\n");
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "Pos 7", "[partslist]\nposition=41,6.6\nrow1=1|1|||Base.ipt\nrow2=2|1|||Plate.ipt\n");
+                DrawingConfigStore.Save(new DrawingModuleConfiguration { CheckViewLabelPosOnSave = true }, Path.Combine(home.Path, "Drawing_config.xml"));
+                var host = new TestModuleHost(home.Path, app);
+                module.Initialize(host);
+
+                var messages = RunAnsweringDialogs(() => host.RaiseDocumentSaving(app.ActiveDocument));
+
+                Assert.Empty(messages);
+                Assert.Equal("Pos 2", ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single().Name);
+            }
+        }
+
+        [Fact]
+        public void BatchProgress_CountsSkippedRowsAsSkipped_NotFailed()
+        {
+            using (var dialog = new DrawingModule.UI.BatchProgressDialog(new Host.Application()))
+            {
+                foreach (string name in new[] { "A.ipt", "B.ipt", "C.ipt" })
+                    dialog.AddItem(new DrawingModule.UI.BatchDocumentInfo("/m/" + name, name, "1", default, "", "Generic part"), "");
+
+                dialog.UpdateItem(0, "Complete", "/m/A.idw", null, true);
+                dialog.UpdateItem(1, "Skipped", errorMessage: "Template not found or missing.");
+                dialog.UpdateItem(2, "Failed", errorMessage: "Could not open source document.");
+                dialog.MarkComplete();
+
+                Assert.Equal("1/3 complete, 1 failed, 1 skipped", Find<Label>(dialog, "1/3 complete, 1 failed, 1 skipped")?.Text);
+            }
+        }
+
+        [Fact]
+        public void MakeDrawings_OnAnAssembly_SavesADrawingBesideEachModel()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                Assert.True(File.Exists(Path.Combine(home.Path, "Base.idw")));
+                Assert.True(File.Exists(Path.Combine(home.Path, "Pin.idw")));
+                // The split button now starts on the child last used.
+                Assert.Equal("Drawing:Drawing:MakeDrawings", module.GetRibbonButtons()[1].PreferredSplitChildInternalName);
+                Assert.DoesNotContain(app.HostDocuments.HostItems, d => d.FullFileName.EndsWith(".idw", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void MakeDrawings_WithADrawingAlreadyBesideAModel_RenamesTheNewOne()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                File.WriteAllText(Path.Combine(home.Path, "Base.idw"), "[document]\ntype=kDrawingDocumentObject\n");
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                Assert.Equal("[document]\ntype=kDrawingDocumentObject\n", File.ReadAllText(Path.Combine(home.Path, "Base.idw")));
+                Assert.True(File.Exists(Path.Combine(home.Path, "Base_2.idw")));
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnOpenAssemblyDrawing_AddsTheProposedSheets()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                module.Initialize(new TestModuleHost(home.Path, app));
+                var makeOneDrawing = module.GetRibbonButtons().Single(b => b.Label == "Make one drawing");
+                RunAnsweringDialogs(makeOneDrawing.Execute);
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                Assert.DoesNotContain(drawing.HostSheets.Cast<Host.Sheet>(), s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
+
+                var messages = RunAnsweringDialogs(makeOneDrawing.Execute, options => Find<CheckBox>(options, "Place other part views").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                Assert.Same(drawing, app.ActiveDocument);
+                var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Where(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal)).ToList();
+                Assert.Equal(new[] { "Base.ipt", "Pin.ipt" }, otherParts.SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).Where(v => v.Model is Host.PartDocument).Select(v => v.Model.DisplayName).Distinct().OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void ModelDimensions_RetrievesTheSelectedViewsModelDimensions()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1");
+                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
+                app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Model Dimensions").Execute);
+
+                Assert.Empty(messages);
+                var dimensions = sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().ToList();
+                Assert.All(dimensions, d => Assert.True(d.IsModelDimension));
+                Assert.Equal(new[] { 8.0, 20.0 }, dimensions.Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnASheetMetalPart_AddsItsFlatPattern()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                string partPath = Path.Combine(home.Path, "Bracket.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=12,5,0.2\nsheetmetal=true\nflatpattern=true\n");
+                app.HostDocuments.OpenDocument(partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute);
+
+                Assert.Empty(messages);
+                var views = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).ToList();
+                Assert.Contains(views, v => v.IsFlatPatternView);
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnAssemblyWithAPresentation_AddsThePresentationSheet()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                File.WriteAllText(Path.Combine(home.Path, "Frame.ipn"), "[document]\ntype=kPresentationDocumentObject\n[explodedview Explosion1]\n");
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Create presentation sheet").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
+                var presentation = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Presentation", StringComparison.Ordinal));
+                Assert.Contains(presentation.HostViews.Cast<Host.DrawingView>(), v => v.Model is Host.PresentationDocument);
             }
         }
     }

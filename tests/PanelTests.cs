@@ -11,6 +11,7 @@ namespace PropertyTools.Tests
             "<Config><Properties>" +
             "<Property Id=\"1\" Name=\"Part Number\" Mandatory=\"true\" AllowBlank=\"false\"/>" +
             "<Property Id=\"2\" Name=\"Finish\" ListOnly=\"true\"><Item Id=\"1\" Value=\"Painted\"/><Item Id=\"2\" Value=\"Raw\"/></Property>" +
+            "<Property Id=\"3\" Name=\"¤ BOM Structure\"/>" +
             "</Properties></Config>";
 
         /// <summary>The panel of a manager as the add-in creates it, in a shown window, with two parts on disk.</summary>
@@ -102,11 +103,41 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void Apply_SetsTheBomStructureChosenInItsList()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                var definition = ((Host.PartDocument)fixture.App.ActiveDocument).ComponentDefinition;
+                Assert.Equal("Normal", fixture.Panel.LoadedValues.DefinedProperties[2].TextValue);
+
+                ComboBox bom = fixture.Find<ComboBox>(c => c.Items.Cast<object>().Any(i => i.ToString() == "Purchased"));
+                bom.SelectedIndex = bom.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Purchased");
+                fixture.ClickApply();
+
+                Assert.Equal(Inventor.BOMStructureEnum.kPurchasedBOMStructure, definition.BOMStructure);
+            }
+        }
+
+        [Fact]
         public void Apply_IsBlockedWhileAMandatoryValueIsEmpty()
         {
             using (var fixture = new PanelFixture())
             {
                 fixture.Find<TextBox>(t => t.Text == "BR-100").Text = string.Empty;
+                fixture.ClickApply();
+
+                Assert.Equal("BR-100", fixture.Value(fixture.Bracket, "Part Number"));
+            }
+        }
+
+        [Fact]
+        public void Apply_IsBlockedWhileAListOnlyValueIsOutsideItsList()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                FindProperty(fixture.App.ActiveDocument, "Finish").Value = "Anodized";
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: false);
+                fixture.Find<TextBox>(t => t.Text == "BR-100").Text = "BR-101";
                 fixture.ClickApply();
 
                 Assert.Equal("BR-100", fixture.Value(fixture.Bracket, "Part Number"));
@@ -125,6 +156,83 @@ namespace PropertyTools.Tests
                 Assert.Equal("BR-100", fixture.Value(fixture.Plate, "Part Number"));
                 Assert.Equal("Painted", fixture.Value(fixture.Plate, "Finish"));
                 Assert.Equal("Painted", fixture.Panel.LoadedValues.DefinedProperties[1].TextValue);
+            }
+        }
+
+        [Fact]
+        public void ComponentScope_ShowsTheComponentSelectedInTheAssembly()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                string assembly = Path.Combine(Path.GetDirectoryName(fixture.Bracket), "Frame.iam");
+                File.WriteAllText(assembly, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Bracket:1]\nfile=Bracket.ipt\n");
+                var frame = (Host.AssemblyDocument)fixture.App.HostDocuments.OpenDocument(assembly);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                fixture.Find<ThemedSegmentedToggle>(t => true).SelectedIndex = 1;
+
+                Assert.False(fixture.Panel.LoadedValues.HasDocument);
+
+                fixture.App.Select(new object[] { frame.ComponentDefinition.Occurrences[1] });
+
+                Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+                Assert.Equal(PropertyEditScope.SelectedComponentOccurrence, fixture.Panel.LoadedValues.Scope);
+            }
+        }
+
+        [Fact]
+        public void DrawingSelection_ShowsTheSelectedViewsModel()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Inventor._Document bracket = fixture.App.ActiveDocument;
+                var drawing = (Inventor.DrawingDocument)fixture.App.Documents.Add(Inventor.DocumentTypeEnum.kDrawingDocumentObject,
+                    Path.Combine(fixture.App.FileOptions.TemplatesPath, "Standard.idw"));
+                Inventor.DrawingView view = drawing.ActiveSheet.DrawingViews.AddBaseView(bracket, fixture.App.TransientGeometry.CreatePoint2d(10, 10), 1,
+                    Inventor.ViewOrientationTypeEnum.kFrontViewOrientation, Inventor.DrawingViewStyleEnum.kHiddenLineDrawingViewStyle);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+
+                fixture.Manager.NotifyUserSelection(view, null);
+                Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+
+                fixture.Manager.NotifyUserSelectionCleared();
+                Assert.NotEqual("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
+            }
+        }
+
+        [Fact]
+        public void Panel_TakesTheDarkPaletteWithTheHostsDarkTheme()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Assert.Equal(PropertyTools.Utilities.PanelColors.Light.Background, fixture.Panel.BackColor);
+
+                fixture.App.SetTheme("DarkTheme");
+                fixture.Manager.RequestRefresh(applyTheme: true, resetSelection: false);
+
+                Assert.Equal(PropertyTools.Utilities.PanelColors.Dark.Background, fixture.Panel.BackColor);
+            }
+        }
+
+        [Fact]
+        public void Configuration_SavesThePanelsDefinitionsAndOptions_AndKeepsTheOtherElements()
+        {
+            using (var home = new TestHome())
+            {
+                Directory.CreateDirectory(PropertyToolsConfigurationStore.ConfigDirectory);
+                File.WriteAllText(PropertyToolsConfigurationStore.ConfigFilePath,
+                    "<Config><DocCategory><Categories><Category Name=\"Parts\"/></Categories></DocCategory>" + Config.Substring("<Config>".Length));
+                PropertyToolsConfiguration config = PropertyToolsConfigurationStore.Load();
+                config.Properties[1].ListItems.Add(new PropertyListItem { Id = 3, Value = "Zinc" });
+                config.PanelOptions.ShowDocumentCategory = true;
+
+                PropertyToolsConfigurationStore.Save(config);
+                PropertyToolsConfiguration reloaded = PropertyToolsConfigurationStore.Load();
+
+                Assert.Equal("Parts", Assert.Single(reloaded.Categories).Name);
+                Assert.True(reloaded.Properties[0].Mandatory);
+                Assert.Equal(new[] { "Painted", "Raw", "Zinc" }, reloaded.Properties[1].ListItems.Select(i => i.Value));
+                Assert.True(reloaded.PanelOptions.ShowDocumentCategory);
             }
         }
     }

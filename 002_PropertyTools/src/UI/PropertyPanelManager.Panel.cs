@@ -19,6 +19,7 @@ namespace PropertyTools.UI
         private const string UserDefinedPropertySetName = "Inventor User Defined Properties";
         private const string PhysicalMassName = "¤ Physical Mass";
         private const string MaterialSelectorName = "¤ Material Selector";
+        private const string BomStructureName = "¤ BOM Structure";
 
         private readonly Func<IDisposable> m_suppressDocumentChangeEvents;
         private PropertyPanelControl m_control;
@@ -29,6 +30,8 @@ namespace PropertyTools.UI
         private Document m_shownTarget;
         /// <summary>Property name → value text ("True"/"False" for yes/no), or null before a copy.</summary>
         private Dictionary<string, string> m_propertiesCache;
+        /// <summary>The host's selection events, for the component scope.</summary>
+        private InventorUserInputEventsConnection m_selectionEvents;
 
         /// <summary>The panel, once the dockable window holds it.</summary>
         internal PropertyPanelControl Control => m_control;
@@ -76,19 +79,58 @@ namespace PropertyTools.UI
             }
 
             m_control = new PropertyPanelControl();
-            WireControl(m_control);
+            // Options first, so that setting them saves nothing back.
             ApplyOptions(m_control, LoadConfiguration().PanelOptions);
+            WireControl(m_control);
             m_control.ApplyTheme(GetThemeColors());
             m_dockableWindow.AddChild(m_control.Handle);
+            ConnectSelectionEvents();
             RefreshPanel(applyTheme: false);
+        }
+
+        /// <summary>In the component scope, a selection in the active assembly changes the target.</summary>
+        private void ConnectSelectionEvents()
+        {
+            try
+            {
+                m_selectionEvents = new InventorUserInputEventsConnection(
+                    m_application.CommandManager.UserInputEvents,
+                    onSelect: (_, ref _, _, _, _, _) => OnAssemblySelectionChanged(),
+                    onUnSelect: (_, _, _, _, _) => OnAssemblySelectionChanged());
+                m_selectionEvents.Connect();
+            }
+            catch (Exception exception)
+            {
+                PropertyToolsLog.Write("PropertyPanelManager", "The selection events are not available.", exception);
+            }
+        }
+
+        private void OnAssemblySelectionChanged()
+        {
+            if (m_control?.SelectedScope == PropertyEditScope.SelectedComponentOccurrence
+                && m_application.ActiveDocument?.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
+            {
+                RefreshPanel(applyTheme: false);
+            }
+        }
+
+        /// <summary>Hands the panel the probes AddInServer set, whenever both exist.</summary>
+        private void PassProbesToControl()
+        {
+            if (m_control == null)
+            {
+                return;
+            }
+
+            m_control.InventorMainWindowProbe = m_mainWindowProbe;
+            m_control.AutoSizeProbe = m_autoSizeProbe;
+            m_control.RunAutoSizeCallback = m_runAutoSize;
+            m_control.DeactivateAutoSizeCallback = m_deactivateAutoSize;
         }
 
         private void WireControl(PropertyPanelControl control)
         {
-            control.InventorMainWindowProbe = m_mainWindowProbe;
-            control.AutoSizeProbe = m_autoSizeProbe;
-            control.RunAutoSizeCallback = m_runAutoSize;
-            control.DeactivateAutoSizeCallback = m_deactivateAutoSize;
+            PassProbesToControl();
             control.ExpressionPickerSource = GetExpressionPickerEntries;
             control.CanCopyPropertiesProbe = () => CurrentTargetDocument != null;
             control.HasPropertiesCacheProbe = () => m_propertiesCache != null;
@@ -249,7 +291,7 @@ namespace PropertyTools.UI
                     PropertyCount = group.Count(),
                     CollapsedByDefault = configuration.PropertyGroups.Any(g => g.Name == group.Key && g.CollapsedByDefault)
                 });
-                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null)));
+                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null, m_application)));
             }
 
             return new PropertyPanelValues(
@@ -281,7 +323,7 @@ namespace PropertyTools.UI
                 .OrderBy(g => groupOrder.IndexOf(g.Key) < 0 ? int.MaxValue : groupOrder.IndexOf(g.Key));
         }
 
-        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass)
+        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass, Inventor.Application application)
         {
             Enum.TryParse(definition.Type, true, out PropertyPanelPropertyType type);
             Inventor.Property property = FindProperty(document, definition.Name);
@@ -292,10 +334,21 @@ namespace PropertyTools.UI
                 text = massDisplay;
                 exists = hasMass;
             }
+            else if (string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase))
+            {
+                // kNormalBOMStructure shows as "Normal", one of SpecialPropertyCatalog.BomStructureValues.
+                Inventor.ComponentDefinition componentDefinition = GetComponentDefinition(document);
+                text = componentDefinition == null ? string.Empty : componentDefinition.BOMStructure.ToString().Substring(1).Replace("BOMStructure", string.Empty);
+                exists = componentDefinition != null;
+            }
             else if (string.Equals(definition.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
             {
+                // "Library|Material": the configured library (list item) that holds the material.
                 property = FindProperty(document, "Material");
-                text = "|" + GetPropertyText(property);
+                string material = GetPropertyText(property);
+                List<string> libraries = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList();
+                text = (libraries.FirstOrDefault(library => LibraryHoldsMaterial(application, library, material)) ?? libraries.FirstOrDefault() ?? string.Empty)
+                    + "|" + material;
                 exists = property != null;
             }
 
@@ -308,6 +361,10 @@ namespace PropertyTools.UI
             {
             }
 
+            // The BOM structure's list is the catalogue's, so the panel's refill of a row keeps it.
+            List<PropertyListItem> listItems = string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase)
+                ? SpecialPropertyCatalog.BomStructureValues.Select((v, i) => new PropertyListItem { Id = i + 1, Value = v }).ToList()
+                : definition.ListItems;
             PropertyDefinition source = string.IsNullOrWhiteSpace(definition.LinkedListPropertyName)
                 ? null
                 : configuration.Properties.FirstOrDefault(p => string.Equals(p.Name, definition.LinkedListPropertyName, StringComparison.OrdinalIgnoreCase));
@@ -317,7 +374,7 @@ namespace PropertyTools.UI
                 Name = definition.Name,
                 DisplayName = string.IsNullOrWhiteSpace(definition.DisplayName) ? definition.Name : definition.DisplayName,
                 Type = type,
-                HasList = definition.ListItems.Count > 0,
+                HasList = listItems.Count > 0,
                 HasLinkedList = definition.LinkedLists.Count > 0,
                 AllowBlank = definition.AllowBlank,
                 IsReadOnly = definition.ReadOnly,
@@ -327,9 +384,9 @@ namespace PropertyTools.UI
                 TextValue = text,
                 BoolValue = property?.Value is bool flag ? flag : bool.TryParse(text, out bool parsed) && parsed,
                 ExpressionText = expression != null && expression.StartsWith("=", StringComparison.Ordinal) ? expression : null,
-                ListValues = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
-                ListItems = definition.ListItems.Select(ToListItem).ToList(),
-                ListOnly = definition.ListOnly,
+                ListValues = listItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
+                ListItems = listItems.Select(ToListItem).ToList(),
+                ListOnly = definition.ListOnly || listItems != definition.ListItems,
                 LinkedListMappings = definition.LinkedListMappings.Select(m => new PropertyPanelLinkedListMapping { Value = m.Value, ListId = m.ListId }).ToList(),
                 LinkedListItemsById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<PropertyPanelListItemDefinition>)l.Items.Select(ToListItem).ToList()),
                 LinkedListValuesById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<string>)l.Items.Where(i => !i.IsCategory).Select(i => i.Value).ToList()),
@@ -337,6 +394,31 @@ namespace PropertyTools.UI
                 LinkedListPropertyId = source?.Id,
                 LinkedListPropertyName = definition.LinkedListPropertyName
             };
+        }
+
+        private static bool LibraryHoldsMaterial(Inventor.Application application, string libraryName, string material)
+        {
+            try
+            {
+                AssetLibraries libraries = application?.AssetLibraries;
+                for (int i = 1; i <= (libraries?.Count ?? 0); i++)
+                {
+                    AssetLibrary library = libraries[i];
+                    if (string.Equals(library.DisplayName, libraryName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        for (int j = 1; j <= library.MaterialAssets.Count; j++)
+                        {
+                            if (string.Equals(library.MaterialAssets[j].DisplayName, material, StringComparison.OrdinalIgnoreCase))
+                                return true;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+
+            return false;
         }
 
         private static PropertyPanelListItemDefinition ToListItem(PropertyListItem item) => new PropertyPanelListItemDefinition
@@ -376,16 +458,18 @@ namespace PropertyTools.UI
             };
         }
 
+        private static Inventor.ComponentDefinition GetComponentDefinition(Document document) => document switch
+        {
+            PartDocument part => part.ComponentDefinition,
+            AssemblyDocument assembly => assembly.ComponentDefinition,
+            _ => null
+        };
+
         private static MassProperties GetMassProperties(Document document)
         {
             try
             {
-                return document switch
-                {
-                    PartDocument part => part.ComponentDefinition?.MassProperties,
-                    AssemblyDocument assembly => assembly.ComponentDefinition?.MassProperties,
-                    _ => null
-                };
+                return GetComponentDefinition(document)?.MassProperties;
             }
             catch
             {
@@ -489,7 +573,11 @@ namespace PropertyTools.UI
                     continue;
                 }
 
-                if (string.Equals(value.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(value.Name, BomStructureName, StringComparison.OrdinalIgnoreCase))
+                {
+                    changes.Add((BomStructureName, PropertyPanelPropertyType.Text, value.TextValue ?? string.Empty, false, null));
+                }
+                else if (string.Equals(value.Name, MaterialSelectorName, StringComparison.OrdinalIgnoreCase))
                 {
                     string text = value.TextValue ?? string.Empty;
                     changes.Add(("Material", PropertyPanelPropertyType.Text, text.Substring(text.IndexOf('|') + 1), false, null));
@@ -541,6 +629,12 @@ namespace PropertyTools.UI
         /// </summary>
         private static void WriteProperty(Document target, string name, PropertyPanelPropertyType type, string text, bool flag, string expression)
         {
+            if (name == BomStructureName)
+            {
+                GetComponentDefinition(target).BOMStructure = (BOMStructureEnum)Enum.Parse(typeof(BOMStructureEnum), "k" + text + "BOMStructure");
+                return;
+            }
+
             Inventor.Property property = FindProperty(target, name);
             if (expression != null && property != null)
             {
