@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using DrawingModule;
+using PropertyTools.Configuration;
 using PropertyTools.Modules;
 using Xunit;
 
@@ -79,6 +80,34 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void SettingsPage_SavesACategoryDefaultsEdit_ThatOnlyChangesSheetMetalHiddenLines()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var form = new Form())
+            {
+                Directory.CreateDirectory(PropertyToolsConfigurationStore.ConfigDirectory);
+                File.WriteAllText(PropertyToolsConfigurationStore.ConfigFilePath,
+                    "<Config><DocCategory><Categories><Category Name=\"Plates\"><Rule SourceType=\"File extension\" Value=\"ipt\"/></Category></Categories></DocCategory></Config>");
+                string configPath = Path.Combine(PropertyToolsConfigurationStore.ConfigDirectory, "Drawing_config.xml");
+                var config = new DrawingModuleConfiguration();
+                config.CategoryTemplateMappings.Add(new CategoryTemplateMapping { CategoryName = "Plates" });
+                DrawingConfigStore.Save(config, configPath);
+                module.Initialize(new TestModuleHost(PropertyToolsConfigurationStore.ConfigDirectory));
+                var page = module.CreateSettingsPage();
+                form.Controls.Add(page);
+                form.Show();
+
+                RunAnsweringDialogs(() => Find<Button>(page, "Edit category defaults").PerformClick(), defaults =>
+                    ((CheckBox)typeof(DrawingModule.UI.MakeDrawingCategoryDefaultsDialog).GetField("m_sheetMetalHiddenLinesCheckBox",
+                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(defaults)).Checked = false);
+                ((IModuleSettingsPage)page).Save();
+
+                Assert.False(DrawingConfigStore.Load(configPath).CategoryTemplateMappings.Single().SheetMetalHiddenLinesRemoved);
+            }
+        }
+
+        [Fact]
         public void ConfigStore_RoundTripsMappingsAndPresets_AndAMissingFileGivesDefaults()
         {
             using (var home = new TestHome())
@@ -103,7 +132,7 @@ namespace PropertyTools.Tests
         /// <summary>
         /// Runs a command whose dialogs the test answers: every model file checked in the Make
         /// drawings selection and Start, Rename all for existing drawings, the Make drawing
-        /// options, the review of proposed changes and the choice of a resource preset with OK,
+        /// options (or a category's defaults), the review of proposed changes and the choice of a resource preset with OK,
         /// the question whether to update view labels before a save with Yes; any other window (a
         /// message box) is closed and its text kept.
         /// </summary>
@@ -128,7 +157,7 @@ namespace PropertyTools.Tests
                             form.DialogResult = DialogResult.OK;
                         else if (form.Text == "View label updates pending")
                             form.DialogResult = DialogResult.Yes;
-                        else if (form is DrawingModule.UI.MakeDrawingOptionsDialog)
+                        else if (form is DrawingModule.UI.MakeDrawingOptionsDialog || form is DrawingModule.UI.MakeDrawingCategoryDefaultsDialog)
                         {
                             prepareOptions?.Invoke(form);
                             form.DialogResult = DialogResult.OK;
