@@ -63,7 +63,10 @@ namespace Host
 
         public Inventor.UnitsOfMeasure UnitsOfMeasure { get; } = new UnitsOfMeasure();
 
-        public Inventor.BrowserPanes BrowserPanes => new BrowserPanes(this, HostSheets.Items);
+        private BrowserPanes m_browserPanes;
+
+        /// <summary>The Model pane lists the sheets; reordering its nodes reorders them.</summary>
+        public Inventor.BrowserPanes BrowserPanes => m_browserPanes ??= new BrowserPanes(this, HostSheets.Items);
 
         public void Update()
         {
