@@ -29,7 +29,20 @@ namespace Host
         private Sheets m_sheets;
         private Sheet m_activeSheet;
 
-        public Sheets HostSheets => m_sheets ??= new Sheets(this);
+        /// <summary>A new drawing has one sheet; loading a file replaces it with the file's.</summary>
+        public Sheets HostSheets
+        {
+            get
+            {
+                if (m_sheets == null)
+                {
+                    m_sheets = new Sheets(this);
+                    m_sheets.AddSheet("Sheet:1");
+                }
+
+                return m_sheets;
+            }
+        }
 
         public List<TitleBlockDefinition> HostTitleBlockDefinitions { get; } = new List<TitleBlockDefinition>();
 
@@ -94,6 +107,7 @@ namespace Host
                 HostBorderDefinitions.Add(new BorderDefinition(this, section.Name, section.Number("margin", 1)));
             }
 
+            HostSheets.Items.Clear();
             Sheet sheet = null;
             foreach (HostFileSection section in file.Sections)
             {
