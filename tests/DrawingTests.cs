@@ -34,6 +34,10 @@ namespace PropertyTools.Tests
         private static T Find<T>(Control root, string text) where T : Control =>
             root.Controls.Cast<Control>().Select(c => c is T t && t.Text == text ? t : Find<T>(c, text)).FirstOrDefault(c => c != null);
 
+        /// <summary>What the settings dialog does before it shows a module's page.</summary>
+        private static void LoadCategories(Control page) =>
+            ((DrawingModule.UI.DrawingSettingsPage)page).SetCategories(PropertyToolsConfigurationStore.Load().Categories);
+
         [Fact]
         public void Module_GivesItsRibbonButtons_AsSplitGroups()
         {
@@ -65,6 +69,7 @@ namespace PropertyTools.Tests
 
                 using (var page = module.CreateSettingsPage())
                 {
+                    LoadCategories(page);
                     Find<CheckBox>(page, "Keep drawings open").Checked = true;
                     Find<CheckBox>(page, "Update copied model properties on drawing document save").Checked = true;
                     ((IModuleSettingsPage)page).Save();
@@ -73,6 +78,7 @@ namespace PropertyTools.Tests
                 Assert.True(File.Exists(configPath));
                 using (var page = module.CreateSettingsPage())
                 {
+                    LoadCategories(page);
                     Assert.True(Find<CheckBox>(page, "Keep drawings open").Checked);
                     Assert.True(Find<CheckBox>(page, "Update copied model properties on drawing document save").Checked);
                 }
@@ -95,6 +101,7 @@ namespace PropertyTools.Tests
                 DrawingConfigStore.Save(config, configPath);
                 module.Initialize(new TestModuleHost(PropertyToolsConfigurationStore.ConfigDirectory));
                 var page = module.CreateSettingsPage();
+                LoadCategories(page);
                 form.Controls.Add(page);
                 form.Show();
 

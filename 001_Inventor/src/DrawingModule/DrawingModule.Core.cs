@@ -574,12 +574,6 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         var page = new DrawingSettingsPage(m_configPath, GetDefaultDrawingTemplateDirectory(), m_host?.InventorApp);
         // Wire up template-definition reading
         page.SetReadDefinitionsCallback(path => ReadTemplateDefinitions(path));
-        // The categories come from the add-in's main configuration; SetCategories also loads the
-        // page's values, which Save compares against.
-        IReadOnlyList<PropertyTools.Configuration.DocumentCategoryDefinition> categories = null;
-        try { categories = PropertyTools.Configuration.PropertyToolsConfigurationStore.Load().Categories; }
-        catch (Exception ex) { m_host?.Log("Drawing settings: the document categories could not be read.", ex); }
-        page.SetCategories(categories);
         return page;
     }
 
