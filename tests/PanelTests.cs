@@ -201,16 +201,16 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
-        public void Panel_TakesTheDarkPaletteWithTheHostsDarkTheme()
+        public void Panel_KeepsTheLightPaletteUnderTheHostsDarkTheme_WhileFreeware()
         {
             using (var fixture = new PanelFixture())
             {
-                Assert.Equal(PropertyTools.Utilities.PanelColors.Light.Background, fixture.Panel.BackColor);
+                Assert.False(PropertyTools.Utilities.LicenseHelper.AllowsCoreDarkMode);
 
                 fixture.App.SetTheme("DarkTheme");
                 fixture.Manager.RequestRefresh(applyTheme: true, resetSelection: false);
 
-                Assert.Equal(PropertyTools.Utilities.PanelColors.Dark.Background, fixture.Panel.BackColor);
+                Assert.Equal(PropertyTools.Utilities.PanelColors.Light.Background, fixture.Panel.BackColor);
             }
         }
 

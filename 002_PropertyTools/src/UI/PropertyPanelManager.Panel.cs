@@ -223,8 +223,11 @@ namespace PropertyTools.UI
         {
             try
             {
+                // Dark mode is a licensed feature: Freeware keeps the light palette.
                 string theme = m_application?.ThemeManager?.ActiveTheme?.Name ?? string.Empty;
-                return theme.IndexOf("Dark", StringComparison.OrdinalIgnoreCase) >= 0 ? PanelColors.Dark : PanelColors.Light;
+                return theme.IndexOf("Dark", StringComparison.OrdinalIgnoreCase) >= 0 && LicenseHelper.AllowsCoreDarkMode
+                    ? PanelColors.Dark
+                    : PanelColors.Light;
             }
             catch
             {
