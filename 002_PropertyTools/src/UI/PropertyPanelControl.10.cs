@@ -10,6 +10,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 using PropertyTools;
 using UiColors = PropertyTools.Utilities.PanelColors;

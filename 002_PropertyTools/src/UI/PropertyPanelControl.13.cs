@@ -12,6 +12,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
+using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 namespace PropertyTools.UI;
 internal sealed partial class PropertyPanelControl : UserControl

@@ -13,6 +13,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PropertyTools.Utilities;
+using PropertyTools.Configuration;
 
 namespace PropertyTools.UI;
 

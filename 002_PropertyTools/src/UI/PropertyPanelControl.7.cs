@@ -14,6 +14,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text.Json;
+using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 using IOPath = System.IO.Path;
 using IOFile = System.IO.File;

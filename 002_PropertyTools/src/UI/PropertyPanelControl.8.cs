@@ -16,6 +16,7 @@ using System.IO;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using PropertyTools.Configuration;
 using PropertyTools.Utilities;
 
 namespace PropertyTools.UI
