@@ -19,18 +19,11 @@ internal static class NetFrameworkPolyfills
             if (argument is null) throw new System.ArgumentNullException(paramName);
             if (string.IsNullOrWhiteSpace(argument)) throw new System.ArgumentException("The value cannot be empty or whitespace.", paramName);
         }
-
-        public static void ThrowIfNullOrEmpty(string argument, string paramName = null)
-        {
-            if (argument is null) throw new System.ArgumentNullException(paramName);
-            if (argument.Length == 0) throw new System.ArgumentException("The value cannot be empty.", paramName);
-        }
     }
 
     extension(System.Math)
     {
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
-        public static long Clamp(long value, long min, long max) => value < min ? min : value > max ? max : value;
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static double Clamp(double value, double min, double max) => value < min ? min : value > max ? max : value;
         public static decimal Clamp(decimal value, decimal min, decimal max) => value < min ? min : value > max ? max : value;

@@ -20,9 +20,9 @@ namespace Host
         public Application()
         {
             m_documents = new Documents(this);
-            m_userInterfaceManager = new UserInterfaceManager(this);
+            m_userInterfaceManager = new UserInterfaceManager();
             m_commandManager = new CommandManager(this);
-            m_transactionManager = new TransactionManager(this);
+            m_transactionManager = new TransactionManager();
         }
 
         /// <summary>The window whose handle is MainFrameHWND; set by the start program.</summary>
@@ -112,9 +112,6 @@ namespace Host
         }
 
         private Environment m_environment = Environment.For(null);
-
-        /// <summary>The environment of the active document (the ribbon shown follows it).</summary>
-        public Environment ActiveEnvironment => m_environment;
 
         private void ChangeEnvironment(Environment environment)
         {

@@ -134,7 +134,7 @@ namespace Host
                 {
                     if (!m_rows.TryGetValue(document, out BOMRow row))
                     {
-                        row = new BOMRow(this, document);
+                        row = new BOMRow(document);
                         m_rows.Add(document, row);
                     }
 
@@ -147,8 +147,6 @@ namespace Host
         }
 
         public Inventor.BOMRowsEnumerator BOMRows => new BOMRowsEnumerator(HostRows);
-
-        internal int QuantityOf(Document document) => m_bom.QuantityOf(document, ViewType);
     }
 
     public partial class BOMRowsEnumerator : HostCollection<BOMRow>, Inventor.BOMRowsEnumerator
@@ -163,11 +161,8 @@ namespace Host
 
     public partial class BOMRow : Inventor.BOMRow
     {
-        private readonly BOMView m_view;
-
-        internal BOMRow(BOMView view, Document document)
+        internal BOMRow(Document document)
         {
-            m_view = view;
             HostDocument = document;
         }
 
@@ -176,8 +171,6 @@ namespace Host
         internal int Number { get; set; }
 
         public object ItemNumber => Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
-
-        public int ItemQuantity => m_view.QuantityOf(HostDocument);
 
         public ComponentDefinition HostDefinition => HostDocument switch
         {

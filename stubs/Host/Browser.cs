@@ -2,7 +2,6 @@
 // node per top item (an assembly's occurrences, a drawing's sheets); Reorder moves the items
 // themselves, as the host's browser does.
 using System.Collections;
-using Inventor;
 
 namespace Host
 {

@@ -79,8 +79,6 @@ namespace Host
         protected override string NameOf(ControlDefinition item) => item.InternalName;
 
         public Inventor.ControlDefinition this[object Index] => ItemAt(Index);
-
-        public IEnumerable<ButtonDefinition> Buttons => m_items.OfType<ButtonDefinition>();
     }
 
     public partial class ControlDefinition : Inventor.ControlDefinition

@@ -93,8 +93,6 @@ namespace Host
             SaveTo(m_fullFileName);
         }
 
-        public void Save2(bool SaveDependents = true, object DocumentsToSave = null) => Save();
-
         public void SaveAs(string FileName, bool SaveCopyAs)
         {
             if (string.IsNullOrWhiteSpace(FileName))
@@ -249,14 +247,6 @@ namespace Host
             if (Entity != null && !m_items.Contains(Entity))
             {
                 m_items.Add(Entity);
-            }
-        }
-
-        public void SelectMultiple(Inventor.ObjectCollection Entities)
-        {
-            foreach (object entity in Entities)
-            {
-                Select(entity);
             }
         }
 

@@ -284,8 +284,6 @@ namespace Host
             m_views.Items.Remove(this);
         }
 
-        private bool IsIso => Orientation == (int)ViewOrientationTypeEnum.kIsoTopLeftViewOrientation || Orientation == (int)ViewOrientationTypeEnum.kIsoTopRightViewOrientation;
-
         /// <summary>A model point (cm) projected onto the view's plane, before scale and placement.</summary>
         private (double U, double V) Project(double x, double y, double z)
         {

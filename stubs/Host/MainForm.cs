@@ -396,22 +396,6 @@ namespace Host
             m_dock.Visible = windows.Count > 0;
         }
 
-        /// <summary>The ribbon button of a control definition (for a run under Xvfb or a test).</summary>
-        public Button FindRibbonButton(string internalName) =>
-            m_ribbon.TabPages.Cast<TabPage>().SelectMany(p => Descendants(p)).OfType<Button>().FirstOrDefault(b => b.Name == internalName);
-
-        private static IEnumerable<Control> Descendants(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (Control descendant in Descendants(child))
-                {
-                    yield return descendant;
-                }
-            }
-        }
-
         private sealed class ListItem
         {
             public ListItem(string text, object value)

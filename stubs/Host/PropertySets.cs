@@ -1,9 +1,8 @@
 // Stand-in for the CAD host (not rebuilt): a document's property sets. Every document has the
 // four standard sets; a set is found by its name, display name or internal name, a property by
-// its name, display name or 1-based index, or by its id. Values keep their .NET type (string,
+// its name, display name or 1-based index. Values keep their .NET type (string,
 // double, int, bool, DateTime) and are written to the document file as "name:type=value".
 using System.Globalization;
-using Inventor;
 
 namespace Host
 {
@@ -54,12 +53,6 @@ namespace Host
             }
 
             return ItemAt(index);
-        }
-
-        public bool PropertySetExists(string Name, out object PropertySet)
-        {
-            PropertySet = m_items.FirstOrDefault(s => s.Name == Name || s.DisplayName == Name || s.InternalName == Name);
-            return PropertySet != null;
         }
 
         public Inventor.PropertySet Add(string Name, object InternalName = null)
@@ -159,11 +152,6 @@ namespace Host
         }
 
         internal Property FindByName(string name) => m_items.FirstOrDefault(p => p.Name == name) ?? m_items.FirstOrDefault(p => p.DisplayName == name);
-
-        public Inventor.Property get_ItemByPropId(int PropId) =>
-            m_items.FirstOrDefault(p => p.PropId == PropId) ?? throw HostErrors.InvalidArgument("No property with id " + PropId + " in " + Name + ".");
-
-        public Inventor.Property ItemByPropId(int PropId) => get_ItemByPropId(PropId);
 
         internal int NextPropId() => Math.Max(1, m_items.Count == 0 ? 2 : m_items.Max(p => p.PropId) + 1);
 

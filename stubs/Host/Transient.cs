@@ -1,7 +1,5 @@
 // Stand-in for the CAD host (not rebuilt): transient geometry (points, vectors, matrices, boxes),
 // transient objects (name-value maps, object collections) and the transaction manager.
-using Inventor;
-
 namespace Host
 {
     public partial class Point : Inventor.Point
@@ -155,11 +153,8 @@ namespace Host
 
     public partial class TransactionManager : Inventor.TransactionManager
     {
-        private readonly Application m_application;
-
-        internal TransactionManager(Application application)
+        internal TransactionManager()
         {
-            m_application = application;
         }
 
         /// <summary>Transactions that were ended (for undo); aborted ones are dropped.</summary>

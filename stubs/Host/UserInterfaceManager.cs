@@ -1,17 +1,13 @@
 // Stand-in for the CAD host (not rebuilt): the user interface manager: the user-interface events,
 // the ribbons with the add-in's tabs, panels and buttons, and the dockable windows.
-using Inventor;
-
 namespace Host
 {
     public partial class UserInterfaceManager : Inventor.UserInterfaceManager
     {
-        private readonly Application m_application;
         private readonly UserInterfaceEvents m_userInterfaceEvents = new UserInterfaceEvents();
 
-        internal UserInterfaceManager(Application application)
+        internal UserInterfaceManager()
         {
-            m_application = application;
         }
 
         public Inventor.UserInterfaceEvents UserInterfaceEvents => m_userInterfaceEvents;

@@ -1,8 +1,6 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the add-in's
 // start uses: the ribbons and dockable windows of the user-interface manager, and button definitions
 // with their click event.
-using System.Runtime.InteropServices;
-
 namespace Inventor
 {
     public partial interface UserInterfaceManager
@@ -76,8 +74,6 @@ namespace Inventor
     public enum ButtonDisplayEnum
     {
         kDisplayTextInLearningMode = 1,
-        kAlwaysDisplayText = 2,
-        kNoTextWithIcon = 3,
     }
 
     public delegate void ButtonDefinitionSink_OnExecuteEventHandler(NameValueMap Context);
