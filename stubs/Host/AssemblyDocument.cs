@@ -314,8 +314,6 @@ namespace Host
 
         public ComponentOccurrence HostOccurrence { get; }
 
-        public Inventor.ComponentOccurrence ContainingOccurrence => HostOccurrence;
-
         public string Name => (NativeObject as WorkPlane)?.Name ?? NativeObject.ToString();
     }
 
@@ -340,9 +338,6 @@ namespace Host
 
         public Inventor.AngleConstraint AddAngleConstraint(object EntityOne, object EntityTwo, object Angle, object SolutionType = null, object ReferenceVectorEntity = null, object BiasPointOne = null, object BiasPointTwo = null) =>
             (AngleConstraint)Add("angle", EntityOne, EntityTwo, Angle, false);
-
-        public Inventor.InsertConstraint AddInsertConstraint(object EntityOne, object EntityTwo, bool AxesOpposed, object Distance, object BiasPointOne = null, object BiasPointTwo = null) =>
-            (InsertConstraint)Add("insert", EntityOne, EntityTwo, Distance, AxesOpposed);
 
         private AssemblyConstraint Add(string kind, object entityOne, object entityTwo, object offset, bool axesOpposed)
         {
@@ -464,10 +459,6 @@ namespace Host
             get => m_suppressed;
             set => m_parent.Definition.Assembly.Change(() => m_suppressed = value);
         }
-
-        public bool HealthStatusOK => m_suppressed || ((EntityOne is not string) && (EntityTwo is not string)
-            && (HostOccurrenceOne == null || m_parent.Definition.HostOccurrences.Items.Contains(HostOccurrenceOne))
-            && (HostOccurrenceTwo == null || m_parent.Definition.HostOccurrences.Items.Contains(HostOccurrenceTwo)));
 
         public object EntityOne { get; }
 

@@ -72,10 +72,6 @@ namespace Host
 
         public object get_Value(string Name) => m_entries.FirstOrDefault(e => e.Key == Name).Value;
 
-        public string get_Name(int Index) => m_entries[Index - 1].Key;
-
-        public object get_Item(object Index) => Index is string name ? get_Value(name) : m_entries[Convert.ToInt32(Index) - 1].Value;
-
         public IEnumerator GetEnumerator() => m_entries.Select(e => e.Value).ToList().GetEnumerator();
     }
 

@@ -197,9 +197,6 @@ namespace Host
 
         public bool IsFlatPatternView { get; internal set; }
 
-        /// <summary>Read late-bound by the module: false for a flat pattern view.</summary>
-        public bool SheetMetalFoldedModel => !IsFlatPatternView;
-
         public string InternalName => m_name;
 
         public string Name

@@ -147,8 +147,6 @@ namespace Host
 
     public partial class SoftwareVersion : Inventor.SoftwareVersion
     {
-        public int Major { get; set; } = 29;
-
         public string DisplayVersion { get; set; } = "2025.2";
     }
 

@@ -51,7 +51,6 @@ namespace Inventor
     public partial interface GeometryProxy
     {
         object NativeObject { get; }
-        ComponentOccurrence ContainingOccurrence { get; }
     }
 
     public partial interface AssemblyConstraints : System.Collections.IEnumerable
@@ -61,7 +60,6 @@ namespace Inventor
         MateConstraint AddMateConstraint(object EntityOne, object EntityTwo, object Offset, [Optional] object EntityOneInferredType, [Optional] object EntityTwoInferredType, [Optional] object BiasPointOne, [Optional] object BiasPointTwo);
         FlushConstraint AddFlushConstraint(object EntityOne, object EntityTwo, object Offset, [Optional] object BiasPointOne, [Optional] object BiasPointTwo);
         AngleConstraint AddAngleConstraint(object EntityOne, object EntityTwo, object Angle, [Optional] object SolutionType, [Optional] object ReferenceVectorEntity, [Optional] object BiasPointOne, [Optional] object BiasPointTwo);
-        InsertConstraint AddInsertConstraint(object EntityOne, object EntityTwo, bool AxesOpposed, object Distance, [Optional] object BiasPointOne, [Optional] object BiasPointTwo);
     }
 
     public partial interface AssemblyConstraintsEnumerator : System.Collections.IEnumerable
@@ -76,7 +74,6 @@ namespace Inventor
         ObjectTypeEnum Type { get; }
         string Name { get; set; }
         bool Suppressed { get; set; }
-        bool HealthStatusOK { get; }
         object EntityOne { get; }
         object EntityTwo { get; }
         ComponentOccurrence OccurrenceOne { get; }

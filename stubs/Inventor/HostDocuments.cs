@@ -42,7 +42,6 @@ namespace Inventor
 
     public partial interface SoftwareVersion
     {
-        int Major { get; }
         string DisplayVersion { get; }
     }
 

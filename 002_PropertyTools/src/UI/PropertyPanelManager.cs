@@ -22,7 +22,6 @@ namespace PropertyTools.UI
         private Func<ExpressionPickerDialog.AutoSizeInfo?> m_autoSizeProbe;
         private Action m_runAutoSize;
         private Action m_deactivateAutoSize;
-        private Func<bool> m_autoSizeIsActive;
         /// <summary>
         /// Document opens between their before and after halves; refreshes wait while any is open.
         /// </summary>
@@ -77,7 +76,6 @@ namespace PropertyTools.UI
             m_autoSizeProbe = getInfo;
             m_runAutoSize = runAutoSize;
             m_deactivateAutoSize = deactivateAutoSize;
-            m_autoSizeIsActive = isActive;
             PassProbesToControl();
         }
 
