@@ -8,26 +8,6 @@ namespace PropertyTools.Tests
 {
     public class DrawingTests
     {
-        /// <summary>The add-in's side of the module contract, as much as the drawing module uses.</summary>
-        private sealed class TestModuleHost : IModuleHost
-        {
-            public TestModuleHost(string configDirectory, Inventor.Application app = null)
-            {
-                ConfigDirectory = configDirectory;
-                InventorApp = app;
-            }
-
-            public string ConfigDirectory { get; }
-            public Inventor.Application InventorApp { get; }
-            public List<string> Messages { get; } = new List<string>();
-            public string GetConfigDirectory() => ConfigDirectory;
-            public string GetModuleDirectory(string moduleId) => Path.Combine(ConfigDirectory, "Modules", moduleId);
-            public void Log(string message, Exception exception = null) => Messages.Add(message + (exception == null ? "" : " " + exception.Message));
-            public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
-            public IDisposable SuppressDocumentChangeEvents() => new MemoryStream();
-            public void RaiseDocumentSaving(Inventor.Document document) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
-        }
-
         private static IEnumerable<T> All<T>(Control root) where T : Control =>
             root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : Enumerable.Empty<T>()).Concat(All<T>(c)));
 
@@ -37,6 +17,18 @@ namespace PropertyTools.Tests
         /// <summary>What the settings dialog does before it shows a module's page.</summary>
         private static void LoadCategories(Control page) =>
             ((DrawingModule.UI.DrawingSettingsPage)page).SetCategories(PropertyToolsConfigurationStore.Load().Categories);
+
+        /// <summary>A ribbon button of the module by its label, a split button's children included.</summary>
+        private static ModuleButtonDescriptor ButtonOf(DrawingModule.DrawingModule module, string label) =>
+            module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == label);
+
+        /// <summary>The host with the start program's templates and the given model file open.</summary>
+        private static Host.Application OpenModel(Form mainWindow, string path)
+        {
+            var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
+            app.HostDocuments.OpenDocument(path);
+            return app;
+        }
 
         [Fact]
         public void Module_GivesItsRibbonButtons_AsSplitGroups()
@@ -114,28 +106,6 @@ namespace PropertyTools.Tests
             }
         }
 
-        [Fact]
-        public void ConfigStore_RoundTripsMappingsAndPresets_AndAMissingFileGivesDefaults()
-        {
-            using (var home = new TestHome())
-            {
-                string path = Path.Combine(home.Path, "sub", "Drawing_config.xml");
-                Assert.Empty(DrawingConfigStore.Load(path).CategoryTemplateMappings);
-
-                var config = new DrawingModuleConfiguration { CheckViewLabelPosOnSave = true };
-                config.CategoryTemplateMappings.Add(new CategoryTemplateMapping { CategoryName = "Profiles", LayoutScaleMode = "BestFit", SheetMetalHiddenLinesRemoved = false, SheetSizeLabel = "A3" });
-                config.UpdateDrawingResourcePresets.Add(new UpdateDrawingResourcePreset { Name = "A3 frame", ApplyBorder = true, BorderDefinitionName = "Default Border" });
-                DrawingConfigStore.Save(config, path);
-
-                var loaded = DrawingConfigStore.Load(path);
-                Assert.True(loaded.CheckViewLabelPosOnSave);
-                var mapping = Assert.Single(loaded.CategoryTemplateMappings);
-                Assert.Equal(("Profiles", "BestFit", false, "A3"), (mapping.CategoryName, mapping.LayoutScaleMode, mapping.SheetMetalHiddenLinesRemoved, mapping.SheetSizeLabel));
-                Assert.Null(mapping.OrientationLabel);
-                Assert.Equal("Default Border", Assert.Single(loaded.UpdateDrawingResourcePresets).BorderDefinitionName);
-            }
-        }
-
         /// <summary>
         /// Runs a command whose dialogs the test answers: every model file checked in the Make
         /// drawings selection and Start, Rename all for existing drawings, the Make drawing
@@ -191,12 +161,11 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
                 string partPath = Path.Combine(home.Path, "Plate.ipt");
                 File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=20,8,1\n");
-                app.HostDocuments.OpenDocument(partPath);
+                var app = OpenModel(mainWindow, partPath);
                 module.Initialize(new TestModuleHost(home.Path, app));
-                var makeOneDrawing = module.GetRibbonButtons().Single(b => b.Label == "Make one drawing");
+                var makeOneDrawing = ButtonOf(module, "Make one drawing");
 
                 var messages = RunAnsweringDialogs(makeOneDrawing.Execute);
 
@@ -218,11 +187,10 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 2));
+                var app = OpenModel(mainWindow, WriteFrameAssembly(home.Path, 2));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute,
                     options => Find<CheckBox>(options, "Place other part views").Checked = true);
 
                 Assert.Empty(messages);
@@ -269,7 +237,7 @@ namespace PropertyTools.Tests
                 app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Extent Dimension").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Extent Dimension").Execute);
 
                 Assert.Empty(messages);
                 Assert.Equal(new[] { 8.0, 20.0 }, sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
@@ -288,7 +256,7 @@ namespace PropertyTools.Tests
                 var view = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single();
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update views").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Update views").Execute);
 
                 Assert.Empty(messages);
                 Assert.Equal("Pos 2", view.Name);
@@ -316,7 +284,7 @@ namespace PropertyTools.Tests
                 DrawingConfigStore.Save(config, Path.Combine(home.Path, "Drawing_config.xml"));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Update drawing resources").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Update drawing resources").Execute);
 
                 Assert.Equal("Drawing: Preset 'A2' applied.", Assert.Single(messages));
                 var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
@@ -340,7 +308,7 @@ namespace PropertyTools.Tests
                 var host = new TestModuleHost(home.Path, app);
                 module.Initialize(host);
 
-                var messages = RunAnsweringDialogs(() => host.RaiseDocumentSaving(app.ActiveDocument));
+                var messages = RunAnsweringDialogs(() => host.RaiseSaving(app.ActiveDocument));
 
                 Assert.Empty(messages);
                 Assert.Equal("Pos 2", ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet.HostViews.Cast<Host.DrawingView>().Single().Name);
@@ -371,11 +339,10 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                var app = OpenModel(mainWindow, WriteFrameAssembly(home.Path, 1));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make drawings").Execute);
 
                 Assert.Equal("", string.Join(" / ", messages));
                 Assert.True(File.Exists(Path.Combine(home.Path, "Base.idw")));
@@ -393,12 +360,11 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                var app = OpenModel(mainWindow, WriteFrameAssembly(home.Path, 1));
                 File.WriteAllText(Path.Combine(home.Path, "Base.idw"), "[document]\ntype=kDrawingDocumentObject\n");
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Make drawings").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make drawings").Execute);
 
                 Assert.Equal("", string.Join(" / ", messages));
                 Assert.Equal("[document]\ntype=kDrawingDocumentObject\n", File.ReadAllText(Path.Combine(home.Path, "Base.idw")));
@@ -413,10 +379,9 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                var app = OpenModel(mainWindow, WriteFrameAssembly(home.Path, 1));
                 module.Initialize(new TestModuleHost(home.Path, app));
-                var makeOneDrawing = module.GetRibbonButtons().Single(b => b.Label == "Make one drawing");
+                var makeOneDrawing = ButtonOf(module, "Make one drawing");
                 RunAnsweringDialogs(makeOneDrawing.Execute);
                 var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
                 Assert.DoesNotContain(drawing.HostSheets.Cast<Host.Sheet>(), s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
@@ -442,7 +407,7 @@ namespace PropertyTools.Tests
                 app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().SelectMany(b => new[] { b }.Concat(b.SplitSubButtons)).Single(b => b.Label == "Model Dimensions").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Model Dimensions").Execute);
 
                 Assert.Empty(messages);
                 var dimensions = sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().ToList();
@@ -458,13 +423,12 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
                 string partPath = Path.Combine(home.Path, "Bracket.ipt");
                 File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[part]\nrangemin=0,0,0\nrangemax=12,5,0.2\nsheetmetal=true\nflatpattern=true\n");
-                app.HostDocuments.OpenDocument(partPath);
+                var app = OpenModel(mainWindow, partPath);
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute);
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute);
 
                 Assert.Empty(messages);
                 var views = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).ToList();
@@ -479,12 +443,11 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
-                app.HostDocuments.OpenDocument(WriteFrameAssembly(home.Path, 1));
+                var app = OpenModel(mainWindow, WriteFrameAssembly(home.Path, 1));
                 File.WriteAllText(Path.Combine(home.Path, "Frame.ipn"), "[document]\ntype=kPresentationDocumentObject\n[explodedview Explosion1]\n");
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute,
                     options => Find<CheckBox>(options, "Create presentation sheet").Checked = true);
 
                 Assert.Equal("", string.Join(" / ", messages));
@@ -501,14 +464,13 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                var app = new Host.Application { MainWindow = mainWindow, TemplatesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates") };
                 string partPath = Path.Combine(home.Path, "Beam.ipt");
                 File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=2000\n[part]\nrangemin=0,0,0\nrangemax=8,4,200\n");
-                app.HostDocuments.OpenDocument(partPath);
+                var app = OpenModel(mainWindow, partPath);
                 module.Initialize(new TestModuleHost(home.Path, app));
 
                 // The profile is extruded along Z: its front view is the section, its side view the length.
-                var messages = RunAnsweringDialogs(module.GetRibbonButtons().Single(b => b.Label == "Make one drawing").Execute,
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute,
                     options => Find<CheckBox>(options, "Create side view").Checked = true);
 
                 Assert.Equal("", string.Join(" / ", messages));

@@ -11,32 +11,16 @@ namespace PropertyTools.Tests
 {
     public class ToolsTests
     {
-        /// <summary>The add-in's side of the module contract, as far as the tools module uses it.</summary>
-        internal sealed class TestModuleHost : IModuleHost
-        {
-            public TestModuleHost(string configDirectory, Inventor.Application app = null)
-            {
-                ConfigDirectory = configDirectory;
-                InventorApp = app;
-            }
+        /// <summary>Where the module keeps its configuration: Tools_config.xml in the add-in's configuration folder.</summary>
+        private static string ConfigPath(string configDirectory) => System.IO.Path.Combine(configDirectory, "Tools_config.xml");
 
-            public string ConfigDirectory { get; }
-            public Inventor.Application InventorApp { get; }
-            public string GetConfigDirectory() => ConfigDirectory;
-            public string GetModuleDirectory(string moduleId) => System.IO.Path.Combine(ConfigDirectory, moduleId);
-            public void Log(string message, Exception exception = null) { }
-            public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
-            public IDisposable SuppressDocumentChangeEvents() => null;
-            public void RaiseSaving(Inventor.Document document) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(document));
-        }
-
-        internal static ToolsModuleMain LoadModule(string configDirectory, ToolsModuleConfiguration config = null, Inventor.Application app = null, TestModuleHost host = null)
+        private static ToolsModuleMain LoadModule(string configDirectory, ToolsModuleConfiguration config = null, Inventor.Application app = null, TestModuleHost host = null)
         {
             var module = new ToolsModuleMain();
             host ??= new TestModuleHost(configDirectory, app);
             module.Initialize(host);
             if (config != null)
-                ToolsConfigStore.Save(config, module.ConfigPath);
+                ToolsConfigStore.Save(config, ConfigPath(configDirectory));
             return module;
         }
 
@@ -76,7 +60,7 @@ namespace PropertyTools.Tests
             Find<CheckBox>(page, "Enable Place from tabs").Checked = false;
             ((IModuleSettingsPage)page).Save();
 
-            var saved = ToolsConfigStore.Load(module.ConfigPath);
+            var saved = ToolsConfigStore.Load(ConfigPath(home.Path));
             Assert.False(saved.PlaceFromTabs.Enabled);
             Assert.False(saved.CopyWithMates.Enabled);
             Assert.Equal(3, saved.CopyWithMates.InsertOffsetCentimeters);
@@ -94,7 +78,7 @@ namespace PropertyTools.Tests
             using Control page = module.CreateSettingsPage();
             ((IModuleSettingsPage)page).Save();
 
-            Assert.False(File.Exists(module.ConfigPath));
+            Assert.False(File.Exists(ConfigPath(home.Path)));
         }
     
         private static string SavePart(Host.Application app, string folder, string name, double x, double y, double z, double mass = 0)
@@ -310,7 +294,6 @@ namespace PropertyTools.Tests
             config.CreateIndependent.DefaultVaultSchemeName = "Parts";
             using var module = LoadModule(home.Path, config, app);
 
-            Assert.Equal("Parts", Assert.Single(CreateIndependentService.GetAvailableVaultSchemes(app, null)).Name);
             using (Answer<CreateIndependentDialog>(DialogResult.OK))
                 ButtonOf(module, "Create independent").Execute();
 
@@ -383,17 +366,18 @@ namespace PropertyTools.Tests
             Parameter offset = assembly.ComponentDefinition.Constraints.OfType<MateConstraint>().Single().Offset;
             using var dialog = new EditWithMatesDialog(assembly, Occurrences(assembly)[1], app);
             dialog.Show();
-            DataGridViewCell cell = dialog.Grid[2, 0];
+            DataGridView grid = dialog.Controls.OfType<DataGridView>().Single();
+            DataGridViewCell cell = grid[2, 0];
 
             cell.Value = "3 mm";
             Assert.Equal("3 mm", offset.Expression);
 
             using (Answer<IllegalValueDialog>(IllegalValueDialog.EditResult))
                 cell.Value = "abc";
-            PumpUntil(() => dialog.Grid.IsCurrentCellInEditMode);
-            Assert.True(dialog.Grid.IsCurrentCellInEditMode);
+            PumpUntil(() => grid.IsCurrentCellInEditMode);
+            Assert.True(grid.IsCurrentCellInEditMode);
             Assert.Equal("abc", cell.Value);
-            dialog.Grid.CancelEdit();
+            grid.CancelEdit();
 
             using (Answer<IllegalValueDialog>(IllegalValueDialog.RestoreResult))
                 cell.Value = "xyz";

@@ -20,7 +20,7 @@ public sealed class VaultScheme
     public string Name { get; }
 }
 
-internal static partial class CreateIndependentService
+internal static class CreateIndependentService
 {
     /// <summary>
     /// Lists the numbering schemes of the given Vault connection, or of the current one when it is

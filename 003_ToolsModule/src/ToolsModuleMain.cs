@@ -24,9 +24,6 @@ public sealed partial class ToolsModuleMain : IPropertyToolsModule
 
     public string DisplayName => "Tools";
 
-    /// <summary>Where the settings pages and the commands read and write the configuration.</summary>
-    internal string ConfigPath => m_configPath;
-
     public void Initialize(IModuleHost host)
     {
         ArgumentNullException.ThrowIfNull(host);

@@ -64,8 +64,6 @@ namespace ToolsModule.UI
             Controls.Add(m_grid);
         }
 
-        internal DataGridView Grid => m_grid;
-
         private void OnCellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             if (m_restoring || e.RowIndex < 0 || e.ColumnIndex != 2)
