@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using FlagServer;
 using PropertyTools.Configuration;
+using PropertyTools.UI;
 using PropertyTools.Utilities;
 using Xunit;
 
@@ -10,7 +11,7 @@ namespace PropertyTools.Tests
     public class RemoteSwitchTests
     {
         [Fact]
-        public void Evaluation_AgainstTheFlagService_GivesItsFalseFlag()
+        public void FlagServiceAnsweringFalse_TakesTheFeatureButtonsOffTheRibbon()
         {
             using (var home = new TestHome())
             {
@@ -25,7 +26,36 @@ namespace PropertyTools.Tests
                     "<Config><RemoteSwitch Url=\"http://127.0.0.1:" + port + "/flags\"/></Config>");
 
                 using (new FlagService(port, flags))
-                    Assert.False(RemoteSwitch.EvaluateAddonEnabledAsync("designer").Result);
+                {
+                    var application = new Host.Application();
+                    Host.AddInHost addIn = Host.AddInHost.Load(application, Path.GetDirectoryName(typeof(AddInServer).Assembly.Location));
+                    try
+                    {
+                        Func<List<string>> addInControls = () => application.HostUserInterfaceManager.HostRibbons.Find("ZeroDoc").HostTabs
+                            .Cast<Host.RibbonTab>()
+                            .Where(tab => tab.InternalName == RibbonSetup.TabInternalName)
+                            .SelectMany(tab => tab.HostPanels.Cast<Host.RibbonPanel>())
+                            .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
+                            .Select(control => control.InternalName)
+                            .ToList();
+                        Assert.Contains("PropertyTools.PropertyCopy", addInControls());
+
+                        DateTime until = DateTime.UtcNow.AddSeconds(10);
+                        while (DateTime.UtcNow < until && addInControls().Contains("PropertyTools.PropertyCopy"))
+                        {
+                            System.Windows.Forms.Application.DoEvents();
+                            Thread.Sleep(20);
+                        }
+
+                        List<string> controls = addInControls();
+                        Assert.DoesNotContain("PropertyTools.PropertyCopy", controls);
+                        Assert.Contains("PropertyTools.Configuration", controls);
+                    }
+                    finally
+                    {
+                        addIn.Quit();
+                    }
+                }
             }
         }
 
