@@ -225,8 +225,8 @@ namespace PropertyTools.Tests
             return app;
         }
 
-        [Fact]
-        public void ExtentDimension_OnTheSelectedView_AddsItsWidthAndHeight()
+        /// <summary>Runs the named button on the drawing of a plate with its only view selected; returns the sheet.</summary>
+        private static Host.Sheet RunOnTheSelectedViewOfAPlate(string label)
         {
             using (var home = new TestHome())
             using (var module = new DrawingModule.DrawingModule())
@@ -237,11 +237,17 @@ namespace PropertyTools.Tests
                 app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
                 module.Initialize(new TestModuleHost(home.Path, app));
 
-                var messages = RunAnsweringDialogs(ButtonOf(module, "Extent Dimension").Execute);
-
-                Assert.Empty(messages);
-                Assert.Equal(new[] { 8.0, 20.0 }, sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
+                Assert.Empty(RunAnsweringDialogs(ButtonOf(module, label).Execute));
+                return sheet;
             }
+        }
+
+        [Fact]
+        public void ExtentDimension_OnTheSelectedView_AddsItsWidthAndHeight()
+        {
+            var sheet = RunOnTheSelectedViewOfAPlate("Extent Dimension");
+
+            Assert.Equal(new[] { 8.0, 20.0 }, sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
         }
 
         [Fact]
@@ -398,22 +404,11 @@ namespace PropertyTools.Tests
         [Fact]
         public void ModelDimensions_RetrievesTheSelectedViewsModelDimensions()
         {
-            using (var home = new TestHome())
-            using (var module = new DrawingModule.DrawingModule())
-            using (var mainWindow = new Form())
-            {
-                var app = OpenDrawingOfPlate(home.Path, mainWindow, "VIEW1");
-                var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
-                app.Select(new object[] { sheet.HostViews.Cast<Host.DrawingView>().Single() });
-                module.Initialize(new TestModuleHost(home.Path, app));
+            var sheet = RunOnTheSelectedViewOfAPlate("Model Dimensions");
 
-                var messages = RunAnsweringDialogs(ButtonOf(module, "Model Dimensions").Execute);
-
-                Assert.Empty(messages);
-                var dimensions = sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().ToList();
-                Assert.All(dimensions, d => Assert.True(d.IsModelDimension));
-                Assert.Equal(new[] { 8.0, 20.0 }, dimensions.Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
-            }
+            var dimensions = sheet.HostDimensions.HostGeneralDimensions.Cast<Host.LinearGeneralDimension>().ToList();
+            Assert.All(dimensions, d => Assert.True(d.IsModelDimension));
+            Assert.Equal(new[] { 8.0, 20.0 }, dimensions.Select(d => Math.Round(d.ModelValue, 6)).OrderBy(v => v));
         }
 
         [Fact]

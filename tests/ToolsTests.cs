@@ -276,13 +276,20 @@ namespace PropertyTools.Tests
             Assert.Equal(1500.ToString("F0") + " g", part.PropertySets["Inventor User Defined Properties"]["Mass"].Value);
         }
 
+        /// <summary>The Vault stand-in's settings file in the test's application-data folder, with the given schemes.</summary>
+        private static string WriteVaultSchemes(string home, string lines)
+        {
+            string path = System.IO.Path.Combine(home, ".config", "VaultStandIn", "NumberingSchemes.txt");
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            System.IO.File.WriteAllText(path, lines);
+            return path;
+        }
+
         [Fact]
         public void CreateIndependent_CopiesTheComponentUnderTheNextVaultNumber()
         {
             using var home = new TestHome();
-            string schemes = System.IO.Path.Combine(home.Path, ".config", "VaultStandIn", "NumberingSchemes.txt");
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(schemes));
-            System.IO.File.WriteAllText(schemes, "Parts;P-;4;7\n");
+            string schemes = WriteVaultSchemes(home.Path, "Parts;P-;4;7\n");
             var app = new Host.Application();
             string plate = SavePart(app, home.Path, "Plate", 5, 3, 1);
             System.IO.File.WriteAllText(System.IO.Path.ChangeExtension(plate, ".idw"),
@@ -309,9 +316,7 @@ namespace PropertyTools.Tests
         public void SettingsPage_ListsTheVaultSchemesWhenTheListOpens()
         {
             using var home = new TestHome();
-            string schemes = System.IO.Path.Combine(home.Path, ".config", "VaultStandIn", "NumberingSchemes.txt");
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(schemes));
-            System.IO.File.WriteAllText(schemes, "Parts;P-;4;7\nAssemblies;A-;4;1\n");
+            WriteVaultSchemes(home.Path, "Parts;P-;4;7\nAssemblies;A-;4;1\n");
             using var module = LoadModule(home.Path, app: new Host.Application());
             using Control page = module.CreateSettingsPage();
             page.CreateControl();
