@@ -47,7 +47,7 @@ public sealed partial class ToolsModuleMain
     /// The mass in the chosen unit (gram, lbmass, slug, else kilogram) with 0-4 decimals in the
     /// current culture, followed by the unit's short name when asked.
     /// </summary>
-    internal static string FormatMass(double kilograms, MassToCustomPropertyOptions options)
+    private static string FormatMass(double kilograms, MassToCustomPropertyOptions options)
     {
         int decimals = Math.Clamp(options.Decimals, 0, 4);
         string unit = (options.Unit ?? "kilogram").ToLowerInvariant();
