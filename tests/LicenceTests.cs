@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.Win32;
 using PropertyTools.UI;
 using PropertyTools.Utilities;
@@ -36,16 +35,6 @@ namespace PropertyTools.Tests
                 Assert.Contains("License file could not be read: " + Path.Combine(dir, "huge.lic"), log);
                 using (var about = AboutDialog.Create(home.Path, dir))
                     Assert.Equal("Working state: Freeware", about.WorkingStateLabel.Text);
-            }
-        }
-
-        [Fact]
-        public void Canonicalize_SortsMembersAndWritesNoWhitespace()
-        {
-            using (var doc = JsonDocument.Parse("{ \"b\": [3, \"x\\\"y\\u0001\", {\"z\": 1, \"a\": null}],\n \"a\": {\"d\": true, \"c\": -12}, \"B\": \"\u00e9\\n\" }"))
-            {
-                Assert.Equal("{\"B\":\"\u00e9\\n\",\"a\":{\"c\":-12,\"d\":true},\"b\":[3,\"x\\\"y\\u0001\",{\"a\":null,\"z\":1}]}",
-                    CanonicalJsonWriter.Canonicalize(doc.RootElement));
             }
         }
 

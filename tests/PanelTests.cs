@@ -213,27 +213,5 @@ namespace PropertyTools.Tests
                 Assert.Equal(PropertyTools.Utilities.PanelColors.Light.Background, fixture.Panel.BackColor);
             }
         }
-
-        [Fact]
-        public void Configuration_SavesThePanelsDefinitionsAndOptions_AndKeepsTheOtherElements()
-        {
-            using (var home = new TestHome())
-            {
-                Directory.CreateDirectory(PropertyToolsConfigurationStore.ConfigDirectory);
-                File.WriteAllText(PropertyToolsConfigurationStore.ConfigFilePath,
-                    "<Config><DocCategory><Categories><Category Name=\"Parts\"/></Categories></DocCategory>" + Config.Substring("<Config>".Length));
-                PropertyToolsConfiguration config = PropertyToolsConfigurationStore.Load();
-                config.Properties[1].ListItems.Add(new PropertyListItem { Id = 3, Value = "Zinc" });
-                config.PanelOptions.ShowDocumentCategory = true;
-
-                PropertyToolsConfigurationStore.Save(config);
-                PropertyToolsConfiguration reloaded = PropertyToolsConfigurationStore.Load();
-
-                Assert.Equal("Parts", Assert.Single(reloaded.Categories).Name);
-                Assert.True(reloaded.Properties[0].Mandatory);
-                Assert.Equal(new[] { "Painted", "Raw", "Zinc" }, reloaded.Properties[1].ListItems.Select(i => i.Value));
-                Assert.True(reloaded.PanelOptions.ShowDocumentCategory);
-            }
-        }
     }
 }

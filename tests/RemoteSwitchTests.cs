@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using FlagServer;
 using PropertyTools.Configuration;
-using PropertyTools.UI;
 using PropertyTools.Utilities;
 using Xunit;
 
@@ -31,23 +30,16 @@ namespace PropertyTools.Tests
                     Host.AddInHost addIn = Host.AddInHost.Load(application, Path.GetDirectoryName(typeof(AddInServer).Assembly.Location));
                     try
                     {
-                        Func<List<string>> addInControls = () => application.HostUserInterfaceManager.HostRibbons.Find("ZeroDoc").HostTabs
-                            .Cast<Host.RibbonTab>()
-                            .Where(tab => tab.InternalName == RibbonSetup.TabInternalName)
-                            .SelectMany(tab => tab.HostPanels.Cast<Host.RibbonPanel>())
-                            .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
-                            .Select(control => control.InternalName)
-                            .ToList();
-                        Assert.Contains("PropertyTools.PropertyCopy", addInControls());
+                        Assert.Contains("PropertyTools.PropertyCopy", StartTests.AddInControls(application, "ZeroDoc"));
 
                         DateTime until = DateTime.UtcNow.AddSeconds(10);
-                        while (DateTime.UtcNow < until && addInControls().Contains("PropertyTools.PropertyCopy"))
+                        while (DateTime.UtcNow < until && StartTests.AddInControls(application, "ZeroDoc").Contains("PropertyTools.PropertyCopy"))
                         {
                             System.Windows.Forms.Application.DoEvents();
                             Thread.Sleep(20);
                         }
 
-                        List<string> controls = addInControls();
+                        List<string> controls = StartTests.AddInControls(application, "ZeroDoc");
                         Assert.DoesNotContain("PropertyTools.PropertyCopy", controls);
                         Assert.Contains("PropertyTools.Configuration", controls);
                     }

@@ -37,6 +37,9 @@ namespace PropertyTools.Tests
             using (var home = new TestHome())
             using (var form = new Form())
             {
+                Directory.CreateDirectory(PropertyToolsConfigurationStore.ConfigDirectory);
+                File.WriteAllText(PropertyToolsConfigurationStore.ConfigFilePath,
+                    "<Config><DocCategory><Categories><Category Name=\"Parts\"/></Categories></DocCategory></Config>");
                 var application = new Host.Application();
                 application.HostDocuments.AddDocument(Inventor.DocumentTypeEnum.kPartDocumentObject);
                 var manager = new PropertyPanelManager(application, "{TEST}");
@@ -65,7 +68,9 @@ namespace PropertyTools.Tests
 
                 Assert.Equal(SettingsDialog.PropertiesPageName, openedPage);
 
-                Assert.Equal("Vendor", Assert.Single(PropertyToolsConfigurationStore.Load().Properties).Name);
+                PropertyToolsConfiguration saved = PropertyToolsConfigurationStore.Load();
+                Assert.Equal("Vendor", Assert.Single(saved.Properties).Name);
+                Assert.Equal("Parts", Assert.Single(saved.Categories).Name);
                 Assert.Equal("Vendor", Assert.Single(manager.Control.LoadedValues.DefinedProperties).Name);
                 manager.Dispose();
                 loader.Dispose();

@@ -7,6 +7,16 @@ namespace PropertyTools.Tests
 {
     public class StartTests
     {
+        /// <summary>The internal names of the controls on the add-in's tab of one of the host's ribbons.</summary>
+        internal static List<string> AddInControls(Host.Application application, string ribbon) =>
+            application.HostUserInterfaceManager.HostRibbons.Find(ribbon).HostTabs
+                .Cast<Host.RibbonTab>()
+                .Where(tab => tab.InternalName == RibbonSetup.TabInternalName)
+                .SelectMany(tab => tab.HostPanels.Cast<Host.RibbonPanel>())
+                .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
+                .Select(control => control.InternalName)
+                .ToList();
+
         [Fact]
         public void Activate_BuildsTheRibbon_FoldsABurstIntoOneRefresh_AndQuitTearsDownOnce()
         {
@@ -23,20 +33,13 @@ namespace PropertyTools.Tests
                 Host.Document part = null;
                 try
                 {
-                    Func<List<string>> addInControls = () => application.HostUserInterfaceManager.HostRibbons.Find("Drawing").HostTabs
-                        .Cast<Host.RibbonTab>()
-                        .Where(tab => tab.InternalName == RibbonSetup.TabInternalName)
-                        .SelectMany(tab => tab.HostPanels.Cast<Host.RibbonPanel>())
-                        .SelectMany(panel => panel.HostControls.Cast<Host.CommandControl>())
-                        .Select(control => control.InternalName)
-                        .ToList();
-                    List<string> controls = addInControls();
+                    List<string> controls = AddInControls(application, "Drawing");
                     Assert.Contains("PropertyTools.Configuration", controls);
                     Assert.Contains(PropertyPanelManager.ToggleButtonInternalName, controls);
                     Assert.Contains("PropertyTools.PropertyCopy", controls);
                     Assert.Contains(controls, name => name.StartsWith("Drawing", StringComparison.Ordinal));
                     application.HostUserInterfaceManager.ResetRibbon();
-                    Assert.Equal(controls, addInControls());
+                    Assert.Equal(controls, AddInControls(application, "Drawing"));
 
                     part = application.HostDocuments.AddDocument(DocumentTypeEnum.kPartDocumentObject);
                     for (int i = 0; i < 3; i++)
