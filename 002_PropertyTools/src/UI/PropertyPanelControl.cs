@@ -128,14 +128,13 @@ namespace PropertyTools.UI
         private bool? m_autoSizeProbeForPass;
 
         /// <summary>
-        /// Win32 constants: WM_SETREDRAW turns painting of a window off or on, and the RDW_ flags
+        /// Win32 constants: the RDW_ flags
         /// tell RedrawWindow to invalidate, erase, include child windows and repaint at once.
         /// </summary>
         private const uint RDW_INVALIDATE = 0x0001;
         private const uint RDW_ERASE = 0x0004;
         private const uint RDW_ALLCHILDREN = 0x0080;
         private const uint RDW_UPDATENOW = 0x0100;
-
 
         /// <summary>
         /// Rebuilds the material list of the row that owns the changed library combo, restores the
