@@ -454,12 +454,6 @@ namespace Host
             set => m_parent.Definition.Assembly.Change(() => m_name = value);
         }
 
-        public bool Suppressed
-        {
-            get => m_suppressed;
-            set => m_parent.Definition.Assembly.Change(() => m_suppressed = value);
-        }
-
         public object EntityOne { get; }
 
         public object EntityTwo { get; }
@@ -532,7 +526,7 @@ namespace Host
         public Inventor.Parameter Angle => HostValue;
     }
 
-    public partial class InsertConstraint : AssemblyConstraint, Inventor.InsertConstraint
+    public partial class InsertConstraint : AssemblyConstraint
     {
         internal InsertConstraint(AssemblyConstraints parent, string name, object one, object two, string expression, bool axesOpposed)
             : base(parent, name, one, two, expression, "mm")
@@ -543,8 +537,6 @@ namespace Host
         protected override string Kind => "insert";
 
         public override ObjectTypeEnum Type => (ObjectTypeEnum)100675328;
-
-        public Inventor.Parameter Distance => HostValue;
 
         public bool AxesOpposed { get; }
 

@@ -148,7 +148,7 @@ namespace Host
 
         public WorkPlanes HostWorkPlanes { get; }
 
-        public Inventor.MassProperties MassProperties => new MassProperties(MassKg, VolumeCm3);
+        public Inventor.MassProperties MassProperties => new MassProperties(MassKg);
 
         public abstract double MassKg { get; }
 
@@ -211,15 +211,12 @@ namespace Host
 
     public partial class MassProperties : Inventor.MassProperties
     {
-        internal MassProperties(double mass, double volume)
+        internal MassProperties(double mass)
         {
             Mass = mass;
-            Volume = volume;
         }
 
         public double Mass { get; }
-
-        public double Volume { get; }
     }
 
     public partial class WorkPlanes : HostCollection<WorkPlane>, Inventor.WorkPlanes

@@ -73,7 +73,6 @@ namespace Inventor
     {
         ObjectTypeEnum Type { get; }
         string Name { get; set; }
-        bool Suppressed { get; set; }
         object EntityOne { get; }
         object EntityTwo { get; }
         ComponentOccurrence OccurrenceOne { get; }
@@ -94,12 +93,6 @@ namespace Inventor
     public partial interface AngleConstraint : AssemblyConstraint
     {
         Parameter Angle { get; }
-    }
-
-    public partial interface InsertConstraint : AssemblyConstraint
-    {
-        Parameter Distance { get; }
-        bool AxesOpposed { get; }
     }
 
     /// <summary>A named value; Value is in the host's internal units (cm, rad), Expression as
@@ -137,14 +130,12 @@ namespace Inventor
         int Count { get; }
         Parameter this[object Index] { get; }
         Parameter AddByValue(string Name, object Value, object UnitsSpecifier);
-        Parameter AddByExpression(string Name, string Expression, object UnitsSpecifier);
     }
 
-    /// <summary>Mass in kg, volume in cm^3.</summary>
+    /// <summary>Mass in kg.</summary>
     public partial interface MassProperties
     {
         double Mass { get; }
-        double Volume { get; }
     }
 
     public partial interface WorkPlanes : System.Collections.IEnumerable
@@ -162,7 +153,6 @@ namespace Inventor
     public partial interface Plane
     {
         UnitVector Normal { get; }
-        Point RootPoint { get; }
         double DistanceTo(Point Point);
     }
 
