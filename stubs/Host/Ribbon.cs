@@ -84,9 +84,19 @@ namespace Host
         public RibbonTabs HostTabs { get; }
     }
 
-    /// <summary>Inserts after the target (or before it), at the end without one, and rejects a second item of an internal name.</summary>
+    /// <summary>
+    /// Inserts after the target (or before it), at the end without one, and rejects a second item of
+    /// an internal name; every insert and removal tells the start program to redraw.
+    /// </summary>
     public abstract partial class RibbonItems<T> : HostCollection<T> where T : class
     {
+        protected readonly UserInterfaceManager m_manager;
+
+        protected RibbonItems(UserInterfaceManager manager)
+        {
+            m_manager = manager;
+        }
+
         internal void Insert(T item, string internalName, string target, bool before)
         {
             if (m_items.Any(existing => NameOf(existing) == internalName))
@@ -103,16 +113,22 @@ namespace Host
             {
                 m_items.Insert(before ? index : index + 1, item);
             }
+
+            m_manager.OnChanged();
+        }
+
+        internal void Remove(T item)
+        {
+            m_items.Remove(item);
+            m_manager.OnChanged();
         }
     }
 
     public partial class RibbonTabs : RibbonItems<RibbonTab>, Inventor.RibbonTabs
     {
-        private readonly UserInterfaceManager m_manager;
-
         internal RibbonTabs(UserInterfaceManager manager)
+            : base(manager)
         {
-            m_manager = manager;
         }
 
         protected override string NameOf(RibbonTab item) => item.InternalName;
@@ -125,14 +141,7 @@ namespace Host
         {
             RibbonTab tab = new RibbonTab(m_manager, this, DisplayName, InternalName, ClientId);
             Insert(tab, InternalName, TargetTabInternalName, InsertBeforeTargetTab);
-            m_manager.OnChanged();
             return tab;
-        }
-
-        internal void Remove(RibbonTab tab)
-        {
-            m_items.Remove(tab);
-            m_manager.OnChanged();
         }
     }
 
@@ -164,11 +173,9 @@ namespace Host
 
     public partial class RibbonPanels : RibbonItems<RibbonPanel>, Inventor.RibbonPanels
     {
-        private readonly UserInterfaceManager m_manager;
-
         internal RibbonPanels(UserInterfaceManager manager)
+            : base(manager)
         {
-            m_manager = manager;
         }
 
         protected override string NameOf(RibbonPanel item) => item.InternalName;
@@ -179,14 +186,7 @@ namespace Host
         {
             RibbonPanel panel = new RibbonPanel(m_manager, this, DisplayName, InternalName, ClientId);
             Insert(panel, InternalName, TargetPanelInternalName, InsertBeforeTargetPanel);
-            m_manager.OnChanged();
             return panel;
-        }
-
-        internal void Remove(RibbonPanel panel)
-        {
-            m_items.Remove(panel);
-            m_manager.OnChanged();
         }
     }
 
@@ -218,11 +218,9 @@ namespace Host
 
     public partial class CommandControls : RibbonItems<CommandControl>, Inventor.CommandControls
     {
-        private readonly UserInterfaceManager m_manager;
-
         internal CommandControls(UserInterfaceManager manager)
+            : base(manager)
         {
-            m_manager = manager;
         }
 
         protected override string NameOf(CommandControl item) => item.InternalName;
@@ -234,7 +232,6 @@ namespace Host
             ButtonDefinition button = ButtonDefinition as ButtonDefinition ?? throw HostErrors.InvalidArgument("Not a button definition of this host.");
             CommandControl control = new CommandControl(this, button, Array.Empty<ButtonDefinition>(), UseLargeIcon, ShowText);
             Insert(control, control.InternalName, TargetControlInternalName, InsertBeforeTargetControl);
-            m_manager.OnChanged();
             return control;
         }
 
@@ -249,14 +246,7 @@ namespace Host
 
             CommandControl control = new CommandControl(this, displayed, buttons, UseLargeIcon, ShowText);
             Insert(control, control.InternalName, TargetControlInternalName, InsertBeforeTargetControl);
-            m_manager.OnChanged();
             return control;
-        }
-
-        internal void Remove(CommandControl control)
-        {
-            m_items.Remove(control);
-            m_manager.OnChanged();
         }
     }
 
