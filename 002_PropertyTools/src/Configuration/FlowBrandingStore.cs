@@ -4,7 +4,6 @@
  * AboutMarkdownResolver probes before its built-in candidates.
  */
 using System.Xml;
-using System.Xml.Linq;
 
 namespace PropertyTools.Configuration
 {
@@ -22,11 +21,9 @@ namespace PropertyTools.Configuration
             var branding = new FlowBranding();
             try
             {
-                if (!File.Exists(PropertyToolsConfigurationStore.ConfigFilePath)) return branding;
-                var element = XDocument.Load(PropertyToolsConfigurationStore.ConfigFilePath).Root?.Element("Branding");
-                branding.AboutPath = (string)element?.Attribute("AboutPath") ?? string.Empty;
+                branding.AboutPath = PropertyToolsConfigurationStore.Load().BrandingAboutPath;
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is XmlException)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is XmlException || ex is FormatException)
             {
                 PropertyTools.Utilities.PropertyToolsLog.Write("FlowBrandingStore", "Branding could not be read.", ex);
             }

@@ -26,6 +26,9 @@ namespace PropertyTools.Configuration
 
         /// <summary>Address of the feature-flag service (RemoteSwitch element, Url attribute); empty = no evaluation.</summary>
         public string RemoteSwitchUrl { get; set; } = string.Empty;
+
+        /// <summary>Path of a branded About text (Branding element, AboutPath attribute), as written; blank when not set.</summary>
+        public string BrandingAboutPath { get; set; } = string.Empty;
     }
 
     /// <summary>
@@ -137,6 +140,7 @@ namespace PropertyTools.Configuration
             if (logging != null && bool.TryParse((string)logging.Attribute("Enabled"), out var enabled))
                 config.LoggingEnabled = enabled;
             config.RemoteSwitchUrl = (string)root?.Element("RemoteSwitch")?.Attribute("Url") ?? string.Empty;
+            config.BrandingAboutPath = (string)root?.Element("Branding")?.Attribute("AboutPath") ?? string.Empty;
 
             foreach (var category in root?.Element("DocCategory")?.Element("Categories")?.Elements("Category") ?? Enumerable.Empty<XElement>())
             {
