@@ -197,7 +197,5 @@ namespace Host
         }
 
         public string DisplayName { get; }
-
-        public string Name => DisplayName;
     }
 }

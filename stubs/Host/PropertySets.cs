@@ -37,7 +37,6 @@ namespace Host
 
         public Document Document => m_document;
 
-        public Inventor._Document Parent => m_document;
 
         protected override string NameOf(PropertySet item) => item.Name;
 
@@ -53,19 +52,6 @@ namespace Host
             }
 
             return ItemAt(index);
-        }
-
-        public Inventor.PropertySet Add(string Name, object InternalName = null)
-        {
-            if (m_items.Any(s => s.Name == Name))
-            {
-                throw HostErrors.InvalidArgument("A property set named '" + Name + "' exists.");
-            }
-
-            string internalName = HostErrors.IsMissing(InternalName) ? Guid.NewGuid().ToString("B").ToUpperInvariant() : InternalName.ToString();
-            PropertySet set = new PropertySet(this, Name, Name, internalName);
-            m_items.Add(set);
-            return set;
         }
 
         internal void Load(HostFileSection section)
@@ -133,7 +119,6 @@ namespace Host
 
         public string InternalName { get; }
 
-        public PropertySets Parent => m_parent;
 
         public Document Document => m_parent.Document;
 
@@ -209,7 +194,6 @@ namespace Host
 
         public int PropId { get; }
 
-        public PropertySet Parent => m_parent;
 
         /// <summary>Computes the value instead of keeping it (an assembly's mass).</summary>
         internal Func<object> Provider { get; set; }
