@@ -52,8 +52,6 @@ namespace PropertyTools.UI
         /// <summary>The show/hide button that RibbonSetup places with the feature buttons.</summary>
         internal ButtonDefinition ToggleButtonDefinition => m_toggleButton;
 
-        internal DockableWindow DockableWindow => m_dockableWindow;
-
         /// <summary>True while a document is opening, between the open event's two halves.</summary>
         public bool IsRefreshSuspended => m_pendingDocumentOpenCount > 0;
 
