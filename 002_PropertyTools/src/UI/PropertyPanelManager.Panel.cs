@@ -140,8 +140,8 @@ namespace PropertyTools.UI
             control.UpdateMassRequested += (_, __) => UpdateMass();
             control.ScopeChanged += (_, __) => RefreshPanel(applyTheme: false);
             control.ConfigurePropertiesRequested += (_, __) => ConfigurePropertiesRequested?.Invoke(this, EventArgs.Empty);
-            control.PropertiesCopyRequested += (_, __) => CopyTargetProperties();
-            control.PropertiesPasteRequested += (_, __) => PasteIntoTarget();
+            control.PropertiesCopyRequested += (_, __) => CopyProperties();
+            control.PropertiesPasteRequested += (_, __) => PasteProperties();
             control.OpenIPropertiesRequested += (_, __) => OpenIProperties();
             control.LabelColumnWidthChanged += (_, __) => SaveOptions(o => o.LabelColumnWidth = control.PersistedLabelColumnWidth);
             control.ShowPreviewChanged += (_, __) => SaveOptions(o => o.PreviewSize = control.PreviewSize ?? 0);
@@ -692,8 +692,8 @@ namespace PropertyTools.UI
             RefreshPanel(applyTheme: false);
         }
 
-        /// <summary>Keeps the target's configured property values for a later paste.</summary>
-        private void CopyTargetProperties()
+        /// <summary>The copy button's command: keeps the target's configured property values for a later paste.</summary>
+        internal void CopyProperties()
         {
             Document target = CurrentTargetDocument;
             if (target == null)
@@ -715,8 +715,8 @@ namespace PropertyTools.UI
             PropertyToolsLog.Write("PropertyPanelManager", $"Copied {m_propertiesCache.Count} properties.");
         }
 
-        /// <summary>Writes the copied values into the target, except read-only ones.</summary>
-        private void PasteIntoTarget()
+        /// <summary>The paste button's command: writes the copied values into the target, except read-only ones.</summary>
+        internal void PasteProperties()
         {
             Document target = CurrentTargetDocument;
             if (target == null || m_propertiesCache == null)
@@ -783,7 +783,7 @@ namespace PropertyTools.UI
         }
 
         /// <summary>A drawing view selected in the active drawing shows its model.</summary>
-        private void OnUserSelection(object selectedEntity)
+        public void NotifyUserSelection(object selectedEntity, object preselectedEntity)
         {
             Document model = null;
             try
@@ -805,7 +805,7 @@ namespace PropertyTools.UI
             }
         }
 
-        private void OnUserSelectionCleared()
+        public void NotifyUserSelectionCleared()
         {
             if (m_drawingSelectionTarget != null)
             {

@@ -156,28 +156,6 @@ namespace PropertyTools.UI
             }
         }
 
-        public void NotifyUserSelection(object selectedEntity, object preselectedEntity)
-        {
-            OnUserSelection(selectedEntity);
-        }
-
-        public void NotifyUserSelectionCleared()
-        {
-            OnUserSelectionCleared();
-        }
-
-        /// <summary>The copy button's command: the panel copies the target's properties.</summary>
-        internal void CopyProperties()
-        {
-            CopyTargetProperties();
-        }
-
-        /// <summary>The paste button's command: the panel pastes the copied properties.</summary>
-        internal void PasteProperties()
-        {
-            PasteIntoTarget();
-        }
-
         private void OnToggleButtonExecute(NameValueMap context)
         {
             try
