@@ -470,7 +470,7 @@ namespace PropertyTools.UI
         /// Finds one Inventor asset library by display name, ignoring case, and returns its
         /// material display names with blanks dropped, sorted ignoring case.
         /// </summary>
-        private static IReadOnlyList<string> GetMaterialNamesForLibrary(string libraryName)
+        internal static IReadOnlyList<string> GetMaterialNamesForLibrary(string libraryName)
         {
             if (string.IsNullOrWhiteSpace(libraryName))
                 return Array.Empty<string>();

@@ -294,7 +294,7 @@ namespace PropertyTools.UI
                     PropertyCount = group.Count(),
                     CollapsedByDefault = configuration.PropertyGroups.Any(g => g.Name == group.Key && g.CollapsedByDefault)
                 });
-                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null, m_application)));
+                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null)));
             }
 
             return new PropertyPanelValues(
@@ -326,7 +326,7 @@ namespace PropertyTools.UI
                 .OrderBy(g => groupOrder.IndexOf(g.Key) < 0 ? int.MaxValue : groupOrder.IndexOf(g.Key));
         }
 
-        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass, Inventor.Application application)
+        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass)
         {
             Enum.TryParse(definition.Type, true, out PropertyPanelPropertyType type);
             Inventor.Property property = FindProperty(document, definition.Name);
@@ -350,7 +350,7 @@ namespace PropertyTools.UI
                 property = FindProperty(document, "Material");
                 string material = GetPropertyText(property);
                 List<string> libraries = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList();
-                text = (libraries.FirstOrDefault(library => LibraryHoldsMaterial(application, library, material)) ?? libraries.FirstOrDefault() ?? string.Empty)
+                text = (libraries.FirstOrDefault(library => PropertyPanelControl.GetMaterialNamesForLibrary(library).Contains(material, StringComparer.OrdinalIgnoreCase)) ?? libraries.FirstOrDefault() ?? string.Empty)
                     + "|" + material;
                 exists = property != null;
             }
@@ -397,31 +397,6 @@ namespace PropertyTools.UI
                 LinkedListPropertyId = source?.Id,
                 LinkedListPropertyName = definition.LinkedListPropertyName
             };
-        }
-
-        private static bool LibraryHoldsMaterial(Inventor.Application application, string libraryName, string material)
-        {
-            try
-            {
-                AssetLibraries libraries = application?.AssetLibraries;
-                for (int i = 1; i <= (libraries?.Count ?? 0); i++)
-                {
-                    AssetLibrary library = libraries[i];
-                    if (string.Equals(library.DisplayName, libraryName, StringComparison.OrdinalIgnoreCase))
-                    {
-                        for (int j = 1; j <= library.MaterialAssets.Count; j++)
-                        {
-                            if (string.Equals(library.MaterialAssets[j].DisplayName, material, StringComparison.OrdinalIgnoreCase))
-                                return true;
-                        }
-                    }
-                }
-            }
-            catch
-            {
-            }
-
-            return false;
         }
 
         private static PropertyPanelListItemDefinition ToListItem(PropertyListItem item) => new PropertyPanelListItemDefinition
