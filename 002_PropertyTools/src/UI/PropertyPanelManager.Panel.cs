@@ -11,15 +11,13 @@ using System.Windows.Forms;
 using Inventor;
 using PropertyTools.Configuration;
 using PropertyTools.Utilities;
+using static PropertyTools.UI.SpecialPropertyCatalog;
 
 namespace PropertyTools.UI
 {
     internal sealed partial class PropertyPanelManager
     {
         private const string UserDefinedPropertySetName = "Inventor User Defined Properties";
-        private const string PhysicalMassName = "¤ Physical Mass";
-        private const string MaterialSelectorName = "¤ Material Selector";
-        private const string BomStructureName = "¤ BOM Structure";
 
         private readonly Func<IDisposable> m_suppressDocumentChangeEvents;
         private PropertyPanelControl m_control;

@@ -16,6 +16,10 @@ namespace PropertyTools.UI
 
     internal static class SpecialPropertyCatalog
     {
+        public const string PhysicalMassName = "¤ Physical Mass";
+        public const string BomStructureName = "¤ BOM Structure";
+        public const string MaterialSelectorName = "¤ Material Selector";
+
         public static readonly string[] BomStructureValues =
         {
             "Normal",
@@ -27,9 +31,9 @@ namespace PropertyTools.UI
 
         private static readonly SpecialPropertyDefinition[] s_definitions =
         {
-            new SpecialPropertyDefinition("¤ Physical Mass"),
-            new SpecialPropertyDefinition("¤ BOM Structure"),
-            new SpecialPropertyDefinition("¤ Material Selector")
+            new SpecialPropertyDefinition(PhysicalMassName),
+            new SpecialPropertyDefinition(BomStructureName),
+            new SpecialPropertyDefinition(MaterialSelectorName)
         };
 
         public static bool TryGet(string propertyName, out SpecialPropertyDefinition definition)
