@@ -766,14 +766,10 @@ namespace PropertyTools.UI
         }
 
         /// <summary>
-        /// Nesting count of apply-shortcut suspensions; ending one never takes it below zero.
+        /// Nothing in the panel begins a suspension of the apply shortcut, so there is none to end.
         /// </summary>
-        private int m_applyShortcutSuspendCount;
-
         private void EndApplyShortcutSuspension()
         {
-            if (m_applyShortcutSuspendCount > 0)
-                m_applyShortcutSuspendCount--;
         }
 
         /// <summary>
