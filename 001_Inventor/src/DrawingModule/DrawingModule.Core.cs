@@ -151,7 +151,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     /// <summary>
     /// Parses a scale mode string back to the enum value.
     /// </summary>
-    private static DrawingScaleModeOption ParseScaleMode(string mode) =>
+    internal static DrawingScaleModeOption ParseScaleMode(string mode) =>
         string.Equals(mode, "BestFit", StringComparison.OrdinalIgnoreCase) ? DrawingScaleModeOption.BestFit :
         string.Equals(mode, "DefinedInDrawing", StringComparison.OrdinalIgnoreCase) ? DrawingScaleModeOption.DefinedInDrawing :
         DrawingScaleModeOption.NsEnIso;

@@ -68,7 +68,7 @@ namespace DrawingModule.UI
             m_templateComboBox.Text = m_mapping.TemplatePath ?? string.Empty;
             m_templateComboBox.TextChanged += (s, e) => m_mapping.TemplatePath = m_templateComboBox.Text;
             m_scaleModeComboBox.Items.AddRange(["NsEnIso", "BestFit", "DefinedInDrawing"]);
-            m_scaleModeComboBox.SelectedIndex = Math.Max(0, m_scaleModeComboBox.Items.IndexOf(ParseScaleMode(m_mapping.LayoutScaleMode).ToString()));
+            m_scaleModeComboBox.SelectedIndex = Math.Max(0, m_scaleModeComboBox.Items.IndexOf(DrawingModule.ParseScaleMode(m_mapping.LayoutScaleMode).ToString()));
             m_scaleModeComboBox.SelectedIndexChanged += (s, e) => m_mapping.LayoutScaleMode = (string)m_scaleModeComboBox.SelectedItem;
             m_sheetSizeComboBox.Items.Add("Use template");
             m_sheetSizeComboBox.Items.AddRange(s_sheetSizes);
@@ -118,7 +118,7 @@ namespace DrawingModule.UI
         }
 
         internal string TemplatePath => m_mapping.TemplatePath;
-        internal DrawingScaleModeOption LayoutScaleMode => ParseScaleMode(m_mapping.LayoutScaleMode);
+        internal DrawingScaleModeOption LayoutScaleMode => DrawingModule.ParseScaleMode(m_mapping.LayoutScaleMode);
         internal string SheetSizeLabel => m_mapping.SheetSizeLabel;
         internal string OrientationLabel => m_mapping.OrientationLabel;
         internal string LayoutSheetName => m_mapping.LayoutSheetName;
@@ -179,9 +179,6 @@ namespace DrawingModule.UI
         /// <summary>A switch greyed out for the active model reads as off.</summary>
         private bool Get(string name) =>
             !m_unavailable.Contains(name) && (bool)typeof(CategoryTemplateMapping).GetProperty(name).GetValue(m_mapping);
-
-        private static DrawingScaleModeOption ParseScaleMode(string mode) =>
-            Enum.TryParse(mode, true, out DrawingScaleModeOption value) ? value : DrawingScaleModeOption.NsEnIso;
 
         private NumericUpDown NumberBox(string name, int minimum, int maximum)
         {
