@@ -12,7 +12,7 @@ namespace PropertyTools.Tests
             root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : Enumerable.Empty<T>()).Concat(All<T>(c)));
 
         private static T Find<T>(Control root, string text) where T : Control =>
-            root.Controls.Cast<Control>().Select(c => c is T t && t.Text == text ? t : Find<T>(c, text)).FirstOrDefault(c => c != null);
+            All<T>(root).FirstOrDefault(c => c.Text == text);
 
         /// <summary>What the settings dialog does before it shows a module's page.</summary>
         private static void LoadCategories(Control page) =>
