@@ -360,7 +360,6 @@ namespace Host
             List<Point> corners = Corners().ToList();
             Point ModelPointAt(double u, double v) =>
                 corners.OrderBy(p => { var q = Project(p.X, p.Y, p.Z); return Math.Abs(q.U - u) + Math.Abs(q.V - v); }).First();
-            Point2d Sheet(double u, double v) => SheetPoint(u, v);
 
             var outline = new[]
             {
@@ -372,7 +371,7 @@ namespace Host
                 var from = outline[i];
                 var to = outline[(i + 1) % 4];
                 Edge edge = new Edge(ModelPointAt(from.Item1, from.Item2), ModelPointAt(to.Item1, to.Item2));
-                curves.Add(new DrawingCurve(this, Sheet(from.Item1, from.Item2), Sheet(to.Item1, to.Item2), edge));
+                curves.Add(new DrawingCurve(this, SheetPoint(from.Item1, from.Item2), SheetPoint(to.Item1, to.Item2), edge));
             }
 
             return new DrawingCurvesEnumerator(curves);
