@@ -116,23 +116,9 @@ namespace Host
 
     public partial class ThemeManager : Inventor.ThemeManager
     {
-        private readonly Dictionary<string, Theme> m_themes = new Dictionary<string, Theme>();
-
         public string ActiveThemeName { get; set; } = "LightTheme";
 
-        public Inventor.Theme ActiveTheme
-        {
-            get
-            {
-                if (!m_themes.TryGetValue(ActiveThemeName, out Theme theme))
-                {
-                    theme = new Theme(ActiveThemeName);
-                    m_themes.Add(ActiveThemeName, theme);
-                }
-
-                return theme;
-            }
-        }
+        public Inventor.Theme ActiveTheme => new Theme(ActiveThemeName);
     }
 
     public partial class Theme : Inventor.Theme
