@@ -4,6 +4,7 @@
  */
 using System.Drawing;
 using System.Windows.Forms;
+using PropertyTools.Utilities;
 
 namespace PropertyTools.UI
 {
@@ -24,7 +25,7 @@ namespace PropertyTools.UI
                 form.MaximizeBox = false;
                 form.ShowInTaskbar = false;
                 form.ClientSize = new Size(420, 260);
-                form.Font = new Font("Segoe UI", 9f);
+                form.Font = UiFontCache.Get("Segoe UI", 9f);
 
                 var header = new Label
                 {
