@@ -37,6 +37,12 @@ namespace PropertyTools.UI
 
         public ButtonDefinition ButtonDefinition { get; }
 
+        /// <summary>Available while a document is open (the Hover, Thickness, Copy and Paste buttons).</summary>
+        public void UpdateAvailability(Document document)
+        {
+            ButtonDefinition.Enabled = document != null;
+        }
+
         /// <summary>Sets the icons again, as after a change of the host's theme.</summary>
         public void RefreshAppearance()
         {

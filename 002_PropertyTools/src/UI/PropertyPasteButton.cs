@@ -1,8 +1,6 @@
 /*
  * The Paste button: pastes properties through the property panel, as the panel's own paste does.
  */
-using Inventor;
-
 namespace PropertyTools.UI
 {
     internal sealed class PropertyPasteButton : AddInButton
@@ -13,12 +11,6 @@ namespace PropertyTools.UI
             : base(application, clientId, "Paste properties", "PropertyTools.PropertyPaste", "Pastes the copied properties into the panel's document.", "Paste properties")
         {
             m_propertyPanelManager = propertyPanelManager;
-        }
-
-        /// <summary>Available while a document is open.</summary>
-        public void UpdateAvailability(Document document)
-        {
-            ButtonDefinition.Enabled = document != null;
         }
 
         protected override void Execute()

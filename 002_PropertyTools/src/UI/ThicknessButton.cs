@@ -2,8 +2,6 @@
  * The Thickness button. Nothing in the add-in tells what a click does: it has its look and its
  * availability only, which the licence may take away afterwards (AddInServer).
  */
-using Inventor;
-
 namespace PropertyTools.UI
 {
     internal sealed class ThicknessButton : AddInButton
@@ -11,12 +9,6 @@ namespace PropertyTools.UI
         public ThicknessButton(Inventor.Application application, string clientId)
             : base(application, clientId, "Thickness", "PropertyTools.Thickness", "Thickness", "Thickness")
         {
-        }
-
-        /// <summary>Available while a document is open.</summary>
-        public void UpdateAvailability(Document document)
-        {
-            ButtonDefinition.Enabled = document != null;
         }
 
         protected override void Execute()
