@@ -90,8 +90,7 @@ namespace PropertyTools.Modules
                 // A DLL whose assembly is already loaded (the add-in's own dependencies copied
                 // beside a module) is not loaded a second time.
                 string assemblyName = AssemblyName.GetAssemblyName(dllPath).Name;
-                Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
-                    ?? Assembly.LoadFrom(dllPath);
+                Assembly assembly = FindLoadedAssembly(assemblyName) ?? Assembly.LoadFrom(dllPath);
                 types = assembly.GetTypes();
             }
             catch (ReflectionTypeLoadException exception)
@@ -127,7 +126,11 @@ namespace PropertyTools.Modules
         /// </summary>
         private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            string name = new AssemblyName(args.Name).Name;
+            return FindLoadedAssembly(new AssemblyName(args.Name).Name);
+        }
+
+        private static Assembly FindLoadedAssembly(string name)
+        {
             return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
         }
 
