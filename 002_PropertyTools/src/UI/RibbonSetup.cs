@@ -44,31 +44,31 @@ namespace PropertyTools.UI
 
             s_tabs.Clear();
 
+            ButtonDefinition[] features =
+            {
+                propertyPanelManager?.ToggleButtonDefinition,
+                propertyCopyButton?.ButtonDefinition,
+                propertyPasteButton?.ButtonDefinition,
+                hoverButton?.ButtonDefinition,
+                thicknessButton?.ButtonDefinition,
+            };
+            ButtonDefinition[] addInButtons = { configurationButton?.ButtonDefinition, aboutButton?.ButtonDefinition, donationButton?.ButtonDefinition };
+            bool hasFeatures = features.Any(b => b != null);
+
             foreach (string ribbonName in s_ribbonNames)
             {
                 Ribbon ribbon = application.UserInterfaceManager.Ribbons[ribbonName];
                 RibbonTab tab = ribbon.RibbonTabs.Add("Property Tools", TabInternalName, clientId, string.Empty, false, false);
                 s_tabs[ribbonName] = tab;
 
-                ButtonDefinition[] features =
-                {
-                    propertyPanelManager?.ToggleButtonDefinition,
-                    propertyCopyButton?.ButtonDefinition,
-                    propertyPasteButton?.ButtonDefinition,
-                    hoverButton?.ButtonDefinition,
-                    thicknessButton?.ButtonDefinition,
-                };
-                if (features.Any(b => b != null))
+                if (hasFeatures)
                 {
                     RibbonPanel featurePanel = tab.RibbonPanels.Add("Properties", FeaturePanelInternalName, clientId, string.Empty, false);
                     AddButtons(featurePanel, features, useLargeIcon: true);
                 }
 
                 RibbonPanel addInPanel = tab.RibbonPanels.Add("Property Tools", AddInPanelInternalName, clientId, string.Empty, false);
-                AddButtons(
-                    addInPanel,
-                    new[] { configurationButton?.ButtonDefinition, aboutButton?.ButtonDefinition, donationButton?.ButtonDefinition },
-                    useLargeIcon: false);
+                AddButtons(addInPanel, addInButtons, useLargeIcon: false);
             }
 
             AddModulePanels(application, clientId, moduleButtons);
