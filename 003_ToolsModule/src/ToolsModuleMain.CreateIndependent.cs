@@ -15,15 +15,11 @@ public sealed partial class ToolsModuleMain
 
     private void CreateIndependent()
     {
-        Inventor.Application app = m_host.InventorApp;
-        ComponentOccurrence occurrence = (app.ActiveDocument as AssemblyDocument) is { } assembly
-            ? ((Document)assembly).SelectSet.OfType<ComponentOccurrence>().FirstOrDefault()
-            : null;
+        ComponentOccurrence occurrence = SelectedOccurrence(CreateIndependentCaption, out _);
         if (occurrence == null)
-        {
-            MessageBox.Show("Select a component in the active assembly.", CreateIndependentCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
-        }
+
+        Inventor.Application app = m_host.InventorApp;
 
         CreateIndependentOptions options = ToolsConfigStore.Load(m_configPath).CreateIndependent ?? new CreateIndependentOptions();
         IReadOnlyList<VaultScheme> schemes = options.AllowVaultNumbering
