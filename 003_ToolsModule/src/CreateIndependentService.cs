@@ -41,13 +41,13 @@ internal static class CreateIndependentService
     /// </summary>
     internal static string CreateIndependent(Inventor.Application invApp, ComponentOccurrence occurrence, string newName, bool keepCopiedDrawingOpen)
     {
-        string sourcePath = ((Document)occurrence.Definition.Document).FullFileName;
+        var source = (Document)occurrence.Definition.Document;
+        string sourcePath = source.FullFileName;
         string folder = Path.GetDirectoryName(sourcePath);
         string newPath = Path.Combine(folder, newName + Path.GetExtension(sourcePath));
         if (File.Exists(newPath))
             throw new InvalidOperationException("A file with that name already exists:\n" + newPath);
 
-        var source = (Document)occurrence.Definition.Document;
         source.SaveAs(newPath, true);
         occurrence.Replace(newPath, false);
 
