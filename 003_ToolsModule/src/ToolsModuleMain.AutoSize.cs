@@ -27,9 +27,10 @@ public sealed partial class ToolsModuleMain : IAutoSizeCapable
         return path == null ? null : new Bitmap(path);
     }
 
-    public void RunAutoSize(Document document)
+    public void RunAutoSize(Document document) => RunAutoSize(document, LoadAutoSizeOptions());
+
+    private void RunAutoSize(Document document, AutoSizeOptions options)
     {
-        AutoSizeOptions options = LoadAutoSizeOptions();
         if (!IsPartOrAssembly(document))
             return;
 
@@ -66,7 +67,7 @@ public sealed partial class ToolsModuleMain : IAutoSizeCapable
             return;
         if (options.UpdateOnSaveMode == AutoSizeUpdateOnSaveMode.OnDirtySaveOnly && !dirty)
             return;
-        RunAutoSize(document);
+        RunAutoSize(document, options);
     }
 
     private void AutoSizeActiveDocument()
