@@ -111,14 +111,9 @@ namespace Host
                 return document;
             }
 
+            // Activating shows a hidden document first.
             if (openVisible)
             {
-                if (!document.Visible)
-                {
-                    document.Visible = true;
-                    m_application.OnDocumentsChanged();
-                }
-
                 m_application.Activate(document);
             }
 
