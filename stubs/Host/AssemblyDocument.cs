@@ -144,8 +144,7 @@ namespace Host
                 throw HostErrors.Fail("File not found: " + FullDocumentName);
             }
 
-            Document referenced = Definition.Assembly.HostApplication.HostDocuments.FindOpen(FullDocumentName)
-                ?? Definition.Assembly.HostApplication.HostDocuments.OpenDocument(FullDocumentName, false);
+            Document referenced = Definition.Assembly.HostApplication.HostDocuments.OpenDocument(FullDocumentName, false);
             if (referenced is not PartDocument && referenced is not AssemblyDocument || ReferenceEquals(referenced, Definition.Assembly))
             {
                 throw HostErrors.InvalidArgument("Only parts and other assemblies can be placed.");
@@ -283,8 +282,7 @@ namespace Host
                 throw HostErrors.Fail("File not found: " + FileName);
             }
 
-            Document replacement = ParentDocument.HostApplication.HostDocuments.FindOpen(FileName)
-                ?? ParentDocument.HostApplication.HostDocuments.OpenDocument(FileName, false);
+            Document replacement = ParentDocument.HostApplication.HostDocuments.OpenDocument(FileName, false);
             Document previous = ReferencedDocument;
             ParentDocument.Change(() =>
             {
