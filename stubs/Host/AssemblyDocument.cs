@@ -1,7 +1,7 @@
 // Stand-in for the CAD host (not rebuilt): an assembly document. Its file holds, besides the
 // property sets and parameters, "[occurrence <name>]" sections (file relative to the assembly,
-// transform as 16 numbers, grounded) and "[constraint <name>]" sections (type mate/flush/angle/
-// insert, entity one and two as "<occurrence>/<work plane>", offset expression, suppressed).
+// transform as 16 numbers, grounded) and "[constraint <name>]" sections (type mate/flush/angle,
+// entity one and two as "<occurrence>/<work plane>", offset expression).
 // Opening an assembly opens its parts invisibly.
 using System.Globalization;
 using Inventor;
@@ -329,15 +329,15 @@ namespace Host
         public Inventor.AssemblyConstraint this[object Index] => ItemAt(Index);
 
         public Inventor.MateConstraint AddMateConstraint(object EntityOne, object EntityTwo, object Offset, object EntityOneInferredType = null, object EntityTwoInferredType = null, object BiasPointOne = null, object BiasPointTwo = null) =>
-            (MateConstraint)Add("mate", EntityOne, EntityTwo, Offset, false);
+            (MateConstraint)Add("mate", EntityOne, EntityTwo, Offset);
 
         public Inventor.FlushConstraint AddFlushConstraint(object EntityOne, object EntityTwo, object Offset, object BiasPointOne = null, object BiasPointTwo = null) =>
-            (FlushConstraint)Add("flush", EntityOne, EntityTwo, Offset, false);
+            (FlushConstraint)Add("flush", EntityOne, EntityTwo, Offset);
 
         public Inventor.AngleConstraint AddAngleConstraint(object EntityOne, object EntityTwo, object Angle, object SolutionType = null, object ReferenceVectorEntity = null, object BiasPointOne = null, object BiasPointTwo = null) =>
-            (AngleConstraint)Add("angle", EntityOne, EntityTwo, Angle, false);
+            (AngleConstraint)Add("angle", EntityOne, EntityTwo, Angle);
 
-        private AssemblyConstraint Add(string kind, object entityOne, object entityTwo, object offset, bool axesOpposed)
+        private AssemblyConstraint Add(string kind, object entityOne, object entityTwo, object offset)
         {
             GeometryProxy one = entityOne as GeometryProxy;
             GeometryProxy two = entityTwo as GeometryProxy;
@@ -352,18 +352,17 @@ namespace Host
                 string text => text,
                 _ => UnitsEvaluator.FormatNumber(UnitsEvaluator.FromInternal(Convert.ToDouble(offset, CultureInfo.InvariantCulture), kind == "angle" ? "deg" : "mm")) + (kind == "angle" ? " deg" : " mm"),
             };
-            AssemblyConstraint constraint = Create(kind, NextName(kind), entityOne, entityTwo, expression, axesOpposed);
+            AssemblyConstraint constraint = Create(kind, NextName(kind), entityOne, entityTwo, expression);
             Definition.Assembly.Change(() => m_items.Add(constraint));
             return constraint;
         }
 
-        private AssemblyConstraint Create(string kind, string name, object one, object two, string expression, bool axesOpposed)
+        private AssemblyConstraint Create(string kind, string name, object one, object two, string expression)
         {
             switch (kind)
             {
                 case "flush": return new FlushConstraint(this, name, one, two, expression);
                 case "angle": return new AngleConstraint(this, name, one, two, expression);
-                case "insert": return new InsertConstraint(this, name, one, two, expression, axesOpposed);
                 default: return new MateConstraint(this, name, one, two, expression);
             }
         }
@@ -384,8 +383,7 @@ namespace Host
         {
             object one = Resolve(section.Text("one"));
             object two = Resolve(section.Text("two"));
-            AssemblyConstraint constraint = Create(section.Text("type", "mate"), section.Name, one, two, section.Text("offset", "0"), section.Flag("axesopposed"));
-            constraint.LoadState(section.Flag("suppressed"));
+            AssemblyConstraint constraint = Create(section.Text("type", "mate"), section.Name, one, two, section.Text("offset", "0"));
             m_items.Add(constraint);
         }
 
@@ -422,12 +420,11 @@ namespace Host
         public Inventor.AssemblyConstraint this[int Index] => ItemAt(Index);
     }
 
-    /// <summary>A constraint between two entities; healthy while both still resolve.</summary>
+    /// <summary>A constraint between two entities.</summary>
     public abstract partial class AssemblyConstraint : Inventor.AssemblyConstraint
     {
         private readonly AssemblyConstraints m_parent;
         private string m_name;
-        private bool m_suppressed;
 
         protected AssemblyConstraint(AssemblyConstraints parent, string name, object one, object two, string expression, string parameterUnits)
         {
@@ -466,8 +463,6 @@ namespace Host
 
         public void Delete() => m_parent.Definition.Assembly.Change(() => m_parent.Items.Remove(this));
 
-        internal void LoadState(bool suppressed) => m_suppressed = suppressed;
-
         private static string Reference(object entity) => entity switch
         {
             GeometryProxy proxy => proxy.HostOccurrence.Name + "/" + proxy.Name,
@@ -475,10 +470,10 @@ namespace Host
             _ => entity?.ToString() ?? "",
         };
 
-        internal virtual void Store(HostFileSection section)
+        internal void Store(HostFileSection section)
         {
             section.Set("type", Kind).Set("one", Reference(EntityOne)).Set("two", Reference(EntityTwo))
-                .Set("offset", HostValue.Expression).Set("suppressed", m_suppressed);
+                .Set("offset", HostValue.Expression);
         }
     }
 
@@ -522,26 +517,5 @@ namespace Host
         public override ObjectTypeEnum Type => (ObjectTypeEnum)100674816;
 
         public Inventor.Parameter Angle => HostValue;
-    }
-
-    public partial class InsertConstraint : AssemblyConstraint
-    {
-        internal InsertConstraint(AssemblyConstraints parent, string name, object one, object two, string expression, bool axesOpposed)
-            : base(parent, name, one, two, expression, "mm")
-        {
-            AxesOpposed = axesOpposed;
-        }
-
-        protected override string Kind => "insert";
-
-        public override ObjectTypeEnum Type => (ObjectTypeEnum)100675328;
-
-        public bool AxesOpposed { get; }
-
-        internal override void Store(HostFileSection section)
-        {
-            base.Store(section);
-            section.Set("axesopposed", AxesOpposed);
-        }
     }
 }
