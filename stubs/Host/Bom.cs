@@ -53,13 +53,13 @@ namespace Host
         internal List<Document> Components(BOMViewTypeEnum type)
         {
             List<Document> result = new List<Document>();
-            void Walk(AssemblyComponentDefinition definition, bool deep)
+            void Walk(AssemblyComponentDefinition definition)
             {
                 foreach (ComponentOccurrence occurrence in definition.HostOccurrences.Items)
                 {
                     if (type == BOMViewTypeEnum.kPartsOnlyBOMViewType && occurrence.ReferencedDocument is AssemblyDocument sub)
                     {
-                        Walk(sub.HostDefinition, true);
+                        Walk(sub.HostDefinition);
                     }
                     else if (!result.Contains(occurrence.ReferencedDocument))
                     {
@@ -68,7 +68,7 @@ namespace Host
                 }
             }
 
-            Walk(m_definition, false);
+            Walk(m_definition);
             return result;
         }
 
