@@ -62,10 +62,7 @@ namespace Host
                 parameter.LoadFormat(section);
             }
 
-            foreach (Parameter parameter in m_items)
-            {
-                parameter.Recompute();
-            }
+            RecomputeAll();
         }
 
         internal void Store(HostFile file)
