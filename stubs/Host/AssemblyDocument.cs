@@ -350,7 +350,7 @@ namespace Host
             {
                 null => "0",
                 string text => text,
-                _ => UnitsEvaluator.FormatNumber(UnitsEvaluator.FromInternal(Convert.ToDouble(offset, CultureInfo.InvariantCulture), kind == "angle" ? "deg" : "mm")) + (kind == "angle" ? " deg" : " mm"),
+                _ => UnitsEvaluator.Expression(Convert.ToDouble(offset, CultureInfo.InvariantCulture), kind == "angle" ? "deg" : "mm"),
             };
             AssemblyConstraint constraint = Create(kind, NextName(kind), entityOne, entityTwo, expression);
             Definition.Assembly.Change(() => m_items.Add(constraint));

@@ -115,8 +115,7 @@ namespace Host
         public Inventor.Parameter AddByValue(string Name, object Value, object UnitsSpecifier)
         {
             string units = UnitsOf(UnitsSpecifier);
-            double value = Convert.ToDouble(Value, CultureInfo.InvariantCulture);
-            string expression = UnitsEvaluator.FormatNumber(UnitsEvaluator.FromInternal(value, units)) + (units == "ul" ? " ul" : " " + units);
+            string expression = UnitsEvaluator.Expression(Convert.ToDouble(Value, CultureInfo.InvariantCulture), units);
             return AddByExpression(Name, expression, units);
         }
 
@@ -179,8 +178,7 @@ namespace Host
             get => m_value;
             set
             {
-                double internalValue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                string expression = UnitsEvaluator.FormatNumber(UnitsEvaluator.FromInternal(internalValue, UnitsText)) + " " + UnitsText;
+                string expression = UnitsEvaluator.Expression(Convert.ToDouble(value, CultureInfo.InvariantCulture), UnitsText);
                 SetExpression(expression, raiseChange: true);
             }
         }
@@ -430,7 +428,9 @@ namespace Host
 
         public static double FromInternal(double value, string units) => value / (IsUnit(units) ? s_toInternal[units] : 1);
 
-        public static string FormatNumber(double value) => Math.Round(value, 10).ToString("0.##########", CultureInfo.InvariantCulture);
+        /// <summary>An internal value as an expression in the given units ("25 mm").</summary>
+        public static string Expression(double value, string units) =>
+            Math.Round(FromInternal(value, units), 10).ToString("0.##########", CultureInfo.InvariantCulture) + " " + units;
 
         public static bool References(string expression, string name) =>
             Tokens(expression ?? "").Any(token => token == name);
