@@ -22,18 +22,7 @@ namespace Host
         public DockableWindows HostDockableWindows => m_dockableWindows ??= new DockableWindows(this);
 
         /// <summary>The ribbon of the environment of a document (ZeroDoc without one).</summary>
-        public Ribbon RibbonFor(Inventor._Document document)
-        {
-            string name = document?.DocumentType switch
-            {
-                DocumentTypeEnum.kPartDocumentObject => "Part",
-                DocumentTypeEnum.kAssemblyDocumentObject => "Assembly",
-                DocumentTypeEnum.kDrawingDocumentObject => "Drawing",
-                DocumentTypeEnum.kPresentationDocumentObject => "Presentation",
-                _ => "ZeroDoc",
-            };
-            return HostRibbons.Find(name);
-        }
+        public Ribbon RibbonFor(Inventor._Document document) => HostRibbons.Find(Environment.For(document).DisplayName);
 
         /// <summary>Resets the ribbon as the user does: OnResetRibbonInterface to the add-in.</summary>
         public void ResetRibbon()
