@@ -136,19 +136,8 @@ namespace Host
     {
         public Inventor.NameValueMap CreateNameValueMap() => new NameValueMap();
 
-        public Inventor.ObjectCollection CreateObjectCollection(object ObjectCollection = null)
-        {
-            ObjectCollection collection = new ObjectCollection();
-            if (!HostErrors.IsMissing(ObjectCollection) && ObjectCollection is System.Collections.IEnumerable items)
-            {
-                foreach (object item in items)
-                {
-                    collection.Add(item);
-                }
-            }
-
-            return collection;
-        }
+        public Inventor.ObjectCollection CreateObjectCollection(object ObjectCollection = null) =>
+            new ObjectCollection(!HostErrors.IsMissing(ObjectCollection) && ObjectCollection is System.Collections.IEnumerable items ? items.Cast<object>() : null);
     }
 
     public partial class TransactionManager : Inventor.TransactionManager
