@@ -11,15 +11,13 @@ using System.Windows.Forms;
 using Inventor;
 using PropertyTools.Configuration;
 using PropertyTools.Utilities;
+using static PropertyTools.UI.SpecialPropertyCatalog;
 
 namespace PropertyTools.UI
 {
     internal sealed partial class PropertyPanelManager
     {
         private const string UserDefinedPropertySetName = "Inventor User Defined Properties";
-        private const string PhysicalMassName = "¤ Physical Mass";
-        private const string MaterialSelectorName = "¤ Material Selector";
-        private const string BomStructureName = "¤ BOM Structure";
 
         private readonly Func<IDisposable> m_suppressDocumentChangeEvents;
         private PropertyPanelControl m_control;
@@ -140,8 +138,8 @@ namespace PropertyTools.UI
             control.UpdateMassRequested += (_, __) => UpdateMass();
             control.ScopeChanged += (_, __) => RefreshPanel(applyTheme: false);
             control.ConfigurePropertiesRequested += (_, __) => ConfigurePropertiesRequested?.Invoke(this, EventArgs.Empty);
-            control.PropertiesCopyRequested += (_, __) => CopyTargetProperties();
-            control.PropertiesPasteRequested += (_, __) => PasteIntoTarget();
+            control.PropertiesCopyRequested += (_, __) => CopyProperties();
+            control.PropertiesPasteRequested += (_, __) => PasteProperties();
             control.OpenIPropertiesRequested += (_, __) => OpenIProperties();
             control.LabelColumnWidthChanged += (_, __) => SaveOptions(o => o.LabelColumnWidth = control.PersistedLabelColumnWidth);
             control.ShowPreviewChanged += (_, __) => SaveOptions(o => o.PreviewSize = control.PreviewSize ?? 0);
@@ -294,7 +292,7 @@ namespace PropertyTools.UI
                     PropertyCount = group.Count(),
                     CollapsedByDefault = configuration.PropertyGroups.Any(g => g.Name == group.Key && g.CollapsedByDefault)
                 });
-                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null, m_application)));
+                values.AddRange(group.Select(definition => BuildPropertyValue(document, definition, configuration, massDisplay, massProperties != null)));
             }
 
             return new PropertyPanelValues(
@@ -326,7 +324,7 @@ namespace PropertyTools.UI
                 .OrderBy(g => groupOrder.IndexOf(g.Key) < 0 ? int.MaxValue : groupOrder.IndexOf(g.Key));
         }
 
-        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass, Inventor.Application application)
+        private static PropertyPanelPropertyValue BuildPropertyValue(Document document, PropertyDefinition definition, PropertyToolsConfiguration configuration, string massDisplay, bool hasMass)
         {
             Enum.TryParse(definition.Type, true, out PropertyPanelPropertyType type);
             Inventor.Property property = FindProperty(document, definition.Name);
@@ -350,7 +348,7 @@ namespace PropertyTools.UI
                 property = FindProperty(document, "Material");
                 string material = GetPropertyText(property);
                 List<string> libraries = definition.ListItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList();
-                text = (libraries.FirstOrDefault(library => LibraryHoldsMaterial(application, library, material)) ?? libraries.FirstOrDefault() ?? string.Empty)
+                text = (libraries.FirstOrDefault(library => PropertyPanelControl.GetMaterialNamesForLibrary(library).Contains(material, StringComparer.OrdinalIgnoreCase)) ?? libraries.FirstOrDefault() ?? string.Empty)
                     + "|" + material;
                 exists = property != null;
             }
@@ -397,31 +395,6 @@ namespace PropertyTools.UI
                 LinkedListPropertyId = source?.Id,
                 LinkedListPropertyName = definition.LinkedListPropertyName
             };
-        }
-
-        private static bool LibraryHoldsMaterial(Inventor.Application application, string libraryName, string material)
-        {
-            try
-            {
-                AssetLibraries libraries = application?.AssetLibraries;
-                for (int i = 1; i <= (libraries?.Count ?? 0); i++)
-                {
-                    AssetLibrary library = libraries[i];
-                    if (string.Equals(library.DisplayName, libraryName, StringComparison.OrdinalIgnoreCase))
-                    {
-                        for (int j = 1; j <= library.MaterialAssets.Count; j++)
-                        {
-                            if (string.Equals(library.MaterialAssets[j].DisplayName, material, StringComparison.OrdinalIgnoreCase))
-                                return true;
-                        }
-                    }
-                }
-            }
-            catch
-            {
-            }
-
-            return false;
         }
 
         private static PropertyPanelListItemDefinition ToListItem(PropertyListItem item) => new PropertyPanelListItemDefinition
@@ -692,8 +665,8 @@ namespace PropertyTools.UI
             RefreshPanel(applyTheme: false);
         }
 
-        /// <summary>Keeps the target's configured property values for a later paste.</summary>
-        private void CopyTargetProperties()
+        /// <summary>The copy button's command: keeps the target's configured property values for a later paste.</summary>
+        internal void CopyProperties()
         {
             Document target = CurrentTargetDocument;
             if (target == null)
@@ -715,8 +688,8 @@ namespace PropertyTools.UI
             PropertyToolsLog.Write("PropertyPanelManager", $"Copied {m_propertiesCache.Count} properties.");
         }
 
-        /// <summary>Writes the copied values into the target, except read-only ones.</summary>
-        private void PasteIntoTarget()
+        /// <summary>The paste button's command: writes the copied values into the target, except read-only ones.</summary>
+        internal void PasteProperties()
         {
             Document target = CurrentTargetDocument;
             if (target == null || m_propertiesCache == null)
@@ -783,7 +756,7 @@ namespace PropertyTools.UI
         }
 
         /// <summary>A drawing view selected in the active drawing shows its model.</summary>
-        private void OnUserSelection(object selectedEntity)
+        public void NotifyUserSelection(object selectedEntity, object preselectedEntity)
         {
             Document model = null;
             try
@@ -805,7 +778,7 @@ namespace PropertyTools.UI
             }
         }
 
-        private void OnUserSelectionCleared()
+        public void NotifyUserSelectionCleared()
         {
             if (m_drawingSelectionTarget != null)
             {

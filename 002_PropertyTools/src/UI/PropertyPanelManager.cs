@@ -52,8 +52,6 @@ namespace PropertyTools.UI
         /// <summary>The show/hide button that RibbonSetup places with the feature buttons.</summary>
         internal ButtonDefinition ToggleButtonDefinition => m_toggleButton;
 
-        internal DockableWindow DockableWindow => m_dockableWindow;
-
         /// <summary>True while a document is opening, between the open event's two halves.</summary>
         public bool IsRefreshSuspended => m_pendingDocumentOpenCount > 0;
 
@@ -156,28 +154,6 @@ namespace PropertyTools.UI
             {
                 RefreshPanel(applyTheme: true);
             }
-        }
-
-        public void NotifyUserSelection(object selectedEntity, object preselectedEntity)
-        {
-            OnUserSelection(selectedEntity);
-        }
-
-        public void NotifyUserSelectionCleared()
-        {
-            OnUserSelectionCleared();
-        }
-
-        /// <summary>The copy button's command: the panel copies the target's properties.</summary>
-        internal void CopyProperties()
-        {
-            CopyTargetProperties();
-        }
-
-        /// <summary>The paste button's command: the panel pastes the copied properties.</summary>
-        internal void PasteProperties()
-        {
-            PasteIntoTarget();
         }
 
         private void OnToggleButtonExecute(NameValueMap context)
