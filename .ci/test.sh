@@ -6,8 +6,14 @@ cd "$(dirname "$0")/.."
 export VSTEST_CONNECTION_TIMEOUT=60 MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 rm -rf TestResults
 dotnet build PropertyTools.slnx -nologo -v q || { echo "tests: 0 passed, 1 failed"; exit 1; }
-xvfb-run -a dotnet test tests/Tests.csproj --no-build --logger "trx;LogFileName=results.trx" --results-directory TestResults
+# The tests get a HOME of their own: Mono reads the user's registry (~/.mono/registry) from it at
+# start, so runs neither use nor change this machine's, nor see each other's.
+real_home="$HOME"
+test_home=$(mktemp -d)
+HOME="$test_home" DOTNET_CLI_HOME="$real_home" NUGET_PACKAGES="${NUGET_PACKAGES:-$real_home/.nuget/packages}" \
+  xvfb-run -a dotnet test tests/Tests.csproj --no-build --logger "trx;LogFileName=results.trx" --results-directory TestResults
 status=$?
+rm -rf "$test_home"
 trx=$(ls TestResults/*.trx 2>/dev/null | head -1)
 if [ -z "$trx" ]; then echo "tests: 0 passed, 1 failed"; exit 1; fi
 passed=$(grep -o 'passed="[0-9]*"' "$trx" | head -1 | tr -dc 0-9)
