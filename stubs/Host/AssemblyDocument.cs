@@ -167,20 +167,6 @@ namespace Host
 
             return baseName + ":" + number;
         }
-
-        internal void Remove(ComponentOccurrence occurrence)
-        {
-            Definition.Assembly.Change(() =>
-            {
-                foreach (AssemblyConstraint constraint in Definition.HostConstraints.Items.Where(c => c.HostOccurrenceOne == occurrence || c.HostOccurrenceTwo == occurrence).ToList())
-                {
-                    Definition.HostConstraints.Items.Remove(constraint);
-                }
-
-                m_items.Remove(occurrence);
-                Definition.Assembly.HostSelectSet.Remove(occurrence);
-            });
-        }
     }
 
     public partial class ComponentOccurrence : Inventor.ComponentOccurrence
@@ -255,9 +241,6 @@ namespace Host
 
         public Inventor.Box RangeBox => HostRangeBox;
 
-        public Inventor.AssemblyConstraintsEnumerator Constraints =>
-            new AssemblyConstraintsEnumerator(m_parent.Definition.HostConstraints.Items.Where(c => c.HostOccurrenceOne == this || c.HostOccurrenceTwo == this));
-
         /// <summary>The same proxy object for the same geometry.</summary>
         public void CreateGeometryProxy(object Geometry, out object Result)
         {
@@ -293,8 +276,6 @@ namespace Host
                 }
             });
         }
-
-        public void Delete() => m_parent.Remove(this);
 
         public override string ToString() => m_name;
     }
@@ -410,16 +391,6 @@ namespace Host
         }
     }
 
-    public partial class AssemblyConstraintsEnumerator : HostCollection<AssemblyConstraint>, Inventor.AssemblyConstraintsEnumerator
-    {
-        internal AssemblyConstraintsEnumerator(IEnumerable<AssemblyConstraint> constraints)
-        {
-            m_items.AddRange(constraints);
-        }
-
-        public Inventor.AssemblyConstraint this[int Index] => ItemAt(Index);
-    }
-
     /// <summary>A constraint between two entities.</summary>
     public abstract partial class AssemblyConstraint : Inventor.AssemblyConstraint
     {
@@ -460,8 +431,6 @@ namespace Host
         public Inventor.ComponentOccurrence OccurrenceOne => HostOccurrenceOne;
 
         public Inventor.ComponentOccurrence OccurrenceTwo => HostOccurrenceTwo;
-
-        public void Delete() => m_parent.Definition.Assembly.Change(() => m_parent.Items.Remove(this));
 
         private static string Reference(object entity) => entity switch
         {

@@ -41,10 +41,8 @@ namespace Inventor
         bool Grounded { get; set; }
         ComponentDefinition Definition { get; }
         Box RangeBox { get; }
-        AssemblyConstraintsEnumerator Constraints { get; }
         void CreateGeometryProxy(object Geometry, out object Result);
         void Replace(string FileName, bool ReplaceAll);
-        void Delete();
     }
 
     /// <summary>A geometry proxy: an entity of a component seen through one occurrence.</summary>
@@ -62,12 +60,6 @@ namespace Inventor
         AngleConstraint AddAngleConstraint(object EntityOne, object EntityTwo, object Angle, [Optional] object SolutionType, [Optional] object ReferenceVectorEntity, [Optional] object BiasPointOne, [Optional] object BiasPointTwo);
     }
 
-    public partial interface AssemblyConstraintsEnumerator : System.Collections.IEnumerable
-    {
-        int Count { get; }
-        AssemblyConstraint this[int Index] { get; }
-    }
-
     /// <summary>A mate of two entities; Type tells its kind (mate, flush, angle, insert).</summary>
     public partial interface AssemblyConstraint
     {
@@ -77,7 +69,6 @@ namespace Inventor
         object EntityTwo { get; }
         ComponentOccurrence OccurrenceOne { get; }
         ComponentOccurrence OccurrenceTwo { get; }
-        void Delete();
     }
 
     public partial interface MateConstraint : AssemblyConstraint

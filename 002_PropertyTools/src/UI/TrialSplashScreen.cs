@@ -35,8 +35,6 @@ namespace PropertyTools.UI
             TrialNagService.NoteStatusShown();
         }
 
-        internal string StatusText => m_statusLabel.Text;
-
         /// <summary>Called when the host is ready: the start is over.</summary>
         public void CompleteStartup()
         {
