@@ -40,7 +40,7 @@ namespace ToolsModule.UI
             PropertySet dtPs = GetPropertySet(doc, "Design Tracking Properties");
             PropertySet sumPs = GetPropertySet(doc, "Summary Information");
 
-            Title = ReadProp(dtPs, "Title");
+            Title = ReadProp(sumPs, "Title");
             Description = ReadProp(dtPs, "Description");
             // Subject is read from the design tracking set when the summary set cannot be fetched.
             Subject = ReadProp(sumPs ?? dtPs, "Subject");
