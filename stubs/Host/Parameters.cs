@@ -49,7 +49,11 @@ namespace Host
                 throw HostErrors.Fail("The parameter '" + parameter.Name + "' is used by another one.");
             }
 
-            Document.Change(() => m_items.Remove(parameter));
+            Document.Change(() =>
+            {
+                parameter.ExposedAsProperty = false;
+                m_items.Remove(parameter);
+            });
         }
 
         internal void Load(HostFile file)
