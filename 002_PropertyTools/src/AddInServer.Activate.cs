@@ -53,7 +53,7 @@ namespace PropertyTools
                 WireExpressionPickerProbes();
                 LogStartupPhase("Modules loaded");
 
-                m_configurationButton = new ConfigurationButton(InventorApp, AddInCLSID, m_moduleLoader, m_propertyPanelManager);
+                m_configurationButton = new ConfigurationButton(InventorApp, AddInCLSID, m_moduleLoader, m_propertyPanelManager, ReloadModuleButtons);
                 m_aboutButton = new AboutButton(InventorApp, AddInCLSID);
                 m_donationButton = new DonationButton(InventorApp, AddInCLSID);
                 m_hoverButton = new HoverButton(InventorApp, AddInCLSID);

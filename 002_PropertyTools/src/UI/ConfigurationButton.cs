@@ -1,6 +1,7 @@
 /*
  * The Configuration button: opens the add-in's settings dialog with the loaded modules' pages, on a
- * given page when asked through ExecuteInternal, and refreshes the panel after OK.
+ * given page when asked through ExecuteInternal, and after OK reloads the module buttons and
+ * refreshes the panel.
  */
 using PropertyTools.Utilities;
 
@@ -10,12 +11,14 @@ namespace PropertyTools.UI
     {
         private readonly Modules.ModuleLoader m_moduleLoader;
         private readonly PropertyPanelManager m_propertyPanelManager;
+        private readonly Action m_reloadModuleButtons;
 
-        public ConfigurationButton(Inventor.Application application, string clientId, Modules.ModuleLoader moduleLoader, PropertyPanelManager propertyPanelManager)
+        public ConfigurationButton(Inventor.Application application, string clientId, Modules.ModuleLoader moduleLoader, PropertyPanelManager propertyPanelManager, Action reloadModuleButtons = null)
             : base(application, clientId, "Configuration", "PropertyTools.Configuration", "Opens the property tools settings.", "Configuration")
         {
             m_moduleLoader = moduleLoader;
             m_propertyPanelManager = propertyPanelManager;
+            m_reloadModuleButtons = reloadModuleButtons;
         }
 
         protected override void Execute()
@@ -30,6 +33,7 @@ namespace PropertyTools.UI
             // The panel reads the saved configuration again on its refresh.
             if (SettingsDialog.ShowSettings(null, m_moduleLoader.Modules, pageName))
             {
+                m_reloadModuleButtons?.Invoke();
                 m_propertyPanelManager?.RequestRefresh(applyTheme: false, resetSelection: false);
             }
         }
