@@ -45,7 +45,9 @@ namespace PropertyTools
                 LogStartupPhase("License loaded");
 
                 m_splashScreen = new TrialSplashScreen();
-                m_splashScreen.Show();
+                // Owned by the host's window, so that the splash stays above it until OnReady.
+                IntPtr mainWindow = InventorApp.MainFrameHWND;
+                m_splashScreen.Show(mainWindow == IntPtr.Zero ? null : new NativeWindowWrapper(mainWindow));
 
                 m_isFeatureAccessEnabled = true;
                 m_moduleLoader = new Modules.ModuleLoader(InventorApp, AddInCLSID, addInDirectory, SuppressDocumentChangeEvents);

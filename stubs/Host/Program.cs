@@ -1,7 +1,8 @@
 // Stand-in for the CAD host (not rebuilt): the start program. It creates the application and the
 // main window, loads PropertyTools.dll from its own folder and activates the add-in, raises
-// OnReady once the window shows, opens the files named on its command line and runs the message
-// loop; closing the window raises OnQuit, closes the documents and deactivates the add-in.
+// OnReady once the window has drawn and the message loop is idle, opens the files named on its
+// command line and runs the message loop; closing the window raises OnQuit, closes the documents
+// and deactivates the add-in.
 // Options for runs under Xvfb: --click <button internal name> (after the files opened; repeatable),
 // --press <text> (clicks the button of that text in an open window once it shows; repeatable, in
 // order), --quit-after <seconds>.
@@ -59,8 +60,18 @@ namespace Host
                 Console.Error.WriteLine("host: loading the add-in failed: " + ex);
             }
 
-            form.Shown += (s, e) =>
+            // Idle can come before the paint messages (Mono), so the menu's first paint is awaited too.
+            bool drawn = false;
+            form.MainMenuStrip.Paint += (s, e) => drawn = true;
+            EventHandler ready = null;
+            ready = (s, e) =>
             {
+                if (!drawn)
+                {
+                    return;
+                }
+
+                System.Windows.Forms.Application.Idle -= ready;
                 addIn?.Ready();
                 Console.WriteLine("host: ready");
                 foreach (string file in files)
@@ -126,6 +137,7 @@ namespace Host
                     }
                 }));
             };
+            System.Windows.Forms.Application.Idle += ready;
 
             form.FormClosing += (s, e) =>
             {
