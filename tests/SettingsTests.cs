@@ -77,6 +77,44 @@ namespace PropertyTools.Tests
             }
         }
 
+        [Fact]
+        public void Ok_ThatRemovesAModuleButton_TakesItOffTheRunningAddInsRibbon()
+        {
+            using (new TestHome())
+            {
+                // The tools module in Modules/Tools beside the add-in, as the build lays it out.
+                string addInDirectory = Path.GetDirectoryName(typeof(AddInServer).Assembly.Location);
+                string moduleDirectory = Directory.CreateDirectory(Path.Combine(addInDirectory, "Modules", "Tools")).FullName;
+                File.Copy(typeof(ToolsModule.ToolsModuleMain).Assembly.Location, Path.Combine(moduleDirectory, "ToolsModule.dll"), true);
+                var application = new Host.Application();
+                Host.AddInHost addIn = Host.AddInHost.Load(application, addInDirectory);
+                addIn.Ready();
+                try
+                {
+                    Assert.Contains("Tools:Tools:PlaceFromTabs", StartTests.AddInControls(application, "Assembly"));
+
+                    // The dialog is modal: the timer unticks Place from tabs and accepts it once it shows.
+                    var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                    timer.Tick += (_, _) =>
+                    {
+                        var dialog = Application.OpenForms.OfType<SettingsDialog>().SingleOrDefault();
+                        if (dialog == null) return;
+                        timer.Stop();
+                        ToolsTests.Find<CheckBox>(dialog, "Enable Place from tabs").Checked = false;
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    };
+                    timer.Start();
+                    application.HostCommandManager.HostControlDefinitions["PropertyTools.Configuration"].Execute();
+
+                    Assert.DoesNotContain("Tools:Tools:PlaceFromTabs", StartTests.AddInControls(application, "Assembly"));
+                }
+                finally
+                {
+                    addIn.Quit();
+                }
+            }
+        }
+
         private sealed class SavingPage : UserControl, IModuleSettingsPage
         {
             public IReadOnlyList<DocumentCategoryDefinition> Categories { get; private set; }

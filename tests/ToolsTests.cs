@@ -24,7 +24,7 @@ namespace PropertyTools.Tests
             return module;
         }
 
-        private static T Find<T>(Control root, string accessibleName) where T : Control =>
+        internal static T Find<T>(Control root, string accessibleName) where T : Control =>
             root.Controls.Cast<Control>().Select(c => c is T t && t.AccessibleName == accessibleName ? t : Find<T>(c, accessibleName)).FirstOrDefault(c => c != null);
 
         [Fact]
