@@ -12,6 +12,10 @@ namespace PropertyTools.Tests
             "<Property Id=\"1\" Name=\"Part Number\" Mandatory=\"true\" AllowBlank=\"false\"/>" +
             "<Property Id=\"2\" Name=\"Finish\" ListOnly=\"true\"><Item Id=\"1\" Value=\"Painted\"/><Item Id=\"2\" Value=\"Raw\"/></Property>" +
             "<Property Id=\"3\" Name=\"¤ BOM Structure\"/>" +
+            "<Property Id=\"4\" Name=\"Coating\" LinkedListProperty=\"Finish\">" +
+            "<LinkedList Id=\"1\"><Item Id=\"1\" Value=\"Gloss\"/><Item Id=\"2\" Value=\"Matt\"/></LinkedList>" +
+            "<LinkedList Id=\"2\"><Item Id=\"3\" Value=\"Mill\"/></LinkedList>" +
+            "<Link Value=\"Painted\" ListId=\"1\"/><Link Value=\"Raw\" ListId=\"2\"/></Property>" +
             "</Properties></Config>";
 
         /// <summary>The panel of a manager as the add-in creates it, in a shown window, with two parts on disk.</summary>
@@ -141,6 +145,26 @@ namespace PropertyTools.Tests
                 fixture.ClickApply();
 
                 Assert.Equal("BR-100", fixture.Value(fixture.Bracket, "Part Number"));
+            }
+        }
+
+        [Fact]
+        public void LinkedList_OffersTheListOfItsPropertysValue_AndApplies()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                Assert.NotNull(fixture.Find<ComboBox>(c => c.Items.Cast<object>().Select(i => i.ToString()).SequenceEqual(new[] { "Gloss", "Matt" })));
+
+                fixture.App.HostDocuments.OpenDocument(fixture.Plate);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                ComboBox finish = fixture.Find<ComboBox>(c => c.Items.Cast<object>().Any(i => i.ToString() == "Raw"));
+                finish.SelectedIndex = finish.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Raw");
+                ComboBox coating = fixture.Find<ComboBox>(c => c.Items.Cast<object>().Select(i => i.ToString()).SequenceEqual(new[] { "Mill" }));
+                coating.SelectedIndex = 0;
+                fixture.ClickApply();
+
+                Assert.Equal("Raw", fixture.Value(fixture.Plate, "Finish"));
+                Assert.Equal("Mill", fixture.Value(fixture.Plate, "Coating"));
             }
         }
 

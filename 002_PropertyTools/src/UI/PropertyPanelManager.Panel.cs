@@ -362,10 +362,16 @@ namespace PropertyTools.UI
             {
             }
 
+            // A row with linked lists offers the list that its linked property's value picks, as the
+            // panel does when that value changes.
+            string linkValue = GetPropertyText(FindProperty(document, definition.LinkedListPropertyName));
+            int? linkedListId = definition.LinkedListMappings.FirstOrDefault(m => string.Equals(m.Value, linkValue, StringComparison.OrdinalIgnoreCase))?.ListId;
+            PropertyLinkedList linkedList = definition.LinkedLists.FirstOrDefault(l => l.Id == linkedListId);
             // The BOM structure's list is the catalogue's, so the panel's refill of a row keeps it.
-            List<PropertyListItem> listItems = string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase)
+            bool isBomStructure = string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase);
+            List<PropertyListItem> listItems = isBomStructure
                 ? SpecialPropertyCatalog.BomStructureValues.Select((v, i) => new PropertyListItem { Id = i + 1, Value = v }).ToList()
-                : definition.ListItems;
+                : definition.LinkedLists.Count > 0 ? linkedList?.Items ?? new List<PropertyListItem>() : definition.ListItems;
             PropertyDefinition source = string.IsNullOrWhiteSpace(definition.LinkedListPropertyName)
                 ? null
                 : configuration.Properties.FirstOrDefault(p => string.Equals(p.Name, definition.LinkedListPropertyName, StringComparison.OrdinalIgnoreCase));
@@ -375,7 +381,7 @@ namespace PropertyTools.UI
                 Name = definition.Name,
                 DisplayName = string.IsNullOrWhiteSpace(definition.DisplayName) ? definition.Name : definition.DisplayName,
                 Type = type,
-                HasList = listItems.Count > 0,
+                HasList = listItems.Count > 0 || definition.LinkedLists.Count > 0,
                 HasLinkedList = definition.LinkedLists.Count > 0,
                 AllowBlank = definition.AllowBlank,
                 IsReadOnly = definition.ReadOnly,
@@ -387,7 +393,7 @@ namespace PropertyTools.UI
                 ExpressionText = expression != null && expression.StartsWith("=", StringComparison.Ordinal) ? expression : null,
                 ListValues = listItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
                 ListItems = listItems.Select(ToListItem).ToList(),
-                ListOnly = definition.ListOnly || listItems != definition.ListItems,
+                ListOnly = isBomStructure || (linkedList?.ListOnly ?? definition.ListOnly),
                 LinkedListMappings = definition.LinkedListMappings.Select(m => new PropertyPanelLinkedListMapping { Value = m.Value, ListId = m.ListId }).ToList(),
                 LinkedListItemsById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<PropertyPanelListItemDefinition>)l.Items.Select(ToListItem).ToList()),
                 LinkedListValuesById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<string>)l.Items.Where(i => !i.IsCategory).Select(i => i.Value).ToList()),
