@@ -18,6 +18,8 @@ namespace PropertyTools.UI
         private readonly Action m_onDeactivateAutoSizeRequested;
         private readonly ListBox m_documentList;
         private readonly ListBox m_inventorList;
+        /// <summary>The list the user last selected an entry in; Insert takes its entry.</summary>
+        private ListBox m_lastSelectedList;
         private readonly Panel m_autoSizePanel;
         private readonly PictureBox m_autoSizeIcon;
         private readonly Button m_runAutoSizeButton;
@@ -56,7 +58,7 @@ namespace PropertyTools.UI
 
             var insertButton = new Button { Text = "Insert", Dock = DockStyle.Bottom, Height = 28, FlatStyle = FlatStyle.Flat, BackColor = colors.ButtonBackground, ForeColor = colors.ButtonForeground };
             insertButton.FlatAppearance.BorderColor = colors.ButtonBorder;
-            insertButton.Click += (_, __) => InsertSelected(ActiveControl as ListBox ?? m_documentList);
+            insertButton.Click += (_, __) => InsertSelected(m_lastSelectedList ?? m_documentList);
 
             m_autoSizeIcon = new PictureBox { Dock = DockStyle.Left, Width = 20, SizeMode = PictureBoxSizeMode.CenterImage };
             m_runAutoSizeButton = new Button { Text = "Run auto-size", Dock = DockStyle.Left, AutoSize = true, FlatStyle = FlatStyle.Flat, BackColor = colors.ButtonBackground, ForeColor = colors.ButtonForeground };
@@ -204,6 +206,7 @@ namespace PropertyTools.UI
                 ForeColor = colors.TextBoxForeground
             };
             list.DoubleClick += (_, __) => InsertSelected(list);
+            list.SelectedIndexChanged += (_, __) => m_lastSelectedList = list.SelectedIndex >= 0 ? list : m_lastSelectedList;
             return list;
         }
 
