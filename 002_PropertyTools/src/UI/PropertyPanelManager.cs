@@ -110,8 +110,6 @@ namespace PropertyTools.UI
                 return;
             }
 
-            m_toggleButton.StandardIcon = AddInButton.CreatePlaceholderIcon(16);
-            m_toggleButton.LargeIcon = AddInButton.CreatePlaceholderIcon(32);
             m_toggleButton.Pressed = m_dockableWindow?.Visible == true;
         }
 
