@@ -1164,7 +1164,11 @@ namespace PropertyTools
                         Document doc = m_propertyPanelManager?.CurrentTargetDocument;
                         if (doc != null)
                         {
-                            autoSizeModule.RunAutoSize(doc);
+                            // Held back like a module's own action, so the panel keeps the row's unapplied expression.
+                            using (SuppressDocumentChangeEvents())
+                            {
+                                autoSizeModule.RunAutoSize(doc);
+                            }
                         }
                     }
                     catch (Exception ex)
@@ -1182,7 +1186,11 @@ namespace PropertyTools
                         Document doc = m_propertyPanelManager?.CurrentTargetDocument;
                         if (doc != null)
                         {
-                            autoSizeModule.DeactivateAutoSize(doc);
+                            // Held back like a module's own action, so the panel keeps the row's unapplied expression.
+                            using (SuppressDocumentChangeEvents())
+                            {
+                                autoSizeModule.DeactivateAutoSize(doc);
+                            }
                         }
                     }
                     catch (Exception ex)
