@@ -45,8 +45,20 @@ namespace Host
         /// <summary>The host's object type number for this kind of object.</summary>
         public virtual ObjectTypeEnum Type => (ObjectTypeEnum)(50331648 + (int)DocumentType);
 
-        /// <summary>No thumbnail is kept.</summary>
-        public object Thumbnail => null;
+        /// <summary>A part's or assembly's picture of its range boxes, drawn as a view's bitmap is (the host hands a COM picture); none for other documents.</summary>
+        public object Thumbnail
+        {
+            get
+            {
+                IEnumerable<Box> boxes = this switch
+                {
+                    PartDocument part => new[] { part.HostDefinition.HostRangeBox },
+                    AssemblyDocument assembly => assembly.HostDefinition.HostOccurrences.Items.Select(o => o.HostRangeBox),
+                    _ => null,
+                };
+                return boxes == null ? null : ToolsViewImage.Draw(128, 128, true, boxes.Select(b => (b.MinPoint.X, b.MinPoint.Y, b.MaxPoint.X, b.MaxPoint.Y)));
+            }
+        }
 
         /// <summary>Recomputes the document: nothing to compute in the stand-in.</summary>
         public virtual void Update()

@@ -5,7 +5,6 @@
  * holds the copy/paste cache. The target is the active document, the selected component of the
  * active assembly when the panel's scope says so, or the model of a view selected in a drawing.
  */
-using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using Inventor;
@@ -309,7 +308,7 @@ namespace PropertyTools.UI
                 document.DocumentType == DocumentTypeEnum.kPartDocumentObject || document.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject,
                 true,
                 ModelStateInfo.None,
-                document.Thumbnail as Image,
+                DocumentThumbnailHelper.ReadThumbnail(document),
                 values,
                 groups.Count >= 2 ? groups : null,
                 string.Empty);

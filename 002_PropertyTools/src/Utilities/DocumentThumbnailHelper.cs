@@ -25,7 +25,8 @@ namespace PropertyTools.Utilities
                 object thumb = document.Thumbnail;
                 if (thumb == null) return null;
 
-                Image image = AxHostConverter.Convert(thumb);
+                // A picture that already is an Image is taken as it is (Mono has no COM picture conversion).
+                Image image = thumb as Image ?? AxHostConverter.Convert(thumb);
                 if (image == null) return null;
 
                 // An image that is already a Bitmap is returned as is, with no copy, so the caller
