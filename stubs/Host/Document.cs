@@ -60,9 +60,10 @@ namespace Host
             }
         }
 
-        /// <summary>Recomputes the document: nothing to compute in the stand-in.</summary>
+        /// <summary>Recomputes the document: nothing to compute in the stand-in, so it only ends RequiresUpdate.</summary>
         public virtual void Update()
         {
+            RequiresUpdate = false;
         }
 
         public string FullFileName
@@ -183,12 +184,15 @@ namespace Host
             {
                 HostPropertySets.Load(section);
             }
+
+            HostModelStates.Load(file);
         }
 
         internal virtual void Store(HostFile file, string folder)
         {
             file.Add("document").Set("type", DocumentType.ToString()).Set("subtype", SubType);
             HostPropertySets.Store(file);
+            HostModelStates.Store(file);
         }
 
         /// <summary>A referenced file's path as stored: relative to the document's folder when below it.</summary>

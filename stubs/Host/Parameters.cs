@@ -238,6 +238,7 @@ namespace Host
             {
                 m_expression = expression.Trim();
                 m_value = value;
+                m_parent.Document.RequiresUpdate = true;
                 m_parent.RecomputeAll();
                 SyncProperty();
             }

@@ -1,5 +1,6 @@
 // Declares the host's API (namespace Inventor), which the project does not own: what the property
-// panel uses: the material asset libraries, a property's expression, a component's BOM structure.
+// panel uses: the material asset libraries, a property's expression, a component's BOM structure and
+// model states, whether a document needs an update.
 namespace Inventor
 {
     public interface AssetLibraries
@@ -34,6 +35,26 @@ namespace Inventor
     public partial interface ComponentDefinition
     {
         BOMStructureEnum BOMStructure { get; set; }
+        ModelStates ModelStates { get; }
+    }
+
+    public interface ModelStates
+    {
+        int Count { get; }
+        /// <summary>Whether property edits go to the active model state or to all of them.</summary>
+        MemberEditScopeEnum MemberEditScope { get; }
+    }
+
+    public enum MemberEditScopeEnum
+    {
+        kEditActiveMember,
+        kEditAllMembers,
+    }
+
+    public partial interface _Document
+    {
+        /// <summary>True while a change waits for Update (the mass shown is then out of date).</summary>
+        bool RequiresUpdate { get; }
     }
 
     public enum BOMStructureEnum

@@ -306,8 +306,8 @@ namespace PropertyTools.UI
                 GetPropertyText(FindProperty(document, "Author")),
                 massDisplay,
                 document.DocumentType == DocumentTypeEnum.kPartDocumentObject || document.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject,
-                true,
-                ModelStateInfo.None,
+                !document.RequiresUpdate,
+                GetModelState(document),
                 DocumentThumbnailHelper.ReadThumbnail(document),
                 values,
                 groups.Count >= 2 ? groups : null,
@@ -445,6 +445,20 @@ namespace PropertyTools.UI
             AssemblyDocument assembly => assembly.ComponentDefinition,
             _ => null
         };
+
+        /// <summary>With more than one model state, edits go where the host's member edit scope says.</summary>
+        private static ModelStateInfo GetModelState(Document document)
+        {
+            ModelStates modelStates = GetComponentDefinition(document)?.ModelStates;
+            if (modelStates == null || modelStates.Count <= 1)
+            {
+                return ModelStateInfo.None;
+            }
+
+            return new ModelStateInfo(modelStates.MemberEditScope == MemberEditScopeEnum.kEditAllMembers
+                ? ModelStateScopeType.AllModelStates
+                : ModelStateScopeType.ActiveModelState);
+        }
 
         private static MassProperties GetMassProperties(Document document)
         {
