@@ -204,6 +204,26 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void ComponentScope_WithTwoSelectedComponents_ShowsWhatVaries_AndAppliesToBoth()
+        {
+            using (var fixture = new PanelFixture())
+            {
+                string assembly = Path.Combine(Path.GetDirectoryName(fixture.Bracket), "Frame.iam");
+                File.WriteAllText(assembly, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Bracket:1]\nfile=Bracket.ipt\n[occurrence Plate:1]\nfile=Plate.ipt\n");
+                var frame = (Host.AssemblyDocument)fixture.App.HostDocuments.OpenDocument(assembly);
+                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
+                fixture.Find<ThemedSegmentedToggle>(t => true).SelectedIndex = 1;
+                fixture.App.Select(new object[] { frame.ComponentDefinition.Occurrences[1], frame.ComponentDefinition.Occurrences[2] });
+
+                fixture.Find<TextBox>(t => t.Text == "*varies*").Text = "FR-1";
+                fixture.ClickApply();
+
+                Assert.Equal("FR-1", fixture.Value(fixture.Bracket, "Part Number"));
+                Assert.Equal("FR-1", fixture.Value(fixture.Plate, "Part Number"));
+            }
+        }
+
+        [Fact]
         public void DrawingSelection_ShowsTheSelectedViewsModel()
         {
             using (var fixture = new PanelFixture())

@@ -24,7 +24,8 @@ namespace PropertyTools.UI
         private DateTime m_configurationWriteTimeUtc;
         /// <summary>The model of the view selected in the active drawing, or null.</summary>
         private Document m_drawingSelectionTarget;
-        private Document m_shownTarget;
+        /// <summary>The documents the panel shows: one, or the selected components' in the component scope.</summary>
+        private List<Document> m_shownTargets = new List<Document>();
         /// <summary>Property name → value text ("True"/"False" for yes/no), or null before a copy.</summary>
         private Dictionary<string, string> m_propertiesCache;
         /// <summary>The host's selection events, for the component scope.</summary>
@@ -33,38 +34,33 @@ namespace PropertyTools.UI
         /// <summary>The panel, once the dockable window holds it.</summary>
         internal PropertyPanelControl Control => m_control;
 
+        /// <summary>The first of the panel's targets (see ResolveTargetDocuments), or null.</summary>
+        private Document ResolveTargetDocument() => ResolveTargetDocuments().FirstOrDefault();
+
         /// <summary>
-        /// The panel's target: the drawing selection's model, the selected component of the active
-        /// assembly in the component scope, else the active document.
+        /// The panel's targets: the drawing selection's model, the documents of the components
+        /// selected in the active assembly in the component scope, else the active document.
         /// </summary>
-        private Document ResolveTargetDocument()
+        private List<Document> ResolveTargetDocuments()
         {
             Document active = m_application?.ActiveDocument;
             if (active == null)
             {
-                return null;
+                return new List<Document>();
             }
 
             if (m_drawingSelectionTarget != null && active.DocumentType == DocumentTypeEnum.kDrawingDocumentObject)
             {
-                return m_drawingSelectionTarget;
+                return new List<Document> { m_drawingSelectionTarget };
             }
 
             if (m_control?.SelectedScope == PropertyEditScope.SelectedComponentOccurrence
                 && active.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
             {
-                foreach (object selected in active.SelectSet)
-                {
-                    if (selected is ComponentOccurrence occurrence && occurrence.Definition?.Document is Document component)
-                    {
-                        return component;
-                    }
-                }
-
-                return null;
+                return active.SelectSet.OfType<ComponentOccurrence>().Select(o => o.Definition?.Document).OfType<Document>().Distinct().ToList();
             }
 
-            return active;
+            return new List<Document> { active };
         }
 
         /// <summary>Creates the panel and hands its window to the dockable window.</summary>
@@ -242,11 +238,11 @@ namespace PropertyTools.UI
 
             try
             {
-                Document target = ResolveTargetDocument();
-                if (m_shownTarget != null && !ReferenceEquals(target, m_shownTarget)
+                List<Document> targets = ResolveTargetDocuments();
+                if (!targets.SequenceEqual(m_shownTargets)
                     && m_control.ApplyPropertiesAutomatically && m_control.HasUserEditedValues && m_control.CanApplyPendingChanges)
                 {
-                    WriteValues(m_shownTarget, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds());
+                    m_shownTargets.ForEach(shown => WriteValues(shown, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds()));
                 }
 
                 if (applyTheme)
@@ -254,9 +250,18 @@ namespace PropertyTools.UI
                     m_control.ApplyTheme(GetThemeColors());
                 }
 
-                m_shownTarget = target;
-                m_control.SetValues(BuildValues(target, m_control.SelectedScope));
-                m_control.SetMultiSelectTooltip(null);
+                m_shownTargets = targets;
+                if (targets.Count > 1)
+                {
+                    m_control.SetValues(BuildValues(targets, m_control.SelectedScope));
+                    m_control.SetMultiSelectTooltip(targets.Select(t => System.IO.Path.GetFileName(t.FullFileName)).ToList(),
+                        string.Join("\n", targets.Select(t => System.IO.Path.GetFileName(t.FullFileName) + ": " + FormatMass(GetMassProperties(t)?.Mass))));
+                }
+                else
+                {
+                    m_control.SetValues(BuildValues(targets.FirstOrDefault(), m_control.SelectedScope));
+                    m_control.SetMultiSelectTooltip(null);
+                }
             }
             catch (Exception exception)
             {
@@ -279,7 +284,7 @@ namespace PropertyTools.UI
             bool isReadOnly = path.Length > 0 && System.IO.File.Exists(path)
                 && (System.IO.File.GetAttributes(path) & System.IO.FileAttributes.ReadOnly) != 0;
             MassProperties massProperties = GetMassProperties(document);
-            string massDisplay = massProperties != null ? massProperties.Mass.ToString("0.###", CultureInfo.CurrentCulture) + " kg" : string.Empty;
+            string massDisplay = FormatMass(massProperties?.Mass);
 
             var values = new List<PropertyPanelPropertyValue>();
             var groups = new List<PropertyGroupRenderInfo>();
@@ -312,6 +317,29 @@ namespace PropertyTools.UI
                 values,
                 groups.Count >= 2 ? groups : null,
                 string.Empty);
+        }
+
+        /// <summary>
+        /// The panel's values for several selected components: what they share, "*varies*" where
+        /// their values differ, and the sum of their masses.
+        /// </summary>
+        private PropertyPanelValues BuildValues(List<Document> documents, PropertyEditScope scope)
+        {
+            List<PropertyPanelValues> all = documents.Select(document => BuildValues(document, scope)).ToList();
+            PropertyPanelValues first = all[0];
+            string massDisplay = FormatMass(documents.Sum(document => GetMassProperties(document)?.Mass ?? 0));
+            string Shared(Func<PropertyPanelValues, string> text) => all.All(v => text(v) == text(first)) ? text(first) : "*varies*";
+            List<PropertyPanelPropertyValue> properties = first.DefinedProperties
+                .Select((value, i) => string.Equals(value.Name, PhysicalMassName, StringComparison.OrdinalIgnoreCase)
+                    ? value with { TextValue = massDisplay }
+                    : all.All(v => v.DefinedProperties[i].TextValue == value.TextValue && v.DefinedProperties[i].BoolValue == value.BoolValue
+                        && v.DefinedProperties[i].ExpressionText == value.ExpressionText)
+                    ? value
+                    : value with { TextValue = "*varies*", ExpressionText = null, Exists = true })
+                .ToList();
+            return new PropertyPanelValues(scope, string.Join(", ", all.Select(v => v.TargetFileName)), string.Empty, Shared(v => v.DocumentCategory),
+                true, true, all.Any(v => v.IsReadOnly), Shared(v => v.Description), Shared(v => v.Author), massDisplay, all.All(v => v.IsPartOrAssembly),
+                all.All(v => v.PhysicalPropertiesUpToDate), ModelStateInfo.None, null, properties, first.DefinedPropertyGroups, string.Empty);
         }
 
         /// <summary>Properties of one group stand together, groups in the order the configuration lists them.</summary>
@@ -460,6 +488,8 @@ namespace PropertyTools.UI
                 : ModelStateScopeType.ActiveModelState);
         }
 
+        private static string FormatMass(double? mass) => mass.HasValue ? mass.Value.ToString("0.###", CultureInfo.CurrentCulture) + " kg" : string.Empty;
+
         private static MassProperties GetMassProperties(Document document)
         {
             try
@@ -525,16 +555,16 @@ namespace PropertyTools.UI
             return touched;
         }
 
-        /// <summary>The panel's Apply: writes the edited values into the target, then shows it again.</summary>
+        /// <summary>The panel's Apply: writes the edited values into each target, then shows them again.</summary>
         private void ApplyPanelValues()
         {
-            Document target = ResolveTargetDocument();
-            if (target == null)
+            List<Document> targets = ResolveTargetDocuments();
+            if (targets.Count == 0)
             {
                 return;
             }
 
-            WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds());
+            targets.ForEach(target => WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds()));
             RefreshPanel(applyTheme: false);
         }
 

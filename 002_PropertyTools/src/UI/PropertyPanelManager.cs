@@ -126,7 +126,7 @@ namespace PropertyTools.UI
         /// <summary>A change of the shown document shows it again.</summary>
         public void NotifyDocumentChanged(_Document document)
         {
-            if (document != null && ReferenceEquals(document, m_shownTarget))
+            if (document != null && m_shownTargets.Any(shown => ReferenceEquals(document, shown)))
             {
                 RefreshPanel(applyTheme: false);
             }
