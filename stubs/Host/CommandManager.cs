@@ -60,7 +60,7 @@ namespace Host
         private static readonly string[] s_hostCommands =
         {
             "AppFileOpenCmd", "AppFileSaveCmd", "AssemblyPlaceComponentCmd", "UpdateCopiedModeliPropertiesCmd",
-            "AppUpdateCmd", "AppiPropertiesCmd",
+            "AppUpdateCmd", "AppiPropertiesWrapperCmd",
         };
 
         private readonly Application m_application;
@@ -72,7 +72,7 @@ namespace Host
             {
                 m_items.Add(name == "AssemblyPlaceComponentCmd"
                     ? new PlaceComponentCommand(application)
-                    : new ControlDefinition(application, name, name));
+                    : name == "AppiPropertiesWrapperCmd" ? new IPropertiesCommand(application) : new ControlDefinition(application, name, name));
             }
         }
 

@@ -15,6 +15,8 @@ namespace Host
         [STAThread]
         public static int Main(string[] args)
         {
+            // What the add-in starts by name (explorer.exe) is found beside the start program first.
+            System.Environment.SetEnvironmentVariable("PATH", AppDomain.CurrentDomain.BaseDirectory + Path.PathSeparator + System.Environment.GetEnvironmentVariable("PATH"));
             List<string> files = new List<string>();
             List<string> clicks = new List<string>();
             Queue<string> presses = new Queue<string>();
