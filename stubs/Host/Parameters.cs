@@ -242,6 +242,7 @@ namespace Host
             {
                 m_expression = expression.Trim();
                 m_value = value;
+                m_parent.Document.RequiresUpdate = true;
                 m_parent.RecomputeAll();
                 SyncProperty();
             }

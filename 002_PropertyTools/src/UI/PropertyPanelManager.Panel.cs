@@ -5,7 +5,6 @@
  * holds the copy/paste cache. The target is the active document, the selected component of the
  * active assembly when the panel's scope says so, or the model of a view selected in a drawing.
  */
-using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using Inventor;
@@ -25,7 +24,8 @@ namespace PropertyTools.UI
         private DateTime m_configurationWriteTimeUtc;
         /// <summary>The model of the view selected in the active drawing, or null.</summary>
         private Document m_drawingSelectionTarget;
-        private Document m_shownTarget;
+        /// <summary>The documents the panel shows: one, or the selected components' in the component scope.</summary>
+        private List<Document> m_shownTargets = new List<Document>();
         /// <summary>Property name → value text ("True"/"False" for yes/no), or null before a copy.</summary>
         private Dictionary<string, string> m_propertiesCache;
         /// <summary>The host's selection events, for the component scope.</summary>
@@ -34,38 +34,33 @@ namespace PropertyTools.UI
         /// <summary>The panel, once the dockable window holds it.</summary>
         internal PropertyPanelControl Control => m_control;
 
+        /// <summary>The first of the panel's targets (see ResolveTargetDocuments), or null.</summary>
+        private Document ResolveTargetDocument() => ResolveTargetDocuments().FirstOrDefault();
+
         /// <summary>
-        /// The panel's target: the drawing selection's model, the selected component of the active
-        /// assembly in the component scope, else the active document.
+        /// The panel's targets: the drawing selection's model, the documents of the components
+        /// selected in the active assembly in the component scope, else the active document.
         /// </summary>
-        private Document ResolveTargetDocument()
+        private List<Document> ResolveTargetDocuments()
         {
             Document active = m_application?.ActiveDocument;
             if (active == null)
             {
-                return null;
+                return new List<Document>();
             }
 
             if (m_drawingSelectionTarget != null && active.DocumentType == DocumentTypeEnum.kDrawingDocumentObject)
             {
-                return m_drawingSelectionTarget;
+                return new List<Document> { m_drawingSelectionTarget };
             }
 
             if (m_control?.SelectedScope == PropertyEditScope.SelectedComponentOccurrence
                 && active.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
             {
-                foreach (object selected in active.SelectSet)
-                {
-                    if (selected is ComponentOccurrence occurrence && occurrence.Definition?.Document is Document component)
-                    {
-                        return component;
-                    }
-                }
-
-                return null;
+                return active.SelectSet.OfType<ComponentOccurrence>().Select(o => o.Definition?.Document).OfType<Document>().Distinct().ToList();
             }
 
-            return active;
+            return new List<Document> { active };
         }
 
         /// <summary>Creates the panel and hands its window to the dockable window.</summary>
@@ -243,11 +238,11 @@ namespace PropertyTools.UI
 
             try
             {
-                Document target = ResolveTargetDocument();
-                if (m_shownTarget != null && !ReferenceEquals(target, m_shownTarget)
+                List<Document> targets = ResolveTargetDocuments();
+                if (!targets.SequenceEqual(m_shownTargets)
                     && m_control.ApplyPropertiesAutomatically && m_control.HasUserEditedValues && m_control.CanApplyPendingChanges)
                 {
-                    WriteValues(m_shownTarget, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds());
+                    m_shownTargets.ForEach(shown => WriteValues(shown, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds()));
                 }
 
                 if (applyTheme)
@@ -255,9 +250,18 @@ namespace PropertyTools.UI
                     m_control.ApplyTheme(GetThemeColors());
                 }
 
-                m_shownTarget = target;
-                m_control.SetValues(BuildValues(target, m_control.SelectedScope));
-                m_control.SetMultiSelectTooltip(null);
+                m_shownTargets = targets;
+                if (targets.Count > 1)
+                {
+                    m_control.SetValues(BuildValues(targets, m_control.SelectedScope));
+                    m_control.SetMultiSelectTooltip(targets.Select(t => System.IO.Path.GetFileName(t.FullFileName)).ToList(),
+                        string.Join("\n", targets.Select(t => System.IO.Path.GetFileName(t.FullFileName) + ": " + FormatMass(GetMassProperties(t)?.Mass))));
+                }
+                else
+                {
+                    m_control.SetValues(BuildValues(targets.FirstOrDefault(), m_control.SelectedScope));
+                    m_control.SetMultiSelectTooltip(null);
+                }
             }
             catch (Exception exception)
             {
@@ -280,7 +284,7 @@ namespace PropertyTools.UI
             bool isReadOnly = path.Length > 0 && System.IO.File.Exists(path)
                 && (System.IO.File.GetAttributes(path) & System.IO.FileAttributes.ReadOnly) != 0;
             MassProperties massProperties = GetMassProperties(document);
-            string massDisplay = massProperties != null ? massProperties.Mass.ToString("0.###", CultureInfo.CurrentCulture) + " kg" : string.Empty;
+            string massDisplay = FormatMass(massProperties?.Mass);
 
             var values = new List<PropertyPanelPropertyValue>();
             var groups = new List<PropertyGroupRenderInfo>();
@@ -307,12 +311,35 @@ namespace PropertyTools.UI
                 GetPropertyText(FindProperty(document, "Author")),
                 massDisplay,
                 document.DocumentType == DocumentTypeEnum.kPartDocumentObject || document.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject,
-                true,
-                ModelStateInfo.None,
-                document.Thumbnail as Image,
+                !document.RequiresUpdate,
+                GetModelState(document),
+                DocumentThumbnailHelper.ReadThumbnail(document),
                 values,
                 groups.Count >= 2 ? groups : null,
                 string.Empty);
+        }
+
+        /// <summary>
+        /// The panel's values for several selected components: what they share, "*varies*" where
+        /// their values differ, and the sum of their masses.
+        /// </summary>
+        private PropertyPanelValues BuildValues(List<Document> documents, PropertyEditScope scope)
+        {
+            List<PropertyPanelValues> all = documents.Select(document => BuildValues(document, scope)).ToList();
+            PropertyPanelValues first = all[0];
+            string massDisplay = FormatMass(documents.Sum(document => GetMassProperties(document)?.Mass ?? 0));
+            string Shared(Func<PropertyPanelValues, string> text) => all.All(v => text(v) == text(first)) ? text(first) : "*varies*";
+            List<PropertyPanelPropertyValue> properties = first.DefinedProperties
+                .Select((value, i) => string.Equals(value.Name, PhysicalMassName, StringComparison.OrdinalIgnoreCase)
+                    ? value with { TextValue = massDisplay }
+                    : all.All(v => v.DefinedProperties[i].TextValue == value.TextValue && v.DefinedProperties[i].BoolValue == value.BoolValue
+                        && v.DefinedProperties[i].ExpressionText == value.ExpressionText)
+                    ? value
+                    : value with { TextValue = "*varies*", ExpressionText = null, Exists = true })
+                .ToList();
+            return new PropertyPanelValues(scope, string.Join(", ", all.Select(v => v.TargetFileName)), string.Empty, Shared(v => v.DocumentCategory),
+                true, true, all.Any(v => v.IsReadOnly), Shared(v => v.Description), Shared(v => v.Author), massDisplay, all.All(v => v.IsPartOrAssembly),
+                all.All(v => v.PhysicalPropertiesUpToDate), ModelStateInfo.None, null, properties, first.DefinedPropertyGroups, string.Empty);
         }
 
         /// <summary>Properties of one group stand together, groups in the order the configuration lists them.</summary>
@@ -362,10 +389,16 @@ namespace PropertyTools.UI
             {
             }
 
+            // A row with linked lists offers the list that its linked property's value picks, as the
+            // panel does when that value changes.
+            string linkValue = GetPropertyText(FindProperty(document, definition.LinkedListPropertyName));
+            int? linkedListId = definition.LinkedListMappings.FirstOrDefault(m => string.Equals(m.Value, linkValue, StringComparison.OrdinalIgnoreCase))?.ListId;
+            PropertyLinkedList linkedList = definition.LinkedLists.FirstOrDefault(l => l.Id == linkedListId);
             // The BOM structure's list is the catalogue's, so the panel's refill of a row keeps it.
-            List<PropertyListItem> listItems = string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase)
+            bool isBomStructure = string.Equals(definition.Name, BomStructureName, StringComparison.OrdinalIgnoreCase);
+            List<PropertyListItem> listItems = isBomStructure
                 ? SpecialPropertyCatalog.BomStructureValues.Select((v, i) => new PropertyListItem { Id = i + 1, Value = v }).ToList()
-                : definition.ListItems;
+                : definition.LinkedLists.Count > 0 ? linkedList?.Items ?? new List<PropertyListItem>() : definition.ListItems;
             PropertyDefinition source = string.IsNullOrWhiteSpace(definition.LinkedListPropertyName)
                 ? null
                 : configuration.Properties.FirstOrDefault(p => string.Equals(p.Name, definition.LinkedListPropertyName, StringComparison.OrdinalIgnoreCase));
@@ -375,7 +408,7 @@ namespace PropertyTools.UI
                 Name = definition.Name,
                 DisplayName = string.IsNullOrWhiteSpace(definition.DisplayName) ? definition.Name : definition.DisplayName,
                 Type = type,
-                HasList = listItems.Count > 0,
+                HasList = listItems.Count > 0 || definition.LinkedLists.Count > 0,
                 HasLinkedList = definition.LinkedLists.Count > 0,
                 AllowBlank = definition.AllowBlank,
                 IsReadOnly = definition.ReadOnly,
@@ -387,7 +420,7 @@ namespace PropertyTools.UI
                 ExpressionText = expression != null && expression.StartsWith("=", StringComparison.Ordinal) ? expression : null,
                 ListValues = listItems.Where(i => !i.IsCategory).Select(i => i.Value).ToList(),
                 ListItems = listItems.Select(ToListItem).ToList(),
-                ListOnly = definition.ListOnly || listItems != definition.ListItems,
+                ListOnly = isBomStructure || (linkedList?.ListOnly ?? definition.ListOnly),
                 LinkedListMappings = definition.LinkedListMappings.Select(m => new PropertyPanelLinkedListMapping { Value = m.Value, ListId = m.ListId }).ToList(),
                 LinkedListItemsById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<PropertyPanelListItemDefinition>)l.Items.Select(ToListItem).ToList()),
                 LinkedListValuesById = definition.LinkedLists.ToDictionary(l => l.Id, l => (IReadOnlyList<string>)l.Items.Where(i => !i.IsCategory).Select(i => i.Value).ToList()),
@@ -440,6 +473,22 @@ namespace PropertyTools.UI
             AssemblyDocument assembly => assembly.ComponentDefinition,
             _ => null
         };
+
+        /// <summary>With more than one model state, edits go where the host's member edit scope says.</summary>
+        private static ModelStateInfo GetModelState(Document document)
+        {
+            ModelStates modelStates = GetComponentDefinition(document)?.ModelStates;
+            if (modelStates == null || modelStates.Count <= 1)
+            {
+                return ModelStateInfo.None;
+            }
+
+            return new ModelStateInfo(modelStates.MemberEditScope == MemberEditScopeEnum.kEditAllMembers
+                ? ModelStateScopeType.AllModelStates
+                : ModelStateScopeType.ActiveModelState);
+        }
+
+        private static string FormatMass(double? mass) => mass.HasValue ? mass.Value.ToString("0.###", CultureInfo.CurrentCulture) + " kg" : string.Empty;
 
         private static MassProperties GetMassProperties(Document document)
         {
@@ -506,16 +555,16 @@ namespace PropertyTools.UI
             return touched;
         }
 
-        /// <summary>The panel's Apply: writes the edited values into the target, then shows it again.</summary>
+        /// <summary>The panel's Apply: writes the edited values into each target, then shows them again.</summary>
         private void ApplyPanelValues()
         {
-            Document target = ResolveTargetDocument();
-            if (target == null)
+            List<Document> targets = ResolveTargetDocuments();
+            if (targets.Count == 0)
             {
                 return;
             }
 
-            WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds());
+            targets.ForEach(target => WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds()));
             RefreshPanel(applyTheme: false);
         }
 

@@ -110,8 +110,6 @@ namespace PropertyTools.UI
                 return;
             }
 
-            m_toggleButton.StandardIcon = AddInButton.CreatePlaceholderIcon(16);
-            m_toggleButton.LargeIcon = AddInButton.CreatePlaceholderIcon(32);
             m_toggleButton.Pressed = m_dockableWindow?.Visible == true;
         }
 
@@ -128,7 +126,7 @@ namespace PropertyTools.UI
         /// <summary>A change of the shown document shows it again.</summary>
         public void NotifyDocumentChanged(_Document document)
         {
-            if (document != null && ReferenceEquals(document, m_shownTarget))
+            if (document != null && m_shownTargets.Any(shown => ReferenceEquals(document, shown)))
             {
                 RefreshPanel(applyTheme: false);
             }
