@@ -70,8 +70,8 @@ namespace Host
             m_application = application;
             foreach (string name in s_hostCommands)
             {
-                m_items.Add(name == "AssemblyPlaceComponentCmd"
-                    ? new PlaceComponentCommand(application)
+                m_items.Add(name == "AssemblyPlaceComponentCmd" ? new PlaceComponentCommand(application)
+                    : name == "UpdateCopiedModeliPropertiesCmd" ? new UpdateCopiedModelPropertiesCommand(application)
                     : new ControlDefinition(application, name, name));
             }
         }
