@@ -338,7 +338,8 @@ namespace Host
                 Text = definition.DisplayName + (splitButtons.Count > 0 ? " ▾" : ""),
                 Name = definition.InternalName,
                 AutoSize = true,
-                Enabled = definition.Enabled,
+                // A split button's drop-down stays usable while any of its children is.
+                Enabled = splitButtons.Count == 0 ? definition.Enabled : splitButtons.Any(b => b.Enabled),
                 FlatStyle = definition.Pressed ? FlatStyle.Flat : FlatStyle.Standard,
                 Image = definition.StandardIcon as Image,
                 TextImageRelation = TextImageRelation.ImageBeforeText,
