@@ -2,7 +2,8 @@
 // views: sheet size and orientation, the title block and border placed from the drawing's
 // definitions, the styles with their preset scales, and the drawing part of the stand-in file.
 // A drawing file lists "[titleblockdefinition <name>]" (width, height in cm, prompts separated
-// by '|'), "[borderdefinition <name>]" (margin in cm), then each "[sheet <name>]" (size,
+// by '|'), "[borderdefinition <name>]" (margin in cm), "[style <name>]" (uptodate: whether it
+// matches the style library, true when not said), then each "[sheet <name>]" (size,
 // orientation, width, height, titleblock, border, prompt values) followed by the sections of what
 // stands on it ("[view ...]", "[partslist]", "[dimension]"). Lengths are in cm, as in the host.
 using System.Collections;
@@ -107,6 +108,13 @@ namespace Host
                 HostBorderDefinitions.Add(new BorderDefinition(this, section.Name, section.Number("margin", 1)));
             }
 
+            List<Style> styles = file.All("style").Select(section => new Style(section.Name) { UpToDate = section.Flag("uptodate", true) }).ToList();
+            if (styles.Count > 0)
+            {
+                ((Styles)StylesManager.Styles).Items.Clear();
+                ((Styles)StylesManager.Styles).Items.AddRange(styles);
+            }
+
             HostSheets.Items.Clear();
             Sheet sheet = null;
             foreach (HostFileSection section in file.Sections)
@@ -140,6 +148,11 @@ namespace Host
             foreach (BorderDefinition definition in HostBorderDefinitions)
             {
                 file.Add("borderdefinition", definition.Name).Set("margin", definition.Margin);
+            }
+
+            foreach (Style style in ((Styles)StylesManager.Styles).Items)
+            {
+                file.Add("style", style.Name).Set("uptodate", style.UpToDate);
             }
 
             foreach (Sheet sheet in HostSheets.Items)
@@ -658,7 +671,8 @@ namespace Host
 
         public string Name { get; set; }
 
-        public bool UpToDate { get; private set; } = true;
+        /// <summary>Whether the style matches the style library (as the drawing file says).</summary>
+        public bool UpToDate { get; internal set; } = true;
 
         public void UpdateFromGlobal() => UpToDate = true;
     }
