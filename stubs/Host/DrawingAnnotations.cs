@@ -345,6 +345,11 @@ namespace Host
         {
             double[] position = section.Numbers("position", 2);
             PartsList list = new PartsList(this, position[0], position[1]);
+            if (Enum.TryParse(section.Text("direction"), out TableDirectionEnum direction))
+            {
+                list.TableDirection = direction;
+            }
+
             for (int i = 1; section["row" + i] != null; i++)
             {
                 string[] cells = section["row" + i].Split('|');
@@ -359,7 +364,8 @@ namespace Host
         {
             foreach (PartsList list in m_items)
             {
-                HostFileSection section = file.Add("partslist").Set("position", new[] { list.Position.X, list.Position.Y });
+                HostFileSection section = file.Add("partslist").Set("position", new[] { list.Position.X, list.Position.Y })
+                    .Set("direction", list.TableDirection.ToString());
                 int i = 0;
                 foreach (PartsListRow row in list.HostRows.Items)
                 {
@@ -402,7 +408,7 @@ namespace Host
         /// <summary>The table's top right corner.</summary>
         public Inventor.Point2d Position { get; set; }
 
-        public TableDirectionEnum TableDirection { get; set; }
+        public TableDirectionEnum TableDirection { get; set; } = TableDirectionEnum.kTopDownDirection;
 
         /// <summary>A header row and one row per item, hanging down and left from Position.</summary>
         public Inventor.Box2d RangeBox => new Box2d(new Point2d(Position.X - TableWidth, Position.Y - RowHeight * (HostRows.Count + 1)), new Point2d(Position.X, Position.Y));
