@@ -49,7 +49,7 @@ namespace Host
                 throw HostErrors.InvalidArgument("The intents are not points of a view.");
             }
 
-            LinearGeneralDimension dimension = new LinearGeneralDimension(this, one.View.Name, DimensionType, TextOrigin.X, TextOrigin.Y,
+            LinearGeneralDimension dimension = new LinearGeneralDimension(this, one.View, DimensionType, TextOrigin.X, TextOrigin.Y,
                 Measure(one.HostPointOnSheet, two.HostPointOnSheet, DimensionType, one.View.LengthFactor) / one.View.Scale)
             {
                 IntentOne = one,
@@ -99,7 +99,7 @@ namespace Host
         public Inventor.ObjectCollection GetRetrievableDimensions(Inventor.DrawingView ViewOrSketch, object Options = null)
         {
             DrawingView view = ViewOrSketch as DrawingView ?? throw HostErrors.InvalidArgument("No view.");
-            bool retrieved = m_items.Any(d => d.IsModelDimension && d.ViewName == view.Name);
+            bool retrieved = m_items.Any(d => d.IsModelDimension && d.View == view);
             return new ObjectCollection(retrieved ? null : new object[] { new ModelDimension(view, true), new ModelDimension(view, false) });
         }
 
@@ -109,7 +109,7 @@ namespace Host
         {
             Enum.TryParse(section.Text("type"), out DimensionTypeEnum type);
             double[] text = section.Numbers("text", 2);
-            m_items.Add(new LinearGeneralDimension(this, section.Text("view"), type, text[0], text[1], section.Number("value"))
+            m_items.Add(new LinearGeneralDimension(this, m_sheet.HostViews.Items.FirstOrDefault(v => v.InternalName == section["view"]), type, text[0], text[1], section.Number("value"))
             {
                 Precision = (int)section.Number("precision", 2),
                 IsModelDimension = section.Flag("model"),
@@ -120,7 +120,7 @@ namespace Host
         {
             foreach (LinearGeneralDimension dimension in m_items)
             {
-                file.Add("dimension").Set("view", dimension.ViewName).Set("type", dimension.DimensionType.ToString())
+                file.Add("dimension").Set("view", dimension.View?.InternalName).Set("type", dimension.DimensionType.ToString())
                     .Set("value", dimension.ModelValue).Set("precision", dimension.Precision).Set("model", dimension.IsModelDimension)
                     .Set("text", new[] { dimension.TextX, dimension.TextY });
             }
@@ -158,17 +158,20 @@ namespace Host
     {
         private readonly GeneralDimensions m_owner;
 
-        internal LinearGeneralDimension(GeneralDimensions owner, string viewName, DimensionTypeEnum type, double textX, double textY, double value)
+        internal LinearGeneralDimension(GeneralDimensions owner, DrawingView view, DimensionTypeEnum type, double textX, double textY, double value)
         {
             m_owner = owner;
-            ViewName = viewName;
+            View = view;
             DimensionType = type;
             TextX = textX;
             TextY = textY;
             ModelValue = value;
         }
 
-        public string ViewName { get; }
+        /// <summary>The view the dimension belongs to (stored by the view's key).</summary>
+        public DrawingView View { get; }
+
+        public string ViewName => View?.Name;
 
         /// <summary>Retrieved from the model rather than added on the sheet.</summary>
         public bool IsModelDimension { get; set; }

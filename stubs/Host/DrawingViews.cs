@@ -1,7 +1,9 @@
 // Stand-in for the CAD host (not rebuilt): drawing views. Geometry is plain: a view shows its
 // model's range box projected along its orientation (front: X by Y, side: Z by Y, top: X by Z, a
 // flat pattern: X by Z, an iso view: the box's isometric outline), and its curves are the edges of
-// that projection's rectangle at the view's scale, centred on the view's position. A projected
+// that projection's rectangle at the view's scale, centred on the view's position. A view is
+// kept in the file by a key that is unique in the sheet (InternalName); its parent and its
+// dimensions refer to it by that. A projected
 // view follows its parent's scale; its orientation comes from where it is placed: beside the
 // parent a side view, above or below a top view, diagonally an iso view. A horizontal break takes
 // the span between its points out of the view's length.
@@ -25,7 +27,13 @@ namespace Host
 
         public Inventor.DrawingView this[int Index] => ItemAt(Index);
 
-        internal string NextName() => "VIEW" + ++m_counter;
+        /// <summary>A view's key, unique in the sheet (kept in the file; views are found by it, not by their names).</summary>
+        internal string NextName()
+        {
+            string name;
+            do name = "VIEW" + ++m_counter; while (m_items.Any(v => v.InternalName == name));
+            return name;
+        }
 
         public Inventor.DrawingView AddBaseView(Inventor._Document Model, Inventor.Point2d Position, double Scale, ViewOrientationTypeEnum ViewOrientation,
             DrawingViewStyleEnum ViewStyle, string ModelViewName = "", object ArbitraryCamera = null, object AdditionalOptions = null)
@@ -89,12 +97,13 @@ namespace Host
         internal void Load(HostFileSection section)
         {
             Document model = Sheet.HostDocument.OpenModel(section.Text("model"));
-            DrawingView parent = section["parent"] != null ? m_items.FirstOrDefault(v => v.Name == section["parent"]) : null;
+            DrawingView parent = section["parent"] != null ? m_items.FirstOrDefault(v => v.InternalName == section["parent"]) : null;
             double[] center = section.Numbers("center", 2);
             Enum.TryParse(section.Text("style"), out DrawingViewStyleEnum style);
             DrawingView view = new DrawingView(this, parent, model, (int)section.Number("orientation", (int)ViewOrientationTypeEnum.kFrontViewOrientation), style, center[0], center[1])
             {
                 Name = section.Name,
+                InternalName = section.Text("key", section.Name),
                 IsFlatPatternView = section.Flag("flatpattern"),
                 ShowLabel = section.Flag("showlabel", true),
                 ShowScale = section.Flag("showscale", true),
@@ -118,7 +127,7 @@ namespace Host
         {
             foreach (DrawingView view in m_items)
             {
-                HostFileSection section = file.Add("view", view.Name)
+                HostFileSection section = file.Add("view", view.Name).Set("key", view.InternalName)
                     .Set("model", RelativeModelPath(folder, view.Model.FullFileName)).Set("orientation", view.Orientation)
                     .Set("style", view.Style.ToString()).Set("center", new[] { view.Center.X, view.Center.Y })
                     .Set("width", view.Width).Set("height", view.Height)
@@ -126,7 +135,7 @@ namespace Host
                     .Set("scaletext", view.ScaleString).Set("flatpattern", view.IsFlatPatternView);
                 if (view.HostParentView != null)
                 {
-                    section.Set("parent", view.HostParentView.Name);
+                    section.Set("parent", view.HostParentView.InternalName);
                 }
 
                 if (view.OwnScale.HasValue)
@@ -177,7 +186,7 @@ namespace Host
             Orientation = orientation;
             Style = style;
             Center = new Point2d(x, y);
-            m_name = views.NextName();
+            InternalName = m_name = views.NextName();
             HostLabel = new DrawingViewLabel();
             HostBreakOperations = new BreakOperations(this);
         }
@@ -197,7 +206,7 @@ namespace Host
 
         public bool IsFlatPatternView { get; internal set; }
 
-        public string InternalName => m_name;
+        public string InternalName { get; internal set; }
 
         public string Name
         {
