@@ -288,6 +288,7 @@ namespace Host
             }
 
             m_views.Items.Remove(this);
+            m_views.Sheet.HostDimensions.HostGeneralDimensions.Items.RemoveAll(d => d.View == this);
         }
 
         /// <summary>A model point (cm) projected onto the view's plane, before scale and placement.</summary>
