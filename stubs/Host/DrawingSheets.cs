@@ -92,7 +92,9 @@ namespace Host
 
         public override IEnumerable<KeyValuePair<string, object>> BrowserItems() =>
             HostSheets.Items.SelectMany(sheet => new[] { new KeyValuePair<string, object>(sheet.Name, (object)sheet) }
-                .Concat(sheet.HostViews.Items.Select(view => new KeyValuePair<string, object>("  " + view.Name, (object)view))));
+                .Concat(sheet.HostViews.Items.SelectMany(view => new[] { new KeyValuePair<string, object>("  " + view.Name, (object)view) }
+                    .Concat(sheet.HostDimensions.HostGeneralDimensions.Items.Where(d => d.View == view)
+                        .Select(d => new KeyValuePair<string, object>("    Dimension " + d.Text.Text, (object)d))))));
 
         internal override void Load(HostFile file)
         {
