@@ -1,7 +1,8 @@
 // Stand-in for the CAD host (not rebuilt): what is annotated on a sheet. A geometry intent is a
 // point of a view's curve (start, end, or the point given); a linear dimension measures between
-// its two intents across, along or aligned with the sheet, in model units (the sheet distance over
-// the view's scale, a broken view's length put back). A view's retrievable model dimensions are its model's extents across and
+// its two intents across or along the sheet (the sheet distance over the view's scale, a broken
+// view's length put back) or aligned (the model distance between the points of the curves' model
+// edges), in model units. A view's retrievable model dimensions are its model's extents across and
 // along it, placed on its outline when retrieved. A parts list of a part view has the part's row;
 // of an assembly view, the assembly's structured bill of materials: one row per component with
 // ITEM, QTY, PART NUMBER and DESCRIPTION, its top right corner at the placement point.
@@ -50,7 +51,7 @@ namespace Host
             }
 
             LinearGeneralDimension dimension = new LinearGeneralDimension(this, one.View, DimensionType, TextOrigin.X, TextOrigin.Y,
-                Measure(one.HostPointOnSheet, two.HostPointOnSheet, DimensionType, one.View.LengthFactor) / one.View.Scale)
+                Measure(one, two, DimensionType, one.View))
             {
                 IntentOne = one,
                 IntentTwo = two,
@@ -64,12 +65,14 @@ namespace Host
             return dimension;
         }
 
-        /// <summary>The sheet distance, with what a broken view takes out of its length put back.</summary>
-        private static double Measure(Inventor.Point2d a, Inventor.Point2d b, DimensionTypeEnum type, double lengthFactor) => type switch
+        /// <summary>Across or along: the sheet distance over the scale, with what a broken view takes out of its length
+        /// put back; aligned: the model distance between the two points of the curves' model edges.</summary>
+        private static double Measure(GeometryIntent one, GeometryIntent two, DimensionTypeEnum type, DrawingView view) => type switch
         {
-            DimensionTypeEnum.kHorizontalDimensionType => Math.Abs(a.X - b.X) / lengthFactor,
-            DimensionTypeEnum.kVerticalDimensionType => Math.Abs(a.Y - b.Y),
-            _ => Math.Sqrt(Math.Pow((a.X - b.X) / lengthFactor, 2) + Math.Pow(a.Y - b.Y, 2)),
+            DimensionTypeEnum.kHorizontalDimensionType => Math.Abs(one.HostPointOnSheet.X - two.HostPointOnSheet.X) / view.LengthFactor / view.Scale,
+            DimensionTypeEnum.kVerticalDimensionType => Math.Abs(one.HostPointOnSheet.Y - two.HostPointOnSheet.Y) / view.Scale,
+            _ => Math.Sqrt(Math.Pow(one.ModelPoint.X - two.ModelPoint.X, 2) + Math.Pow(one.ModelPoint.Y - two.ModelPoint.Y, 2)
+                + Math.Pow(one.ModelPoint.Z - two.ModelPoint.Z, 2)),
         };
 
         /// <summary>Places the given (or all) retrievable model dimensions of the view, above and left of it.</summary>
@@ -278,7 +281,18 @@ namespace Host
             {
                 HostPointOnSheet = new Point2d((curve.Start.X + curve.End.X) / 2, (curve.Start.Y + curve.End.Y) / 2);
             }
+
+            if (curve?.ModelGeometry is Edge edge)
+            {
+                double dx = curve.End.X - curve.Start.X, dy = curve.End.Y - curve.Start.Y;
+                double t = ((HostPointOnSheet.X - curve.Start.X) * dx + (HostPointOnSheet.Y - curve.Start.Y) * dy) / Math.Max(dx * dx + dy * dy, 1e-18);
+                Inventor.Point a = edge.StartVertex.Point, b = edge.StopVertex.Point;
+                ModelPoint = new Point(a.X + (b.X - a.X) * t, a.Y + (b.Y - a.Y) * t, a.Z + (b.Z - a.Z) * t);
+            }
         }
+
+        /// <summary>The point on the curve's model edge that the intent's sheet point shows.</summary>
+        public Point ModelPoint { get; }
 
         public DrawingView View { get; }
 

@@ -1,9 +1,9 @@
 // Stand-in for the CAD host (not rebuilt): drawing views. Geometry is plain: a view shows its
 // model's range box projected along its orientation (front: X by Y, side: Z by Y, top: X by Z, a
 // flat pattern: X by Z, an iso view: the box's isometric outline), and its curves are the edges of
-// that projection's rectangle at the view's scale, centred on the view's position. A view is
-// kept in the file by a key that is unique in the sheet (InternalName); its parent and its
-// dimensions refer to it by that. A projected
+// that projection's rectangle at the view's scale, centred on the view's position (an iso view's:
+// the box's edges on the faces turned to the viewer). A view is kept in the file by a key that is
+// unique in the sheet (InternalName); its parent and its dimensions refer to it by that. A projected
 // view follows its parent's scale; its orientation comes from where it is placed: beside the
 // parent a side view, above or below a top view, diagonally an iso view. A horizontal break takes
 // the span between its points out of the view's length.
@@ -363,9 +363,15 @@ namespace Host
             return new Point2d(Center.X + ((u - full.MinU) * LengthFactor - (extent.MaxU - extent.MinU) / 2) * Scale, Center.Y + (v - (extent.MinV + extent.MaxV) / 2) * Scale);
         }
 
-        /// <summary>The outline's four edges (bottom, right, top, left), each with the model edge it shows.</summary>
+        /// <summary>The outline's four edges (bottom, right, top, left), each with the model edge it shows; an iso view's
+        /// curves are the range box's edges on the faces turned to the viewer.</summary>
         public Inventor.DrawingCurvesEnumerator get_DrawingCurves(object ModelObject = null)
         {
+            if (!IsFlatPatternView && (Orientation == (int)ViewOrientationTypeEnum.kIsoTopLeftViewOrientation || Orientation == (int)ViewOrientationTypeEnum.kIsoTopRightViewOrientation))
+            {
+                return new DrawingCurvesEnumerator(IsoCurves());
+            }
+
             var extent = Extent(false);
             List<Point> corners = Corners().ToList();
             Point ModelPointAt(double u, double v) =>
@@ -385,6 +391,32 @@ namespace Host
             }
 
             return new DrawingCurvesEnumerator(curves);
+        }
+
+        private List<DrawingCurve> IsoCurves()
+        {
+            // The direction to the viewer: the projected X, Y and Z axes' across crossed with up.
+            var axes = new[] { Project(1, 0, 0), Project(0, 1, 0), Project(0, 0, 1) };
+            double[] toViewer = Enumerable.Range(0, 3).Select(k => axes[(k + 1) % 3].U * axes[(k + 2) % 3].V - axes[(k + 2) % 3].U * axes[(k + 1) % 3].V).ToArray();
+            List<Point> corners = Corners().ToList();
+            List<DrawingCurve> curves = new List<DrawingCurve>();
+            for (int i = 0; i < 8; i++)
+            {
+                for (int axis = 0; axis < 3; axis++)
+                {
+                    // Corner i (bits x, y, z from high to low) to the corner one step along the axis, shown when
+                    // one of its two faces (at the min or max of the other axes) faces the viewer.
+                    int j = i | (4 >> axis);
+                    if (j != i && Enumerable.Range(0, 3).Any(k => k != axis && ((i & (4 >> k)) != 0 ? 1 : -1) * toViewer[k] > 1e-9))
+                    {
+                        var (u1, v1) = Project(corners[i].X, corners[i].Y, corners[i].Z);
+                        var (u2, v2) = Project(corners[j].X, corners[j].Y, corners[j].Z);
+                        curves.Add(new DrawingCurve(this, SheetPoint(u1, v1), SheetPoint(u2, v2), new Edge(corners[i], corners[j])));
+                    }
+                }
+            }
+
+            return curves;
         }
 
         public override string ToString() => Name;
