@@ -209,8 +209,8 @@ namespace Host
 
         public bool ExtensionLineTwoVisible { get; set; } = true;
 
-        /// <summary>Read late-bound by the module.</summary>
-        public bool Attached => IntentOne != null;
+        /// <summary>Attached to a view of the sheet, also when read from the file (read late-bound by the module).</summary>
+        public bool Attached => View != null;
 
         public void Delete() => m_owner.Remove(this);
 
