@@ -70,9 +70,10 @@ namespace Host
             m_application = application;
             foreach (string name in s_hostCommands)
             {
-                m_items.Add(name == "AssemblyPlaceComponentCmd"
-                    ? new PlaceComponentCommand(application)
-                    : name == "AppiPropertiesWrapperCmd" ? new IPropertiesCommand(application) : new ControlDefinition(application, name, name));
+                m_items.Add(name == "AssemblyPlaceComponentCmd" ? new PlaceComponentCommand(application)
+                    : name == "UpdateCopiedModeliPropertiesCmd" ? new UpdateCopiedModelPropertiesCommand(application)
+                    : name == "AppiPropertiesWrapperCmd" ? new IPropertiesCommand(application)
+                    : new ControlDefinition(application, name, name));
             }
         }
 

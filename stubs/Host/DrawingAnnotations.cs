@@ -1,7 +1,8 @@
 // Stand-in for the CAD host (not rebuilt): what is annotated on a sheet. A geometry intent is a
 // point of a view's curve (start, end, or the point given); a linear dimension measures between
-// its two intents across, along or aligned with the sheet, in model units (the sheet distance over
-// the view's scale, a broken view's length put back). A view's retrievable model dimensions are its model's extents across and
+// its two intents across or along the sheet (the sheet distance over the view's scale, a broken
+// view's length put back) or aligned (the model distance between the points of the curves' model
+// edges), in model units. A view's retrievable model dimensions are its model's extents across and
 // along it, placed on its outline when retrieved. A parts list of a part view has the part's row;
 // of an assembly view, the assembly's structured bill of materials: one row per component with
 // ITEM, QTY, PART NUMBER and DESCRIPTION, its top right corner at the placement point.
@@ -49,8 +50,8 @@ namespace Host
                 throw HostErrors.InvalidArgument("The intents are not points of a view.");
             }
 
-            LinearGeneralDimension dimension = new LinearGeneralDimension(this, one.View.Name, DimensionType, TextOrigin.X, TextOrigin.Y,
-                Measure(one.HostPointOnSheet, two.HostPointOnSheet, DimensionType, one.View.LengthFactor) / one.View.Scale)
+            LinearGeneralDimension dimension = new LinearGeneralDimension(this, one.View, DimensionType, TextOrigin.X, TextOrigin.Y,
+                Measure(one, two, DimensionType, one.View))
             {
                 IntentOne = one,
                 IntentTwo = two,
@@ -64,12 +65,14 @@ namespace Host
             return dimension;
         }
 
-        /// <summary>The sheet distance, with what a broken view takes out of its length put back.</summary>
-        private static double Measure(Inventor.Point2d a, Inventor.Point2d b, DimensionTypeEnum type, double lengthFactor) => type switch
+        /// <summary>Across or along: the sheet distance over the scale, with what a broken view takes out of its length
+        /// put back; aligned: the model distance between the two points of the curves' model edges.</summary>
+        private static double Measure(GeometryIntent one, GeometryIntent two, DimensionTypeEnum type, DrawingView view) => type switch
         {
-            DimensionTypeEnum.kHorizontalDimensionType => Math.Abs(a.X - b.X) / lengthFactor,
-            DimensionTypeEnum.kVerticalDimensionType => Math.Abs(a.Y - b.Y),
-            _ => Math.Sqrt(Math.Pow((a.X - b.X) / lengthFactor, 2) + Math.Pow(a.Y - b.Y, 2)),
+            DimensionTypeEnum.kHorizontalDimensionType => Math.Abs(one.HostPointOnSheet.X - two.HostPointOnSheet.X) / view.LengthFactor / view.Scale,
+            DimensionTypeEnum.kVerticalDimensionType => Math.Abs(one.HostPointOnSheet.Y - two.HostPointOnSheet.Y) / view.Scale,
+            _ => Math.Sqrt(Math.Pow(one.ModelPoint.X - two.ModelPoint.X, 2) + Math.Pow(one.ModelPoint.Y - two.ModelPoint.Y, 2)
+                + Math.Pow(one.ModelPoint.Z - two.ModelPoint.Z, 2)),
         };
 
         /// <summary>Places the given (or all) retrievable model dimensions of the view, above and left of it.</summary>
@@ -99,7 +102,7 @@ namespace Host
         public Inventor.ObjectCollection GetRetrievableDimensions(Inventor.DrawingView ViewOrSketch, object Options = null)
         {
             DrawingView view = ViewOrSketch as DrawingView ?? throw HostErrors.InvalidArgument("No view.");
-            bool retrieved = m_items.Any(d => d.IsModelDimension && d.ViewName == view.Name);
+            bool retrieved = m_items.Any(d => d.IsModelDimension && d.View == view);
             return new ObjectCollection(retrieved ? null : new object[] { new ModelDimension(view, true), new ModelDimension(view, false) });
         }
 
@@ -109,7 +112,7 @@ namespace Host
         {
             Enum.TryParse(section.Text("type"), out DimensionTypeEnum type);
             double[] text = section.Numbers("text", 2);
-            m_items.Add(new LinearGeneralDimension(this, section.Text("view"), type, text[0], text[1], section.Number("value"))
+            m_items.Add(new LinearGeneralDimension(this, m_sheet.HostViews.Items.FirstOrDefault(v => v.InternalName == section["view"]), type, text[0], text[1], section.Number("value"))
             {
                 Precision = (int)section.Number("precision", 2),
                 IsModelDimension = section.Flag("model"),
@@ -120,7 +123,7 @@ namespace Host
         {
             foreach (LinearGeneralDimension dimension in m_items)
             {
-                file.Add("dimension").Set("view", dimension.ViewName).Set("type", dimension.DimensionType.ToString())
+                file.Add("dimension").Set("view", dimension.View?.InternalName).Set("type", dimension.DimensionType.ToString())
                     .Set("value", dimension.ModelValue).Set("precision", dimension.Precision).Set("model", dimension.IsModelDimension)
                     .Set("text", new[] { dimension.TextX, dimension.TextY });
             }
@@ -158,17 +161,20 @@ namespace Host
     {
         private readonly GeneralDimensions m_owner;
 
-        internal LinearGeneralDimension(GeneralDimensions owner, string viewName, DimensionTypeEnum type, double textX, double textY, double value)
+        internal LinearGeneralDimension(GeneralDimensions owner, DrawingView view, DimensionTypeEnum type, double textX, double textY, double value)
         {
             m_owner = owner;
-            ViewName = viewName;
+            View = view;
             DimensionType = type;
             TextX = textX;
             TextY = textY;
             ModelValue = value;
         }
 
-        public string ViewName { get; }
+        /// <summary>The view the dimension belongs to (stored by the view's key).</summary>
+        public DrawingView View { get; }
+
+        public string ViewName => View?.Name;
 
         /// <summary>Retrieved from the model rather than added on the sheet.</summary>
         public bool IsModelDimension { get; set; }
@@ -203,8 +209,8 @@ namespace Host
 
         public bool ExtensionLineTwoVisible { get; set; } = true;
 
-        /// <summary>Read late-bound by the module.</summary>
-        public bool Attached => IntentOne != null;
+        /// <summary>Attached to a view of the sheet, also when read from the file (read late-bound by the module).</summary>
+        public bool Attached => View != null;
 
         public void Delete() => m_owner.Remove(this);
 
@@ -275,7 +281,18 @@ namespace Host
             {
                 HostPointOnSheet = new Point2d((curve.Start.X + curve.End.X) / 2, (curve.Start.Y + curve.End.Y) / 2);
             }
+
+            if (curve?.ModelGeometry is Edge edge)
+            {
+                double dx = curve.End.X - curve.Start.X, dy = curve.End.Y - curve.Start.Y;
+                double t = ((HostPointOnSheet.X - curve.Start.X) * dx + (HostPointOnSheet.Y - curve.Start.Y) * dy) / Math.Max(dx * dx + dy * dy, 1e-18);
+                Inventor.Point a = edge.StartVertex.Point, b = edge.StopVertex.Point;
+                ModelPoint = new Point(a.X + (b.X - a.X) * t, a.Y + (b.Y - a.Y) * t, a.Z + (b.Z - a.Z) * t);
+            }
         }
+
+        /// <summary>The point on the curve's model edge that the intent's sheet point shows.</summary>
+        public Point ModelPoint { get; }
 
         public DrawingView View { get; }
 
@@ -345,6 +362,11 @@ namespace Host
         {
             double[] position = section.Numbers("position", 2);
             PartsList list = new PartsList(this, position[0], position[1]);
+            if (Enum.TryParse(section.Text("direction"), out TableDirectionEnum direction))
+            {
+                list.TableDirection = direction;
+            }
+
             for (int i = 1; section["row" + i] != null; i++)
             {
                 string[] cells = section["row" + i].Split('|');
@@ -359,7 +381,8 @@ namespace Host
         {
             foreach (PartsList list in m_items)
             {
-                HostFileSection section = file.Add("partslist").Set("position", new[] { list.Position.X, list.Position.Y });
+                HostFileSection section = file.Add("partslist").Set("position", new[] { list.Position.X, list.Position.Y })
+                    .Set("direction", list.TableDirection.ToString());
                 int i = 0;
                 foreach (PartsListRow row in list.HostRows.Items)
                 {
@@ -402,7 +425,7 @@ namespace Host
         /// <summary>The table's top right corner.</summary>
         public Inventor.Point2d Position { get; set; }
 
-        public TableDirectionEnum TableDirection { get; set; }
+        public TableDirectionEnum TableDirection { get; set; } = TableDirectionEnum.kTopDownDirection;
 
         /// <summary>A header row and one row per item, hanging down and left from Position.</summary>
         public Inventor.Box2d RangeBox => new Box2d(new Point2d(Position.X - TableWidth, Position.Y - RowHeight * (HostRows.Count + 1)), new Point2d(Position.X, Position.Y));
