@@ -184,12 +184,12 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
-        public void ComponentScope_ShowsTheComponentSelectedInTheAssembly()
+        public void ComponentScope_ShowsTheSelectedComponent_AndWithTwoShowsWhatVaries_AndAppliesToBoth()
         {
             using (var fixture = new PanelFixture())
             {
                 string assembly = Path.Combine(Path.GetDirectoryName(fixture.Bracket), "Frame.iam");
-                File.WriteAllText(assembly, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Bracket:1]\nfile=Bracket.ipt\n");
+                File.WriteAllText(assembly, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Bracket:1]\nfile=Bracket.ipt\n[occurrence Plate:1]\nfile=Plate.ipt\n");
                 var frame = (Host.AssemblyDocument)fixture.App.HostDocuments.OpenDocument(assembly);
                 fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
                 fixture.Find<ThemedSegmentedToggle>(t => true).SelectedIndex = 1;
@@ -200,19 +200,7 @@ namespace PropertyTools.Tests
 
                 Assert.Equal("Bracket.ipt", fixture.Panel.LoadedValues.TargetFileName);
                 Assert.Equal(PropertyEditScope.SelectedComponentOccurrence, fixture.Panel.LoadedValues.Scope);
-            }
-        }
 
-        [Fact]
-        public void ComponentScope_WithTwoSelectedComponents_ShowsWhatVaries_AndAppliesToBoth()
-        {
-            using (var fixture = new PanelFixture())
-            {
-                string assembly = Path.Combine(Path.GetDirectoryName(fixture.Bracket), "Frame.iam");
-                File.WriteAllText(assembly, "[document]\ntype=kAssemblyDocumentObject\n[occurrence Bracket:1]\nfile=Bracket.ipt\n[occurrence Plate:1]\nfile=Plate.ipt\n");
-                var frame = (Host.AssemblyDocument)fixture.App.HostDocuments.OpenDocument(assembly);
-                fixture.Manager.RequestRefresh(applyTheme: false, resetSelection: true);
-                fixture.Find<ThemedSegmentedToggle>(t => true).SelectedIndex = 1;
                 fixture.App.Select(new object[] { frame.ComponentDefinition.Occurrences[1], frame.ComponentDefinition.Occurrences[2] });
 
                 fixture.Find<TextBox>(t => t.Text == "*varies*").Text = "FR-1";

@@ -82,13 +82,8 @@ namespace PropertyTools.Tests
         {
             using (new TestHome())
             {
-                // The tools module in Modules/Tools beside the add-in, as the build lays it out.
-                string addInDirectory = Path.GetDirectoryName(typeof(AddInServer).Assembly.Location);
-                string moduleDirectory = Directory.CreateDirectory(Path.Combine(addInDirectory, "Modules", "Tools")).FullName;
-                File.Copy(typeof(ToolsModule.ToolsModuleMain).Assembly.Location, Path.Combine(moduleDirectory, "ToolsModule.dll"), true);
                 var application = new Host.Application();
-                Host.AddInHost addIn = Host.AddInHost.Load(application, addInDirectory);
-                addIn.Ready();
+                Host.AddInHost addIn = StartTests.LoadWithModule(application, typeof(ToolsModule.ToolsModuleMain), "Tools");
                 try
                 {
                     Assert.Contains("Tools:Tools:PlaceFromTabs", StartTests.AddInControls(application, "Assembly"));

@@ -17,19 +17,24 @@ namespace PropertyTools.Tests
                 .Select(control => control.InternalName)
                 .ToList();
 
+        /// <summary>Loads and readies the add-in with a module in Modules/folder beside it, as the build lays it out.</summary>
+        internal static Host.AddInHost LoadWithModule(Host.Application application, Type module, string folder)
+        {
+            string addInDirectory = Path.GetDirectoryName(typeof(AddInServer).Assembly.Location);
+            string moduleDirectory = Directory.CreateDirectory(Path.Combine(addInDirectory, "Modules", folder)).FullName;
+            File.Copy(module.Assembly.Location, Path.Combine(moduleDirectory, Path.GetFileName(module.Assembly.Location)), true);
+            Host.AddInHost addIn = Host.AddInHost.Load(application, addInDirectory);
+            addIn.Ready();
+            return addIn;
+        }
+
         [Fact]
         public void Activate_BuildsTheRibbon_FoldsABurstIntoOneRefresh_AndQuitTearsDownOnce()
         {
             using (new TestHome())
             {
-                // The drawing module in Modules/Drawing beside the add-in, as the build lays it out.
-                string addInDirectory = Path.GetDirectoryName(typeof(AddInServer).Assembly.Location);
-                string moduleDirectory = Directory.CreateDirectory(Path.Combine(addInDirectory, "Modules", "Drawing")).FullName;
-                File.Copy(typeof(DrawingModule.DrawingModule).Assembly.Location, Path.Combine(moduleDirectory, "DrawingModule.dll"), true);
-
                 var application = new Host.Application();
-                Host.AddInHost addIn = Host.AddInHost.Load(application, addInDirectory);
-                addIn.Ready();
+                Host.AddInHost addIn = LoadWithModule(application, typeof(DrawingModule.DrawingModule), "Drawing");
                 Host.Document part = null;
                 try
                 {
