@@ -253,9 +253,10 @@ namespace PropertyTools.UI
                 m_shownTargets = targets;
                 if (targets.Count > 1)
                 {
-                    m_control.SetValues(BuildValues(targets, m_control.SelectedScope));
-                    m_control.SetMultiSelectTooltip(targets.Select(t => System.IO.Path.GetFileName(t.FullFileName)).ToList(),
-                        string.Join("\n", targets.Select(t => System.IO.Path.GetFileName(t.FullFileName) + ": " + FormatMass(GetMassProperties(t)?.Mass))));
+                    List<PropertyPanelValues> each = targets.Select(target => BuildValues(target, m_control.SelectedScope)).ToList();
+                    m_control.SetValues(CombineValues(each, targets.Sum(target => GetMassProperties(target)?.Mass ?? 0)));
+                    m_control.SetMultiSelectTooltip(each.Select(v => v.TargetFileName).ToList(),
+                        string.Join("\n", each.Select(v => v.TargetFileName + ": " + v.MassDisplay)));
                 }
                 else
                 {
@@ -320,14 +321,13 @@ namespace PropertyTools.UI
         }
 
         /// <summary>
-        /// The panel's values for several selected components: what they share, "*varies*" where
-        /// their values differ, and the sum of their masses.
+        /// The panel's values for several selected components, from the values of each: what they
+        /// share, "*varies*" where their values differ, and the sum of their masses.
         /// </summary>
-        private PropertyPanelValues BuildValues(List<Document> documents, PropertyEditScope scope)
+        private static PropertyPanelValues CombineValues(List<PropertyPanelValues> all, double totalMass)
         {
-            List<PropertyPanelValues> all = documents.Select(document => BuildValues(document, scope)).ToList();
             PropertyPanelValues first = all[0];
-            string massDisplay = FormatMass(documents.Sum(document => GetMassProperties(document)?.Mass ?? 0));
+            string massDisplay = FormatMass(totalMass);
             string Shared(Func<PropertyPanelValues, string> text) => all.All(v => text(v) == text(first)) ? text(first) : "*varies*";
             List<PropertyPanelPropertyValue> properties = first.DefinedProperties
                 .Select((value, i) => string.Equals(value.Name, PhysicalMassName, StringComparison.OrdinalIgnoreCase)
@@ -337,7 +337,7 @@ namespace PropertyTools.UI
                     ? value
                     : value with { TextValue = "*varies*", ExpressionText = null, Exists = true })
                 .ToList();
-            return new PropertyPanelValues(scope, string.Join(", ", all.Select(v => v.TargetFileName)), string.Empty, Shared(v => v.DocumentCategory),
+            return new PropertyPanelValues(first.Scope, string.Join(", ", all.Select(v => v.TargetFileName)), string.Empty, Shared(v => v.DocumentCategory),
                 true, true, all.Any(v => v.IsReadOnly), Shared(v => v.Description), Shared(v => v.Author), massDisplay, all.All(v => v.IsPartOrAssembly),
                 all.All(v => v.PhysicalPropertiesUpToDate), ModelStateInfo.None, null, properties, first.DefinedPropertyGroups, string.Empty);
         }
