@@ -36,7 +36,12 @@ namespace Host
                 foreach (PropertySet set in model.HostPropertySets.Items)
                 {
                     PropertySet target = drawing.HostPropertySets.Items.FirstOrDefault(s => s.Name == set.Name);
-                    foreach (Property property in target == null ? new List<Property>() : set.Items)
+                    if (target == null)
+                    {
+                        continue;
+                    }
+
+                    foreach (Property property in set.Items)
                     {
                         (target.FindByName(property.Name) ?? target.AddProperty(property.Name, "", target.NextPropId())).SetStoredValue(property.Value);
                     }
