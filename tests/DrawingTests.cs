@@ -453,6 +453,27 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void MakeOneDrawing_OnAProfileTallerThanItsCell_ScalesItsViewsDownToFit()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                string partPath = Path.Combine(home.Path, "Post.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=20\n[part]\nrangemin=0,0,0\nrangemax=2,20,2\n");
+                var app = OpenModel(mainWindow, partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                // At the preset scale the section is twice as tall as the sheet's cell.
+                Assert.Equal("", string.Join(" / ", RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Create side view").Checked = true)));
+
+                var profiles = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Profiles", StringComparison.Ordinal));
+                Assert.Contains(profiles.HostViews.Cast<Host.DrawingView>(), v => v.Name == "Pos 1");
+            }
+        }
+
+        [Fact]
         public void MakeOneDrawing_OnAProfilePart_PutsItsBrokenViewsOnAProfilesSheet()
         {
             using (var home = new TestHome())

@@ -189,10 +189,14 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
             }
 
             double altWidth = metrics.FrontWidth + effectiveSideBoxWidth;
-            // The fit divides the cell width by front width plus side box only, without the gap,
-            // and the height fit uses the taller view. Whichever of the two is smaller is clamped
-            // to the scale limits.
-            double fitWidthScale = altWidth > 0 ? Math.Max(cell.Width, 0d) / altWidth : layoutScale;
+            // The width fit leaves room for the gap, both its scaled half front height and its
+            // 0.3 floor, and the height fit uses the taller view. Whichever of the two is smaller
+            // is clamped to the scale limits.
+            double fitWidthScale = altWidth > 0
+                ? Math.Min(
+                    Math.Max(cell.Width - 0.3d, 0d) / altWidth,
+                    Math.Max(cell.Width, 0d) / (altWidth + metrics.FrontHeight * 0.5d))
+                : layoutScale;
             double fitHeightScale = metrics.MaxHeight > 0 ? cell.Height / metrics.MaxHeight : layoutScale;
             layoutScale = Math.Clamp(Math.Min(fitWidthScale, fitHeightScale), MinimumScale, MaximumScale);
 
@@ -211,8 +215,10 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
 
         // This re-tests the full pair, gap included, at the final scale. When no fallback ran it
         // can only pass, because the first check already found the pair fits. After a fallback it
-        // catches pairs where the gap or the MinimumScale clamp still overflows the cell.
-        if (initialPairWidth > cell.Width || initialPairHeight > cell.Height)
+        // catches pairs where the gap or the MinimumScale clamp still overflows the cell. A fitted
+        // scale may overshoot the cell by a rounding error, which the check allows.
+        const double fitTolerance = 1e-9;
+        if (initialPairWidth > cell.Width + fitTolerance || initialPairHeight > cell.Height + fitTolerance)
         {
             m_host.Log($"Profile '{profilePart.Label}': cell-fit fallback still overflows (degenerate cell) — skipping.");
             frontView.Delete();
