@@ -464,14 +464,12 @@ namespace DrawingModule
                 }
                 catch { }
 
-                // Arcs, splines and other curves that are neither straight lines nor
-                // full circles/ellipses can reach beyond their segment endpoints, so
+                // Arcs, full circles/ellipses, splines and other curves that are not
+                // straight lines can reach beyond their segment endpoints, so
                 // their sampled coordinates are scanned as well.
                 var ct = curve.ProjectedCurveType;
                 if (ct != Curve2dTypeEnum.kLineCurve2d &&
-                    ct != Curve2dTypeEnum.kLineSegmentCurve2d &&
-                    ct != Curve2dTypeEnum.kCircleCurve2d &&
-                    ct != Curve2dTypeEnum.kEllipseFullCurve2d)
+                    ct != Curve2dTypeEnum.kLineSegmentCurve2d)
                 {
                     ScanCurveCoordinates(curve, ref minX, ref maxX, ref minY, ref maxY);
                 }
