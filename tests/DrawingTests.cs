@@ -392,7 +392,13 @@ namespace PropertyTools.Tests
                 var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
                 Assert.DoesNotContain(drawing.HostSheets.Cast<Host.Sheet>(), s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
 
-                var messages = RunAnsweringDialogs(makeOneDrawing.Execute, options => Find<CheckBox>(options, "Place other part views").Checked = true);
+                // The drawing's own preset scales, written with a trailing separator, give the scales.
+                drawing.StylesManager.ActiveStandardStyle.PresetScales = "1:1; 1:2; ";
+                var messages = RunAnsweringDialogs(makeOneDrawing.Execute, options =>
+                {
+                    Find<CheckBox>(options, "Place other part views").Checked = true;
+                    All<ComboBox>(options).Single(c => c.Items.Contains("DefinedInDrawing")).SelectedItem = "DefinedInDrawing";
+                });
 
                 Assert.Equal("", string.Join(" / ", messages));
                 Assert.Same(drawing, app.ActiveDocument);

@@ -797,7 +797,11 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     /// </summary>
     private static bool TryParseScaleToken(string token, out double scale)
     {
-        ArgumentException.ThrowIfNullOrWhiteSpace(token);
+        if (string.IsNullOrWhiteSpace(token))
+        {
+            scale = 0;
+            return false;
+        }
 
         string[] parts = token.Trim().Replace(" ", string.Empty).Split(':', StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length != 2)
