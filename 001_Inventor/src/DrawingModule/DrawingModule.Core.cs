@@ -53,6 +53,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
             PresentationPartsList = options.PresentationPartsList,
             LayoutSheetName = options.LayoutSheetName,
             PresentationSheetName = options.PresentationSheetName,
+            MakeIndividualProfileViews = options.MakeIndividualProfileViews,
             ProfilesHiddenLinesRemoved = options.ProfilesHiddenLinesRemoved,
             ProfilesOverridePrecision = options.ProfilesOverridePrecision,
             ProfilesPrecision = options.ProfilesPrecision,
