@@ -408,6 +408,33 @@ namespace PropertyTools.Tests
         }
 
         [Fact]
+        public void MakeOneDrawing_OnAnOpenAssemblyDrawing_ReplacesTheViewOfAProfileReplacedAtItsPosition()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                foreach (string name in new[] { "Beam.ipt", "Rail.ipt" })
+                    File.WriteAllText(Path.Combine(home.Path, name), "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=2000\n[part]\nrangemin=0,0,0\nrangemax=8,4,200\n");
+                File.WriteAllText(Path.Combine(home.Path, "Rack.iam"), "[document]\ntype=kAssemblyDocumentObject\n[occurrence Rail:1]\nfile=Rail.ipt\ntransform=1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1\n");
+                // The rail has taken the beam's place in the parts list, and the profile view of the beam is still there.
+                string drawingPath = Path.Combine(home.Path, "Rack.idw");
+                File.WriteAllText(drawingPath, "[document]\ntype=kDrawingDocumentObject\n[sheet Sheet:1]\nsize=kA3DrawingSheetSize\n[view Front]\nmodel=Rack.iam\norientation=10764\ncenter=20,15\nscale=1\n" +
+                    "[partslist]\nposition=40,28\nrow1=1|1|||Rail.ipt\n[sheet Profiles:1]\nsize=kA3DrawingSheetSize\n[view Pos 1]\nmodel=Beam.ipt\norientation=10764\ncenter=20,15\nscale=1\n");
+                var app = OpenModel(mainWindow, drawingPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute, options => Find<CheckBox>(options, "Make individual profile views").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                var profileModels = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().Where(s => s.Name.StartsWith("Profiles", StringComparison.Ordinal))
+                    .SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).Select(v => v.Model.DisplayName).ToList();
+                Assert.Contains("Rail.ipt", profileModels);
+                Assert.DoesNotContain("Beam.ipt", profileModels);
+            }
+        }
+
+        [Fact]
         public void ModelDimensions_RetrievesTheSelectedViewsModelDimensions()
         {
             var sheet = RunOnTheSelectedViewOfAPlate("Model Dimensions");

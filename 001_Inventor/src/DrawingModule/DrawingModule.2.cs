@@ -55,7 +55,7 @@ namespace DrawingModule
             // filters once per part. GetPartNumber is called again for each part that survives.
             var candidates = CollectAssemblyParts(drawingDocument, partsListSheet)
                 .Where(part => ShouldCreateMissingCandidate(drawingDocument, "Assemblies", part.Label, part.AssemblyDocument.FullFileName, GetPartNumber(part.AssemblyDocument.PropertySets), "assembly", actions))
-                .Where(part => !existingLabels.Contains(part.Label))
+                .Where(part => !existingLabels.Contains(part.Label) || IsLabelProposedForDeletion(actions, "assembly", part.Label))
                 .Select(part =>
                 {
                     // The delegate runs only if the user accepts the candidate. It captures

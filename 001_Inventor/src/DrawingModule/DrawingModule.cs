@@ -607,6 +607,14 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         }
     }
 
+    /// <summary>
+    /// True when a delete action already proposed for the type frees the label, so a new part
+    /// carrying that label still gets its view.
+    /// </summary>
+    private static bool IsLabelProposedForDeletion(List<DrawingProposedAction> actions, string typeLabel, string label) =>
+        actions.Any(action => action.Kind == DrawingProposedActionKind.DeleteView
+            && action.Summary?.EndsWith($" / {typeLabel} {label}", StringComparison.OrdinalIgnoreCase) == true);
+
     private List<DrawingMissingViewCandidate> GetMissingProfileCandidates(
         DrawingDocument drawingDocument,
         MakeDrawingOptions options,
@@ -627,12 +635,13 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
 
         // Two filters apply in turn: ShouldCreateMissingCandidate receives the actions built so
         // far, which already include deletions, and then the label must be absent from existing
-        // views. Each surviving part gets its own CreateAction that builds a profiles sheet for
-        // that part alone. The closure reads options only when Apply runs. The part number is read
-        // twice per part, once for the filter and once for the candidate.
+        // views or held by a view already proposed for deletion. Each surviving part gets its own
+        // CreateAction that builds a profiles sheet for that part alone. The closure reads options
+        // only when Apply runs. The part number is read twice per part, once for the filter and
+        // once for the candidate.
         return CollectProfileParts(drawingDocument, partsListSheet)
             .Where(part => ShouldCreateMissingCandidate(drawingDocument, ProfilesSheetBaseName, part.Label, part.PartDocument.FullFileName, GetPartNumber(part.PartDocument.PropertySets), "profile", actions))
-            .Where(part => !existingLabels.Contains(part.Label))
+            .Where(part => !existingLabels.Contains(part.Label) || IsLabelProposedForDeletion(actions, "profile", part.Label))
             .Select(part => new DrawingMissingViewCandidate(
                 GroupDisplayName: ProfilesSheetBaseName,
                 GroupBaseName: ProfilesSheetBaseName,
@@ -695,7 +704,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         // settings taken from the options.
         return CollectSheetMetalParts(drawingDocument, partsListSheet)
             .Where(part => ShouldCreateMissingCandidate(drawingDocument, SheetMetalSheetBaseName, part.Label, part.PartDocument.FullFileName, GetPartNumber(part.PartDocument.PropertySets), "sheet metal", actions))
-            .Where(part => !existingLabels.Contains(part.Label))
+            .Where(part => !existingLabels.Contains(part.Label) || IsLabelProposedForDeletion(actions, "sheet metal", part.Label))
             .Select(part => new DrawingMissingViewCandidate(
                 GroupDisplayName: SheetMetalSheetBaseName,
                 GroupBaseName: SheetMetalSheetBaseName,
@@ -738,7 +747,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         // which are separate from the profile and sheet metal settings.
         return CollectOtherParts(drawingDocument, partsListSheet)
             .Where(part => ShouldCreateMissingCandidate(drawingDocument, "Other parts", part.Label, part.PartDocument.FullFileName, GetPartNumber(part.PartDocument.PropertySets), "part", actions))
-            .Where(part => !existingLabels.Contains(part.Label))
+            .Where(part => !existingLabels.Contains(part.Label) || IsLabelProposedForDeletion(actions, "part", part.Label))
             .Select(part => new DrawingMissingViewCandidate(
                 GroupDisplayName: "Other parts",
                 GroupBaseName: "Other parts",
