@@ -9,6 +9,7 @@ namespace Inventor
     {
         AssemblyComponentDefinition ComponentDefinition { get; }
         BrowserPanes BrowserPanes { get; }
+        string SubType { get; }
     }
 
     public partial interface ComponentDefinition

@@ -335,13 +335,18 @@ namespace DrawingModule {
         }
 
         /// <summary>
-        /// Only part documents can match. The value selects one of three fixed SubType strings,
+        /// Part documents and, for the weldment value, assembly documents can match. The value
+        /// selects one of three fixed SubType strings,
         /// which are compared exactly and case-sensitively. Any other value, any other document
         /// type, or a failure reading SubType gives false.
         /// </summary>
         private static bool EvaluateSubTypeRule(string value, Inventor._Document document) {
             if (string.IsNullOrWhiteSpace(value)) return false;
             try {
+                var ad = document as Inventor.AssemblyDocument;
+                if (ad != null && string.Equals(value, "Weldment assembly", StringComparison.OrdinalIgnoreCase)) {
+                    return ad.SubType == "{28EC8354-9024-440F-A8A2-0E0E55D635B0}";
+                }
                 var pd = document as Inventor.PartDocument;
                 if (pd != null) {
                     if (string.Equals(value, SheetMetalSheetBaseName, StringComparison.OrdinalIgnoreCase)) {
