@@ -2664,16 +2664,16 @@ namespace DrawingModule.UI
         /// template", followed by Landscape and Portrait minus the one that matches the template.
         /// The previously selected text is selected again if still present, otherwise index 0. For
         /// example, with a "Landscape" template and Portrait selected, the items become
-        /// "Landscape", "Portrait" and Portrait stays selected at index 1. Returns without change
-        /// when the list has fewer than three items.
+        /// "Landscape", "Portrait" and Portrait stays selected at index 1. A selected template
+        /// entry stays at index 0. Returns without change when the list has fewer than two items.
         /// </summary>
         private void SetOrientationTemplateComboText(string orientationLabel)
         {
-            if (m_categoryOrientationCombo.Items.Count < 3)
+            if (m_categoryOrientationCombo.Items.Count < 2)
                 return;
 
             var templateOrientation = string.IsNullOrWhiteSpace(orientationLabel) ? "As in template" : orientationLabel;
-            var selectedText = m_categoryOrientationCombo.SelectedIndex >= 0
+            var selectedText = m_categoryOrientationCombo.SelectedIndex > 0
                 ? m_categoryOrientationCombo.Items[m_categoryOrientationCombo.SelectedIndex]?.ToString()
                 : null;
 
