@@ -477,6 +477,12 @@ namespace DrawingModule.UI
             // not after each one.
             m_optionsPanel.SuspendLayout();
             // The panel is rebuilt from scratch on every selection change.
+            foreach (var oldCtrl in m_optionsPanel.Controls.Cast<System.Windows.Forms.Control>().ToList())
+            {
+                var ownFont = ReferenceEquals(oldCtrl.Font, m_optionsPanel.Font) ? null : oldCtrl.Font;
+                oldCtrl.Dispose();
+                ownFont?.Dispose();
+            }
             m_optionsPanel.Controls.Clear();
 
             // Options are shown only for exactly one selected row; zero or several selected rows
