@@ -1285,6 +1285,7 @@ namespace DrawingModule.UI
             var templateEntry = string.IsNullOrWhiteSpace(orientationLabel) ? "As in template" : orientationLabel;
             // The previous choice is remembered by text because Items.Clear resets the selection
             // and the indices shift.
+            var previousIndex = m_orientationComboBox.SelectedIndex;
             var previousSelection = m_orientationComboBox.SelectedIndex >= 0
                 ? m_orientationComboBox.Items[m_orientationComboBox.SelectedIndex]?.ToString()
                 : null;
@@ -1299,11 +1300,28 @@ namespace DrawingModule.UI
                 }
             }
 
-            // IndexOf returns the first item with matching text, which can now be the template
-            // entry. An appended label that is neither fixed option and not the template's own is
-            // gone after the rebuild, and the selection falls back to index 0.
-            var restored = previousSelection != null ? m_orientationComboBox.Items.IndexOf(previousSelection) : 0;
-            m_orientationComboBox.SelectedIndex = restored >= 0 ? restored : 0;
+            // An explicit choice is looked up only after the template entry, and appended again
+            // when the rebuild dropped it, so it is never taken for the template entry.
+            var restored = 0;
+            if (previousIndex > 0 && previousSelection != null)
+            {
+                restored = -1;
+                for (var i = 1; i < m_orientationComboBox.Items.Count; i++)
+                {
+                    if (string.Equals(m_orientationComboBox.Items[i]?.ToString(), previousSelection))
+                    {
+                        restored = i;
+                        break;
+                    }
+                }
+
+                if (restored < 0)
+                {
+                    restored = m_orientationComboBox.Items.Add(previousSelection);
+                }
+            }
+
+            m_orientationComboBox.SelectedIndex = restored;
         }
 
         /// <summary>
