@@ -573,6 +573,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             {
                 var value = item.Value ?? string.Empty;
 
+                m_suppressNextAutoClose = false;
                 m_dropDown?.Close(ToolStripDropDownCloseReason.ItemClicked);
 
                 m_text = value;
