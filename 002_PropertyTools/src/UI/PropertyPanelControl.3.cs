@@ -126,7 +126,8 @@ internal sealed partial class PropertyPanelControl : UserControl
     private string m_targetFileMsSuffix = string.Empty;
     private string m_targetFileMsSuffixLong = string.Empty;
     /// <summary>
-    /// Readonly and disposed in OnHandleDestroyed, so they are never replaced or set to null.
+    /// Readonly and disposed in OnHandleDestroyed unless the handle is being recreated, so they are
+    /// never replaced or set to null.
     /// </summary>
     private readonly Font m_propertyLabelRegularFont = new Font("Segoe UI", 8.5f, FontStyle.Regular);
     private readonly Font m_propertyLabelHoverFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
@@ -516,8 +517,11 @@ internal sealed partial class PropertyPanelControl : UserControl
         m_expressionIndicatorSourceImage?.Dispose();
         m_expressionIndicatorSourceImage = null;
 
-        m_propertyLabelRegularFont?.Dispose();
-        m_propertyLabelHoverFont?.Dispose();
+        if (!RecreatingHandle)
+        {
+            m_propertyLabelRegularFont?.Dispose();
+            m_propertyLabelHoverFont?.Dispose();
+        }
         m_toolTip?.Dispose();
         m_toolTip = null;
         m_thumbnailContextMenu?.Dispose();
