@@ -549,7 +549,7 @@ namespace PropertyTools.UI
                 byId[value.Id] = value;
             }
 
-            foreach (PropertyPanelPropertyValue loaded in m_loadedValues.DefinedProperties)
+            foreach (PropertyPanelPropertyValue loaded in m_loadedValues.DefinedProperties ?? Array.Empty<PropertyPanelPropertyValue>())
             {
                 if (!byId.TryGetValue(loaded.Id, out PropertyPanelPropertyValue current))
                 {
