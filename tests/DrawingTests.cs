@@ -392,12 +392,45 @@ namespace PropertyTools.Tests
                 var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
                 Assert.DoesNotContain(drawing.HostSheets.Cast<Host.Sheet>(), s => s.Name.StartsWith("Other parts", StringComparison.Ordinal));
 
-                var messages = RunAnsweringDialogs(makeOneDrawing.Execute, options => Find<CheckBox>(options, "Place other part views").Checked = true);
+                // The drawing's own preset scales, written with a trailing separator, give the scales.
+                drawing.StylesManager.ActiveStandardStyle.PresetScales = "1:1; 1:2; ";
+                var messages = RunAnsweringDialogs(makeOneDrawing.Execute, options =>
+                {
+                    Find<CheckBox>(options, "Place other part views").Checked = true;
+                    All<ComboBox>(options).Single(c => c.Items.Contains("DefinedInDrawing")).SelectedItem = "DefinedInDrawing";
+                });
 
                 Assert.Equal("", string.Join(" / ", messages));
                 Assert.Same(drawing, app.ActiveDocument);
                 var otherParts = drawing.HostSheets.Cast<Host.Sheet>().Where(s => s.Name.StartsWith("Other parts", StringComparison.Ordinal)).ToList();
                 Assert.Equal(new[] { "Base.ipt", "Pin.ipt" }, otherParts.SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).Where(v => v.Model is Host.PartDocument).Select(v => v.Model.DisplayName).Distinct().OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAnOpenAssemblyDrawing_ReplacesTheViewOfAProfileReplacedAtItsPosition()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                foreach (string name in new[] { "Beam.ipt", "Rail.ipt" })
+                    File.WriteAllText(Path.Combine(home.Path, name), "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=2000\n[part]\nrangemin=0,0,0\nrangemax=8,4,200\n");
+                File.WriteAllText(Path.Combine(home.Path, "Rack.iam"), "[document]\ntype=kAssemblyDocumentObject\n[occurrence Rail:1]\nfile=Rail.ipt\ntransform=1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1\n");
+                // The rail has taken the beam's place in the parts list, and the profile view of the beam is still there.
+                string drawingPath = Path.Combine(home.Path, "Rack.idw");
+                File.WriteAllText(drawingPath, "[document]\ntype=kDrawingDocumentObject\n[sheet Sheet:1]\nsize=kA3DrawingSheetSize\n[view Front]\nmodel=Rack.iam\norientation=10764\ncenter=20,15\nscale=1\n" +
+                    "[partslist]\nposition=40,28\nrow1=1|1|||Rail.ipt\n[sheet Profiles:1]\nsize=kA3DrawingSheetSize\n[view Pos 1]\nmodel=Beam.ipt\norientation=10764\ncenter=20,15\nscale=1\n");
+                var app = OpenModel(mainWindow, drawingPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                var messages = RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute, options => Find<CheckBox>(options, "Make individual profile views").Checked = true);
+
+                Assert.Equal("", string.Join(" / ", messages));
+                var profileModels = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().Where(s => s.Name.StartsWith("Profiles", StringComparison.Ordinal))
+                    .SelectMany(s => s.HostViews.Cast<Host.DrawingView>()).Select(v => v.Model.DisplayName).ToList();
+                Assert.Contains("Rail.ipt", profileModels);
+                Assert.DoesNotContain("Beam.ipt", profileModels);
             }
         }
 
@@ -449,6 +482,27 @@ namespace PropertyTools.Tests
                 var drawing = Assert.IsType<Host.DrawingDocument>(app.ActiveDocument);
                 var presentation = drawing.HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Presentation", StringComparison.Ordinal));
                 Assert.Contains(presentation.HostViews.Cast<Host.DrawingView>(), v => v.Model is Host.PresentationDocument);
+            }
+        }
+
+        [Fact]
+        public void MakeOneDrawing_OnAProfileTallerThanItsCell_ScalesItsViewsDownToFit()
+        {
+            using (var home = new TestHome())
+            using (var module = new DrawingModule.DrawingModule())
+            using (var mainWindow = new Form())
+            {
+                string partPath = Path.Combine(home.Path, "Post.ipt");
+                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=20\n[part]\nrangemin=0,0,0\nrangemax=2,20,2\n");
+                var app = OpenModel(mainWindow, partPath);
+                module.Initialize(new TestModuleHost(home.Path, app));
+
+                // At the preset scale the section is twice as tall as the sheet's cell.
+                Assert.Equal("", string.Join(" / ", RunAnsweringDialogs(ButtonOf(module, "Make one drawing").Execute,
+                    options => Find<CheckBox>(options, "Create side view").Checked = true)));
+
+                var profiles = ((Host.DrawingDocument)app.ActiveDocument).HostSheets.Cast<Host.Sheet>().Single(s => s.Name.StartsWith("Profiles", StringComparison.Ordinal));
+                Assert.Contains(profiles.HostViews.Cast<Host.DrawingView>(), v => v.Name == "Pos 1");
             }
         }
 
