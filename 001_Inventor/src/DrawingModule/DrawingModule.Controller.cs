@@ -321,7 +321,7 @@ public sealed partial class DrawingModule
                         horizontalCellHeight / System.Math.Max(height, 0.001));
                     // The 0.001 floors on width and height and the clamp keep the candidate finite
                     // and in the same 0.001 to 1000 range as the other scale helpers.
-                    fitFlatScale = System.Math.Clamp(fitFlatScale, 0.001, 1000.0);
+                    fitFlatScale = System.Math.Clamp(fitFlatScale, MinimumScale, MaximumScale);
                     // The candidate replaces the scale only when it is smaller, so this step can
                     // shrink the view but never enlarge it; size is re-read because a new Scale
                     // changes Width and Height.
@@ -522,7 +522,7 @@ public sealed partial class DrawingModule
             return 1.0;
         }
 
-        return System.Math.Clamp(fitToUsableSpaceScale, 0.001, 1000.0);
+        return System.Math.Clamp(fitToUsableSpaceScale, MinimumScale, MaximumScale);
     }
 
     /// <summary>
@@ -552,7 +552,7 @@ public sealed partial class DrawingModule
             return 1.0;
         }
 
-        return System.Math.Clamp(fitToSpace, 0.001, 1000.0);
+        return System.Math.Clamp(fitToSpace, MinimumScale, MaximumScale);
     }
 
     // ------------------------------------------------------------------
@@ -776,7 +776,7 @@ public sealed partial class DrawingModule
             return 1.0;
         }
 
-        return System.Math.Clamp(fitToUsableSpaceScale, 0.001, 1000.0);
+        return System.Math.Clamp(fitToUsableSpaceScale, MinimumScale, MaximumScale);
     }
 
     /// <summary>
