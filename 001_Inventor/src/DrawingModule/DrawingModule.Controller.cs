@@ -508,7 +508,7 @@ public sealed partial class DrawingModule
         // A zero or negative row width or height returns 1.0 regardless of the ratios above.
         if (combinedWidth <= 0.0 || combinedHeight <= 0.0)
         {
-            return 1.0;
+            return DefaultScale;
         }
 
         var fitToUsableSpaceScale =
@@ -519,7 +519,7 @@ public sealed partial class DrawingModule
         // back to 1.0.
         if (double.IsNaN(fitToUsableSpaceScale) || double.IsInfinity(fitToUsableSpaceScale) || fitToUsableSpaceScale <= 0.0)
         {
-            return 1.0;
+            return DefaultScale;
         }
 
         return System.Math.Clamp(fitToUsableSpaceScale, MinimumScale, MaximumScale);
@@ -540,7 +540,7 @@ public sealed partial class DrawingModule
 
         if (viewMetrics.Width <= 0.0 || viewMetrics.Height <= 0.0)
         {
-            return 1.0;
+            return DefaultScale;
         }
 
         var fitToWidth  = usableWidth  / viewMetrics.Width;
@@ -549,7 +549,7 @@ public sealed partial class DrawingModule
 
         if (double.IsNaN(fitToSpace) || double.IsInfinity(fitToSpace) || fitToSpace <= 0.0)
         {
-            return 1.0;
+            return DefaultScale;
         }
 
         return System.Math.Clamp(fitToSpace, MinimumScale, MaximumScale);
@@ -765,7 +765,7 @@ public sealed partial class DrawingModule
 
         if (viewMetrics.Width <= 0.0 || viewMetrics.Height <= 0.0)
         {
-            return 1.0;
+            return DefaultScale;
         }
 
         var fitToUsableSpaceScale =
@@ -773,7 +773,7 @@ public sealed partial class DrawingModule
             * LayoutScaleReductionFactor;
         if (double.IsNaN(fitToUsableSpaceScale) || double.IsInfinity(fitToUsableSpaceScale) || fitToUsableSpaceScale <= 0.0)
         {
-            return 1.0;
+            return DefaultScale;
         }
 
         return System.Math.Clamp(fitToUsableSpaceScale, MinimumScale, MaximumScale);
