@@ -363,9 +363,9 @@ namespace DrawingModule
             var textOrigin = xProj
                 ? m_host.InventorApp.TransientGeometry.CreatePoint2d(
                     drawingView.Center.X,
-                    drawingView.Center.Y + drawingView.Height / 2.0 + 1.0)
+                    drawingView.Center.Y + drawingView.Height / 2.0 + OuterDimensionOffset)
                 : m_host.InventorApp.TransientGeometry.CreatePoint2d(
-                    drawingView.Center.X - drawingView.Width / 2.0 - 1.0,
+                    drawingView.Center.X - drawingView.Width / 2.0 - OuterDimensionOffset,
                     drawingView.Center.Y);
 
             try

@@ -289,8 +289,8 @@ namespace DrawingModule
                     // the view's top edge.
                     double candidateMidX = brokenView ? drawingView.Center.X : orderedIntents[i].PointOnSheet.X + candidateSpan / 2.0;
                     double textCenterY = brokenView
-                        ? drawingView.Center.Y + drawingView.Height / 2.0 + 1.0
-                        : drawingView.Position.Y + drawingView.Height / 2.0 + 1.0;
+                        ? drawingView.Center.Y + drawingView.Height / 2.0 + OuterDimensionOffset
+                        : drawingView.Position.Y + drawingView.Height / 2.0 + OuterDimensionOffset;
                     var textPoint = m_host.InventorApp.TransientGeometry.CreatePoint2d(candidateMidX, textCenterY);
 
                     // attempt counts every pair tried, including failed ones, and caps the search
@@ -387,8 +387,8 @@ namespace DrawingModule
                     // The text sits one sheet unit left of the view's left edge. Broken views
                     // measure that edge from Center, other views from Position.
                     double textCenterX = broken
-                        ? drawingView.Center.X - drawingView.Width / 2.0 - 1.0
-                        : drawingView.Position.X - drawingView.Width / 2.0 - 1.0;
+                        ? drawingView.Center.X - drawingView.Width / 2.0 - OuterDimensionOffset
+                        : drawingView.Position.X - drawingView.Width / 2.0 - OuterDimensionOffset;
                     var textPoint = m_host.InventorApp.TransientGeometry.CreatePoint2d(
                         textCenterX,
                         candidateMidY);
