@@ -139,7 +139,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                 // assumes it shares the front view's scale.
                 sideView = layoutSheet.DrawingViews.AddProjectedView(
                     frontView,
-                    m_host.InventorApp.TransientGeometry.CreatePoint2d(layoutBounds.Left + frontView.Width + 5.0, layoutBounds.Top),
+                    m_host.InventorApp.TransientGeometry.CreatePoint2d(layoutBounds.Left + frontView.Width + ProbeViewSpacing, layoutBounds.Top),
                     DrawingViewStyleEnum.kFromBaseDrawingViewStyle);
                 sideView.Name = "Side";
             }

@@ -100,7 +100,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         // further down.
         var profileSideView = profilesSheet.DrawingViews.AddProjectedView(
             frontView,
-            m_host.InventorApp.TransientGeometry.CreatePoint2d(cell.Left + frontView.Width + 5.0, cell.Top),
+            m_host.InventorApp.TransientGeometry.CreatePoint2d(cell.Left + frontView.Width + ProbeViewSpacing, cell.Top),
             DrawingViewStyleEnum.kFromBaseDrawingViewStyle);
 
         profileSideView.Name = placementOptions.SuppressPositionLabels ? "Side" : profilePart.Label;

@@ -504,7 +504,7 @@ namespace DrawingModule
                 {
                     // The provisional spacing of 5 only keeps the new views apart until the final
                     // placement below.
-                    slot2Left = cell.Left + firstView.Width + 5;
+                    slot2Left = cell.Left + firstView.Width + ProbeViewSpacing;
                 }
                 secondView = smSheet.DrawingViews.AddBaseView(
                     (_Document)part.PartDocument,
@@ -517,7 +517,7 @@ namespace DrawingModule
                     Type.Missing);
                 secondView.Name = part.Label;
 
-                double slot3Left = slot2Left + secondView.Width + 5;
+                double slot3Left = slot2Left + secondView.Width + ProbeViewSpacing;
                 // The projection is placed to the right of the front view and takes its style from
                 // that base view.
                 isoView = smSheet.DrawingViews.AddProjectedView(
@@ -755,7 +755,7 @@ namespace DrawingModule
                 double slot2Left = cell.Left;
                 if (isoView != null)
                 {
-                    slot2Left = cell.Left + isoView.Width + 5;
+                    slot2Left = cell.Left + isoView.Width + ProbeViewSpacing;
                 }
                 // Here firstView is the front base view and secondView its projection, while slot
                 // 3 holds the iso view.
@@ -772,7 +772,7 @@ namespace DrawingModule
 
                 // The provisional spacing of 5 only separates the views until they are recentred
                 // below.
-                double slot1Left = slot2Left + firstView.Width + 5;
+                double slot1Left = slot2Left + firstView.Width + ProbeViewSpacing;
                 secondView = sheet.DrawingViews.AddProjectedView(
                     firstView,
                     m_host.InventorApp.TransientGeometry.CreatePoint2d(slot1Left, cell.CenterY),
