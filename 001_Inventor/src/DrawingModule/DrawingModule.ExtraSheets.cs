@@ -399,7 +399,7 @@ namespace DrawingModule
                 // Rows are capped at one per 4 units of area height. Example: height 20 gives at
                 // most 5 rows. With 5 parts in 2 columns, rows = min(ceil(5 / 2), 5) = 3, and each
                 // cell is 200 by 20 / 3, about 6.67.
-                int maxRows     = Math.Max(1, (int)Math.Floor(areaBounds.Height / 4d));
+                int maxRows     = Math.Max(1, (int)Math.Floor(areaBounds.Height / MinimumProfileRowHeight));
                 int rows        = Math.Min((int)Math.Ceiling((double)totalRemaining / columns), maxRows);
                 double cellWidth  = layoutBounds.Width  / columns;
                 double cellHeight = areaBounds.Height   / rows;
@@ -502,7 +502,7 @@ namespace DrawingModule
             {
                 // Example: an area height of 13 gives floor(13 / 4) = 3 rows at most, whatever the
                 // number of assemblies left.
-                int maxRows     = Math.Max(1, (int)Math.Floor(areaBounds.Height / 4d));
+                int maxRows     = Math.Max(1, (int)Math.Floor(areaBounds.Height / MinimumProfileRowHeight));
                 int rows        = Math.Min((int)Math.Ceiling((double)totalRemaining / columns), maxRows);
                 double cellWidth  = layoutBounds.Width  / columns;
                 double cellHeight = areaBounds.Height   / rows;

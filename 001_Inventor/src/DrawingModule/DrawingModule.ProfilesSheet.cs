@@ -624,7 +624,6 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         // no title block width.
         double pairTargetWidth = profilePanelWidth > 0 ? profilePanelWidth : (layoutBounds.Width / 2.0);
 
-        const double minVerticalCellHeight = 4.0;
         m_host.Log(
             $"PlaceProfileViews: layoutBounds W={layoutBounds.Width:F1} H={layoutBounds.Height:F1} " +
             $"profileAreaBounds W={profileAreaBounds.Width:F1} H={profileAreaBounds.Height:F1} " +
@@ -639,7 +638,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
         // is floor(25 / 4) = 6 and rowsNeeded is min(3, 6) = 3, so cells are 20 by about 8.33.
         for (int columnCount = Math.Min(maxColumns, remainingProfilesCount); columnCount >= 1; columnCount--)
         {
-            int maxRows = Math.Max(1, (int)Math.Floor(profileAreaBounds.Height / minVerticalCellHeight));
+            int maxRows = Math.Max(1, (int)Math.Floor(profileAreaBounds.Height / MinimumProfileRowHeight));
             int rowsNeeded = Math.Min((int)Math.Ceiling((double)remainingProfilesCount / columnCount), maxRows);
             double cellWidth = layoutBounds.Width / columnCount;
             double cellHeight = profileAreaBounds.Height / rowsNeeded;

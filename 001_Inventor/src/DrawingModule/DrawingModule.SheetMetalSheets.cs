@@ -335,7 +335,7 @@ namespace DrawingModule
                 // Rows are capped so each cell is at least 4 units tall; parts beyond rows times
                 // columns wait for the next sheet. For example, 5 parts in 2 columns want
                 // ceil(2.5) = 3 rows, which is allowed when the profile area is at least 12 tall.
-                int maxRowsForHeight = Math.Max(1, (int)Math.Floor(profileAreaBounds.Height / 4.0));
+                int maxRowsForHeight = Math.Max(1, (int)Math.Floor(profileAreaBounds.Height / MinimumProfileRowHeight));
                 int rows = Math.Min((int)Math.Ceiling(remainingCount / (double)columns), maxRowsForHeight);
 
                 // Columns divide the full layout width, while rows divide only the profile area
