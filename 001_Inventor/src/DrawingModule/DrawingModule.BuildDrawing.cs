@@ -231,7 +231,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                 : layoutBounds.Left + ((usableWidth - frontViewWidth) / 2.0);
             // Gap between front and side views, scaled with the layout but never below 2 units; it
             // is 0 when there is no side view.
-            double extraViewGap = hasSideView ? Math.Max(spacing * scale, 2.0) : 0.0;
+            double extraViewGap = hasSideView ? Math.Max(spacing * scale, MinimumViewGap) : 0.0;
             double rightX = leftX + frontViewWidth + extraViewGap;
             // With front and side views, the ISO view lines up under the front view, or sits at
             // the left margin when a flat pattern will take the space to the right. Otherwise the
