@@ -459,8 +459,8 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     {
         // Last-used split children are read from the registry each time the buttons are built, so
         // every split button starts on the child the user chose most recently.
-        var lastUsedMakeDrawingButton = DrawingRegistryOptions.LoadString("LastUsedMakeDrawingButton");
-        var lastUsedDimensionButton = DrawingRegistryOptions.LoadString("LastUsedDimensionButton");
+        var lastUsedMakeDrawingButton = DrawingRegistryOptions.LoadString(DrawingRegistryOptions.LastUsedMakeDrawingButtonValueName);
+        var lastUsedDimensionButton = DrawingRegistryOptions.LoadString(DrawingRegistryOptions.LastUsedDimensionButtonValueName);
 
         return
         [
@@ -479,7 +479,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                 Execute = ApplyExtentDimensionsToSelectedViews,
                 ShouldEnable = documentHint => (documentHint as _Document)?.DocumentType == DocumentTypeEnum.kDrawingDocumentObject,
                 PreferredSplitChildInternalName = lastUsedDimensionButton,
-                PreferredSplitChildRegistryValueName = "LastUsedDimensionButton",
+                PreferredSplitChildRegistryValueName = DrawingRegistryOptions.LastUsedDimensionButtonValueName,
                 SplitSubButtons =
                 [
                     new ModuleButtonDescriptor
@@ -514,7 +514,7 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
                 ShouldEnable = documentHint => IsSupportedDocumentOrDrawing(documentHint as _Document),
                 ShouldDisplayInRibbon = documentHint => (documentHint as _Document)?.DocumentType == DocumentTypeEnum.kDrawingDocumentObject,
                 PreferredSplitChildInternalName = lastUsedMakeDrawingButton,
-                PreferredSplitChildRegistryValueName = "LastUsedMakeDrawingButton",
+                PreferredSplitChildRegistryValueName = DrawingRegistryOptions.LastUsedMakeDrawingButtonValueName,
                 SplitSubButtons =
                 [
                     new ModuleButtonDescriptor
@@ -582,12 +582,12 @@ public sealed partial class DrawingModule : IPropertyToolsModule, IDisposable
     {
         // The feature name appears only in log text; the value name is the registry key
         // GetRibbonButtons reads back.
-        RememberLastUsedSplitChild("Make drawing", "LastUsedMakeDrawingButton", internalName);
+        RememberLastUsedSplitChild("Make drawing", DrawingRegistryOptions.LastUsedMakeDrawingButtonValueName, internalName);
     }
 
     private void RememberLastUsedDimensionButton(string internalName)
     {
-        RememberLastUsedSplitChild("Dimensions", "LastUsedDimensionButton", internalName);
+        RememberLastUsedSplitChild("Dimensions", DrawingRegistryOptions.LastUsedDimensionButtonValueName, internalName);
     }
 
     private void RememberLastUsedSplitChild(string featureName, string valueName, string internalName)
