@@ -706,9 +706,10 @@ namespace DrawingModule
             }
 
             double MidProj = (midX * ny) + (midY * ux);
-            // The lane adds whole steps of LayoutScaleReductionFactor beyond the part's outline:
-            // lane 0 is one step out, lane 2 is three.
-            double laneOffset = LayoutScaleReductionFactor + (LayoutScaleReductionFactor * lane);
+            // The lane adds whole steps of 0.8 sheet units beyond the part's outline: lane 0 is
+            // one step out, lane 2 is three.
+            const double laneSpacing = 0.8;
+            double laneOffset = laneSpacing + (laneSpacing * lane);
             double textProj = sign > 0 ? maxProj + laneOffset : minProj - laneOffset;
             double along = sign * (textProj - MidProj);
             // The push from the midpoint is at least 1.0 sheet unit, so the text never lands on
