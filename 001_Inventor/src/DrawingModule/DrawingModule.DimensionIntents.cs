@@ -259,20 +259,20 @@ namespace DrawingModule
                     (candSeg.StartPoint.X + candSeg.EndPoint.X) / 2.0,
                     (candSeg.StartPoint.Y + candSeg.EndPoint.Y) / 2.0,
                 };
-                double[] outX = Array.Empty<double>();
-                double[] outY = Array.Empty<double>();
-                double[] outT = Array.Empty<double>();
-                SolutionNatureEnum[] outN = Array.Empty<SolutionNatureEnum>();
+                double[] guessParams = Array.Empty<double>();
+                double[] maxDeviations = Array.Empty<double>();
+                double[] parameters = Array.Empty<double>();
+                SolutionNatureEnum[] solutionTypes = Array.Empty<SolutionNatureEnum>();
                 try
                 {
-                    // The first entry of the fourth output array is taken as the midpoint's
+                    // The first entry of the Params array is taken as the midpoint's
                     // parameter on the whole curve, which makes it comparable with targetParam.
-                    curveEval.GetParamAtPoint(ref mid, ref outX, ref outY, ref outT, ref outN);
-                    if (outT.Length == 0)
+                    curveEval.GetParamAtPoint(ref mid, ref guessParams, ref maxDeviations, ref parameters, ref solutionTypes);
+                    if (parameters.Length == 0)
                     {
                         continue;
                     }
-                    double delta = Math.Abs(outT[0] - targetParam);
+                    double delta = Math.Abs(parameters[0] - targetParam);
                     // The comparison is strict, so when two segments are equally close the earlier
                     // one in curve.Segments wins.
                     if (delta < bestDelta)
@@ -688,7 +688,7 @@ namespace DrawingModule
 
         /// <summary>
         /// Returns true only when the intent's geometry is a whole DrawingCurve and projecting its
-        /// sheet point back onto that curve fills the fourth output array. Intents built on a
+        /// sheet point back onto that curve fills the Params array. Intents built on a
         /// segment therefore always return false.
         /// </summary>
         private static bool IntentIsOnCurve(GeometryIntent intent)
@@ -701,24 +701,24 @@ namespace DrawingModule
             }
 
             double[] point = [intent.PointOnSheet.X, intent.PointOnSheet.Y];
-            double[] params2 = [];
-            double[] projX = [];
-            double[] projY = [];
+            double[] guessParams = [];
+            double[] maxDeviations = [];
+            double[] parameters = [];
             SolutionNatureEnum[] solutions = [];
 
             try
             {
                 curve.Evaluator2D.GetParamAtPoint(
                     ref point,
-                    ref params2,
-                    ref projX,
-                    ref projY,
+                    ref guessParams,
+                    ref maxDeviations,
+                    ref parameters,
                     ref solutions);
 
-                // The result is decided by whether the fourth output array has any entries.
+                // The result is decided by whether the Params array has any entries.
                 // Evaluator failures raised as ArgumentException or COMException count as not on
                 // the curve.
-                return projY.Length > 0;
+                return parameters.Length > 0;
             }
             catch (ArgumentException)
             {
