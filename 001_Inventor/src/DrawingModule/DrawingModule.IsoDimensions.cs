@@ -705,13 +705,13 @@ namespace DrawingModule
                 if (proj < minProj) minProj = proj;
             }
 
-            double MidProj = (midX * ny) + (midY * ux);
+            double midProj = (midX * ny) + (midY * ux);
             // The lane adds whole steps of 0.8 sheet units beyond the part's outline: lane 0 is
             // one step out, lane 2 is three.
             const double laneSpacing = 0.8;
             double laneOffset = laneSpacing + (laneSpacing * lane);
             double textProj = sign > 0 ? maxProj + laneOffset : minProj - laneOffset;
-            double along = sign * (textProj - MidProj);
+            double along = sign * (textProj - midProj);
             // The push from the midpoint is at least 1.0 sheet unit, so the text never lands on
             // the measured geometry even when the midpoint is already past the outline.
             if (along < 1.0)
