@@ -468,7 +468,7 @@ public sealed partial class DrawingModule
         LayoutBounds  layoutBounds,
         ViewMetrics   frontMetrics,
         ViewMetrics   projectedMetrics,
-        ViewMetrics   homeMetrics,
+        ViewMetrics   isoMetrics,
         double        projectedSpacing,
         double        margin,
         bool          includeProjectedView,
@@ -490,7 +490,7 @@ public sealed partial class DrawingModule
         // front and projected together.
         if (includeIsoView)
         {
-            combinedWidth = System.Math.Max(combinedWidth, homeMetrics.Width);
+            combinedWidth = System.Math.Max(combinedWidth, isoMetrics.Width);
         }
 
         var combinedHeight   = System.Math.Max(frontMetrics.Height, includeProjectedView ? projectedMetrics.Height : 0.0);
@@ -502,7 +502,7 @@ public sealed partial class DrawingModule
         {
             // Same envelope as usableHeight in the ISO case, applied to the ISO view's own height.
             var isoVerticalEnvelope = System.Math.Max(layoutBounds.Height / 2.0 - 2.0 * margin, layoutBounds.Height * 0.2);
-            fitToHeightScale = System.Math.Min(fitToHeightScale, isoVerticalEnvelope / homeMetrics.Height);
+            fitToHeightScale = System.Math.Min(fitToHeightScale, isoVerticalEnvelope / isoMetrics.Height);
         }
 
         // A zero or negative row width or height returns 1.0 regardless of the ratios above.
