@@ -1845,7 +1845,7 @@ namespace DrawingModule.UI
                 {
                     for (int attempt = 0; attempt < 20 && thumb == null; attempt++)
                     {
-                        thumb = DocumentThumbnailHelper.ReadThumbnail((Document)document);
+                        thumb = DocumentThumbnailHelper.ReadThumbnail(document);
                         if (thumb == null)
                         {
                             // DoEvents keeps the dialog repainting during the wait. It also lets
