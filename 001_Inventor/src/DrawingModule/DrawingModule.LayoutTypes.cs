@@ -1,6 +1,6 @@
 /*
  * Declares the private value types that the drawing module's placement code passes around. They
- * are a bundle of profile placement options, part and assembly entries paired with a display
+ * are a profile's front and side views as one unit, part and assembly entries paired with a display
  * label, rectangular layout bounds and view sizes, and candidates for views that can be created on
  * request. All are immutable structs, so copies carry fixed values and the record structs compare
  * by value.
