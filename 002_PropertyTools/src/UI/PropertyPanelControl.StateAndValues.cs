@@ -464,8 +464,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             // single forced repaint, so that repaint does not show them.
             SendMessage(Handle, WM_SETREDRAW, true, 0);
             SuppressAllComboHighlightsBeforeRedraw();
-            // RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW
-            RedrawWindow(Handle, IntPtr.Zero, IntPtr.Zero, 0x0080 | 0x0100 | 0x0001);
+            RedrawWindow(Handle, IntPtr.Zero, IntPtr.Zero, RDW_ALLCHILDREN | RDW_UPDATENOW | RDW_INVALIDATE);
         }
         // Explicit invalidation runs even without a handle, and the combo invalidation is
         // deferred.
