@@ -297,7 +297,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             // Builder methods join lines with Environment.NewLine, so splitting on '\n' leaves a
             // trailing '\r' on each line, which is trimmed here and in ToolTip_Draw.
             string rawContent = line.TrimEnd('\r');
-            bool isGroupLine = rawContent.Length > 0 && rawContent[0] == '\x2'; // starts with STX → bold header line
+            bool isGroupLine = rawContent.Length > 0 && rawContent[0] == TooltipBoldLineMarker; // starts with STX → bold header line
             string content = isGroupLine ? rawContent[1..] : rawContent;
             Font lineFont = isGroupLine ? boldFont : regularFont;
             Size measured = TextRenderer.MeasureText(content, lineFont, Size.Empty,
@@ -327,7 +327,7 @@ internal sealed partial class PropertyPanelControl : UserControl
         foreach (string line in lines)
         {
             string rawContent = line.TrimEnd('\r');
-            bool isGroupLine = rawContent.Length > 0 && rawContent[0] == '\x2';
+            bool isGroupLine = rawContent.Length > 0 && rawContent[0] == TooltipBoldLineMarker;
             string content = isGroupLine ? rawContent[1..] : rawContent;
             Font lineFont = isGroupLine ? boldFont : e.Font;
             int lineHeight = TextRenderer.MeasureText(content, lineFont, Size.Empty,
@@ -423,7 +423,7 @@ internal sealed partial class PropertyPanelControl : UserControl
         lines.Add("Expression = " + StripLeadingEquals(NormalizeTooltipValue(expression, preserveLineBreaks: true)));
         if (!string.IsNullOrWhiteSpace(configuredTooltip))
         {
-            lines.Add("\x2" + configuredTooltip.Trim());
+            lines.Add(TooltipBoldLineMarker + configuredTooltip.Trim());
         }
 
         return string.Join(Environment.NewLine, lines);
@@ -453,7 +453,7 @@ internal sealed partial class PropertyPanelControl : UserControl
 
         // The configured note goes on its own line with the \x2 marker, so it is drawn in bold
         // below the value.
-        return baseTooltip + Environment.NewLine + "\x2" + configuredTooltip.Trim();
+        return baseTooltip + Environment.NewLine + TooltipBoldLineMarker + configuredTooltip.Trim();
     }
 
     /// <summary>
