@@ -40,7 +40,7 @@ namespace PropertyTools.UI
 
             // Table rows 0 to 7 are reserved for the fixed content above the configured
             // properties; ClearConfiguredPropertyRows trims the table back to this same count.
-            int currentRow = 8;
+            int currentRow = ConfiguredPropertiesStartRowIndex;
             // Group headers are used only when at least two groups are defined; a single group or
             // none gives the flat list in the else branch.
             if (definedPropertyGroups != null && definedPropertyGroups.Count >= 2)
@@ -216,9 +216,9 @@ namespace PropertyTools.UI
 
             // Removes row styles from the end until only the eight fixed rows remain, and sets
             // RowCount to match.
-            while (m_propertyTable.RowStyles.Count > 8)
+            while (m_propertyTable.RowStyles.Count > ConfiguredPropertiesStartRowIndex)
                 m_propertyTable.RowStyles.RemoveAt(m_propertyTable.RowStyles.Count - 1);
-            m_propertyTable.RowCount = 8;
+            m_propertyTable.RowCount = ConfiguredPropertiesStartRowIndex;
         }
 
         /// <summary>

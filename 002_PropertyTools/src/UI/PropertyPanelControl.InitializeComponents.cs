@@ -425,7 +425,7 @@ namespace PropertyTools.UI
                 AutoSize = true,
                 AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 ColumnCount = 2,
-                RowCount = 8,
+                RowCount = ConfiguredPropertiesStartRowIndex,
                 Margin = new Padding(0),
                 Padding = new Padding(0, 2, 0, 2)
             };
@@ -534,20 +534,20 @@ namespace PropertyTools.UI
             m_massEditorPanel.Controls.Add(m_updateMassButton);
 
             // Test Group 1: header then Description, Author
-            AddGroupHeaderRow(0, m_group1ToggleButton, m_group1HeaderLabel);
-            AddPropertyRow(1, m_descriptionLabel, m_descriptionEditorPanel);
+            AddGroupHeaderRow(Group1HeaderRowIndex, m_group1ToggleButton, m_group1HeaderLabel);
+            AddPropertyRow(DescriptionRowIndex, m_descriptionLabel, m_descriptionEditorPanel);
             m_descriptionLabel.Controls.Add(m_group1ToggleButton);
             m_group1ToggleButton.BringToFront();
-            AddPropertyRow(2, m_authorLabel, m_authorEditorPanel);
+            AddPropertyRow(AuthorRowIndex, m_authorLabel, m_authorEditorPanel);
 
             // Test Group 2: header then test_list, test_combo, test_bool, Mass
-            AddGroupHeaderRow(3, m_group2ToggleButton, m_group2HeaderLabel);
-            AddPropertyRow(4, m_testListLabel, m_testListEditorPanel);
+            AddGroupHeaderRow(Group2HeaderRowIndex, m_group2ToggleButton, m_group2HeaderLabel);
+            AddPropertyRow(TestListRowIndex, m_testListLabel, m_testListEditorPanel);
             m_testListLabel.Controls.Add(m_group2ToggleButton);
             m_group2ToggleButton.BringToFront();
-            AddPropertyRow(5, m_testComboLabel, m_testComboEditorPanel);
-            AddPropertyRow(6, m_testBoolLabel, m_testBoolCheckBox);
-            AddPropertyRow(7, m_massLabel, m_massEditorPanel);
+            AddPropertyRow(TestComboRowIndex, m_testComboLabel, m_testComboEditorPanel);
+            AddPropertyRow(TestBoolRowIndex, m_testBoolLabel, m_testBoolCheckBox);
+            AddPropertyRow(MassRowIndex, m_massLabel, m_massEditorPanel);
             // Only the six property labels are listed; group header labels and the thumbnail label
             // are left out.
             m_propertyLabels = new[]

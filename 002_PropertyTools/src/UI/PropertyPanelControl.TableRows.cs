@@ -330,14 +330,14 @@ internal sealed partial class PropertyPanelControl : UserControl
             // fixed rows 1, 2 and 4–7 are hidden, and only the configured rows are shown.
             if (!ShowDebugGroups)
             {
-                m_propertyTable.RowStyles[0].Height = 0;
-                m_propertyTable.RowStyles[3].Height = 0;
-                SetGroupRowVisible(1, false);
-                SetGroupRowVisible(2, false);
-                SetGroupRowVisible(4, false);
-                SetGroupRowVisible(5, false);
-                SetGroupRowVisible(6, false);
-                SetGroupRowVisible(7, false);
+                m_propertyTable.RowStyles[Group1HeaderRowIndex].Height = 0;
+                m_propertyTable.RowStyles[Group2HeaderRowIndex].Height = 0;
+                SetGroupRowVisible(DescriptionRowIndex, false);
+                SetGroupRowVisible(AuthorRowIndex, false);
+                SetGroupRowVisible(TestListRowIndex, false);
+                SetGroupRowVisible(TestComboRowIndex, false);
+                SetGroupRowVisible(TestBoolRowIndex, false);
+                SetGroupRowVisible(MassRowIndex, false);
                 m_group1HeaderLabel.Visible = false;
                 m_group2HeaderLabel.Visible = false;
                 m_actionPanel.Visible = false;
@@ -358,18 +358,18 @@ internal sealed partial class PropertyPanelControl : UserControl
             // In debug mode the fixed groups are shown instead: the toggle buttons go into header
             // rows 0 and 3, rows 1–2 follow group 1, and rows 4–6 follow group 2. The configured
             // rows are hidden.
-            ReparentGroupButton(m_group1ToggleButton, m_descriptionLabel, 0, m_group1Expanded);
-            ReparentGroupButton(m_group2ToggleButton, m_testListLabel, 3, m_group2Expanded);
-            SetGroupHeaderState(0, m_group1Expanded);
-            SetGroupHeaderState(3, m_group2Expanded);
-            SetGroupRowVisible(1, m_group1Expanded);
-            SetGroupRowVisible(2, m_group1Expanded);
-            SetGroupRowVisible(4, m_group2Expanded);
-            SetGroupRowVisible(5, m_group2Expanded);
-            SetGroupRowVisible(6, m_group2Expanded);
+            ReparentGroupButton(m_group1ToggleButton, m_descriptionLabel, Group1HeaderRowIndex, m_group1Expanded);
+            ReparentGroupButton(m_group2ToggleButton, m_testListLabel, Group2HeaderRowIndex, m_group2Expanded);
+            SetGroupHeaderState(Group1HeaderRowIndex, m_group1Expanded);
+            SetGroupHeaderState(Group2HeaderRowIndex, m_group2Expanded);
+            SetGroupRowVisible(DescriptionRowIndex, m_group1Expanded);
+            SetGroupRowVisible(AuthorRowIndex, m_group1Expanded);
+            SetGroupRowVisible(TestListRowIndex, m_group2Expanded);
+            SetGroupRowVisible(TestComboRowIndex, m_group2Expanded);
+            SetGroupRowVisible(TestBoolRowIndex, m_group2Expanded);
             // Row 7 and the action panel need group 2 expanded and a part or assembly; the action
             // panel also needs a document.
-            SetGroupRowVisible(7, m_group2Expanded && m_loadedValues.IsPartOrAssembly);
+            SetGroupRowVisible(MassRowIndex, m_group2Expanded && m_loadedValues.IsPartOrAssembly);
             m_actionPanel.Visible = m_group2Expanded && m_loadedValues.HasDocument && m_loadedValues.IsPartOrAssembly;
             SetConfiguredPropertyRowsVisible(false);
             UpdateGroupHeaderButtons();
@@ -550,7 +550,7 @@ internal sealed partial class PropertyPanelControl : UserControl
         int[] groupHeaderRows = new int[groupedMode ? groups.Count : 0];
         int[] groupFirstProperty = new int[groupedMode ? groups.Count : 0];
         int[] groupPropertyCounts = new int[groupedMode ? groups.Count : 0];
-        int nextRow = 8; // The fixed rows at the top of the table.
+        int nextRow = ConfiguredPropertiesStartRowIndex; // The fixed rows at the top of the table.
         int propertyIndex = 0;
         if (groupedMode)
         {
@@ -587,7 +587,7 @@ internal sealed partial class PropertyPanelControl : UserControl
 
         int totalRows = nextRow;
 
-        if (totalRows == 8)
+        if (totalRows == ConfiguredPropertiesStartRowIndex)
         {
             return RejectInPlaceRebuild("empty plan");
         }
