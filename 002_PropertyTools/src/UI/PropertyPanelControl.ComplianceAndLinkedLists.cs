@@ -861,7 +861,7 @@ namespace PropertyTools.UI
         {
             // Expanding collapses the header row to 0 px, since its button now sits in the first
             // property label; collapsing shows it at 28 px.
-            m_propertyTable.RowStyles[rowIndex].Height = expanded ? 0F : 28F;
+            m_propertyTable.RowStyles[rowIndex].Height = expanded ? 0F : GroupHeaderRowHeight;
         }
 
         private void SetGroupRowVisible(int rowIndex, bool visible)
@@ -878,7 +878,7 @@ namespace PropertyTools.UI
             {
                 value.Visible = visible;
             }
-            m_propertyTable.RowStyles[rowIndex].Height = visible ? 28F : 0F;
+            m_propertyTable.RowStyles[rowIndex].Height = visible ? PropertyRowHeight : 0F;
         }
 
         private void UpdateLabelResizeHandleBounds()

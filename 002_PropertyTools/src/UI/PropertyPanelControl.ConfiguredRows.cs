@@ -82,7 +82,7 @@ namespace PropertyTools.UI
                         // RowCount is raised before each Controls.Add so the target row exists;
                         // one RowStyle is added per row to keep styles aligned with row indices.
                         m_propertyTable.RowCount = currentRow + 1;
-                        m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, 10F));
+                        m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, GroupSeparatorRowHeight));
                         m_propertyTable.Controls.Add(separator, 0, currentRow);
                         m_propertyTable.SetColumnSpan(separator, 2);
                         m_configuredGroupSeparators.Add(separator);
@@ -90,7 +90,7 @@ namespace PropertyTools.UI
                     }
 
                     m_propertyTable.RowCount = currentRow + 1;
-                    m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, 28F));
+                    m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, GroupHeaderRowHeight));
                     m_propertyTable.Controls.Add(toggleButton, 0, currentRow);
                     m_propertyTable.Controls.Add(headerLabel, 1, currentRow);
                     // Worked layout for groups holding 3 and 2 properties: header at 8, properties
@@ -532,7 +532,7 @@ namespace PropertyTools.UI
         private static int GetConfiguredPropertyRowHeight(PropertyPanelPropertyValue property)
         {
             if (!IsMaterialSelectorProperty(property))
-                return 28;
+                return PropertyRowHeight;
             return 60;
         }
 

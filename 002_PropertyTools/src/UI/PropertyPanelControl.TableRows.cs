@@ -216,7 +216,7 @@ internal sealed partial class PropertyPanelControl : UserControl
     /// </summary>
     private void AddPropertyRow(int rowIndex, Control label, Control editor)
     {
-        m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, 28));
+        m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, PropertyRowHeight));
         m_propertyTable.Controls.Add(label, 0, rowIndex);
         m_propertyTable.Controls.Add(editor, 1, rowIndex);
     }
@@ -227,7 +227,7 @@ internal sealed partial class PropertyPanelControl : UserControl
     /// </summary>
     private void AddGroupHeaderRow(int rowIndex, Button toggleButton, Label headerLabel)
     {
-        m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, 28));
+        m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, GroupHeaderRowHeight));
         m_propertyTable.Controls.Add(toggleButton, 0, rowIndex);
         m_propertyTable.Controls.Add(headerLabel, 1, rowIndex);
     }
@@ -396,7 +396,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             groupRow.HeaderLabel.Visible = visible;
             if (groupRow.TableRowIndex < m_propertyTable.RowStyles.Count)
             {
-                m_propertyTable.RowStyles[groupRow.TableRowIndex].Height = visible ? 28 : 0;
+                m_propertyTable.RowStyles[groupRow.TableRowIndex].Height = visible ? GroupHeaderRowHeight : 0;
             }
         }
 
@@ -601,7 +601,7 @@ internal sealed partial class PropertyPanelControl : UserControl
 
         while (m_propertyTable.RowStyles.Count < totalRows)
         {
-            m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, 28));
+            m_propertyTable.RowStyles.Add(new RowStyle(SizeType.Absolute, PropertyRowHeight));
         }
 
         m_propertyTable.RowCount = totalRows;
@@ -717,7 +717,7 @@ internal sealed partial class PropertyPanelControl : UserControl
                     ConfiguredGroupRow groupRow = m_configuredGroupRows[i];
                     int headerRow = groupHeaderRows[i];
                     groupRow.HeaderLabel.Text = groups[i].Name;
-                    m_propertyTable.RowStyles[headerRow].Height = 28;
+                    m_propertyTable.RowStyles[headerRow].Height = GroupHeaderRowHeight;
                     m_propertyTable.SetRow(groupRow.ToggleButton, headerRow);
                     m_propertyTable.SetRow(groupRow.HeaderLabel, headerRow);
 
@@ -831,7 +831,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             toggleButton.MouseEnter += ConfiguredGroupToggleButton_MouseEnter;
             toggleButton.MouseLeave += ConfiguredGroupToggleButton_MouseLeave;
             int rowIndex = groupHeaderRowIndexes[groupIndex];
-            m_propertyTable.RowStyles[rowIndex].Height = 28;
+            m_propertyTable.RowStyles[rowIndex].Height = GroupHeaderRowHeight;
             m_propertyTable.Controls.Add(toggleButton, 0, rowIndex);
             m_propertyTable.Controls.Add(headerLabel, 1, rowIndex);
             m_configuredGroupRows.Add(new ConfiguredGroupRow(groupIndexCapture, rowIndex, toggleButton, headerLabel, groupFirstPropertyIndexes[groupIndex], groupRowCounts[groupIndex]));
