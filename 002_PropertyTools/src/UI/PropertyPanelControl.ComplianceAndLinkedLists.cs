@@ -47,7 +47,7 @@ namespace PropertyTools.UI
                 if (active || retainPending)
                 {
                     row.TextBox.ForeColor = accentColor;
-                    row.TextBox.Font = UiFontCache.Get("Segoe UI", 8.5f, accentStyle);
+                    row.TextBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, accentStyle);
                     // Active rows take the attention background; pending-only rows fall back to
                     // the normal background, which for a read-only box is the read-only shade.
                     row.TextBox.BackColor = active
@@ -60,7 +60,7 @@ namespace PropertyTools.UI
                     // box cannot be edited so read-only boxes keep their distinct look.
                     row.TextBox.BackColor = row.TextBox.ReadOnly ? m_currentColors.ReadOnlyTextBoxBackground : m_currentColors.TextBoxBackground;
                     row.TextBox.ForeColor = row.TextBox.ReadOnly ? GetReadOnlyEditorTextColor(m_currentColors) : m_currentColors.TextBoxForeground;
-                    row.TextBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                    row.TextBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
                 }
             }
 
@@ -71,14 +71,14 @@ namespace PropertyTools.UI
                 if (active || retainPending)
                 {
                     row.ComboBox.ForeColor = accentColor;
-                    row.ComboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, accentStyle);
+                    row.ComboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, accentStyle);
                     row.ComboBox.BackColor = active ? accentBackColor : m_currentColors.TextBoxBackground;
                 }
                 else
                 {
                     row.ComboBox.BackColor = m_currentColors.TextBoxBackground;
                     row.ComboBox.ForeColor = m_currentColors.TextBoxForeground;
-                    row.ComboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                    row.ComboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
                 }
             }
 
@@ -89,14 +89,14 @@ namespace PropertyTools.UI
                 if (active || retainPending)
                 {
                     row.MaterialLibraryComboBox.ForeColor = accentColor;
-                    row.MaterialLibraryComboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, accentStyle);
+                    row.MaterialLibraryComboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, accentStyle);
                     row.MaterialLibraryComboBox.BackColor = active ? accentBackColor : m_currentColors.TextBoxBackground;
                 }
                 else
                 {
                     row.MaterialLibraryComboBox.BackColor = m_currentColors.TextBoxBackground;
                     row.MaterialLibraryComboBox.ForeColor = m_currentColors.TextBoxForeground;
-                    row.MaterialLibraryComboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                    row.MaterialLibraryComboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
                 }
             }
 
@@ -105,14 +105,14 @@ namespace PropertyTools.UI
                 if (active || retainPending)
                 {
                     row.MaterialComboBox.ForeColor = accentColor;
-                    row.MaterialComboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, accentStyle);
+                    row.MaterialComboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, accentStyle);
                     row.MaterialComboBox.BackColor = active ? accentBackColor : m_currentColors.TextBoxBackground;
                 }
                 else
                 {
                     row.MaterialComboBox.BackColor = m_currentColors.TextBoxBackground;
                     row.MaterialComboBox.ForeColor = m_currentColors.TextBoxForeground;
-                    row.MaterialComboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                    row.MaterialComboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
                 }
             }
         }

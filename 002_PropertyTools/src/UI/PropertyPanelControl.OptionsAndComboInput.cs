@@ -669,7 +669,7 @@ namespace PropertyTools.UI
                     asc.NotInListDisplayText = null;
                     asc.BackColor = m_currentColors.ComboBoxBackground;
                     asc.ForeColor = m_currentColors.ComboBoxForeground;
-                    asc.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                    asc.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
                     asc.Invalidate();
                     foreach (ConfiguredPropertyRow row in m_configuredPropertyRows)
                     {
@@ -1078,7 +1078,7 @@ namespace PropertyTools.UI
                 comboBox.DropDownStyle = listOnly ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
                 comboBox.BackColor = m_currentColors.ComboBoxBackground;
                 comboBox.ForeColor = m_currentColors.ComboBoxForeground;
-                comboBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                comboBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
             }
         }
     }

@@ -322,7 +322,7 @@ namespace PropertyTools.UI
                     // appears.
                     row.TextBox.BackColor = GetAttentionBackgroundColor();
                     row.TextBox.ForeColor = GetAttentionForegroundColor();
-                    row.TextBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Bold);
+                    row.TextBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Bold);
                 }
                 else
                 {
@@ -330,7 +330,7 @@ namespace PropertyTools.UI
                     // boxes return to the read-only palette once an alert clears.
                     row.TextBox.BackColor = GetTypeConflictBaseBackColor(row.TextBox);
                     row.TextBox.ForeColor = GetTypeConflictBaseForeColor(row.TextBox);
-                    row.TextBox.Font = UiFontCache.Get("Segoe UI", 8.5f, FontStyle.Regular);
+                    row.TextBox.Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize, FontStyle.Regular);
                 }
             }
 

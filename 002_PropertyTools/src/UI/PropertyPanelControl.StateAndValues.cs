@@ -129,8 +129,8 @@ internal sealed partial class PropertyPanelControl : UserControl
     /// Readonly and disposed in OnHandleDestroyed unless the handle is being recreated, so they are
     /// never replaced or set to null.
     /// </summary>
-    private readonly Font m_propertyLabelRegularFont = new Font("Segoe UI", 8.5f, FontStyle.Regular);
-    private readonly Font m_propertyLabelHoverFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
+    private readonly Font m_propertyLabelRegularFont = new Font("Segoe UI", PropertyLabelFontSize, FontStyle.Regular);
+    private readonly Font m_propertyLabelHoverFont = new Font("Segoe UI", PropertyLabelFontSize, FontStyle.Bold);
     private ApplyShortcutTextBox m_authorTextBox;
     private ApplyShortcutTextBox m_descriptionTextBox;
     private TableLayoutPanel m_propertyTable;

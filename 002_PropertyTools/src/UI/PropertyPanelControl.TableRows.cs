@@ -105,7 +105,7 @@ internal sealed partial class PropertyPanelControl : UserControl
             AutoSize = false,
             Multiline = false,
             BorderStyle = BorderStyle.FixedSingle,
-            Font = UiFontCache.Get("Segoe UI", 8.5f),
+            Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize),
             Dock = DockStyle.Fill,
             Margin = Padding.Empty
         };
@@ -166,7 +166,7 @@ internal sealed partial class PropertyPanelControl : UserControl
         ApplyShortcutComboBox comboBox = new()
         {
             DrawMode = DrawMode.OwnerDrawFixed,
-            Font = UiFontCache.Get("Segoe UI", 8.5f),
+            Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize),
             Dock = DockStyle.None,
             Height = 19,
             FlatStyle = FlatStyle.Flat,
@@ -190,7 +190,7 @@ internal sealed partial class PropertyPanelControl : UserControl
     {
         CategorizedTreeDropDown dropDown = new()
         {
-            Font = UiFontCache.Get("Segoe UI", 8.5f),
+            Font = UiFontCache.Get("Segoe UI", PropertyValueFontSize),
             Dock = DockStyle.None,
             Height = 19,
             Margin = Padding.Empty,

@@ -534,7 +534,7 @@ internal sealed partial class PropertyPanelControl : UserControl
 
     private static readonly Color s_notInListForeColor = Color.FromArgb(200, 40, 40);
     private static readonly Color s_notInListBackColor = Color.FromArgb(255, 243, 205);
-    private static readonly Font s_notInListFont = new("Segoe UI", 8.5f, FontStyle.Bold);
+    private static readonly Font s_notInListFont = new("Segoe UI", PropertyValueFontSize, FontStyle.Bold);
     private static readonly Color s_attentionBackColorDark = Color.FromArgb(92, 72, 46);
     private static readonly Color s_attentionForeColorDark = Color.FromArgb(255, 176, 136);
     private static readonly Color s_autoSizeActiveIndicatorColor = Color.FromArgb(60, 170, 80);
