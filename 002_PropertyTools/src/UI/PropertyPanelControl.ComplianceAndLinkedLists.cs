@@ -888,7 +888,7 @@ namespace PropertyTools.UI
             int boundaryX = (int)Math.Round(m_propertyTable.ColumnStyles[0].Width);
             int top = m_propertyTable.Top + 2;
             int height = Math.Max(24, m_propertyTable.Height - 4);
-            m_labelResizeHandle.SetBounds(boundaryX - 8, top, 8, height);
+            m_labelResizeHandle.SetBounds(boundaryX - LabelResizeHandleWidth, top, LabelResizeHandleWidth, height);
             m_labelResizeHandle.BringToFront();
         }
 

@@ -431,7 +431,7 @@ namespace PropertyTools.UI
             };
             // The label column starts at a fixed 108 px and the value column takes all remaining
             // width; ApplyBestLabelColumnWidth runs at the end.
-            m_propertyTable.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 108f));
+            m_propertyTable.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, LabelColumnWidth));
             m_propertyTable.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
 
             // Create section header controls: toggle button + header text label per group
@@ -565,7 +565,7 @@ namespace PropertyTools.UI
             m_labelResizeHandle = new Panel
             {
                 Cursor = Cursors.VSplit,
-                Width = 8,
+                Width = LabelResizeHandleWidth,
                 Anchor = AnchorStyles.Top | AnchorStyles.Left,
                 TabStop = false
             };
