@@ -67,7 +67,7 @@ namespace PropertyTools.UI
             m_toolPanel = new Panel
             {
                 Dock = DockStyle.Top,
-                Height = LabelColumnMinWidth,
+                Height = 72,
                 Padding = new Padding(8, 8, 8, 6)
             };
 

@@ -291,10 +291,10 @@ internal sealed partial class PropertyPanelControl : UserControl
             return Math.Max(LabelColumnMinWidth, width);
         }
 
-        // The label column may take everything except PreviewSizeMedium pixels, but never less
-        // than LabelColumnMinWidth. On a narrow panel the minimum therefore wins over the room
-        // left for the other column.
-        int maxLabelWidth = Math.Max(LabelColumnMinWidth, panelWidth - PreviewSizeMedium);
+        // The label column may take everything except 140 pixels kept for the value column, but
+        // never less than LabelColumnMinWidth. On a narrow panel the minimum therefore wins over
+        // the room left for the value column.
+        int maxLabelWidth = Math.Max(LabelColumnMinWidth, panelWidth - 140);
         return Math.Clamp(width, LabelColumnMinWidth, maxLabelWidth);
     }
 

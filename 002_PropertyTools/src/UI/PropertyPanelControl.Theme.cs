@@ -581,12 +581,12 @@ namespace PropertyTools.UI
                 return;
             }
 
-            button.BackColor = Color.FromArgb(PreviewSizeSmall, 97, 110);
+            button.BackColor = Color.FromArgb(90, 97, 110);
             button.ForeColor = Color.FromArgb(232, 232, 232);
             button.FlatStyle = FlatStyle.Flat;
             button.FlatAppearance.BorderSize = 1;
-            button.FlatAppearance.BorderColor = Color.FromArgb(PreviewSizeMedium, 148, 162);
-            button.FlatAppearance.CheckedBackColor = Color.FromArgb(PreviewSizeSmall, 97, 110);
+            button.FlatAppearance.BorderColor = Color.FromArgb(140, 148, 162);
+            button.FlatAppearance.CheckedBackColor = Color.FromArgb(90, 97, 110);
             button.FlatAppearance.MouseOverBackColor = Color.FromArgb(104, 112, 126);
             button.FlatAppearance.MouseDownBackColor = Color.FromArgb(82, 89, 102);
         }
