@@ -322,7 +322,7 @@ namespace PropertyTools.UI
             // when the toggle is absent or hidden.
             if (m_scopeToggle != null && m_scopeToggle.Visible) {
                 int scopeWidth = m_scopeToggle.PreferredSize.Width;
-                int gap = GroupSeparatorRowHeight;
+                int gap = 10;
                 int center = Math.Max(8, (m_toolPanel.ClientSize.Width - scopeWidth) / 2);
                 int leftLimit = m_updateButton != null ? m_updateButton.Right + gap : 8;
                 int rightLimit = m_menuButton != null ? m_menuButton.Left - gap : clientWidth;
@@ -338,7 +338,7 @@ namespace PropertyTools.UI
             } else if (m_selectedComponentRadioButton != null && m_activeDocumentRadioButton != null) {
                 int selectedWidth = m_selectedComponentRadioButton.PreferredSize.Width;
                 int activeWidth = m_activeDocumentRadioButton.PreferredSize.Width;
-                int gap = GroupSeparatorRowHeight;
+                int gap = 10;
                 // The radio pair is treated as one block of both widths plus the gap,
                 // active-document first, and is clamped the same way as the toggle.
                 int totalScopeWidth = activeWidth + gap + selectedWidth;

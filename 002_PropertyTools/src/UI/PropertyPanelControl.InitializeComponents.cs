@@ -46,7 +46,7 @@ namespace PropertyTools.UI
             {
                 Dock = DockStyle.Top,
                 Height = 0,
-                Padding = new Padding(GroupSeparatorRowHeight, 0, GroupSeparatorRowHeight, 0)
+                Padding = new Padding(10, 0, 10, 0)
             };
 
             m_headerLabel = new Label
@@ -385,7 +385,7 @@ namespace PropertyTools.UI
             {
                 Dock = DockStyle.Fill,
                 AutoScroll = true,
-                Padding = new Padding(8, GroupSeparatorRowHeight, 13, 8)
+                Padding = new Padding(8, 10, 13, 8)
             };
             // The padding set just above is the starting value this call works from.
             UpdateContentPanelPaddingForScrollbarMode();
@@ -643,7 +643,7 @@ namespace PropertyTools.UI
             m_thumbnailLabel = CreatePropertyLabel("Thumbnail");
             m_thumbnailLabel.Dock = DockStyle.None;
             m_thumbnailLabel.Margin = Padding.Empty;
-            m_thumbnailLabel.Padding = new Padding(0, 0, GroupSeparatorRowHeight, 0);
+            m_thumbnailLabel.Padding = new Padding(0, 0, 10, 0);
 
             m_documentCategoryLabel = new Label
             {

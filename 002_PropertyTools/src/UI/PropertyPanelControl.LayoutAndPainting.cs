@@ -408,8 +408,8 @@ namespace PropertyTools.UI
       // When the scrollbar is hidden there's nothing to reserve space for, so
       // the right padding collapses to the same 8px as the left and bottom edges.
       var padding = m_hideScrollbar
-          ? new Padding(8, GroupSeparatorRowHeight, 8, 8)
-          : new Padding(8, GroupSeparatorRowHeight, 13, 8);
+          ? new Padding(8, 10, 8, 8)
+          : new Padding(8, 10, 13, 8);
 
       // Padding is only written when it differs, so repeated calls do not reassign it.
       if (m_contentPanel.Padding != padding)

@@ -648,13 +648,13 @@ namespace PropertyTools.UI
 
             if (m_canApply)
             {
-                // The icon height follows the button height less GroupSeparatorRowHeight, but
-                // never drops below 14 pixels.
+                // The icon height follows the button height less 10 pixels, but never drops
+                // below 14 pixels.
                 AssignButtonImage(
                     m_applyButton,
                     ref m_applyButtonSourceImage,
                     "Apply.png",
-                    Math.Max(14, m_applyButton.Height - GroupSeparatorRowHeight),
+                    Math.Max(14, m_applyButton.Height - 10),
                     m_currentColors.ButtonForeground,
                     preserveText: true);
             }

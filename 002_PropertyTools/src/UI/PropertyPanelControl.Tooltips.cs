@@ -306,9 +306,8 @@ internal sealed partial class PropertyPanelControl : UserControl
             totalHeight += measured.Height + 2;
         }
 
-        // The width is the widest measured line plus GroupSeparatorRowHeight, which serves as
-        // horizontal padding.
-        e.ToolTipSize = new Size(maxWidth + GroupSeparatorRowHeight, totalHeight);
+        // The width is the widest measured line plus 10 pixels of horizontal padding.
+        e.ToolTipSize = new Size(maxWidth + 10, totalHeight);
     }
 
     /// <summary>

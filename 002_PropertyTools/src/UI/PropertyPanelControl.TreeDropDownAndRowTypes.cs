@@ -347,12 +347,12 @@ internal sealed partial class PropertyPanelControl : UserControl
             }
 
             // Add child items to their parent categories, one more nesting level per pass
-            for (int pass = 0; pass < PropertyPanelControl.GroupSeparatorRowHeight; pass++)
+            for (int pass = 0; pass < 10; pass++)
             {
                 // Each pass walks the whole list and attaches items whose parent category already
                 // has a node; a category added in one pass lets its children attach later in the
                 // same pass if they follow it in the list, otherwise in the next pass. Passes are
-                // capped by GroupSeparatorRowHeight and stop early when a pass adds nothing. Items
+                // capped at 10 and stop early when a pass adds nothing. Items
                 // whose parent never gets a node are never shown.
                 bool addedItem = false;
                 foreach (var item in m_listItems!)
