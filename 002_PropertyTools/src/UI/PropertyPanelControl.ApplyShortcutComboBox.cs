@@ -694,11 +694,11 @@ namespace PropertyTools.UI
                 // WM_CTLCOLORSTATIC and shares the one cached brush.
                 if (m.Msg == 0x0138 /* WM_CTLCOLORSTATIC */ && DropDownStyle == ComboBoxStyle.DropDownList)
                 {
-                    var dbgBkg = BackColor;
-                    var dbgFor = ForeColor;
-                    SetBkColor(m.WParam, ToWin32Color(dbgBkg));
-                    SetTextColor(m.WParam, ToWin32Color(dbgFor));
-                    m.Result = GetOrCreateEditBrush(dbgBkg);
+                    var staticBackColor = BackColor;
+                    var staticForeColor = ForeColor;
+                    SetBkColor(m.WParam, ToWin32Color(staticBackColor));
+                    SetTextColor(m.WParam, ToWin32Color(staticForeColor));
+                    m.Result = GetOrCreateEditBrush(staticBackColor);
                     return;
                 }
                 if (m.Msg == 0x0210 /* WM_PARENTNOTIFY */)
