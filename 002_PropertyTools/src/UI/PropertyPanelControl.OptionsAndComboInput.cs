@@ -267,9 +267,9 @@ namespace PropertyTools.UI
                     m_hideScrollbarMenuItem.Checked = value;
                 }
 
-                if (m_contentPanel is ScrollbarVisibilityPanel sharpScrollPanel)
+                if (m_contentPanel is ScrollbarVisibilityPanel scrollbarPanel)
                 {
-                    sharpScrollPanel.HideScrollbar = value;
+                    scrollbarPanel.HideScrollbar = value;
                 }
 
                 UpdateContentPanelPaddingForScrollbarMode();
@@ -1017,17 +1017,17 @@ namespace PropertyTools.UI
 
             string safeValue = textValue ?? string.Empty;
 
-            if (comboBox is ApplyShortcutComboBox sharpCombo)
+            if (comboBox is ApplyShortcutComboBox applyShortcutCombo)
             {
                 // The normal background is saved only on the first transition, so repeated calls
                 // cannot save the invalid color as the normal one.
-                if (!sharpCombo.NotInList)
+                if (!applyShortcutCombo.NotInList)
                 {
-                    sharpCombo.NormalBackColor = comboBox.BackColor;
-                    sharpCombo.NotInList = true;
+                    applyShortcutCombo.NormalBackColor = comboBox.BackColor;
+                    applyShortcutCombo.NotInList = true;
                 }
 
-                sharpCombo.NotInListDisplayText = safeValue;
+                applyShortcutCombo.NotInListDisplayText = safeValue;
             }
 
             if (!styleAsInvalid)
@@ -1040,7 +1040,7 @@ namespace PropertyTools.UI
             Color invalidFore = GetNotInListForegroundColor();
             // Already showing the invalid colors and shared font, so it only makes sure the combo
             // is in the set and skips the repaint.
-            if (comboBox is ApplyShortcutComboBox sharp &&
+            if (comboBox is ApplyShortcutComboBox &&
                 comboBox.BackColor == invalidBack &&
                 comboBox.ForeColor == invalidFore &&
                 ReferenceEquals(comboBox.Font, s_notInListFont))
@@ -1069,10 +1069,10 @@ namespace PropertyTools.UI
 
             if (m_notInListCombos.Remove(comboBox))
             {
-                if (comboBox is ApplyShortcutComboBox sharp)
+                if (comboBox is ApplyShortcutComboBox applyShortcutCombo)
                 {
-                    sharp.NotInList = false;
-                    sharp.NotInListDisplayText = null;
+                    applyShortcutCombo.NotInList = false;
+                    applyShortcutCombo.NotInListDisplayText = null;
                 }
 
                 comboBox.DropDownStyle = listOnly ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
