@@ -358,7 +358,7 @@ namespace ToolsModule.UI
             originOptionsPanel.Controls.Add(_chkRepositionTop);
 
             _preview.Location = new Point(RightColX, 12);
-            _preview.Size = new Size(250, PreviewSize);
+            _preview.Size = new Size(RightColW, PreviewSize);
             _preview.BorderStyle = BorderStyle.FixedSingle;
             _preview.SizeMode = PictureBoxSizeMode.Zoom;
             _preview.BackColor = theme.ContentBackground;
