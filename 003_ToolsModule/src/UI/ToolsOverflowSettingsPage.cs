@@ -429,7 +429,7 @@ public sealed class ToolsOverflowSettingsPage : UserControl, IModuleSettingsPage
 
         // Stacks the Enabled check box above its dependents in one top-down column inside the
         // AutoSize group.
-        var autoSizeContent2 = new System.Windows.Forms.FlowLayoutPanel
+        var autoSizeContent = new System.Windows.Forms.FlowLayoutPanel
         {
             Dock = DockStyle.Top,
             AutoSize = true,
@@ -438,13 +438,13 @@ public sealed class ToolsOverflowSettingsPage : UserControl, IModuleSettingsPage
             Margin = System.Windows.Forms.Padding.Empty,
             Padding = System.Windows.Forms.Padding.Empty,
         };
-        autoSizeContent2.Controls.Add(m_enabledCheckBox);
-        autoSizeContent2.Controls.Add(m_useObbCheckBox);
-        autoSizeContent2.Controls.Add(saveModeGroup);
-        autoSizeContent2.Controls.Add(autoSizeParametersGrid);
-        autoSizeContent2.Controls.Add(formatGroup);
-        autoSizeContent2.Controls.Add(m_deleteParamsOnDeactivationCheckBox);
-        autoSizeGroup.Controls.Add(autoSizeContent2);
+        autoSizeContent.Controls.Add(m_enabledCheckBox);
+        autoSizeContent.Controls.Add(m_useObbCheckBox);
+        autoSizeContent.Controls.Add(saveModeGroup);
+        autoSizeContent.Controls.Add(autoSizeParametersGrid);
+        autoSizeContent.Controls.Add(formatGroup);
+        autoSizeContent.Controls.Add(m_deleteParamsOnDeactivationCheckBox);
+        autoSizeGroup.Controls.Add(autoSizeContent);
 
         var pageNote = new System.Windows.Forms.Label
         {
