@@ -37,8 +37,7 @@ namespace PropertyTools.UI
         private const float PropertyValueFontSize = 8.5f;
         /// <summary>
         /// Fixed row positions in m_propertyTable; configured property rows start at
-        /// ConfiguredPropertiesStartRowIndex, and ApplyComboRowHeight addresses rows by such
-        /// indices.
+        /// ConfiguredPropertiesStartRowIndex.
         /// </summary>
         private const int Group1HeaderRowIndex = 0;
         private const int DescriptionRowIndex = 1;
