@@ -242,7 +242,8 @@ namespace PropertyTools.UI
                 if (!targets.SequenceEqual(m_shownTargets)
                     && m_control.ApplyPropertiesAutomatically && m_control.HasUserEditedValues && m_control.CanApplyPendingChanges)
                 {
-                    m_shownTargets.ForEach(shown => WriteValues(shown, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds()));
+                    HashSet<int> touched = GetTouchedIds();
+                    m_shownTargets.ForEach(shown => WriteValues(shown, m_control.LoadedValues, m_control.CurrentValues, touched));
                 }
 
                 if (applyTheme)
@@ -564,7 +565,8 @@ namespace PropertyTools.UI
                 return;
             }
 
-            targets.ForEach(target => WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, GetTouchedIds()));
+            HashSet<int> touched = GetTouchedIds();
+            targets.ForEach(target => WriteValues(target, m_control.LoadedValues, m_control.CurrentValues, touched));
             RefreshPanel(applyTheme: false);
         }
 
