@@ -214,6 +214,14 @@ namespace PropertyTools.Tests
             return path;
         }
 
+        /// <summary>A profile part (one with a G_L length) whose range box runs from the origin to rangeMax; returns its path.</summary>
+        private static string WriteProfilePart(string folder, string name, int length, string rangeMax)
+        {
+            string path = Path.Combine(folder, name);
+            File.WriteAllText(path, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=" + length + "\n[part]\nrangemin=0,0,0\nrangemax=" + rangeMax + "\n");
+            return path;
+        }
+
         /// <summary>A part, and a drawing of it whose only view has the given name and no dimensions.</summary>
         private static Host.Application OpenDrawingOfPlate(string folder, Form mainWindow, string viewName, string extra = "")
         {
@@ -415,7 +423,7 @@ namespace PropertyTools.Tests
             using (var mainWindow = new Form())
             {
                 foreach (string name in new[] { "Beam.ipt", "Rail.ipt" })
-                    File.WriteAllText(Path.Combine(home.Path, name), "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=2000\n[part]\nrangemin=0,0,0\nrangemax=8,4,200\n");
+                    WriteProfilePart(home.Path, name, 2000, "8,4,200");
                 File.WriteAllText(Path.Combine(home.Path, "Rack.iam"), "[document]\ntype=kAssemblyDocumentObject\n[occurrence Rail:1]\nfile=Rail.ipt\ntransform=1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1\n");
                 // The rail has taken the beam's place in the parts list, and the profile view of the beam is still there.
                 string drawingPath = Path.Combine(home.Path, "Rack.idw");
@@ -492,9 +500,7 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                string partPath = Path.Combine(home.Path, "Post.ipt");
-                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=20\n[part]\nrangemin=0,0,0\nrangemax=2,20,2\n");
-                var app = OpenModel(mainWindow, partPath);
+                var app = OpenModel(mainWindow, WriteProfilePart(home.Path, "Post.ipt", 20, "2,20,2"));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
                 // At the preset scale the section is twice as tall as the sheet's cell.
@@ -513,9 +519,7 @@ namespace PropertyTools.Tests
             using (var module = new DrawingModule.DrawingModule())
             using (var mainWindow = new Form())
             {
-                string partPath = Path.Combine(home.Path, "Beam.ipt");
-                File.WriteAllText(partPath, "[document]\ntype=kPartDocumentObject\n[propertyset Inventor User Defined Properties]\nG_L=2000\n[part]\nrangemin=0,0,0\nrangemax=8,4,200\n");
-                var app = OpenModel(mainWindow, partPath);
+                var app = OpenModel(mainWindow, WriteProfilePart(home.Path, "Beam.ipt", 2000, "8,4,200"));
                 module.Initialize(new TestModuleHost(home.Path, app));
 
                 // The profile is extruded along Z: its front view is the section, its side view the length.
