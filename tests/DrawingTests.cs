@@ -8,7 +8,7 @@ namespace PropertyTools.Tests
 {
     public class DrawingTests
     {
-        private static IEnumerable<T> All<T>(Control root) where T : Control =>
+        internal static IEnumerable<T> All<T>(Control root) where T : Control =>
             root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : Enumerable.Empty<T>()).Concat(All<T>(c)));
 
         private static T Find<T>(Control root, string text) where T : Control =>
@@ -277,8 +277,10 @@ namespace PropertyTools.Tests
             }
         }
 
-        [Fact]
-        public void UpdateDrawingResources_AppliesThePresetsTitleBlockBorderAndSheetSize_KeepingPromptValues()
+        [Theory]
+        [InlineData(true, "New", new[] { "", "Ann" })]
+        [InlineData(false, "Old", new[] { "Ann" })]
+        public void UpdateDrawingResources_AppliesThePresetsTitleBlockBorderAndSheetSize_KeepingPromptValues(bool applyTitleBlock, string titleBlock, string[] prompts)
         {
             using (var home = new TestHome())
             using (var module = new DrawingModule.DrawingModule())
@@ -293,7 +295,7 @@ namespace PropertyTools.Tests
                 config.UpdateDrawingResourcePresets.Add(new UpdateDrawingResourcePreset
                 {
                     Name = "A2", TemplatePath = "A2.idw", TitleBlockDefinitionName = "New", BorderDefinitionName = "Wide",
-                    ApplyTitleBlock = true, ApplyBorder = true, ApplySheetSize = true, UpdateStyles = true,
+                    ApplyTitleBlock = applyTitleBlock, ApplyBorder = true, ApplySheetSize = true, UpdateStyles = true,
                 });
                 DrawingConfigStore.Save(config, Path.Combine(home.Path, "Drawing_config.xml"));
                 module.Initialize(new TestModuleHost(home.Path, app));
@@ -303,9 +305,9 @@ namespace PropertyTools.Tests
                 Assert.Equal("Drawing: Preset 'A2' applied.", Assert.Single(messages));
                 var sheet = ((Host.DrawingDocument)app.ActiveDocument).HostActiveSheet;
                 Assert.Equal((Inventor.DrawingSheetSizeEnum.kA2DrawingSheetSize, 59.4), (sheet.Size, sheet.Width));
-                Assert.Equal(("New", "Wide"), (sheet.TitleBlock.Definition.Name, sheet.Border.Definition.Name));
+                Assert.Equal((titleBlock, "Wide"), (sheet.TitleBlock?.Definition.Name, sheet.Border.Definition.Name));
                 var promptBoxes = ((Host.TitleBlockDefinition)sheet.TitleBlock.Definition).HostSketch.HostTextBoxes.Cast<Host.TextBox>().ToList();
-                Assert.Equal(new[] { "", "Ann" }, promptBoxes.Select(box => sheet.TitleBlock.GetResultText(box)));
+                Assert.Equal(prompts, promptBoxes.Select(box => sheet.TitleBlock.GetResultText(box)));
             }
         }
 

@@ -949,14 +949,9 @@ namespace DrawingModule
                     ReplaceTitleBlockOnSheet(sheet, titleBlockDefinition!, aliasMap);
                     m_host.Log("    Title block replaced.");
                 }
-                else if (sheet.TitleBlock != null)
-                {
-                    m_host.Log($"    Removing title block from '{sheet.Name}'...");
-                    sheet.TitleBlock.Delete();
-                }
 
-                // When the border option is off, existing borders are left in place, unlike title
-                // blocks.
+                // When the border option is off, existing borders are left in place, as title
+                // blocks are.
                 if (preset.ApplyBorder && borderDefinition != null)
                 {
                     m_host.Log($"    Replacing border on '{sheet.Name}'...");
