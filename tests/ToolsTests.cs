@@ -141,9 +141,11 @@ namespace PropertyTools.Tests
             string bracket = SavePart(app, home.Path, "Bracket", 2, 1, 1);
             Host.AssemblyDocument assembly = NewAssembly(app, home.Path, SavePart(app, home.Path, "Plate", 5, 5, 1));
             using var module = LoadModule(home.Path, app: app);
+            app.Documents.Cast<Document>().Single(d => d.FullFileName == bracket).PropertySets["Summary Information"]["Title"].Value = "Bracket title";
 
             ButtonOf(module, "Place from tabs").Execute();
             PlaceFromTabsDialog dialog = System.Windows.Forms.Application.OpenForms.OfType<PlaceFromTabsDialog>().Single();
+            Assert.Contains(DrawingTests.All<Label>(dialog), label => label.Text == "Bracket title");
             Find<CheckBox>(dialog, "Ground placed component at origin").Checked = true;
             PumpUntil(() => Occurrences(assembly).Count == 2 && Occurrences(assembly)[1].Grounded);
             PumpUntil(() => false, 900);
